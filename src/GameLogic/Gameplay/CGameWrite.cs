@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+// for Replay
+internal class SInputStrike
+{
+    internal    int        Button;
+    internal    int        Axe;
+}

@@ -1,0 +1,8 @@
+internal enum EStadiumMode
+{
+    e_2d,
+    e_3d,
+    e_2dFrom3d,
+    e_Auto,
+    e_Uninitialized
+}

@@ -1,0 +1,6 @@
+internal enum EStrikeContext
+{
+    e_Hitting,
+    e_Aiming,
+    e_Serving
+}

@@ -1,0 +1,6 @@
+internal enum EStrikePhase
+{
+    e_None,
+    e_Before,
+    e_After
+}

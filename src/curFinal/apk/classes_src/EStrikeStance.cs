@@ -1,0 +1,6 @@
+internal enum EStrikeStance
+{
+    e_SS_Rally,
+    e_SS_Volley,
+    e_SS_Smash
+}

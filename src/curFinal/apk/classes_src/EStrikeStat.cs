@@ -1,0 +1,11 @@
+internal enum EStrikeStat
+{
+    e_ForeHand,
+    e_Backhand,
+    e_VolleyFH,
+    e_VolleyBH,
+    e_Smash,
+    e_1stService,
+    e_2ndService,
+    e_Max
+}

@@ -1,0 +1,11 @@
+internal enum EStrikeStatType
+{
+    e_None = -1,
+    e_Game,
+    e_Total,
+    e_GameOut,
+    e_TotalOut,
+    e_GameWinner,
+    e_TotalWinner,
+    e_TypeMax
+}

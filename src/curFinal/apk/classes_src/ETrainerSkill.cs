@@ -1,0 +1,28 @@
+internal enum ETrainerSkill
+{
+    e_TS_FilterInTeam = -1,
+    e_TS_None,
+    e_TS_Rally,
+    e_TS_Service,
+    e_TS_SpecialShots,
+    e_TS_Volley,
+    e_TS_Physical,
+    e_TS_Mental,
+    e_TS_Physiotherapist,
+    e_TS_SparringPartner,
+    e_TS_Assistant,
+    e_TS_AgingSpecialist,
+    e_TS_Girlfriend,
+    e_TS_Max,
+    e_TS_MaxCoachSkill = 6,
+    e_TS_Major = 0,
+    e_TS_Minor,
+    e_TS_Other,
+    e_TS_NbKind,
+    e_TSH_None = -1,
+    e_TSH_Normal,
+    e_TSH_Physio,
+    e_TSH_SparringPartner,
+    e_TSH_Assistant,
+    e_TSH_AgingPrevention
+}

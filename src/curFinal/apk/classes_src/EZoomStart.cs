@@ -1,0 +1,6 @@
+internal enum EZoomStart
+{
+    e_AfterServe,
+    e_DuringServe,
+    e_BeforeServe
+}

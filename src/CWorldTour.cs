@@ -3,8 +3,6 @@ using UnityEngine;
 
 internal partial class CWorldTour
 {
-    internal bool m_WTA { get; set; }
-
     internal void MakeRanking(EUpdateDeltaPos UpdateDeltaPos = EUpdateDeltaPos.e_Yes)
     {
         if (m_DynamicOutfit[m_Wind])

@@ -3,7 +3,7 @@ using UnityEngine;
 
 internal partial class CPlayer : CSkinEntity
 {
-	internal void GetPrecisionZone(CPlayer.SStrikeContext Sc)
+	internal void GetPrecisionZone(SStrikeContext Sc)
 	{
 		CTooFloat wx = Sc.Wx;
 		CTooFloat wz = Sc.Wz;
@@ -325,14 +325,14 @@ internal partial class CPlayer : CSkinEntity
 		}
 	}
 
-	internal void PhysicalPrecision(CPlayer.SStrikeContext Sc, ref SPointTF Speed0, ref CTooFloat Wz, ref CTooFloat Wx, CPlayer.EPhysicalPrecision Mode = CPlayer.EPhysicalPrecision.e_EPP_Normal)
+	internal void PhysicalPrecision(SStrikeContext Sc, ref SPointTF Speed0, ref CTooFloat Wz, ref CTooFloat Wx, CPlayer.EPhysicalPrecision Mode = CPlayer.EPhysicalPrecision.e_EPP_Normal)
 	{
 		CBall ball = CPlayer.m_pCourt.m_Ball;
 		SPointTF incomingDir = (ball.m_Origin - ball.m_Previous[0].Pos) / ball.m_StepTime;
 		this.PhysicalPrecision(Sc, ref Speed0, ref Wz, ref Wx, Mode, ref incomingDir);
 	}
 
-	internal void PhysicalPrecision(CPlayer.SStrikeContext Sc, ref SPointTF Speed0, ref CTooFloat Wz, ref CTooFloat Wx, CPlayer.EPhysicalPrecision Mode, ref SPointTF IncomingDir)
+	internal void PhysicalPrecision(SStrikeContext Sc, ref SPointTF Speed0, ref CTooFloat Wz, ref CTooFloat Wx, CPlayer.EPhysicalPrecision Mode, ref SPointTF IncomingDir)
 	{
 		CTooFloat speedNorm = Speed0.Norme();
 		CTooFloat precision = Sc.Precision;
@@ -578,7 +578,7 @@ internal partial class CPlayer : CSkinEntity
 		}
 	}
 
-	internal CTooFloat GetBallDifficulty(CPlayer.SStrikeContext Sc, CTooFloat Time)
+	internal CTooFloat GetBallDifficulty(SStrikeContext Sc, CTooFloat Time)
 	{
 		CTooFloat horizontalSpeed = CMath.Sqrt(CMath.Squared(Sc.BallSpeed.x) + CMath.Squared(Sc.BallSpeed.y));
 		CTooFloat factor;

@@ -1,4 +1,4 @@
-internal class CWorldTour
+internal partial class CWorldTour
 {
 	internal enum ECoachLocation
 	{

@@ -45,6 +45,11 @@ internal class CSide
 		return (Side.m_Side >= 0) ? v : (-v);
 	}
 
+	public static float operator *(float v, CSide Side)
+	{
+		return (Side.m_Side >= 0) ? v : (-v);
+	}
+
 	public static CTooFloat operator *(CTooFloat v, CSide Side)
 	{
 		return (Side.m_Side >= 0) ? v : (-v);

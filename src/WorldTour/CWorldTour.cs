@@ -9,17 +9,6 @@ using TMPro;
  
 using Random = UnityEngine.Random;
 
-using ECalc2DTransform = CScene.ECalc2DTransform;
-using ECourt = CWorldTour.ECourt;
-using ECoverType = CWorldTour.ECoverType;
-using EDifficulty = CWorldTour.EDifficulty;
-using EEquipment = CCoach.EEquipment;
-using ELevel = CCoach.CPlayerCaract.ELevel;
-using EMedia = CCoach.EMedia;
-using EMove = CAnimSequence.EMove;
-using ENewMessSdw = CTooIni.CSection.ENewMessSdw;
-using EShot = CWorldTour.EShot;
-using ETimeOver = CWorldTour.ETimeOver;
 
 #endregion
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using EAnimation = CPlayer.EAnimation;
 
-using EStadiumMode = CStadium.EStadiumMode;
 
 using ESkin = CCourt.ESkin;
 

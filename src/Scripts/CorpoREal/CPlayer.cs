@@ -1,4 +1,3 @@
-using CTF = CTooFloat;
 
 #pragma warning disable 414
 

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-internal class CCourt
+internal partial class CCourt
 {
 	internal void Init(string Section, bool Rematch)
 	{

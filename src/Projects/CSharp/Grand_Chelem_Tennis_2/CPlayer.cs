@@ -280,7 +280,7 @@ internal partial class CPlayer : CSkinEntity {
 		CTooFloat f16 = (CTooFloat)0;
 		CTooFloat f17 = (CTooFloat)0;
 		if (f13 < f12) {
-			int d = 1024 * (1 + m_Side.m_Side) + m_Rotation;
+			int d = 1024 * (1 + m_Side.m_Side) + (int)m_Rotation;
 			CTooFloat f18 = -CTF.Sin(d);
 			CTooFloat f19 = CTF.Cos(d);
 			CTooFloat f20 = 1 - (f18 * ij.x + f19 * ij.y);

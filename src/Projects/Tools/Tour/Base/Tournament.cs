@@ -642,16 +642,6 @@ internal partial class CWorldTour {
     // SCompetition
     //
     internal partial class SCompetition {
-        [Flags]
-        internal enum EFlag : byte {
-            e_Qualified = 1 << 0,
-            e_Wildcard = 1 << 1,
-            e_RealWin = 1 << 2,
-            e_Playing = 1 << 3,
-            e_EnteredTournament = 1 << 4,
-            e_CareerArchived = 1 << 5,
-            e_DisplayFlag = 1 << 6,
-        }
         internal EFlag PlayFlag;
         internal sbyte TrnInWeek, LostRound, Seed;
         internal SRank[][] Rank = CArrayTe.NewSRank(2, 2);

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-internal class CWorldTour {
+internal partial class CWorldTour {
 	internal const int es_MaxTournamentPerWeek = 45;
 
 	internal const int es_AutoSaveSlot = 22;
@@ -22,10 +22,6 @@ internal class CWorldTour {
 
 	private static readonly SCareer m_TmpCareer;
 
-	internal CWorldTour.SCategory[] m_Category;
-
-	internal int m_NbPlayerHuman;
-
 	internal int m_NbPlayerActive;
 
 	internal short[] m_pActivePlayer;
@@ -39,8 +35,6 @@ internal class CWorldTour {
 	internal bool m_CanSave;
 
 	internal float[] m_Reputation;
-
-	internal CWorldTour.SDynamicGlobal m_Global;
 
 	internal CWorldTour.SDoRound m_DoRound;
 

@@ -1,6 +1,6 @@
 using System;
 
-// The framework's array helpers: jagged allocation (optionally constructing each element), fill, clear, copy.
+// The framework's array helpers: jagged allocation (constructing each element of a class type unless told not to), fill, clear, copy.
 internal static class CArray
 {
     private static T NewElement<T>(bool Construct)
@@ -9,28 +9,28 @@ internal static class CArray
         return (T)Activator.CreateInstance(typeof(T), true);
     }
 
-    internal static T[] New<T>(int n, bool Construct = false)
+    internal static T[] New<T>(int n, bool Construct = true)
     {
         T[] a = new T[n];
         if (Construct) for (int i = 0; i < n; i++) a[i] = NewElement<T>(true);
         return a;
     }
 
-    internal static T[][] New<T>(int n1, int n2, bool Construct = false)
+    internal static T[][] New<T>(int n1, int n2, bool Construct = true)
     {
         T[][] a = new T[n1][];
         for (int i = 0; i < n1; i++) a[i] = New<T>(n2, Construct);
         return a;
     }
 
-    internal static T[][][] New<T>(int n1, int n2, int n3, bool Construct = false)
+    internal static T[][][] New<T>(int n1, int n2, int n3, bool Construct = true)
     {
         T[][][] a = new T[n1][][];
         for (int i = 0; i < n1; i++) a[i] = New<T>(n2, n3, Construct);
         return a;
     }
 
-    internal static T[][][][] New<T>(int n1, int n2, int n3, int n4, bool Construct = false)
+    internal static T[][][][] New<T>(int n1, int n2, int n3, int n4, bool Construct = true)
     {
         T[][][][] a = new T[n1][][][];
         for (int i = 0; i < n1; i++) a[i] = New<T>(n2, n3, n4, Construct);

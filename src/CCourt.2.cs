@@ -13,7 +13,7 @@ internal partial class CCourt
             if (!m_GotBreakPoint)
             {
                 m_GotBreakPoint = true;
-                ++m_Stat[m_SetNum][m_Returner & 1].m_Stat[(int)EStat.e_BreakPointDone];
+                ++m_Stat[m_SetNum][m_Returner & 1].m_Stat[(int)EMatchStat.e_MS_GameWithBreakPoint];
             }
             if (m_ServingInfo == EHudInfo.e_HudI_ServingToStayInMatch)
                 Info = EHudInfo.e_HudI_MatchPoint;

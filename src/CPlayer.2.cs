@@ -34,7 +34,7 @@ internal partial class CPlayer : CSkinEntity
 			}
 			Ma.Aiming = rAiming;
 		}
-		if (rAiming == EMouseAim.e_MA_Strike && m_pCourt.m_GameState == ECourtState.e_Service && m_Num == m_pCourt.m_Server)
+		if (rAiming == EMouseAim.e_MA_Strike && m_pCourt.m_GameState == EGameState.e_GS_Service && m_Num == m_pCourt.m_Server)
 		{
 			Ma.Serving = m_pCourt.m_Ball.m_ServiceSide * m_Side;
 			Ma.Target.y = (CTooFloat)(-640 * m_Side);

@@ -255,7 +255,7 @@ internal partial class CPlayer : CSkinEntity
 		}
 		else
 		{
-			TargetLookingWeight = !pBall.m_Hidden && (IkForBallBehindNet || ((int) m_pCourt.m_GameState <= (int) EGameState.e_InPlay && pBall.m_NbRebound < 2 && ((int) m_pCourt.m_GameState != (int) EGameState.e_Service || m_Num != m_pCourt.m_Server))) ? 1f : 0f;
+			TargetLookingWeight = !pBall.m_Hidden && (IkForBallBehindNet || ((int) m_pCourt.m_GameState <= (int) EGameState.e_GS_Rally && pBall.m_NbRebound < 2 && ((int) m_pCourt.m_GameState != (int) EGameState.e_GS_Service || m_Num != m_pCourt.m_Server))) ? 1f : 0f;
 			
 			if (DisableForCough)
 			{

@@ -600,7 +600,7 @@ partial class CPlayer : CSkinEntity
                 }
                 else if (x * Orientation < Sc.BallPos.x * Orientation)
                 {
-                    Sc.Anim = ball.m_NbRebound != 0 ? (IsSlicing() ? EAnimation.e_SliceFH : (EAnimation)(3 + m_Talent[31].GetInt())) : EAnimation.e_VolleyFH;
+                    Sc.Anim = ball.m_NbRebound != 0 ? (IsSlicing() ? EAnimation.e_Forehand_Slice : (EAnimation)(3 + m_Talent[31].GetInt())) : EAnimation.e_VolleyFH;
                 }
                 else
                 {

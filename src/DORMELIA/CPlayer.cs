@@ -207,7 +207,7 @@ internal partial class CPlayer : CSkinEntity
 		{
 			return EBallHit.e_BH_No;
 		}
-		if (ball.m_Hidden || (CPlayer.m_pCourt.m_Last[0] & 1) == (this.m_Num & 1) || (CPlayer.m_pCourt.m_ServicePhase < ECourtServicePhase.e_CoSP_HitServing && CPlayer.m_pCourt.m_Returner != this.m_Num))
+		if (ball.m_Hidden || (CPlayer.m_pCourt.m_Last[0] & 1) == (this.m_Num & 1) || (CPlayer.m_pCourt.m_ServicePhase < EServicePhase.e_SP_Hit && CPlayer.m_pCourt.m_Returner != this.m_Num))
 		{
 			return EBallHit.e_BH_No;
 		}

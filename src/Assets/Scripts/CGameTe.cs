@@ -397,7 +397,7 @@ internal static bool DemoStartRecording()
   m_DemoMode = EDemoMode.e_NoDemo;
   return false;
  }
- m_DemoMode = EDemoMode.e_Record;
+ m_DemoMode = EDemoMode.e_Recording;
 
  m_pDemoFile.WriteString(es_DemoHeader);
  m_pDemoFile.WriteByte(56);
@@ -423,7 +423,7 @@ internal void DemoClose()
 {
  if(m_pDemoFile != null)
  {
-  if(m_DemoMode == EDemoMode.e_Record)		// we won't have to record again => but it won't stop yet for match
+  if(m_DemoMode == EDemoMode.e_Recording)		// we won't have to record again => but it won't stop yet for match
   {
    m_Court.DemoRecording(true);
    m_pDemoFile.Close();

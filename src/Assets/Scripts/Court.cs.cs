@@ -27,9 +27,9 @@ internal partial class CCourt
 				}
 			}
 		}
-		if (CGameTe.m_SkippingTo != EDemoSkip.e_No)
+		if (CGameTe.m_SkippingTo != ESkippingDemoPlay.e_SDP_None)
 		{
-			if (this.m_LastDemoSkip != EDemoSkip.e_No)
+			if (this.m_LastDemoSkip != ESkippingDemoPlay.e_SDP_None)
 			{
 				return;
 			}
@@ -269,7 +269,7 @@ internal partial class CCourt
 				{
 					zoomFactor = 1f;
 				}
-				bool zoomActive = CGameTe.m_Replay.m_Playing || (this.m_GameState != EGameState.e_GS_Service && (this.m_GameState < EGameState.e_GS_Pause || this.m_Match == EMatch.e_Training));
+				bool zoomActive = CGameTe.m_Replay.m_Playing || (this.m_GameState != EGameState.e_GS_Service && (this.m_GameState < EGameState.e_GS_Pause || this.m_Match == (int)EMatch.e_Training));
 				if (cameraMode >= ECameraMode.e_DynamicLow)
 				{
 					EZoomStart zoomStart = (EZoomStart)(int)CGameTe.m_pZoomStart.GetValue();
@@ -508,7 +508,7 @@ internal partial class CCourt
 					{
 						angSmooth = (zoomSmooth = 0.985f);
 					}
-					else if (this.m_GameState == EGameState.e_GS_Rally || this.m_Match == EMatch.e_Training || zoomActive)
+					else if (this.m_GameState == EGameState.e_GS_Rally || this.m_Match == (int)EMatch.e_Training || zoomActive)
 					{
 						if (this.m_Ball.OnReturnOfServe())
 						{
@@ -742,7 +742,7 @@ internal partial class CCourt
 								}
 							}
 						}
-						if (this.m_GameState == EGameState.e_GS_Rally || this.m_Match == EMatch.e_Training || zoomActive)
+						if (this.m_GameState == EGameState.e_GS_Rally || this.m_Match == (int)EMatch.e_Training || zoomActive)
 						{
 							this.m_ZoneMinMax.xl -= 250f * zoomFactor;
 							this.m_ZoneMinMax.xr += 250f * zoomFactor;

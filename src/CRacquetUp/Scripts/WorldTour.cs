@@ -154,7 +154,7 @@ internal partial class CWorldTour
     bnk = GetPlayerBnk(PlayerNum);
     if (bnk.OffTime != null) {
       for (i = OnlyNextWeek ? 1 : 0; i < (OnlyThisWeek ? 1 : 2); i++) {
-        y = m_Global.YearIndex + m_Global.StartYear - bnk.Date[(int)EDate.e_Date_Birth];
+        y = m_Global.YearIndex + m_Global.StartYear - bnk.Date[(int)EQuickDate.e_Year];
         w = m_Global.Week + i;
         if (w > 52) {
           w -= 52;

@@ -4,6 +4,6 @@ using UnityEngine;
 // for Replay
 internal class SInputStrike
 {
-    internal    int        Button;
+    internal    EInputButton Button;
     internal    int        Axe;
 }

@@ -60,7 +60,7 @@ internal partial class CCourt
         this.m_Points[ScoringTeam]++;
         this.m_Stat[this.m_SetNum][ScoringTeam].m_Stat[19] += 1f;
         serverStat[2]++;
-        if (this.m_ServiceNum == 0 || this.m_Ball.m_Fault == EBallFault.e_NotFault || this.m_Last[1] != 6)
+        if (this.m_ServiceNum == 0 || this.m_Ball.m_Fault == EFault.e_None || this.m_Last[1] != 6)
         {
             serverStat[5] = CMath.Max(this.m_ServiceSpeed, serverStat[5]);
         }
@@ -73,7 +73,7 @@ internal partial class CCourt
                 serverStat[1]++;
             }
         }
-        else if (this.m_Ball.m_Fault == EBallFault.e_NotFault || this.m_Last[1] != 6)
+        else if (this.m_Ball.m_Fault == EFault.e_None || this.m_Last[1] != 6)
         {
             serverStat[3]++;
             serverStat[7] += this.m_ServiceSpeed;
@@ -131,7 +131,7 @@ internal partial class CCourt
         }
         bool dropShotWinner = false;
         bool volleyDropShotWinner = false;
-        if (this.GetLastInterestingStrike() == EStrikeControl.e_DropShot && (this.m_Ball.m_Fault == EBallFault.e_NotFault || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent))
+        if (this.GetLastInterestingStrike() == EStrikeControl.e_DropShot && (this.m_Ball.m_Fault == EFault.e_None || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent))
         {
             if (this.m_Last[1] == 0 || this.m_Last[1] == 1)
             {
@@ -145,7 +145,7 @@ internal partial class CCourt
                 lastPlayer.Achieved(EAchievement.e_Ach_VolleyDropWinner);
             }
         }
-        if (this.m_Ball.m_Fault != EBallFault.e_NotFault || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent)
+        if (this.m_Ball.m_Fault != EFault.e_None || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent)
         {
             nbStrike--;
         }
@@ -368,7 +368,7 @@ internal partial class CCourt
             }
             this.m_WillSwapEnds = ESwapEnds.e_SwapEnds_None;
         }
-        if (this.m_Ball.m_Fault == EBallFault.e_NotFault || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent)
+        if (this.m_Ball.m_Fault == EFault.e_None || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent)
         {
             if (this.m_Last[1] == 5 || this.m_Last[1] == 6)
             {
@@ -458,7 +458,7 @@ internal partial class CCourt
                 {
                     if ((i & 1) == ScoringTeam)
                     {
-                        if (lastPlayer.m_ForcedError != EForcedError.e_FE_CountAsWinnerForOpponent && this.m_Ball.m_Fault != EBallFault.e_NotFault && player.m_GotLucky)
+                        if (lastPlayer.m_ForcedError != EForcedError.e_FE_CountAsWinnerForOpponent && this.m_Ball.m_Fault != EFault.e_None && player.m_GotLucky)
                         {
                             player.AiSetGesture(EAnimation.e_Sorry);
                         }
@@ -468,7 +468,7 @@ internal partial class CCourt
                         CTooFloat rnd = CGameTe.RandomF();
                         player.AiSetGesture((rnd < CTF.Pc(40)) ? EAnimation.e_Backhand : ((rnd < CTF.Pc(65)) ? EAnimation.e_Forehand : EAnimation.e_Lob));
                     }
-                    else if (this.m_Ball.m_Fault == EBallFault.e_NotFault || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent)
+                    else if (this.m_Ball.m_Fault == EFault.e_None || lastPlayer.m_ForcedError == EForcedError.e_FE_CountAsWinnerForOpponent)
                     {
                         if (this.m_Ball.m_NbStrike >= 10 && (this.m_Ball.m_NbStrike >= 25 || CGameTe.RandomF() < (this.m_Ball.m_NbStrike - 9) * (CTF.m_Half >> 4)))
                         {
@@ -497,7 +497,7 @@ internal partial class CCourt
         {
             this.SetHudInfo(EHudInfo.e_HudI_VolleyDropShotWinner, this.m_Stat[5][ScoringTeam].m_Stat[32].GetFloatChecked(), 0, true);
         }
-        else if (this.m_Ball.m_Fault == EBallFault.e_NotFault && (bool)this.m_LastSpeed && this.m_Last[1] != 5 && this.m_Last[1] != 6 && CGameTe.RandomF() < CTF.Pc(35))
+        else if (this.m_Ball.m_Fault == EFault.e_None && (bool)this.m_LastSpeed && this.m_Last[1] != 5 && this.m_Last[1] != 6 && CGameTe.RandomF() < CTF.Pc(35))
         {
             this.SetHudInfo(EHudInfo.e_HudI_WinnerSpeed, this.m_LastSpeed.GetFloatChecked(), 0, true);
         }
@@ -591,7 +591,7 @@ internal partial class CCourt
     {
         if (this.m_Score[this.m_SetNum][Team] == 6 && this.m_Score[this.m_SetNum][Team ^ 1] == 0 && this.m_PlayerCfg == 0)
         {
-            this.m_Player[Team].Achieved(EAchievement.e_Ach_DoubleBagle);
+            this.m_Player[Team].Achieved(EAchievement.e_Ach_DoubleBagel);
             this.m_Player[Team ^ 1].Achieved(EAchievement.e_Ach_DoubleBagled);
         }
         this.m_Set[Team]++;

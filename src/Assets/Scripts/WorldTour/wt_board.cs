@@ -200,7 +200,7 @@ internal partial class CWorldTour
 
   internal void WaitForMenu(EMenu Menu, int TrnOfWeek, int c, int Player, float Context = 0, float SubContext = 0, bool DontWait = false)
   {
-    if(m_TrialEnded.Mode != ETrialEnded.e_No && Menu != EMenu.e_Menu_TrialEnd)
+    if(m_TrialEnded.Mode != ETrialend.e_TrialEnd_None && Menu != EMenu.e_Menu_TrialEnd)
       return;
 
     bool IsError = (TrnOfWeek == -1) || (c == -1);

@@ -399,17 +399,17 @@ internal partial class CPlayer : CSkinEntity
 	internal bool IsSclisingOn1stServe(int From, int ToOnSlowerSurface, int ToOnPower, CTooFloat ServeSpinCoeff)
 	{
 		CTooFloat CoeffSurface = (m_pCourt.m_SurfaceSpeed - CTF.Pc(75)) / (CTF.Pc(-50) - CTF.Pc(75));
-		return IsSpinningOn1stServe(From, ToOnSlowerSurface, ToOnPower, ServeSpinCoeff, CoeffSurface, (bool)m_Talent[(int)EPlayerCrTalent.e_CrStrike_1stServeSlice]);
+		return IsSpinningOn1stServe(From, ToOnSlowerSurface, ToOnPower, ServeSpinCoeff, CoeffSurface, (bool)m_Talent[(int)ETalent.e_Service_Slice]);
 	}
 	internal bool IsTopspinOn1stServe(int From, int ToOnFasterSurface, int ToOnPower, CTooFloat ServeSpinCoeff)
 	{
 		CTooFloat CoeffSurface = (m_pCourt.m_SurfaceSpeed - CTF.Pc(-50)) / (CTF.Pc(25) - CTF.Pc(-50));
-		return IsSpinningOn1stServe(From, ToOnFasterSurface, ToOnPower, ServeSpinCoeff, CoeffSurface, (bool)m_Talent[(int)EPlayerCrTalent.e_CrStrike_1stServeTopSpin]);
+		return IsSpinningOn1stServe(From, ToOnFasterSurface, ToOnPower, ServeSpinCoeff, CoeffSurface, (bool)m_Talent[(int)ETalent.e_Service_TopSpin]);
 	}
 	internal bool IsTwistOn1stServe(int From, int ToOnLessAverageSurface, int ToOnPower, CTooFloat ServeSpinCoeff)
 	{
 		CTooFloat CoeffSurface = (CMath.Abs(m_pCourt.m_SurfaceSpeed) - CTF.Pc(25)) / CTF.Pc(20);
-		return IsSpinningOn1stServe(From, ToOnLessAverageSurface, ToOnPower, ServeSpinCoeff, CoeffSurface, (bool)m_Talent[(int)EPlayerCrTalent.e_CrStrike_1stServeTwist]);
+		return IsSpinningOn1stServe(From, ToOnLessAverageSurface, ToOnPower, ServeSpinCoeff, CoeffSurface, (bool)m_Talent[(int)ETalent.e_Service_Twist]);
 	}
 	internal bool IsSpinningOn2ndServe(CTooFloat ServeSpinCoeff, int From, int ToPos = 100)
 	{

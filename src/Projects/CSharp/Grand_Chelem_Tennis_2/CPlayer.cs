@@ -152,7 +152,7 @@ internal partial class CPlayer : CSkinEntity {
 		}
 
 		if ((m_KnowGoodPos & EKnowGoodPos.e_KGP_GuessedFault) == 0
-			&& cBall.m_NbRebound == 0 && cBall.m_ReboundStep[0] != -1 && m_pCourt.m_Match != EMatch.e_Stopped
+			&& cBall.m_NbRebound == 0 && cBall.m_ReboundStep[0] != -1 && m_pCourt.m_Match != (int)EMatch.e_Stopped
 			&& cBall.m_GoSide * m_Side > 0 && m_pCourt.m_ServicePhase >= EServicePhase.e_SP_MovingSideLines) {
 
 			m_KnowGoodPos |= EKnowGoodPos.e_KGP_GuessedFault;

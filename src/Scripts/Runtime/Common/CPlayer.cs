@@ -37,7 +37,7 @@ internal partial class CPlayer : CSkinEntity {
 							fKeepHitting = (CTooFloat)(1);
 					}
 
-				if (m_pCourt.m_ServiceNum == EServiceNum.Service_2nd) {
+				if (m_pCourt.m_ServiceNum == (int)EServiceNum.Service_2nd) {
 					SvVolleyRate = CMath.Lerp(m_StyleTo2ndServeVolleyRate[(int)m_InfoBnk.Style][SurfaceToo], m_StyleTo2ndServeVolleyRate[(int)m_InfoBnk.Style][SurfaceToo + 1], fKeepHitting);
 					GetServiceSpeed((CTooFloat)1, out Distribution, out ServiceNum);
 					SvVolleyRate *= CMath.Clamp((Distribution - ((CTooFloat)140))/(CTooFloat)es_RacketExtraReachWhenRunningToTheSide, CTF.m_0, CTF.m_1)*CTF.Pc(es_HandBounceThrow_FrameAdvancePercent) + CTF.Pc(es_RacketExtraReachWhenRunningToTheSide);
@@ -65,7 +65,7 @@ internal partial class CPlayer : CSkinEntity {
 				else
 					Prec -= CMath.Lerp(CTF.m_0, ToBePow/2, ChairLateral/CTF.Pc(es_RacketLenghtAfterSweetSpot));
 
-				if (m_pCourt.m_ServiceNum == EServiceNum.Service_2nd) {
+				if (m_pCourt.m_ServiceNum == (int)EServiceNum.Service_2nd) {
 					if (Prec < 1) {
 						Prec = (Prec + 1)/2;
 					}
@@ -97,7 +97,7 @@ internal partial class CPlayer : CSkinEntity {
 
 				GetServiceSpeed(CTF.Pc(-50), out Distribution, out ServiceNum);
 
-				if (m_pCourt.m_ServiceNum == EServiceNum.Service_2nd) {
+				if (m_pCourt.m_ServiceNum == (int)EServiceNum.Service_2nd) {
 					CTooFloat BonusPassale = m_Skill[18]*CTF.m_1percent;
 					bool AccelUpOn = (bool)m_Talent[6] && CMath.Abs(m_Vjx) < CTF.Pc(90);
 					bool KeepTheBall = (bool)m_Talent[5];
@@ -304,7 +304,7 @@ internal partial class CPlayer : CSkinEntity {
 
 				if(Volley == false) {
 					m_Good.y = (CTooFloat)(1189 + m_BaseRallyDist) * m_Side;
-					if (m_pCourt.m_DoubleTeam[ (EPlayerSRIdx)(m_Num&1) ]) {
+					if (m_pCourt.m_DoubleTeam[ (m_Num&1) ]) {
 						m_Good.x = (CTooFloat)(-256*m_Side*Ball.m_ServiceSide);
 					} else {
 						ComputeOpponentGoodPos(Sc);
@@ -313,7 +313,7 @@ internal partial class CPlayer : CSkinEntity {
 					}
 				} else {
 					m_Good.y = (CTooFloat)(350*m_Side);
-					if (m_pCourt.m_DoubleTeam[(EPlayerSRIdx)(m_Num & 1)]) {
+					if (m_pCourt.m_DoubleTeam[(m_Num & 1)]) {
 						m_Good.x = -CCourt.es_GroundLaneOutside*CTF.Pc(es_BodyRotationSpeed)*m_Side*Ball.m_ServiceSide+m_Vjx/CTF.Pc(750)+Ball.m_Speed0.x/45;
 						if (CMath.OppSign(m_Good.x, x)) {
 							m_Good.x = (CTooFloat)(-50*m_Side*Ball.m_ServiceSide);
@@ -608,7 +608,7 @@ internal partial class CPlayer : CSkinEntity {
 	// Rotate the neck & head to look at the ball
 	internal void LookBall() {
 		// Early out if skipping, if the game isn't running, or if an aim IK drives the spine
-		if (CGameTe.m_SkippingTo != ESkippingTo.e_SkippingTo_NotSkipping || !CGameTe.m_RunGame || m_AimIk != null) return;
+		if (CGameTe.m_SkippingTo != ESkippingDemoPlay.e_SDP_None || !CGameTe.m_RunGame || m_AimIk != null) return;
 
 		if (CGameTe.m_Replay.m_Playing) {
 			var is_part_of_prediction = (CGameTe.m_Replay.m_HeadDirectionCalculated & (1 << m_Num)) != 0;

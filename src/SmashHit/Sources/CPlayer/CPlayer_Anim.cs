@@ -244,7 +244,7 @@ partial class CPlayer: CSkinEntity
 					}
 
 					if(m_NbFrameToStrike != es_FTS_Unknown && m_Anim[(int) NewAnim].m_InfoSup[0] >= m_NbFrameToStrike * CGameTe.m_SecondByFrame)
-						if(Ball.m_NbRebound < 2 && Ball.m_Fault == ESoundType.e_ST_None || m_pCourt.m_Match == 0)
+						if(Ball.m_NbRebound < 2 && Ball.m_Fault == EFault.e_None || m_pCourt.m_Match == 0)
 						{
 							if((int) NewAnim % 11 == 6)
 							{

@@ -110,7 +110,7 @@ internal partial class CPlayer {
 			}
 			m_Aimed = false;
 		}
-		EForcedError ForcedError = EForcedError.e_FE_No;
+		EForcedError ForcedError = EForcedError.e_FE_None;
 		CTooFloat TmpX = Sc.AimX;
 		CTooFloat TmpY = Sc.TargetY;
 		CTooFloat FixFault = 0;

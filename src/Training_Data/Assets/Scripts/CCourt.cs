@@ -47,7 +47,7 @@ internal partial class	CCourt
 						if (!playWhenInjured)
 						{
 							CPlayerBnk playerBnk = CGame.m_Tour.GetPlayerBnk(player.m_InfoBnk.TourNum);
-							playerBnk.Skill[(int)EBnkSkill.e_BnkSkl_BntySkl_Fitness] = Mathf.Min(100, playerBnk.Skill[(int)EBnkSkill.e_BnkSkl_BntySkl_Fitness] + 5);
+							playerBnk.Skill[(int)ESkill.e_Stamina] = Mathf.Min(100, playerBnk.Skill[(int)ESkill.e_Stamina] + 5);
 							player.m_PlayEfficiency = CTooFloat.NewChecked(CGame.m_Tour.GetHumanExtra(playerTour).GetPlayEfficiency());
 							m_GiveUp = -1;
 						}
@@ -198,7 +198,7 @@ internal partial class	CCourt
 					{
 						if (pp.m_Jy == 0)
 						{
-							m_TmpMulSide.m_Side *= (sbyte)pp.m_Talent[(int)ECrtTal.e_CrtTal_Fitness];
+							m_TmpMulSide.m_Side *= (sbyte)pp.m_Talent[(int)ETalent.e_Hand];
 							if (pp.m_Jx * m_TmpMulSide < 0)			pp.m_SpriteState.SetAnim3d(EAnimation.e_Stagger_GroupB1, true);
 							else if (pp.m_Jx * m_TmpMulSide > 0)	pp.m_SpriteState.SetAnim3d(EAnimation.e_Stagger_GroupB2, true);
 						}
@@ -215,7 +215,7 @@ internal partial class	CCourt
 					{
 						if (pp.m_Jy == 0)
 						{
-							m_TmpMulSide.m_Side *= (sbyte)pp.m_Talent[(int)ECrtTal.e_CrtTal_Fitness];
+							m_TmpMulSide.m_Side *= (sbyte)pp.m_Talent[(int)ETalent.e_Hand];
 							if (pp.m_Jx * m_TmpMulSide < 0)			pp.m_SpriteState.SetAnim3d(EAnimation.e_Happy_GroupB1, true);
 							else if (pp.m_Jx * m_TmpMulSide > 0)	pp.m_SpriteState.SetAnim3d(EAnimation.e_Happy_GroupB2, true);
 						}
@@ -234,7 +234,7 @@ internal partial class	CCourt
 			{
 				CheckCheatCode(false);
 
-				if (CGameSys.m_DemoMode == EDemoMode.e_Record)	DemoRecording(false);
+				if (CGameSys.m_DemoMode == EDemoMode.e_Recording)	DemoRecording(false);
 			}
 
 			if ((bool)m_ApplauseTime && m_ApplauseTime <= CGameTe.m_CurrentTime)
@@ -383,7 +383,7 @@ internal partial class	CCourt
 						{	if (playerDistant.m_NbUnsurePrediction > predprocess.NbFrameWithSameInputOnX >> 1)	playerDistant.m_Jx = new CTooFloat(0);
 							if (playerDistant.m_NbUnsurePrediction > predprocess.NbFrameWithSameInputOnY >> 1)	playerDistant.m_Jy = new CTooFloat(0);
 						}
-						else if (playerDistant.m_NbFrameToStrike != (int)EValidityTime.e_ValidityTime_Null)
+						else if (playerDistant.m_NbFrameToStrike != CPlayer.es_FTS_Unknown)
 						{	SPointTF	estimated;
 							playerDistant.GetInertiaPos(out estimated, false, (playerDistant.m_NbFrameToStrike - 1) * CGameTe.m_SecondByFrame);
 							if (estimated.x - playerDistant.m_RacketLeft <= playerDistant.m_Good.x && estimated.x + playerDistant.m_RacketRight >= playerDistant.m_Good.x)	playerDistant.m_Jx = new CTooFloat(0);

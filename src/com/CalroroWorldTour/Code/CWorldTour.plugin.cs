@@ -151,7 +151,7 @@ internal partial class CWorldTour
 			}
 			else {
 				Debug.LogWarningFormat("Warning: can't find tournaments bank file '{0}' (or the format of this file is wrong)\n", Name);
-				CGameSys.m_pCurrent.Exit(EStatus.e_StQuit);
+				CGameSys.m_pCurrent.Exit(EStatus.e_Status_Quit);
 			}
 			return false;
 		}

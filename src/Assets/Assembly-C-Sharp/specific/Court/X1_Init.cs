@@ -139,7 +139,7 @@ internal partial class CCourt
   {
     new SExportStat { Name = "1stServe",        Mode = SExportStat.EMode.e_Percent,     Speed = false, Num = EMatchStat.e_MS_1stServeIn,           Other = EMatchStat.e_MS_1stServeTotal },
     new SExportStat { Name = "Ace",             Mode = SExportStat.EMode.e_Normal,      Speed = false, Num = EMatchStat.e_MS_Ace,                  Other = EMatchStat.e_MS_1stServeIn },
-    new SExportStat { Name = "DoubleFault",     Mode = SExportStat.EMode.e_Normal,      Speed = false, Num = EMatchStat.e_MS_DoubleFault,          Other = EMatchStat.e_MS_1stServeIn },
+    new SExportStat { Name = "DoubleFault",     Mode = SExportStat.EMode.e_Normal,      Speed = false, Num = EMatchStat.e_MS_DoubleFaults,          Other = EMatchStat.e_MS_1stServeIn },
     new SExportStat { Name = "FastestServe",    Mode = SExportStat.EMode.e_Normal,      Speed = true,  Num = EMatchStat.e_MS_FastestServe,         Other = EMatchStat.e_MS_1stServeIn },
     new SExportStat { Name = "AvrSpeed1st",     Mode = SExportStat.EMode.e_Average,     Speed = true,  Num = EMatchStat.e_MS_Avr1stServeSpeed,     Other = EMatchStat.e_MS_1stServeIn },
     new SExportStat { Name = "AvrSpeed2nd",     Mode = SExportStat.EMode.e_Average,     Speed = true,  Num = EMatchStat.e_MS_Avr2ndServeSpeed,     Other = EMatchStat.e_MS_2ndServeIn },
@@ -365,7 +365,7 @@ internal partial class CCourt
     m_Ball.DrawOnGround() ;
     m_Ball.Draw() ;
 
-    if ( m_MouseAim.Aiming != EMouseAim.e_MA_No && CGameSys.m_DemoMode != EDemoMode.e_Yes )
+    if ( m_MouseAim.Aiming != EMouseAim.e_MA_None && CGameSys.m_DemoMode != EDemoMode.e_Yes )
     {
       Pos.x = ( m_MouseAim.Serving != 0 ) ? ( m_MouseAim.Target.x.GetFloatChecked() + CTF.GetFloatChecked( es_GroundLaneInside ) * m_MouseAim.Serving ) * .5f : m_MouseAim.Target.x.GetFloatChecked() ;
       Pos.y = m_MouseAim.Target.y.GetFloatChecked() ;

@@ -537,7 +537,7 @@ internal partial class CPlayer : CSkinEntity
 			return;
 		}
 		float height = this.z.GetFloatChecked();
-		if ((CPlayer.m_pCourt.m_CheatMode & ECheat.e_Cheat_Bozo) != ECheat.e_Cheat_None)
+		if ((CPlayer.m_pCourt.m_CheatMode & ECheat.e_Cheat_Bozo) != ECheat.e_None)
 		{
 			height += 15f;
 		}
@@ -554,7 +554,7 @@ internal partial class CPlayer : CSkinEntity
 
 	internal void SetAnimPose(int Ang = -1, bool CanInterpolate = false)
 	{
-		if (CGameTe.m_SkippingTo != ESkippingTo.es_No)
+		if (CGameTe.m_SkippingTo != ESkippingDemoPlay.e_SDP_None)
 		{
 			this.SetPosAng(Ang, true);
 			return;
@@ -618,7 +618,7 @@ internal partial class CPlayer : CSkinEntity
 			this.m_Fire = 0;
 			this.m_Jx = CTooFloat.NewChecked((In.GetImpulse(3) - In.GetImpulse(2)) * (float)mulJoyY);
 			this.m_Jy = CTooFloat.NewChecked((In.GetImpulse(1) - In.GetImpulse(0)) * (float)mulJoyY);
-			bool rallyOver = CPlayer.m_pCourt.m_LastScoringTeam != -1 && ((CPlayer.m_pCourt.m_ServicePhase == EServicePhase.e_SP_Finished && (CPlayer.m_pCourt.m_GameState == EGameState.e_GS_WaitRestart || (CPlayer.m_pCourt.m_Match != EMatch.e_M_None && CPlayer.m_pCourt.m_Ball.m_Fault == EFault.e_Out))) || CPlayer.m_pCourt.m_GameState == EGameState.e_GS_MatchEnd);
+			bool rallyOver = CPlayer.m_pCourt.m_LastScoringTeam != -1 && ((CPlayer.m_pCourt.m_ServicePhase == EServicePhase.e_SP_Finished && (CPlayer.m_pCourt.m_GameState == EGameState.e_GS_WaitRestart || (CPlayer.m_pCourt.m_Match != (int)EMatch.e_M_None && CPlayer.m_pCourt.m_Ball.m_Fault == EFault.e_Out))) || CPlayer.m_pCourt.m_GameState == EGameState.e_GS_MatchEnd);
 			if (rallyOver)
 			{
 				for (int i = 0; i < 4; i++)

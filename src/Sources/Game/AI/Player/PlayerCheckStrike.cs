@@ -198,7 +198,7 @@ internal void Reset(bool Serve) {
  m_StrikeControl=m_LastStrikeControl=EStrikeControl.e_None;
  m_GuessedOut=(m_GotLucky=(false));
  m_YonLastStrike=(CTooFloat)1189;
- m_ForcedError=EForcedError.e_FE_No;
+ m_ForcedError=EForcedError.e_FE_None;
  m_NetOnStrikeNum=-1;
  m_Aimed=(false);
  m_NbDefaultStrike=0;

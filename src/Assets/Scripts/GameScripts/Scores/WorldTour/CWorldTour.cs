@@ -198,7 +198,7 @@ partial class CWorldTour
 		EGetPlayerRankingInfo	RankSorting			= (Action.pCfg.m_NbParam > 7 ? (EGetPlayerRankingInfo) Action.pCfg.GetInt(7) : EGetPlayerRankingInfo.e_GPRI_ShowDefault);
 		bool					First				= true;
 
-		if (Compet == (int)ECompet.e_Compet_Nb) Compet = 0;
+		if (Compet == (int)ECompet.e_Nb) Compet = 0;
 
 		SortPlayers(Tour, 0, Compet, Type);
 		do
@@ -598,7 +598,7 @@ partial class CWorldTour
 					Diff = pTourA.BestRank[c] - pTourB.BestRank[c];
 					if (Diff == 0)
 					{
-						Diff = pBankA.Date[(int)EPlayerBnkDate.e_PBD_DateOfBirth] - pBankB.Date[(int)EPlayerBnkDate.e_PBD_DateOfBirth];
+						Diff = pBankA.Date[(int)EQuickDate.e_Year] - pBankB.Date[(int)EQuickDate.e_Year];
 						if (Diff == 0 && Sort != (int)ERankingSort.e_RS_Country)
 							Diff = string.Compare(pBankA.Name, pBankB.Name, true);
 					}

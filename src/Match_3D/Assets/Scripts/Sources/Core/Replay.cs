@@ -701,7 +701,7 @@ internal class CReplay
 
 			if (Player.m_Info.Soul != 0)
 			{
-				if (CGameTe.m_SkippingTo == ESkippingDemoPlay.e_SDP_None || (Court.m_GameState == CCourt.EGameState.es_Service && ((Int32)(Player.m_Num) == Court.m_Server)))
+				if (CGameTe.m_SkippingTo == ESkippingDemoPlay.e_SDP_None || (Court.m_GameState == EGameState.e_GS_Service && ((Int32)(Player.m_Num) == Court.m_Server)))
 				{
 					iDirectionCalculated |= (1 << i);
 				}
@@ -1251,7 +1251,7 @@ internal class CReplay
 		internal void Set(CPlayer p)
 		{
 			CCourt Court = CGameTe.m_Court;
-			Bool in_service = (Court.m_GameState == CCourt.EGameState.es_Service && (Int32)(Court.m_ServicePhase) < 3);
+			Bool in_service = (Court.m_GameState == EGameState.e_GS_Service && (Int32)(Court.m_ServicePhase) < 3);
 			m_LegAnim = p.m_LegState.m_Anim;
 
 			if (!in_service || p.m_SpriteState.m_AnimStart.m_Anim != EAnimation.es_None)

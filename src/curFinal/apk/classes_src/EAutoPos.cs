@@ -1,0 +1,4 @@
+internal enum EAutoPos
+{
+    e_I_Try2Reach
+}

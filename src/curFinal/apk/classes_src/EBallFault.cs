@@ -1,0 +1,4 @@
+internal enum EBallFault
+{
+    e_NotFault
+}

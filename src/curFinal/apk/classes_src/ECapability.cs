@@ -1,0 +1,5 @@
+internal enum ECapability
+{
+    e_Off,
+    e_On
+}

@@ -1,0 +1,8 @@
+// Ini Intern/EditSheet (default Fixed).
+internal enum ECharSheet
+{
+    Fixed,
+    FreeMode,
+    Creation,
+    Training
+}

@@ -1,0 +1,6 @@
+internal enum EDemoStreaming
+{
+    e_No,
+    e_Yes,
+    e_Streaming
+}

@@ -1,0 +1,35 @@
+// Index of CStat.m_Stat (35 entries), as CCourt fills them: 0-4 the serve counts, 9 double faults, 13/14 break points
+// converted/faced, 15/16 net points won/played, 19 points won, 24-26 rallies won by length, 31/32 drop shot winners,
+// 33/34 strikes and rallies of the set.
+internal enum EMatchStat
+{
+    e_MS_1stServeIn = 0,
+    e_MS_1stServeWon = 1,
+    e_MS_1stServeTotal = 2,
+    e_MS_2ndServeIn = 3,
+    e_MS_2ndServeWon = 4,
+    e_MS_Ace = 5,
+    e_MS_FastestServe = 6,
+    e_MS_Avr1stServeSpeed = 7,
+    e_MS_Avr2ndServeSpeed = 8,
+    e_MS_DoubleFaults = 9,
+    e_MS_Winner = 10,
+    e_MS_ForcedError = 11,
+    e_MS_UnforcedError = 12,
+    e_MS_BreakPointConverted = 13,
+    e_MS_BreakPointPlayed = 14,
+    e_MS_NetApproachWon = 15,
+    e_MS_NetApproachTotal = 16,
+    e_MS_TotalPoint = 19,
+    e_MS_ReturnWinner = 20,
+    e_MS_WinnerOppError = 21,
+    e_MS_SetPointSaved = 22,
+    e_MS_MatchPointSaved = 23,
+    e_MS_ShortRallyWon = 24,
+    e_MS_MediumRallyWon = 25,
+    e_MS_LongRallyWon = 26,
+    e_MS_LongestRally = 27,
+    e_MS_GameWithBreakPoint = 28,
+    e_MS_TotalRallyStrikes = 33,
+    e_MS_TotalRally = 34
+}

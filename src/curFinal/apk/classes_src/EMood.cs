@@ -1,0 +1,4 @@
+internal enum EMood
+{
+    e_Normal
+}

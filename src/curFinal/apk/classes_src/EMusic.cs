@@ -1,0 +1,5 @@
+internal enum EMusic
+{
+    e_main,
+    e_Music_Jingle
+}

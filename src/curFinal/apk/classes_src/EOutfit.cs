@@ -1,0 +1,13 @@
+// Outfit parts of a player (SOutfitCfg / CPlayerBnk.m_OutfitBnk index).
+internal enum EOutfit
+{
+    e_Skin,
+    e_Hair,
+    e_Hat,
+    e_ShirtColor,
+    e_PantColor,
+    e_Shoe,
+    e_ShoeColor,
+    e_WristBand,
+    e_NbOutfitType
+}

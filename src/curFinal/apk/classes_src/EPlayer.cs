@@ -1,0 +1,5 @@
+internal enum EPlayer
+{
+    e_1st,
+    e_MaxWithCPUPlayer = 4
+}

@@ -1,0 +1,4 @@
+internal enum EScreenMode
+{
+    e_Fix1280x720
+}

@@ -1,0 +1,6 @@
+// CCourt.m_ServiceNum (an int).
+internal enum EServiceNum
+{
+    Service_1st,
+    Service_2nd
+}

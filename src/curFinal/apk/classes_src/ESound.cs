@@ -1,0 +1,5 @@
+internal enum ESound
+{
+    e_None,
+    e_SndMisc_HostDone
+}

@@ -358,7 +358,7 @@ internal partial class CPlayer : CSkinEntity
 						SetBaseRallyDistance();
 						break;
 					case ECoachingValue.e_ReturnDistance:
-						if (m_pCourt.m_Match != 0 && m_pCourt.m_ServicePhase < CCourt.EServicePhase.e_GroundHit && m_Num == m_pCourt.m_Returner)
+						if (m_pCourt.m_Match != 0 && m_pCourt.m_ServicePhase < EServicePhase.e_SP_Rebounded && m_Num == m_pCourt.m_Returner)
 						{
 							CPlayer rPlayer = m_pCourt.m_Player[m_pCourt.m_Server];
 							SetReturnY(rPlayer);

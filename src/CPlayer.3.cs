@@ -219,7 +219,7 @@ partial class CPlayer : CSkinEntity
                     var BallPos = Ball.GetStep(Ball.m_TopStep[baIdx], false).Pos;
                     if (BallPos.z <= GetMaxSafeHeight() * CTF.Pc(115))
                     {
-                        KehoG = 1 - m_Talent[ETalent.e_HighBounceLove] * CTF.Pm(1);
+                        KehoG = 1 - m_Talent[(int)ETalent.e_HighBounceLove] * CTF.Pm(1);
                     }
                 }
 
@@ -227,7 +227,7 @@ partial class CPlayer : CSkinEntity
                 var Player = m_pCourt.m_Player[m_pCourt.m_Last[0]];
                 if (IsLastServe)
                 {
-                    if (m_Skill[ESkill.e_Smash] >= m_Skill[0] - 65
+                    if (m_Skill[(int)ESkill.e_Smash] >= m_Skill[0] - 65
                         && Ball.m_TopStep[baIdx] != -1
                         && Ball.GetStep(Ball.m_TopStep[baIdx], false).Pos.z >= m_OverHeadHeight)
                     {
@@ -264,7 +264,7 @@ partial class CPlayer : CSkinEntity
                 CTooFloat oldY = CMath.Abs(Ball.GetStep(Step, false).Pos.y);
                 CTooFloat MyTargetY = CMath.Abs(LastIsSmash ? Ball.GetStep(Step, false).Pos.y : y);
 
-                CTooFloat htl = m_Skill[ESkill.e_Precision] * CTF.m_1percent;
+                CTooFloat htl = m_Skill[(int)ESkill.e_Precision] * CTF.m_1percent;
 
                 int SearchStep = Step;
                 var RandRange = CTF.Pc(80) - CTF.Pc(es_SafeStrikeHeight) * htl;
@@ -456,7 +456,7 @@ partial class CPlayer : CSkinEntity
                     }
                 }
 
-                CTooFloat TheHeight = (m_Good.x - x) * m_Side * m_Talent[ETalent.e_OverheadPower] <= 0 ? m_MaxHeightFH : m_MaxHeightBH;
+                CTooFloat TheHeight = (m_Good.x - x) * m_Side * m_Talent[(int)ETalent.e_OverheadPower] <= 0 ? m_MaxHeightFH : m_MaxHeightBH;
                 // Not Too High for the player
                 if (m_Good.z <= TheHeight * CTF.Pc(98) && Step != -1)
                 {
@@ -534,8 +534,8 @@ partial class CPlayer : CSkinEntity
                             if (AddT > CTF.Pc(es_SafeStrikeHeight) * (1 - Mathf.Abs(Coa_FHBH) * CTF.m_1percent))
                             {
                                 var pAnim1 = (EAnimation)(BackHand != 0
-                                    ? 3 + m_Talent[ETalent.e_TinyBackHand].GetInt()
-                                    : m_Talent[ETalent.e_TinyForeHand].GetInt());
+                                    ? 3 + m_Talent[(int)ETalent.e_TinyBackHand].GetInt()
+                                    : m_Talent[(int)ETalent.e_TinyForeHand].GetInt());
 
                                 var GoodPos1 = m_Good;
 
@@ -596,7 +596,7 @@ partial class CPlayer : CSkinEntity
             {
                 var Pos = Ball.GetStep(Step1, false).Pos;
 
-                CTooFloat TheHeight1 = (Pos.x - x) * m_Side * m_Talent[ETalent.e_OverheadPower] <= 0 ? m_MaxHeightFH : m_MaxHeightBH;
+                CTooFloat TheHeight1 = (Pos.x - x) * m_Side * m_Talent[(int)ETalent.e_OverheadPower] <= 0 ? m_MaxHeightFH : m_MaxHeightBH;
 
                 CTooFloat AdvanceInside = AdvanceInsideHitZone(Step1, ref Pos);
                 bool UseMyTargetY = (Pos.y - m_Pos.y) * m_Side > 0;
@@ -795,7 +795,7 @@ partial class CPlayer : CSkinEntity
                     }
                     else
                     {
-                        CTooFloat TheHeight2 = (Pos.x - x) * m_Side * m_Talent[ETalent.e_OverheadPower] <= 0 ? m_MaxHeightFH : m_MaxHeightBH;
+                        CTooFloat TheHeight2 = (Pos.x - x) * m_Side * m_Talent[(int)ETalent.e_OverheadPower] <= 0 ? m_MaxHeightFH : m_MaxHeightBH;
                         if (Pos.z >= TheHeight2 * CTF.Pc(95))
                         {
                             m_Good.y = CMath.Max(CMath.Abs(m_Good.y), CMath.Abs(y) + 100) * m_Side;

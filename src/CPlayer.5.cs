@@ -314,7 +314,7 @@ internal partial class CPlayer : CSkinEntity
 				// Base strike is strike without any flag (left/right)
 				EAnimation BaseStrike = GetBaseStrike(Animation);
 				
-				bool NoForehand2h = BaseStrike == EAnimation.e_None || BaseStrike == EAnimation.e_Forehand_2H || BaseStrike == EAnimation.e_VolleyFH || BaseStrike == EAnimation.e_Forehand_Slice || BaseStrike == EAnimation.e_Smash;
+				bool NoForehand2h = BaseStrike == EAnimation.es_None || BaseStrike == EAnimation.e_Forehand_2H || BaseStrike == EAnimation.e_VolleyFH || BaseStrike == EAnimation.e_Forehand_Slice || BaseStrike == EAnimation.e_Smash;
 
 				CTooFloat Dir = CGameTe.m_Replay.m_Playing ? x - m_IkHead_PrevX : m_Inertia.x;
 

@@ -357,8 +357,8 @@ internal partial class CWorldTour
                     pb.Skill[i] = Mathf.Clamp(Mathf.Round(CToo.GetGaussianNum(g_DefaultSkill[s,0,i],norm*1.5f,norm*0.5f )),0,100);
                 else pb.Skill[i] = Mathf.Clamp(Mathf.Round(CToo.GetGaussianNum(g_DefaultSkill[s,0,i],norm*3   ,norm      )),0,100);
             }
-            if (pb.Talent[(int)ESkill.e_FirstService]==0)
-                pb.Talent[(int)ESkill.e_FirstService] = TemRandom()<0.9f ? 1 : -1;
+            if (pb.Talent[(int)ETalent.e_Hand]==0)
+                pb.Talent[(int)ETalent.e_Hand] = TemRandom()<0.9f ? 1 : -1;
             if (pb.GlobalSingleDouble>es_MinSat && pb.Style!=EPlayStyle.e_AllRounder && pb.Style!=EPlayStyle.e_Volleyer && pb.Style!=EPlayStyle.e_Varied)
                 pb.Style = EPlayStyle.e_Varied;
         }

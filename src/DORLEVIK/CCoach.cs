@@ -1,6 +1,6 @@
 using UnityEngine;
 
-internal class CCoach {
+internal partial class CCoach {
     internal class SContract {
         internal class SState {
             internal float Reputation;
@@ -1232,7 +1232,7 @@ internal class CCoach {
                     SCareer yearEnd = CGame.m_Tour.m_MenuCareer[51];
                     sHumanExtra.YearlyStat[year][type][(l == 0) ? 0 : 4] = yearEnd.Pos[l][0];
                     sHumanExtra.YearlyStat[year][type][1] += sReview.Gain;
-                    int rankLimit = CGame.m_Tour.GetMainTournamentTypeRankLimit((ETour)l);
+                    int rankLimit = (int)CGame.m_Tour.GetMainTournamentTypeRankLimit((ETour)l);
                     int nbTitle = 0;
                     for (int m = 0; m < rankLimit; m++) {
                         nbTitle += sReview.NbTitle[m];

@@ -28,7 +28,8 @@ internal partial class CWorldTour
 	{
 		e_Failed = -1,
 		e_NotDone,
-		e_Passed
+		e_Passed,
+		e_None = e_NotDone
 	}
 
 	internal enum EDraw
@@ -51,7 +52,8 @@ internal partial class CWorldTour
 		e_Week,
 		e_Bank,
 		e_Davis,
-		e_Nb
+		e_Nb,
+		e_Orga = e_Bank
 	}
 
 	internal enum EEnter
@@ -91,14 +93,17 @@ internal partial class CWorldTour
 		e_NextWeekMain,
 		e_CurrentWeekQualif,
 		e_CurrentWeekMain,
-		e_Nb
+		e_Nb,
+		e_Count = e_Nb
 	}
 
 	internal enum EGameMode
 	{
 		e_Normal,
 		e_Season,
-		e_Nb
+		e_Nb,
+		e_Career = e_Normal,
+		e_GP = e_Season
 	}
 
 	internal enum EGetPlayerRankingInfo
@@ -109,7 +114,8 @@ internal partial class CWorldTour
 		e_GPRI_TrainPartner,
 		e_GPRI_RecruitPlayer,
 		e_GPRI_NewGamePickPlayer,
-		e_GPRI_CurrentPartner
+		e_GPRI_CurrentPartner,
+		e_GPRI_ShowDefault = e_GPRI_ShowRanking
 	}
 
 	internal enum EH2HMode
@@ -124,7 +130,8 @@ internal partial class CWorldTour
 	{
 		e_None,
 		e_Normal,
-		e_CPU
+		e_CPU,
+		e_HM_Opponent = e_Normal
 	}
 
 	internal enum EInMatch
@@ -139,7 +146,11 @@ internal partial class CWorldTour
 		e_CoachCenter,
 		e_CoachCenterNoPlannedTournament,
 		e_Tournament,
-		e_DavisCup
+		e_DavisCup,
+		e_LT_CoachCenter = e_CoachCenter,
+		e_LT_Track = e_CoachCenterNoPlannedTournament,
+		e_LT_Tournament = e_Tournament,
+		e_LT_DavisCup = e_DavisCup
 	}
 
 	internal enum EMatchEvent
@@ -175,7 +186,8 @@ internal partial class CWorldTour
 	{
 		e_MP_On,
 		e_MP_OffThenScoreMatch,
-		e_MP_OffThen3dMatch
+		e_MP_OffThen3dMatch,
+		e_MP_NoneOrRealTime = e_MP_OffThen3dMatch
 	}
 
 	internal enum EMatchRate
@@ -251,7 +263,9 @@ internal partial class CWorldTour
 		e_Menu_SelectEowQualif,
 		e_Menu_ProposeWildcard,
 		e_Menu_GenericMessage,
-		e_Menu_NewTrainer
+		e_Menu_NewTrainer,
+		e_Menu_ChampionShip = e_Menu_EndOfGame,
+		e_Menu_Season = e_Menu_EndOfSeason
 	}
 
 	internal enum EMenuContext
@@ -273,14 +287,19 @@ internal partial class CWorldTour
 	{
 		e_NeedToCheck,
 		e_Modded,
-		e_UnModded
+		e_UnModded,
+		e_Undecided = e_NeedToCheck,
+		e_NotModded = e_UnModded
 	}
 
 	internal enum EName
 	{
 		e_First,
 		e_Last,
-		e_Nb
+		e_Nb,
+		e_N_First = e_First,
+		e_N_Last = e_Last,
+		e_SizeOf = e_Nb
 	}
 
 	internal enum ENgMode
@@ -461,7 +480,9 @@ internal partial class CWorldTour
 		e_Challenger,
 		e_Future,
 		e_Satellite,
-		e_Max
+		e_Max,
+		e_Count = e_Max,
+		e_Live = e_None
 	}
 
 	internal enum EUpdateDeltaPos

@@ -38,7 +38,8 @@ internal class CAnim3D
 			e_Alternative,
 			e_Sweetspot,
 			e_Stable,
-			e_Nb
+			e_Nb,
+			e_End = e_Nb
 		}
 
 		internal EPositioning m_Pos;

@@ -363,7 +363,10 @@ partial class CPlayer : CSkinEntity
     e_3meter,
 
     // Leave at the end
-    e_Nb
+    e_Nb,
+    e_Near = e_All,
+    e_Medium = e_3meterPlus,
+    e_Far = e_3meter
   }
 
   //***************************************************************************

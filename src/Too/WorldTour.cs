@@ -869,6 +869,7 @@ internal partial class CWorldTour {
     e_CI_Off = 0,
     e_CI_OnlyCritical,
     e_CI_On,
+    e_CI_No = e_CI_Off
   };
 
   internal enum ECatType {
@@ -905,5 +906,6 @@ internal partial class CWorldTour {
     e_Busy_Not = 0,                //!< not busy
     e_Busy_SameCompet = 1,          //!< busy, same kind of event
     e_Busy_OtherCompet = 2,          //!< busy, different kind of event
+    e_NotBusy = e_Busy_Not
   }; //^
 }

@@ -11,6 +11,7 @@ internal class CSkinMeshLayer : CSkinEntity
 		e_FadeIn,		// Fading In
 		e_On,			// Fully On
 		e_FadeOut,		// Fading Out
+		es_Off = e_Off
 	}
 	internal readonly CAnimator				m_Animator;
 	internal readonly AnimatorOverrideController	m_OverrideController;

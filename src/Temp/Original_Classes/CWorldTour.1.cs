@@ -430,34 +430,34 @@ internal partial class CWorldTour
 		if (m_WTA)
 		{
 			float OneHandProba = PureJunior ? 0.8f : 0.9f;	// pure juniors mainly play the double back all over the world, so put less probability
-			pb.Talent[(int)ESkill.e_DoubleHand] = CToo.Index(TemRandom() < OneHandProba);
-			if (pb.Talent[(int)ESkill.e_DoubleHand] != 0)
+			pb.Talent[(int)ETalent.e_DoubleHandBackhand] = CToo.Index(TemRandom() < OneHandProba);
+			if (pb.Talent[(int)ETalent.e_DoubleHandBackhand] != 0)
 			{
 				// We do this test here because SetDoubleHand is called before setting the style.
 				if (pb.Style == EPlayStyle.e_Counter)
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(40) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(40) == 0);
 				}
 				else
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(150) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(150) == 0);
 				}
 			}
 		}
 		else
 		{
 			float OneHandProba = PureJunior ? 0.65f : 0.8f;	// pure juniors mainly play the double back all over the world, so put less probability
-			pb.Talent[(int)ESkill.e_DoubleHand] = CToo.Index(TemRandom() < OneHandProba);
-			if (pb.Talent[(int)ESkill.e_DoubleHand] != 0)
+			pb.Talent[(int)ETalent.e_DoubleHandBackhand] = CToo.Index(TemRandom() < OneHandProba);
+			if (pb.Talent[(int)ETalent.e_DoubleHandBackhand] != 0)
 			{
 				// We do this test here because SetDoubleHand is called before setting the style.
 				if (pb.Style == EPlayStyle.e_Counter)
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(50) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(50) == 0);
 				}
 				else
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(250) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(250) == 0);
 				}
 			}
 		}

@@ -16,7 +16,7 @@ internal partial class CWorldTour {
         bool newYearReached = false;
         if (Mode == CWorldTour.ESapMode.e_SAP_PickPlayer) {
             this.SetBanks(CToo.m_Ini.GetBool("WT_Static", "WTA", false), true, false, 2);
-            this.LoadPlayerIni(null, CWorldTour.EPlayerIniLoad.e_PIL_Reload, false);
+            this.LoadPlayerIni(null, EPlayerIniLoad.e_PIL_Reload, false);
             yearIndex = 0;
             this.ClearPlayers();
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 internal partial class CPlayer : CSkinEntity {
 	internal void ServiceAI() {
-		int Anim = m_SpriteState.m_Anim.GetInt();
+		int Anim = (int)m_SpriteState.m_Anim;
 		CTooFloat CurrentTime = m_SpriteState.m_CurrentTime;
 		CBall	Ball = m_pCourt.m_Ball;
 
@@ -14,7 +14,7 @@ internal partial class CPlayer : CSkinEntity {
 			InitStrikeContext(Sc, EStrikeContext.e_Serving);
 			Sc.Opponent =  Returner.m_Num;
 			ComputeAI();
-			if ((Anim == EAnimation.e_ServiceToss_2H.GetInt()) && (CurrentTime >= m_Anim[EAnimation.e_ServiceToss_2H.GetInt()].m_InfoSup[0] - (CGameTe.m_SecondByFrame >> 1)) && ((int)m_pCourt.m_ServicePhase < 4)) {
+			if ((Anim == (int)EAnimation.e_ServiceToss_2H) && (CurrentTime >= m_Anim[(int)EAnimation.e_ServiceToss_2H].m_InfoSup[0] - (CGameTe.m_SecondByFrame >> 1)) && ((int)m_pCourt.m_ServicePhase < 4)) {
 				bool	Volley = false, SliceOn = false;
 
 ////////////// Serve & Volley Rate /////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -332,7 +332,7 @@ internal partial class CPlayer : CSkinEntity {
 		}
 
 		m_SpriteState.m_PendingAnim = EAnimation.e_ServiceWaiting;
-		if (CurrentTime + CGameTe.m_SecondByFrame > m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_TotalTimeTF || (m_MinAiServiceTime < 0 && CurrentTime <= m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[0])) {
+		if (CurrentTime + CGameTe.m_SecondByFrame > m_Anim[(int)EAnimation.e_ServiceWaiting].m_TotalTimeTF || (m_MinAiServiceTime < 0 && CurrentTime <= m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[0])) {
 			if (m_pCourt.m_PointTime > m_MinAiServiceTime && m_pCourt.m_ServicePhase != EServicePhase.e_SP_None) {
 				m_pCourt.m_ServicePhase = EServicePhase.e_SP_Started;
 				m_SpriteState.SetAnim3d(EAnimation.e_ServiceToss_2H, false, new CTooFloat(), EAnimation.e_Forehand);
@@ -340,8 +340,8 @@ internal partial class CPlayer : CSkinEntity {
 				return;
 			}
 		}
-		if ((m_pCourt.m_ServicePhase < EServicePhase.e_SP_Started) && (m_MinAiServiceTime > 0 && CurrentTime >= m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[2] && CurrentTime < m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[2] + CGameTe.m_SecondByFrame && CGameTe.Random(2) == 0)) {
-			m_SpriteState.SetAnim3d(EAnimation.e_ServiceWaiting, false, -m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[1], EAnimation.e_Forehand);
+		if ((m_pCourt.m_ServicePhase < EServicePhase.e_SP_Started) && (m_MinAiServiceTime > 0 && CurrentTime >= m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[2] && CurrentTime < m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[2] + CGameTe.m_SecondByFrame && CGameTe.Random(2) == 0)) {
+			m_SpriteState.SetAnim3d(EAnimation.e_ServiceWaiting, false, -m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[1], EAnimation.e_Forehand);
 		}
 	}
 
@@ -421,8 +421,8 @@ internal partial class CPlayer : CSkinEntity {
 				// Only update for the T-pose, freshly loaded anims, when AllNew is set, or the idle anim after a scaling change
 				if ((Anim == EAnimation.es_TPose) || m_AnimJustLoaded[v] || AllNew || (Anim == EAnimation.e_Idle && scalingChanged)) {
 					// Don't bother get impact data info for anims the player doesn't use
-					if ((v == EAnimation.e_Forehand.GetInt() && (bool)m_Talent[32]) || (v == EAnimation.e_Forehand_2H.GetInt() && !(bool)m_Talent[32]) || 
-						(v == EAnimation.e_Backhand.GetInt() && (bool)m_Talent[31]) || (v == EAnimation.e_Backhand_2H.GetInt() && !(bool)m_Talent[31])) {
+					if ((v == (int)EAnimation.e_Forehand && (bool)m_Talent[32]) || (v == (int)EAnimation.e_Forehand_2H && !(bool)m_Talent[32]) || 
+						(v == (int)EAnimation.e_Backhand && (bool)m_Talent[31]) || (v == (int)EAnimation.e_Backhand_2H && !(bool)m_Talent[31])) {
 						continue;
 					}
 					var anim = m_Anim[Mathf.Max(0, v)];
@@ -679,7 +679,7 @@ internal partial class CPlayer : CSkinEntity {
 			return 0;
 		}
 
-		var anim = m_Anim[m_CurrentAnimIK.GetInt()];
+		var anim = m_Anim[(int)m_CurrentAnimIK];
 		float timeOnFrame = 0;
 
 		float weight = (m_NbFrameToStrike == es_FTS_Unknown)

@@ -190,9 +190,9 @@ internal partial class CCourt
                 && m_Last[1] == 0)
                 WinMan.IncreaseStat(EAchievementStat.s_ServerBeatenOpponent);
 
-            if (((m_Last[1] == (int)EStrikeType.e_Serve1st)
-                || (m_Last[1] == (int)EStrikeType.e_Serve2nd))
-                && WinMan.m_ForcedError == EFault.e_None)
+            if (((m_Last[1] == (int)EStrikeStat.e_1stService)
+                || (m_Last[1] == (int)EStrikeStat.e_2ndService))
+                && WinMan.m_ForcedError == EForcedError.e_FE_None)
             {  // Real Ace, not set out of by a comptuer opponent
                 WinMan.IncreaseStat(EAchievementStat.s_Aces);
                 HumInfo.Ace[0]++;

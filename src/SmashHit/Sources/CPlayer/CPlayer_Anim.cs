@@ -17,13 +17,13 @@ partial class CPlayer: CSkinEntity
 		}
 		else
 		{
-			if(m_pCourt.m_PlayingSurface > (int) CCourt.ESurface.e_AC)
+			if(m_pCourt.m_PlayingSurface > 0)
 			{
 				int SkillIndex = m_pCourt.m_PlayingSurface - 1;
 				m_Skill[SkillIndex] += (100 - m_Skill[SkillIndex]) * Gain / 2;
 			}
 
-			if(m_pCourt.m_PlayingSurface < (int) CCourt.ESurface.e_HF)
+			if(m_pCourt.m_PlayingSurface < (int) ESkill.es_Surface_Max - 1)
 			{
 				int SkillIndex = m_pCourt.m_PlayingSurface + 1;
 				m_Skill[SkillIndex] += (100 - m_Skill[SkillIndex]) * Gain / 2;

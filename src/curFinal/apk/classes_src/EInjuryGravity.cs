@@ -1,5 +1,5 @@
-// From healthy to serious (callers clamp e_IG_Medium + n to e_IG_Serious); stored as a byte.
-internal enum EInjuryGravity : byte
+// From healthy to serious (callers clamp e_IG_Medium + n to e_IG_Serious).
+internal enum EInjuryGravity
 {
     e_IG_Healthy,
     e_IG_Bearable,

@@ -1,7 +1,7 @@
-// Strike button of a default input strike (SInputStrike.Button).
+// Strike button of a default input strike (SInputStrike.Button): the CPlayer.m_Fire it gives (0: none).
 internal enum EInputButton
 {
-    None = -1,
+    None,
     Power,
     Consistency,
     Precision

@@ -59,5 +59,46 @@ internal enum ESkill
     e_Preview = 49,
     e_AutoPos = 50,
     e_RTM_Breath = 51,
-    e_NbAllSkill = 52
+    e_NbAllSkill = 52,
+
+    // Names other pieces give to the same skills
+    e_FHPower = e_Forehand_Power,
+    e_FHConsistency = e_Forehand_Consistency,
+    e_FHPrecision = e_Forehand_Precision,
+    e_ForeHand = e_Forehand_Power,
+    e_BHPower = e_Backhand_Power,
+    e_BHConsistency = e_Backhand_Consistency,
+    e_BHPrecision = e_Backhand_Precision,
+    e_Ace = e_Service_Power,
+    e_FirstService = e_Service_Power,
+    e_ServicePower = e_Service_Power,
+    e_Service = e_Service_Consistency,
+    e_SecondService = e_Service_Consistency,
+    e_ServiceConsistency = e_Service_Consistency,
+    e_FirstServe = e_Service_Precision,
+    e_Precision = e_Service_Precision,
+    e_MoonballSkill = e_Lob,
+    e_Accuracy = e_Passing,
+    e_Decoying = e_Dropshot,
+    e_Defense = e_Counter,
+    e_FHVPower = e_ForehandVolley,
+    e_BHVPower = e_BackhandVolley,
+    e_SmashPower = e_Smash,
+    e_SmashConsistency = e_Smash,
+    e_Slice = e_TopSpin,                // a negative top spin is a slicer
+    e_Declic = e_Forehand_Power,        // first technical skill
+    e_Physical = e_Stamina,
+    e_S_Endurance = e_Stamina,
+    e_EnergyConsumption = e_Stamina,
+    e_Pressure = e_Speed,               // the physical skills run from e_Speed to e_Strength
+    e_Ice_Resistance = e_Speed,
+    e_Athleticism = e_Strength,
+    e_Condition = e_Strength,
+    e_Service_Flexibility = e_Strength,
+    e_Tired = e_ShortTermForm,
+    e_Patience = e_Constancy,
+    e_Strategy = e_Tactic,
+    e_Natural_Talent = e_Experience,
+    e_Spirit = e_DoubleSpirit,
+    e_Topspin = e_TopSpin
 }

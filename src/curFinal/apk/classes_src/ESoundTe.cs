@@ -51,5 +51,22 @@ internal enum ESoundTe
     e_Snd_Crowd_Disappointed,
     e_Snd_Crowd_Waha,
     e_Snd_Grunt,
-    e_Snd_hit = 20000
+    e_Snd_hit = 20000,
+
+    // Bounds and other names: e_Snd_Score_0_0 + (a * 4 + b - 1) is the score a-b, e_Snd_Game_A/Set_A/WinMatch_A + team, the service announce + service number,
+    // e_Snd_Square..e_Snd_Serve_Ostrich the sounds a court can override, the announces with a language version; e_Sound_Menu is the first menu sound
+    e_Sound_Menu = 0,
+    e_Snd_Square = e_Snd_Hit_Soft,
+    e_Snd_Serve_Ostrich = e_Snd_Service_Strong,
+    e_Snd_Score_0_0 = e_Snd_Score_0_15,
+    e_Snd_Game_A = e_Snd_Score_Game1,
+    e_Snd_Set_A = e_Snd_Score_Set1,
+    e_Snd_WinMatch_A = e_Snd_Score_Match1,
+    e_Snd_Ann_2F_Rtr = e_Snd_Score_1stService,
+    e_Snd_Grunt_Min = e_Snd_Grunt,
+    es_Service_Fast = e_Snd_Service_Soft,
+    es_Announce_SetX = e_Snd_Score_0_15,
+    es_Announce_GameX = e_Snd_Score_2ndService,
+    es_Announce_Bavard = e_Snd_Warning,
+    es_Announce_Deuce = e_Snd_Warning
 }

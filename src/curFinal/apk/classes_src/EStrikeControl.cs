@@ -11,5 +11,10 @@ internal enum EStrikeControl
     e_DefenseLob,
     e_SafeStrike,
     e_NbStrike,
-    e_None
+    e_None,
+
+    // Names other pieces give to the same values
+    e_DefenseStrike = e_DefenseLob,
+    e_FireLast = e_NbStrike,
+    e_EndOfGrunts = e_DropShot
 }

@@ -7,5 +7,8 @@ internal enum EStrikeStat
     e_Smash,
     e_1stService,
     e_2ndService,
-    e_Max
+    e_Max,
+
+    // Names other pieces give to the same values
+    es_SrvFhSpin = e_1stService
 }

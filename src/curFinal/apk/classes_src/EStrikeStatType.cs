@@ -7,5 +7,8 @@ internal enum EStrikeStatType
     e_TotalOut,
     e_GameWinner,
     e_TotalWinner,
-    e_TypeMax
+    e_TypeMax,
+
+    // Names other pieces give to the same values
+    e_Winner = e_GameWinner
 }

@@ -37,5 +37,22 @@ internal enum ETalent
     e_Height,
     e_Weight,
     e_Max,
-    e_StartRank = 1000
+    e_StartRank = 1000,
+
+    // Names other pieces give to the same talents
+    e_OverheadPower = e_Hand,
+    e_TinyBackHand = e_DoubleHandBackhand,
+    e_TinyForeHand = e_DoubleHandForehand,
+    e_Diversity_BH = e_Service_Slice,
+    e_Incurvate_BH = e_Service_Slice,
+    e_Diversity_FH = e_Service_TopSpin,
+    e_Diversity_Flat = e_Service_Twist,
+    e_Disengage_FH = e_EarlyBall,
+    e_Disengage_BH = e_SpinnyBH,
+    e_HighBounceLove = e_ClayMover,
+    e_DefenderIn = e_Combative,
+    e_FE_EarlyBloomer = e_Prodigy,
+    e_FE_DeterminedOld = e_Elderly,
+    e_FE_Technical = e_FastLearner,
+    e_PointRatio = e_Champion
 }

@@ -24,5 +24,13 @@ internal enum ETrainerSkill
     e_TSH_Physio,
     e_TSH_SparringPartner,
     e_TSH_Assistant,
-    e_TSH_AgingPrevention
+    e_TSH_AgingPrevention,
+
+    // Names other pieces give to the same values
+    e_TS_TopSpin = e_TS_Rally,
+    e_TS_Aggressivity = e_TS_None,
+    e_Skill_CompleteServe = e_TS_FilterInTeam,
+    e_TS_Stamina = e_TS_Physical,
+    e_TS_Bicycle = e_TS_Physical,
+    e_TS_Swimming = e_TS_Physical
 }

@@ -66,6 +66,21 @@ internal partial class CCourt
     e_DSE_Injured        = 4096,
     e_DSE_Coaching       = 8192,
     e_DSE_HelperUpdated  = 16384,
+    Resynched = e_DSE_Resynched,
+    HighFlagSet = e_DSE_Extra,
+    LastStrike = e_DSE_ServePos,
+    Scoring0 = e_DSE_ScoreTeam1,
+    Scoring1 = e_DSE_ScoreTeam2,
+    GameForfeit0 = e_DSE_GiveUpTeam1,
+    GameForfeit1 = e_DSE_GiveUpTeam2,
+    Form = e_DSE_Form,
+    Cheated = e_DSE_CheatCode,
+    Speed = e_DSE_AntiCheat,
+    Ended = e_DSE_Ended,
+    DebugPos = e_DSE_Debug,
+    InjuryStatus = e_DSE_Injured,
+    Coaching = e_DSE_Coaching,
+    Basic = e_DSE_HelperUpdated
   } ;
 
   internal enum EFeminize
@@ -74,6 +89,8 @@ internal partial class CCourt
     e_Off,
     e_On,
     e_Online,
+    e_No = e_Off,
+    e_Yes = e_On
   } ;
 
   internal static readonly CTooFloat

@@ -505,7 +505,7 @@ internal partial class CPlayer : CSkinEntity
 		{
 			return;
 		}
-		if (CGameTe.m_ShadowMode == ECapability.e_On)
+		if (CGameTe.m_ShadowMode == EShadowMode.e_Normal)
 		{
 			UnityEngine.Transform transform = this.m_BoneList[1].m_Transform;
 			UnityEngine.Vector3 localPosition = transform.position;
@@ -680,7 +680,7 @@ internal partial class CPlayer : CSkinEntity
 						{
 							this.m_Jy = (CTooFloat)(-strike.Axe * side);
 							this.m_Jy = (CTooFloat)(-strike.Axe * side);
-							this.m_Fire = strike.Button;
+							this.m_Fire = (int)strike.Button;
 						}
 						else
 						{

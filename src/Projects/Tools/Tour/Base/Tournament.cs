@@ -346,7 +346,7 @@ internal partial class CWorldTour {
     //////////////////////////////////////////////////////////////////////////////////////////////////////////////
     // SMatch
     //
-    internal class SMatch {
+    internal partial class SMatch {
         [Flags]
         internal enum EFlag : byte {
             e_Host = 1 << 0,
@@ -571,7 +571,7 @@ internal partial class CWorldTour {
     //////////////////////////////////////////////////////////////////////////////////////////////////////////////
     // SRank
     //
-    internal class SRank {
+    internal partial class SRank {
         internal byte NbPlayedTournament;
         internal short Pos, DeltaPos, Index;
         internal ushort TotalPoint, PointBestOther;

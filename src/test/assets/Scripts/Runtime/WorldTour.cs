@@ -465,7 +465,7 @@ partial class CWorldTour
 
 		H2hMatch.Match.CopyFrom( Match );
 
-		if( Match.Winner != SMatch.EWinner.Player1 )
+		if( Match.Winner != (sbyte)SMatch.EWinner.Player1 )
 		{
 			CToo.Swap( ref H2hMatch.Match.Player[0], ref H2hMatch.Match.Player[1] );
 
@@ -474,7 +474,7 @@ partial class CWorldTour
 				CToo.Swap( ref H2hMatch.Match.Score[i][0], ref H2hMatch.Match.Score[i][1] );
 			}
 
-			H2hMatch.Match.Winner = SMatch.EWinner.Player1;
+			H2hMatch.Match.Winner = (sbyte)SMatch.EWinner.Player1;
 		}
 
 		H2hDetail.NbMatch++;

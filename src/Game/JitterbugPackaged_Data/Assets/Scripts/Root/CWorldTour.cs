@@ -836,7 +836,7 @@ internal partial class CWorldTour
 			case EEndOfGame.e_EOG_MostTitles:
 			{
 				int NbTournament = 0;
-				for(int i = 0; i < GetMainTournamentTypeRankLimit(ETour.e_Tour_Pro).AsSByte(); i++)
+				for(int i = 0; i < (sbyte)GetMainTournamentTypeRankLimit(ETour.e_Tour_Pro); i++)
 					NbTournament += (int)review.NbTitle[i];
 
 				return NbTournament;

@@ -158,7 +158,7 @@ internal class CReplay
 
 		for (Int32 i = 0; i < Player.Length; i++)
 		{
-			if(Player[i].m_Info.Soul == CPlayer.ESoul.es_None)
+			if(Player[i].m_Info.Soul == ESoul.e_None)
 				continue;
 
 			++m_NbPlayer;
@@ -218,7 +218,7 @@ internal class CReplay
 		for(Int32 i = 0; i < CGameTe.m_Court.m_Player.Length; i++)
 		{
 			CPlayer Player = CGameTe.m_Court.m_Player[i];
-			if (Player.m_Info.Soul == CPlayer.ESoul.es_None)
+			if (Player.m_Info.Soul == ESoul.e_None)
 				continue;
 
 			CPlayerBak Bak = m_PlayerBak[i];
@@ -749,7 +749,7 @@ internal class CReplay
 		{
 			CPlayer Player = Court.m_Player[i];
 
-			if (Player.m_Info.Soul == CPlayer.ESoul.es_None)
+			if (Player.m_Info.Soul == ESoul.e_None)
 				continue;
 
 			CReplay.SPlayer.Save(m_Data, Player);
@@ -884,7 +884,7 @@ internal class CReplay
 		{
 			CPlayer Player = Court.m_Player[i];
 
-			if (Player.m_Info.Soul == CPlayer.ESoul.es_None)
+			if (Player.m_Info.Soul == ESoul.e_None)
 				continue;
 
 			CReplay.SPlayer.Load(m_Data, Player);

@@ -100,7 +100,7 @@ internal partial class CPlayer : CSkinEntity
 					{
 						GoBack = true;
 					}
-					else if(m_Info.AutoPos >= EAutoPos.e_I_Try2Reach)
+					else if(m_Info.AutoPos >= EAutoPositioning.e_AP_Slow)
 					{
 						CTooFloat MaxHeight = GetMaxSafeHeight();
 						MinNegativeVariation = 75 * CGameTe.m_SecondByFrame;

@@ -1,4 +1,0 @@
-internal enum EAutoPos
-{
-    e_I_Try2Reach
-}

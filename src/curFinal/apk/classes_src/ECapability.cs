@@ -1,5 +1,0 @@
-internal enum ECapability
-{
-    e_Off,
-    e_On
-}

@@ -9,5 +9,6 @@ internal enum EOutfit
     e_Shoe,
     e_ShoeColor,
     e_WristBand,
+    e_FacialHair,	// the last part: the random outfit (up to e_NbOutfitType - 1) leaves it alone
     e_NbOutfitType
 }

@@ -2,5 +2,5 @@
 internal enum EOutfitBnk
 {
     e_Hair = EOutfit.e_Hair,
-    e_FacialHair = EOutfit.e_NbOutfitType - 1	// the last bank, which the random outfit leaves alone
+    e_FacialHair = EOutfit.e_FacialHair
 }

@@ -1,4 +1,0 @@
-internal enum EBallFault
-{
-    e_NotFault
-}

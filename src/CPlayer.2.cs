@@ -34,7 +34,7 @@ internal partial class CPlayer : CSkinEntity
 			}
 			Ma.Aiming = rAiming;
 		}
-		if (rAiming == EMouseAim.e_MA_Strike && m_pCourt.m_GameState == ECourtState.e_Service && m_Num == m_pCourt.m_Server)
+		if (rAiming == EMouseAim.e_MA_Strike && m_pCourt.m_GameState == EGameState.e_GS_Service && m_Num == m_pCourt.m_Server)
 		{
 			Ma.Serving = m_pCourt.m_Ball.m_ServiceSide * m_Side;
 			Ma.Target.y = (CTooFloat)(-640 * m_Side);
@@ -358,7 +358,7 @@ internal partial class CPlayer : CSkinEntity
 						SetBaseRallyDistance();
 						break;
 					case ECoachingValue.e_ReturnDistance:
-						if (m_pCourt.m_Match != 0 && m_pCourt.m_ServicePhase < CCourt.EServicePhase.e_GroundHit && m_Num == m_pCourt.m_Returner)
+						if (m_pCourt.m_Match != 0 && m_pCourt.m_ServicePhase < EServicePhase.e_SP_Rebounded && m_Num == m_pCourt.m_Returner)
 						{
 							CPlayer rPlayer = m_pCourt.m_Player[m_pCourt.m_Server];
 							SetReturnY(rPlayer);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 internal partial class CPlayer : CSkinEntity {
 	internal void ServiceAI() {
-		int Anim = m_SpriteState.m_Anim.GetInt();
+		int Anim = (int)m_SpriteState.m_Anim;
 		CTooFloat CurrentTime = m_SpriteState.m_CurrentTime;
 		CBall	Ball = m_pCourt.m_Ball;
 
@@ -14,7 +14,7 @@ internal partial class CPlayer : CSkinEntity {
 			InitStrikeContext(Sc, EStrikeContext.e_Serving);
 			Sc.Opponent =  Returner.m_Num;
 			ComputeAI();
-			if ((Anim == EAnimation.e_ServiceToss_2H.GetInt()) && (CurrentTime >= m_Anim[EAnimation.e_ServiceToss_2H.GetInt()].m_InfoSup[0] - (CGameTe.m_SecondByFrame >> 1)) && ((int)m_pCourt.m_ServicePhase < 4)) {
+			if ((Anim == (int)EAnimation.e_ServiceToss_2H) && (CurrentTime >= m_Anim[(int)EAnimation.e_ServiceToss_2H].m_InfoSup[0] - (CGameTe.m_SecondByFrame >> 1)) && ((int)m_pCourt.m_ServicePhase < 4)) {
 				bool	Volley = false, SliceOn = false;
 
 ////////////// Serve & Volley Rate /////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -37,7 +37,7 @@ internal partial class CPlayer : CSkinEntity {
 							fKeepHitting = (CTooFloat)(1);
 					}
 
-				if (m_pCourt.m_ServiceNum == EServiceNum.Service_2nd) {
+				if (m_pCourt.m_ServiceNum == (int)EServiceNum.Service_2nd) {
 					SvVolleyRate = CMath.Lerp(m_StyleTo2ndServeVolleyRate[(int)m_InfoBnk.Style][SurfaceToo], m_StyleTo2ndServeVolleyRate[(int)m_InfoBnk.Style][SurfaceToo + 1], fKeepHitting);
 					GetServiceSpeed((CTooFloat)1, out Distribution, out ServiceNum);
 					SvVolleyRate *= CMath.Clamp((Distribution - ((CTooFloat)140))/(CTooFloat)es_RacketExtraReachWhenRunningToTheSide, CTF.m_0, CTF.m_1)*CTF.Pc(es_HandBounceThrow_FrameAdvancePercent) + CTF.Pc(es_RacketExtraReachWhenRunningToTheSide);
@@ -65,7 +65,7 @@ internal partial class CPlayer : CSkinEntity {
 				else
 					Prec -= CMath.Lerp(CTF.m_0, ToBePow/2, ChairLateral/CTF.Pc(es_RacketLenghtAfterSweetSpot));
 
-				if (m_pCourt.m_ServiceNum == EServiceNum.Service_2nd) {
+				if (m_pCourt.m_ServiceNum == (int)EServiceNum.Service_2nd) {
 					if (Prec < 1) {
 						Prec = (Prec + 1)/2;
 					}
@@ -97,7 +97,7 @@ internal partial class CPlayer : CSkinEntity {
 
 				GetServiceSpeed(CTF.Pc(-50), out Distribution, out ServiceNum);
 
-				if (m_pCourt.m_ServiceNum == EServiceNum.Service_2nd) {
+				if (m_pCourt.m_ServiceNum == (int)EServiceNum.Service_2nd) {
 					CTooFloat BonusPassale = m_Skill[18]*CTF.m_1percent;
 					bool AccelUpOn = (bool)m_Talent[6] && CMath.Abs(m_Vjx) < CTF.Pc(90);
 					bool KeepTheBall = (bool)m_Talent[5];
@@ -304,7 +304,7 @@ internal partial class CPlayer : CSkinEntity {
 
 				if(Volley == false) {
 					m_Good.y = (CTooFloat)(1189 + m_BaseRallyDist) * m_Side;
-					if (m_pCourt.m_DoubleTeam[ (EPlayerSRIdx)(m_Num&1) ]) {
+					if (m_pCourt.m_DoubleTeam[ (m_Num&1) ]) {
 						m_Good.x = (CTooFloat)(-256*m_Side*Ball.m_ServiceSide);
 					} else {
 						ComputeOpponentGoodPos(Sc);
@@ -313,7 +313,7 @@ internal partial class CPlayer : CSkinEntity {
 					}
 				} else {
 					m_Good.y = (CTooFloat)(350*m_Side);
-					if (m_pCourt.m_DoubleTeam[(EPlayerSRIdx)(m_Num & 1)]) {
+					if (m_pCourt.m_DoubleTeam[(m_Num & 1)]) {
 						m_Good.x = -CCourt.es_GroundLaneOutside*CTF.Pc(es_BodyRotationSpeed)*m_Side*Ball.m_ServiceSide+m_Vjx/CTF.Pc(750)+Ball.m_Speed0.x/45;
 						if (CMath.OppSign(m_Good.x, x)) {
 							m_Good.x = (CTooFloat)(-50*m_Side*Ball.m_ServiceSide);
@@ -332,7 +332,7 @@ internal partial class CPlayer : CSkinEntity {
 		}
 
 		m_SpriteState.m_PendingAnim = EAnimation.e_ServiceWaiting;
-		if (CurrentTime + CGameTe.m_SecondByFrame > m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_TotalTimeTF || (m_MinAiServiceTime < 0 && CurrentTime <= m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[0])) {
+		if (CurrentTime + CGameTe.m_SecondByFrame > m_Anim[(int)EAnimation.e_ServiceWaiting].m_TotalTimeTF || (m_MinAiServiceTime < 0 && CurrentTime <= m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[0])) {
 			if (m_pCourt.m_PointTime > m_MinAiServiceTime && m_pCourt.m_ServicePhase != EServicePhase.e_SP_None) {
 				m_pCourt.m_ServicePhase = EServicePhase.e_SP_Started;
 				m_SpriteState.SetAnim3d(EAnimation.e_ServiceToss_2H, false, new CTooFloat(), EAnimation.e_Forehand);
@@ -340,8 +340,8 @@ internal partial class CPlayer : CSkinEntity {
 				return;
 			}
 		}
-		if ((m_pCourt.m_ServicePhase < EServicePhase.e_SP_Started) && (m_MinAiServiceTime > 0 && CurrentTime >= m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[2] && CurrentTime < m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[2] + CGameTe.m_SecondByFrame && CGameTe.Random(2) == 0)) {
-			m_SpriteState.SetAnim3d(EAnimation.e_ServiceWaiting, false, -m_Anim[EAnimation.e_ServiceWaiting.GetInt()].m_InfoSup[1], EAnimation.e_Forehand);
+		if ((m_pCourt.m_ServicePhase < EServicePhase.e_SP_Started) && (m_MinAiServiceTime > 0 && CurrentTime >= m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[2] && CurrentTime < m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[2] + CGameTe.m_SecondByFrame && CGameTe.Random(2) == 0)) {
+			m_SpriteState.SetAnim3d(EAnimation.e_ServiceWaiting, false, -m_Anim[(int)EAnimation.e_ServiceWaiting].m_InfoSup[1], EAnimation.e_Forehand);
 		}
 	}
 
@@ -421,8 +421,8 @@ internal partial class CPlayer : CSkinEntity {
 				// Only update for the T-pose, freshly loaded anims, when AllNew is set, or the idle anim after a scaling change
 				if ((Anim == EAnimation.es_TPose) || m_AnimJustLoaded[v] || AllNew || (Anim == EAnimation.e_Idle && scalingChanged)) {
 					// Don't bother get impact data info for anims the player doesn't use
-					if ((v == EAnimation.e_Forehand.GetInt() && (bool)m_Talent[32]) || (v == EAnimation.e_Forehand_2H.GetInt() && !(bool)m_Talent[32]) || 
-						(v == EAnimation.e_Backhand.GetInt() && (bool)m_Talent[31]) || (v == EAnimation.e_Backhand_2H.GetInt() && !(bool)m_Talent[31])) {
+					if ((v == (int)EAnimation.e_Forehand && (bool)m_Talent[32]) || (v == (int)EAnimation.e_Forehand_2H && !(bool)m_Talent[32]) || 
+						(v == (int)EAnimation.e_Backhand && (bool)m_Talent[31]) || (v == (int)EAnimation.e_Backhand_2H && !(bool)m_Talent[31])) {
 						continue;
 					}
 					var anim = m_Anim[Mathf.Max(0, v)];
@@ -608,7 +608,7 @@ internal partial class CPlayer : CSkinEntity {
 	// Rotate the neck & head to look at the ball
 	internal void LookBall() {
 		// Early out if skipping, if the game isn't running, or if an aim IK drives the spine
-		if (CGameTe.m_SkippingTo != ESkippingTo.e_SkippingTo_NotSkipping || !CGameTe.m_RunGame || m_AimIk != null) return;
+		if (CGameTe.m_SkippingTo != ESkippingDemoPlay.e_SDP_None || !CGameTe.m_RunGame || m_AimIk != null) return;
 
 		if (CGameTe.m_Replay.m_Playing) {
 			var is_part_of_prediction = (CGameTe.m_Replay.m_HeadDirectionCalculated & (1 << m_Num)) != 0;
@@ -679,7 +679,7 @@ internal partial class CPlayer : CSkinEntity {
 			return 0;
 		}
 
-		var anim = m_Anim[m_CurrentAnimIK.GetInt()];
+		var anim = m_Anim[(int)m_CurrentAnimIK];
 		float timeOnFrame = 0;
 
 		float weight = (m_NbFrameToStrike == es_FTS_Unknown)

@@ -118,6 +118,22 @@ namespace UnityEngine
 
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
 
+        // The shortest rotation turning one direction into the other
+        internal static Quaternion FromToRotation(Vector3 from, Vector3 to)
+        {
+            from.Normalize();
+            to.Normalize();
+            float d = Vector3.Dot(from, to);
+            if (d < -0.999999f)
+            {
+                Vector3 axis = Vector3.Cross(Vector3.right, from);
+                if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, from);
+                return AngleAxis(180f, axis);
+            }
+            Vector3 c = Vector3.Cross(from, to);
+            return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
+        }
+
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -197,6 +213,19 @@ namespace UnityEngine
         }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) { return Translate(pos) * Rotate(q) * Scale(s); }
+
+        // OpenGL-style perspective projection, as Unity's cameras use
+        internal static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+        {
+            float f = 1f / Mathf.Tan(fov * Mathf.Deg2Rad * 0.5f);
+            Matrix4x4 m = new Matrix4x4();
+            m.m00 = f / aspect;
+            m.m11 = f;
+            m.m22 = (zFar + zNear) / (zNear - zFar);
+            m.m23 = 2f * zFar * zNear / (zNear - zFar);
+            m.m32 = -1f;
+            return m;
+        }
 
         public Quaternion rotation
         {

@@ -1,0 +1,61 @@
+// Stand-in for UnityEngine.Event, EventType and GUIUtility (IMGUI's events and clipboard): the player loop sends each
+// OnGUI pass with Event.current set to the key, mouse, Layout or Repaint event of that pass.
+namespace UnityEngine
+{
+    public enum EventType
+    {
+        MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
+        Repaint = 7, Layout = 8, Ignore = 11, Used = 12,
+    }
+
+    public class Event
+    {
+        public static Event current { get; internal set; }
+
+        public EventType type { get; set; }
+        public KeyCode keyCode { get; set; }
+        public char character { get; set; }
+        public int button { get; set; }
+
+        // In GUI pixels, from the top left corner of the screen
+        public Vector2 mousePosition { get; set; }
+
+        // Marks the event as handled, so that the following OnGUI code leaves it
+        public void Use()
+        {
+            if (type != EventType.Repaint && type != EventType.Layout) type = EventType.Used;
+        }
+
+        internal static Event Of(EventType type)
+        {
+            Vector3 m = Input.mousePosition;
+            return new Event { type = type, mousePosition = new Vector2(m.x, Screen.height - m.y) };
+        }
+
+        internal static Event ForKey(KeyCode key, bool down)
+        {
+            if (key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6)
+            {
+                Event m = Of(down ? EventType.MouseDown : EventType.MouseUp);
+                m.button = key - KeyCode.Mouse0;
+                return m;
+            }
+            Event e = Of(down ? EventType.KeyDown : EventType.KeyUp);
+            e.keyCode = key;
+            return e;
+        }
+
+        internal static Event ForChar(char c)
+        {
+            Event e = Of(EventType.KeyDown);
+            e.character = c;
+            return e;
+        }
+    }
+
+    public static class GUIUtility
+    {
+        // The clipboard: the stand-in keeps it in memory
+        public static string systemCopyBuffer { get; set; } = string.Empty;
+    }
+}

@@ -1,0 +1,69 @@
+// Stand-in for UnityEngine.SceneManagement (SceneManager, Scene, LoadSceneMode): scenes are art and are not shipped, so
+// a loaded scene is an empty root object named after it. As in Unity, LoadScene takes effect at the end of the frame:
+// the objects of the scene left are destroyed, save those kept by DontDestroyOnLoad; sceneLoaded then tells the host.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    internal sealed class SceneData
+    {
+        internal string m_Name, m_Path;
+    }
+
+    public struct Scene
+    {
+        internal SceneData m_Data;
+
+        public string name { get { return m_Data.m_Name; } }
+        public string path { get { return m_Data.m_Path; } }
+
+        // The root objects of the scene, in creation order
+        public GameObject[] GetRootGameObjects()
+        {
+            var list = new List<GameObject>();
+            foreach (GameObject go in PlayerLoopStandIn.m_Objects)
+                if (go.transform.parent == null && go.m_Scene == m_Data) list.Add(go);
+            return list.ToArray();
+        }
+    }
+
+    public static class SceneManager
+    {
+        // The first scene is the one the host builds its objects in; it has no name, as a new scene in Unity
+        internal static SceneData m_Active = new SceneData { m_Name = string.Empty, m_Path = string.Empty };
+        internal static readonly SceneData m_DontDestroyOnLoad = new SceneData { m_Name = "DontDestroyOnLoad", m_Path = string.Empty };
+        private static string s_Pending;
+
+        // Called once a scene is loaded, before the Start of its objects
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        public static int sceneCount { get { return 1; } }
+
+        public static Scene GetActiveScene() { return new Scene { m_Data = m_Active }; }
+
+        public static Scene GetSceneAt(int index)
+        {
+            if (index != 0) throw new ArgumentException("Index " + index + " is out of range of the " + sceneCount + " loaded scenes");
+            return GetActiveScene();
+        }
+
+        public static void LoadScene(string sceneName) { s_Pending = sceneName; }
+
+        internal static void LoadPending()
+        {
+            if (s_Pending == null) return;
+            string n = s_Pending;
+            s_Pending = null;
+            foreach (GameObject go in PlayerLoopStandIn.m_Objects.ToArray())
+                if (go && go.transform.parent == null && go.m_Scene == m_Active) go.DestroyNow();
+            string file = n.Substring(n.LastIndexOf('/') + 1);
+            if (file.EndsWith(".unity")) file = file.Substring(0, file.Length - 6);
+            m_Active = new SceneData { m_Name = file, m_Path = n.EndsWith(".unity") ? n : n + ".unity" };
+            new GameObject(m_Active.m_Name);
+            sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
+        }
+    }
+}

@@ -165,8 +165,8 @@ namespace UnityEngine
             foreach (MonoBehaviour b in running)
             {
                 if (b.m_Destroyed) continue;
+                // Each OnGUI starts with the built-in skin and no transform; GUI.color goes on from the last call
                 Event.current = e;
-                GUI.color = Color.white;
                 GUI.matrix = Matrix4x4.identity;
                 GUI.skin = null;
                 Send(b, "OnGUI");

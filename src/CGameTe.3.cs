@@ -3,7 +3,6 @@ using System;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.EventSystems;
 using Random = UnityEngine.Random;
 using jTimer = System.Diagnostics.Stopwatch;
 

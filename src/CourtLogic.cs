@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.UI;
 
 // Handle the course of the game: scoring, announcement, end of match, etc...
 

@@ -1,10 +1,8 @@
 #region Using Directives
 
-using Common;
 
 using System;
 using UnityEngine;
-using UnityEngine.UI;
 using TMPro;
  
 using Random = UnityEngine.Random;

@@ -1,6 +1,4 @@
 using System.IO;
-using CML;
-using DG.Tweening;
 using UnityEngine;
 
 //-------------------------------------------------------------------

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 internal partial class CPlayer : CSkinEntity {
 	internal CTooFloat GetAbsordedSpeed(SStrikeContext Sc, CTooFloat SpeedOutInKmh) {

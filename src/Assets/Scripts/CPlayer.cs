@@ -1,7 +1,6 @@
 using RootMotion.FinalIK;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 
 internal partial class CPlayer : CSkinEntity

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Globals;
-using Tools;
 
 internal partial class CWorldTour
 {

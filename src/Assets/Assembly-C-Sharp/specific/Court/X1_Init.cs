@@ -1,7 +1,6 @@
 using System ;
 using System.Text ;
 using UnityEngine ;
-using UnityEngine.UI ;
 using TMPro ;          // Line required for using TextMeshProUGUI
 
 

@@ -1,4 +1,3 @@
-using SWC;
 using System;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Profiling;
 
 internal partial class CWorldTour
 {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using TooRational;
 using TooInt = System.Int32;
 
 partial class CPlayer : CSkinEntity {

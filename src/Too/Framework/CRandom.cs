@@ -27,6 +27,20 @@ internal class CRandom
     internal void SaveSeed()    { m_Saved1 = m_s1; m_Saved2 = m_s2; m_Saved3 = m_s3; }
     internal void RestoreSeed() { m_s1 = m_Saved1; m_s2 = m_Saved2; m_s3 = m_Saved3; }
 
+    // The seeds, as the World Tour's save chunk holds them; returns the chunk's version
+    internal int Save(CTooFile Fp)
+    {
+        Fp.WriteUInt(m_s1);
+        Fp.WriteUInt(m_s2);
+        Fp.WriteUInt(m_s3);
+        return 0;
+    }
+
+    internal void Load(CTooFile Fp, int Version)
+    {
+        SetSeed(Fp.ReadUInt(), Fp.ReadUInt(), Fp.ReadUInt());
+    }
+
     internal void CopyFrom(CRandom Other)
     {
         m_s1 = Other.m_s1; m_s2 = Other.m_s2; m_s3 = Other.m_s3;

@@ -74,10 +74,12 @@ internal struct CTooFloat : IComparable<CTooFloat>
     // Data/Sin.Tab: es_NbSin little-endian longs, sin(2*pi*i/es_NbSin) in 32.32
     internal static void LoadSin(string FileName)
     {
-        byte[] Data = System.IO.File.ReadAllBytes(FileName);
-        CAssert.Check(Data.Length == es_NbSin * 8, "bad sine table");
+        CTooFile File = CTooFile.Open(FileName, System.IO.FileAccess.Read, false);
+        CAssert.Check(File != null && File.GetSize() == es_NbSin * 8, "bad sine table");
+        if (File == null) return;
         m_SinTable = new long[es_NbSin];
-        for (int i = 0; i < es_NbSin; i++) m_SinTable[i] = BitConverter.ToInt64(Data, i * 8);
+        for (int i = 0; i < es_NbSin; i++) m_SinTable[i] = File.ReadLong();
+        File.Close();
     }
 
     internal static CTooFloat Sin(int Angle)    { return Raw(m_SinTable[Angle & (es_NbSin - 1)]); }

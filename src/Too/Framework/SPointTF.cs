@@ -13,6 +13,9 @@ internal struct SPointTF
         set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; }
     }
 
+    internal void Save(CTooFile Fp) { Fp.WriteTF(x); Fp.WriteTF(y); Fp.WriteTF(z); }
+    internal void Load(CTooFile Fp) { x = Fp.ReadTF(); y = Fp.ReadTF(); z = Fp.ReadTF(); }
+
     internal CTooFloat SquaredNorm() { return x * x + y * y + z * z; }
     internal CTooFloat Norme()       { return CMath.Sqrt(SquaredNorm()); }
 

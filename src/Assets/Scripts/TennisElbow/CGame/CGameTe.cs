@@ -463,7 +463,7 @@ partial class CGameTe : CGame
 
 		DateTime Now = DateTime.Now;
 		string ModeStr
-			= m_CrashReportMode == CLoop.EReport.Bug
+			= m_CrashReportMode == CLoop.EReport.e_Report_UserReport
 			? "Bug"
 			: "Crash";
 

@@ -1,0 +1,4 @@
+internal enum ECfgForm
+{
+    e_CF_DContent
+}

@@ -1,12 +1,13 @@
-// Loops that CLoop watches for crashes.
 internal enum ELoop
 {
     e_Main,
-    e_GameLoop,
     e_Init,
+    e_Initializing,
+    e_GameLoop,
     e_Menu,
-    e_Thread_Tour,
     e_Loop_Save,
-    e_Initializing = e_Init,
-    e_Loop_Tour = e_Thread_Tour
+    e_Loop_Tour,
+    e_Thread_Tour,
+    e_Nb,
+    e_NoLoop = -1
 }

@@ -504,6 +504,12 @@ internal partial class CPlayer : CSkinEntity
 		return rTooFloat4;
 	}
 
+	// Where the player will be in Time seconds, carried by his inertia
+	internal void GetFuturePos(out SPointTF Pos, CTooFloat Time, bool Cool)
+	{
+		GetInertiaPos(out Pos, Cool, CMath.Max(CTF.m_0, Time));
+	}
+
 	internal void SetAiThinkDelay(EAiThinkDelay AiThinkDelay)
 	{
 		CTooFloat num = (CTooFloat)0;

@@ -142,9 +142,118 @@ internal partial class CPlayer : CSkinEntity
 		m_Dg_Origin = CTooFloat.GetPosF(ref Ball.m_Origin);
 		CBall.SCurve Curve = SendBallToSub(Ball.m_Origin, out Ball.m_Speed0, ref Sc.AimX, ref Sc.TargetY, Kmh, ref Wz, ref Wx, Sc.SkillNum, Sc.Precision, StrikeType, Sc.CurvedSlice, Ball.m_NbRebound != 0);
 		PhysicalPrecision(Sc, ref Ball.m_Speed0, ref Wz, ref Wx);
-		Ball.SetSpin(Wz, Wx, true, Sc.CurvedSlice ? ESpinMode.e_Spin_CurvedSlice : ESpinMode.e_Spin_Normal);
+		Ball.SetSpin(Wz, Wx, true, Sc.CurvedSlice ? ESpinMode.e_Spin_Curved : ESpinMode.e_Spin_Normal);
 
 		return Curve;
+	}
+
+	// Speed to send the ball from Origin to (AimX, TargetY) at Kmh with the topspin Wz and the slice Wx: the ball
+	// curves give the launch angle for the height, spin and power, then the flight is simulated and the aim corrected
+	// until it lands there. AimX, TargetY get where it lands.
+	internal CBall.SCurve SendBallToSub(SPointTF Origin, out SPointTF Speed0, ref CTF AimX, ref CTF TargetY, CTF Kmh, ref CTF Wz, ref CTF Wx, EBaseSkill SkillNum, CTF Precision, EStrikeType StrikeType, bool CurvedSlice, bool AfterRebound, bool Simulation = false)
+	{
+		CBall Ball = m_pCourt.m_Ball;
+		Wz = CMath.Clamp(Wz, CTF.m_0, CBall.es_MaxSpin);
+		Wx = CMath.Clamp(Wx, CTF.m_0, CBall.es_MaxSpin);
+		CTF Speed = CMath.Max(CTF.Fi(1), Kmh) / CCourt.es_BallInAir;
+		SPointTF Dir = new SPointTF(AimX - Origin.x, TargetY - Origin.y, CTF.m_0);
+		CTF Dist = Dir.Normalize();
+		if (Dist == 0)
+			Dir = new SPointTF(CTF.m_0, -(CTF)m_Side, CTF.m_0);
+		SPointTF Left = new SPointTF(-Dir.y, Dir.x, CTF.m_0);
+		CBall.SCurve Curve = new CBall.SCurve();
+		GetCurve(Curve, Origin.z, Wz - Wx, Speed, Dist, StrikeType);
+
+		// Elevation (4096 = one turn) and side angle (radians) corrected on the simulated landing
+		ESpinMode SpinMode = CurvedSlice ? ESpinMode.e_Spin_Curved : ESpinMode.e_Spin_Normal;
+		int Angle = Curve.Angle, PrevAngle = 0;
+		CTF SideAngle = CTF.m_0, PrevAlong = CTF.m_0, Along = CTF.m_0, Lateral = CTF.m_0;
+		SPointTF Land = new SPointTF(), Spin = new SPointTF();
+		Speed0 = new SPointTF();
+		for (int i = 0; i < 6; i++)
+		{
+			SPointTF Aim = Dir * CMath.GetPreciseCos(SideAngle * 2048 / CTF.m_Pi) + Left * CMath.GetPreciseSin(SideAngle * 2048 / CTF.m_Pi);
+			Speed0 = Aim * (Speed * CTF.Cos(Angle));
+			Speed0.z = Speed * CTF.Sin(Angle);
+			Ball.SetSpin(Wz, Wx, true, SpinMode, ref Origin, ref Speed0, ref Spin);
+			Ball.ComputeStepAhead(0, ref Land, ref Origin, ref Speed0, ref Spin, false, true);
+			SPointTF Moved = Land - Origin;
+			Moved.z = CTF.m_0;
+			Along = Moved * Dir;
+			Lateral = Moved * Left;
+			if (i == 5 || (CMath.Abs(Along - Dist) < 2 && CMath.Abs(Lateral) < 2))
+				break;
+			if (Dist != 0)
+				SideAngle -= Lateral / Dist;
+			int Next = i == 0 || Along == PrevAlong ? Angle + (Along < Dist ? 16 : -16)
+				: Angle + ((Dist - Along) * (Angle - PrevAngle) / (Along - PrevAlong)).GetInt();
+			PrevAngle = Angle;
+			PrevAlong = Along;
+			Angle = UnityEngine.Mathf.Clamp(Next, -300, 800);
+			if (Angle == PrevAngle)
+				break;
+		}
+		Curve.Angle = (short)Angle;
+		Curve.AngleSlice = (short)(SideAngle * 2048 / CTF.m_Pi).GetInt();
+		AimX = Origin.x + Dir.x * Along + Left.x * Lateral;
+		TargetY = Origin.y + Dir.y * Along + Left.y * Lateral;
+		return Curve;
+	}
+
+	// The ball curve of Data/BallCurves.Dat that goes Dist far from the height Height with the spin Spin (topspin
+	// rev/s, slice < 0) at Power (cm/s), interpolated between the curves around it
+	internal static void GetCurve(CBall.SCurve Out, CTF Height, CTF Spin, CTF Power, CTF Dist, EStrikeType StrikeType)
+	{
+		int h0, s0, p0;
+		CTF ch = GetCurveIndex(CBall.m_CurveHeight, Height, out h0);
+		CTF cs = GetCurveIndex(CBall.m_CurveSpin, Spin, out s0);
+		CTF cp = GetCurveIndex(CBall.m_CurvePower, Power * CCourt.es_BallInAir, out p0);
+		for (int h = 0; h < 2; h++)
+		{
+			for (int s = 0; s < 2; s++)
+			{
+				for (int p = 0; p < 2; p++)
+				{
+					CBall.SCurve[] ByAngle = CBall.m_Curves[h0 + h][s0 + s][p0 + p];
+					int a = 0;
+					while (a + 2 < ByAngle.Length && ByAngle[a + 1].TotalDist < Dist && ByAngle[a + 1].TotalDist >= ByAngle[a].TotalDist)
+						a++;
+					CTF d = ByAngle[a + 1].TotalDist - ByAngle[a].TotalDist;
+					LerpCurve(m_PowerCurve[p], ByAngle[a], ByAngle[a + 1], d != 0 ? (Dist - ByAngle[a].TotalDist) / d : CTF.m_0, StrikeType);
+				}
+				LerpCurve(m_SpinCurve[s], m_PowerCurve[0], m_PowerCurve[1], cp, StrikeType);
+			}
+			LerpCurve(m_HeightCurve[h], m_SpinCurve[0], m_SpinCurve[1], cs, StrikeType);
+		}
+		LerpCurve(Out, m_HeightCurve[0], m_HeightCurve[1], ch, StrikeType);
+	}
+
+	// Index of the grid value at or below Value (the last but one at most) and where Value stands to the next one
+	private static CTF GetCurveIndex(int[] Grid, CTF Value, out int Index)
+	{
+		Index = 0;
+		while (Index + 2 < Grid.Length && Grid[Index + 1] <= Value)
+			Index++;
+		return CMath.Clamp01((Value - Grid[Index]) / (Grid[Index + 1] - Grid[Index]));
+	}
+
+	// Lerp, but two curves of the same top can't share the net heights
+	private static void LerpCurve(CBall.SCurve Out, CBall.SCurve From, CBall.SCurve To, CTF Coeff, EStrikeType StrikeType)
+	{
+		if (From.TopHeight != To.TopHeight)
+		{
+			Lerp(Out, From, To, Coeff, StrikeType);
+			return;
+		}
+		CBall.SCurve Near = Coeff < CTF.m_Half ? From : To;
+		Out.Angle = Near.Angle;
+		Out.AngleSlice = Near.AngleSlice;
+		Out.Power = Near.Power;
+		Out.TotalDist = Near.TotalDist;
+		Out.TopHeight = Near.TopHeight;
+		Out.TopDist = Near.TopDist;
+		Out.HiNetDistIn = Near.HiNetDistIn;
+		Out.HiNetDistOut = Near.HiNetDistOut;
 	}
 
 	internal void SetPositionOnStrike()

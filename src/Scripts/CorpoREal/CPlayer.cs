@@ -164,13 +164,14 @@ internal partial class CPlayer : CSkinEntity
 		CBall.SCurve Curve = new CBall.SCurve();
 		GetCurve(Curve, Origin.z, Wz - Wx, Speed, Dist, StrikeType);
 
-		// Elevation (4096 = one turn) and side angle (radians) corrected on the simulated landing
+		// Elevation (4096 = one turn) and side angle (radians) corrected on the simulated landing: the elevation is
+		// bracketed on the rising side of the range (past the farthest angle the ball lands shorter again)
 		ESpinMode SpinMode = CurvedSlice ? ESpinMode.e_Spin_Curved : ESpinMode.e_Spin_Normal;
-		int Angle = Curve.Angle, PrevAngle = 0;
-		CTF SideAngle = CTF.m_0, PrevAlong = CTF.m_0, Along = CTF.m_0, Lateral = CTF.m_0;
+		int Angle = Curve.Angle, Lo = -301, Hi = 801, Step = 16, Best = Angle;
+		CTF SideAngle = CTF.m_0, BestSide = CTF.m_0, BestErr = -CTF.m_1, AlongLo = CTF.m_0, AlongHi = CTF.m_0, Along = CTF.m_0, Lateral = CTF.m_0;
 		SPointTF Land = new SPointTF(), Spin = new SPointTF();
 		Speed0 = new SPointTF();
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < 12; i++)
 		{
 			SPointTF Aim = Dir * CMath.GetPreciseCos(SideAngle * 2048 / CTF.m_Pi) + Left * CMath.GetPreciseSin(SideAngle * 2048 / CTF.m_Pi);
 			Speed0 = Aim * (Speed * CTF.Cos(Angle));
@@ -181,17 +182,58 @@ internal partial class CPlayer : CSkinEntity
 			Moved.z = CTF.m_0;
 			Along = Moved * Dir;
 			Lateral = Moved * Left;
-			if (i == 5 || (CMath.Abs(Along - Dist) < 2 && CMath.Abs(Lateral) < 2))
+			CTF Err = CMath.Abs(Along - Dist) + CMath.Abs(Lateral);
+			if (BestErr < 0 || Err < BestErr)
+			{
+				Best = Angle;
+				BestSide = SideAngle;
+				BestErr = Err;
+			}
+			if (Err < 4 || i == 11)
 				break;
 			if (Dist != 0)
 				SideAngle -= Lateral / Dist;
-			int Next = i == 0 || Along == PrevAlong ? Angle + (Along < Dist ? 16 : -16)
-				: Angle + ((Dist - Along) * (Angle - PrevAngle) / (Along - PrevAlong)).GetInt();
-			PrevAngle = Angle;
-			PrevAlong = Along;
-			Angle = UnityEngine.Mathf.Clamp(Next, -300, 800);
-			if (Angle == PrevAngle)
+			if (Along >= Dist)
+			{
+				Hi = System.Math.Min(Hi, Angle);
+				AlongHi = Along;
+			}
+			else if (Lo > -301 && Angle > Lo && Along <= AlongLo)
+				Hi = Angle;
+			else
+			{
+				Lo = System.Math.Max(Lo, Angle);
+				AlongLo = Along;
+			}
+			int Next;
+			if (Lo == -301 || Hi == 801)
+			{
+				Next = Angle + (Along < Dist ? Step : -Step);
+				Step *= 2;
+			}
+			else if (Hi - Lo <= 1)
+				Next = Best;
+			else
+				Next = AlongHi > AlongLo ? Lo + ((Dist - AlongLo) * (Hi - Lo) / (AlongHi - AlongLo)).GetInt() : (Lo + Hi) >> 1;
+			Next = System.Math.Clamp(Next, System.Math.Min(Lo + 1, Hi - 1), System.Math.Max(Hi - 1, Lo + 1));
+			if (Next == Angle && CMath.Abs(Lateral) < 2)
 				break;
+			Angle = System.Math.Clamp(Next, -300, 800);
+			if (Angle == Best)
+				SideAngle = BestSide - (Dist != 0 ? Lateral / Dist : CTF.m_0);
+		}
+		if (Angle != Best || SideAngle != BestSide)
+		{
+			Angle = Best;
+			SideAngle = BestSide;
+			SPointTF Aim = Dir * CMath.GetPreciseCos(SideAngle * 2048 / CTF.m_Pi) + Left * CMath.GetPreciseSin(SideAngle * 2048 / CTF.m_Pi);
+			Speed0 = Aim * (Speed * CTF.Cos(Angle));
+			Speed0.z = Speed * CTF.Sin(Angle);
+			Ball.SetSpin(Wz, Wx, true, SpinMode, ref Origin, ref Speed0, ref Spin);
+			Ball.ComputeStepAhead(0, ref Land, ref Origin, ref Speed0, ref Spin, false, true);
+			SPointTF Moved = Land - Origin;
+			Along = Moved * Dir;
+			Lateral = Moved * Left;
 		}
 		Curve.Angle = (short)Angle;
 		Curve.AngleSlice = (short)(SideAngle * 2048 / CTF.m_Pi).GetInt();

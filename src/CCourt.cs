@@ -159,6 +159,7 @@ internal partial class CCourt {
   internal int[] m_LocalPlayer = new int[2];
   internal int[] m_DistantPlayer = new int[2];
   internal CBall m_Ball = new CBall();
+  internal static int m_NbPlayer { get { return CGameSys.m_NbPlayer; } }
   internal CPlayer[] m_Player = CArray.New<CPlayer>(4);
   internal CSpriteState[] m_SpriteState = CArray.New<CSpriteState>(18);
   internal CSide m_PlaySide = new CSide();

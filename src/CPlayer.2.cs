@@ -237,7 +237,7 @@ internal partial class CPlayer : CSkinEntity
 		}
 	}
 
-	internal static void SetRotationAxis(CMatTF Mat, ref SPointTF Axis, CTooFloat Ang)
+	internal void SetRotationAxis(CMatTF Mat, ref SPointTF Axis, CTooFloat Ang)
 	{
 		Mat.RotationAxis(Axis, CMath.GetPreciseSin(-Ang), CMath.GetPreciseCos(-Ang));
 	}

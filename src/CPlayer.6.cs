@@ -494,7 +494,7 @@ partial class CPlayer : CSkinEntity
         return SkillValue;
     }
 
-    internal CTooFloat RemapFeminineScaleFromRate(CTooFloat Scale, CTooFloat Rate)
+    internal static CTooFloat RemapFeminineScaleFromRate(CTooFloat Scale, CTooFloat Rate)
     {
         return Rate <= CTF.Pc(es_BodyRotationSpeed) ? CMath.Lerp(1 - (1 - Scale >> 2), Scale, Rate << 1) : Scale;
     }

@@ -30,7 +30,7 @@ internal partial class CPlayer : CSkinEntity
 			this.PhysicalPrecision(Sc, ref ballSpeed, ref wz, ref wx, (i == 0) ? CPlayer.EPhysicalPrecision.e_EPP_MinLength : CPlayer.EPhysicalPrecision.e_EPP_MaxLength, ref Sc.BallSpeed);
 			SPointTF landing = new SPointTF();
 			SPointTF axis = new SPointTF();
-			ball.SetSpin(wz, wx, true, Sc.CurvedSlice ? ESpinMode.e_Spin_Curved : ESpinMode.e_Spin_Normal, ref Sc.BallPos, ref ballSpeed, ref axis);
+			ball.SetSpin(wz, wx, true, Sc.CurvedSlice ? ESpinMode.e_SM_Dribble : ESpinMode.e_SM_Normal, ref Sc.BallPos, ref ballSpeed, ref axis);
 			ball.ComputeStepAhead(0, ref landing, ref Sc.BallPos, ref ballSpeed, ref axis, false, true);
 			SPointTF offset = new SPointTF(landing.x - Sc.AimX, landing.y - Sc.TargetY, 0);
 			CTooFloat lateral = offset * side;
@@ -261,7 +261,7 @@ internal partial class CPlayer : CSkinEntity
 			return EBallHit.e_BH_No;
 		}
 		ball.m_Origin = ball.m_Pos;
-		ball.m_GoSide.Set(-(CTooFloat)this.m_Side);
+		ball.m_GoSide.Set(-this.m_Side);
 		return result;
 	}
 

@@ -813,4 +813,231 @@ partial class CCourt
             pPlayer.ComputeStrikeSweetSpot(); // skin + depends of 2.5/3D
         }
     }
+    // ---------------------------------------------------------------------------------------------
+    // Objects of the court shown at this level of detail (es_GetDefaultLod: the [Game] LOD setting); in 2D, what the
+    // court picture already holds is not shown again. AlsoProps: the stadium props too
+    internal void UpdateLod(int Lod = es_GetDefaultLod, bool AlsoProps = true)
+    {
+        if (Lod == es_GetDefaultLod)
+            Lod = CGameTe.m_pDetailLevel.GetInt();
+
+        bool In3d = m_Stadium.m_Mode == EStadiumMode.e_3d;
+        if (m_AllObject != null)
+        {
+            foreach (SObject o in m_AllObject)
+            {
+                if (o.pObj == null || o.pObj.m_Obj == null)
+                    continue;
+                bool Visible = Lod >= o.Lod;
+                if (!In3d && (o.OnlyFor3D || (o.OnlyFor3dIfOnBackSide && o.Side * m_Cam.RenderSide > 0)))
+                    Visible = false;
+                o.pObj.SetActive(Visible);
+            }
+        }
+
+        if (AlsoProps && m_Stadium.m_Desc != null && m_Stadium.m_Desc.m_Prop != null)
+        {
+            GameObject[] Prop = m_Stadium.m_Desc.m_Prop;
+            for (int i = 0; i < Prop.Length; ++i)
+                if (Prop[i] != null)
+                    Prop[i].SetActive(i <= Lod);
+        }
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // Shadows cast as the shadow mode says (-1: the [3dEngine] Shadow setting, else the new mode)
+    internal void UpdateShadow(int Mode)
+    {
+        if (Mode >= 0)
+            CGameTe.m_ShadowMode = (EShadowMode)Mode;
+        int ShadowMode = (int)CGameTe.m_ShadowMode;
+
+        if (m_AllObject != null)
+            foreach (SObject o in m_AllObject)
+                if (o.pObj != null && o.pObj.m_Obj != null)
+                    SetShadowCasting(o.pObj.m_Obj, ShadowMode >= o.ShadowLod);
+
+        for (int i = 0; i < 4; ++i)
+            if (m_Player[i].m_Info.Soul != ESoul.e_None && m_Player[i].m_Obj != null)
+                SetShadowCasting(m_Player[i].m_Obj, ShadowMode >= (int)EShadowMode.e_Normal);
+
+        for (int i = 0; i < m_CrowdAnimated.Length; ++i)
+            if (m_CrowdAnimated[i] != null && m_CrowdAnimated[i].m_Obj != null)
+                SetShadowCasting(m_CrowdAnimated[i].m_Obj, ShadowMode >= (int)EShadowMode.e_AllPlusCrowd);
+    }
+
+    internal static void SetShadowCasting(GameObject Obj, bool On)
+    {
+        foreach (Renderer r in Obj.GetComponentsInChildren<Renderer>(true))
+            r.shadowCastingMode = On ? UnityEngine.Rendering.ShadowCastingMode.On : UnityEngine.Rendering.ShadowCastingMode.Off;
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // What moves during a match: players, ball, helpers, officials, animated crowd (hidden for the 2D court picture)
+    internal void ShowDynamicStuff(bool Show)
+    {
+        for (int i = 0; i < 4; ++i)
+            if (m_Player[i].m_Info.Soul != ESoul.e_None && m_Player[i].m_Obj != null)
+                m_Player[i].SetActive(Show);
+
+        if (m_Ball.m_Obj != null)
+            m_Ball.SetActive(Show && !m_Ball.m_Hidden);
+
+        CObject3D[] Helper = { m_BallShadow, m_BallTrace, m_BallPreview, m_DangerZone, m_ChairUmpire };
+        foreach (CObject3D o in Helper)
+            if (o != null && o.m_Obj != null && (!Show || o == m_ChairUmpire))
+                o.SetActive(Show);
+
+        CObject3D[][] Npc = { m_LineJudge, m_BallBoy, m_CameraMan, m_CrowdAnimated };
+        foreach (CObject3D[] Group in Npc)
+            foreach (CObject3D o in Group)
+                if (o != null && o.m_Obj != null)
+                    o.SetActive(Show);
+
+        if (Show)
+            UpdateLod();
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // The camera goes to the other end of the court
+    internal void SwapCameraEnds()
+    {
+        m_Cam.RenderSide.Swap();
+        m_DefaultCam.RenderSide.Set(m_Cam.RenderSide);
+        CGameTe.UpdateCam3d();
+        UpdateLod();
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // The helper's zone where the ball will come to Player (his first rebound ahead on Player's side)
+    internal void SetDangerZone(CPlayer Player)
+    {
+        if (m_DangerZone == null || m_Prediction)
+            return;
+        bool Show = !m_HideDangerZone && m_Ball.m_GoSide * Player.m_Side > 0 && m_Ball.m_ReboundStep[0] != -1;
+        if (Show)
+            m_DangerZone.SetPos(new Vector3(m_Ball.m_ReboundPos.x.GetFloatChecked(), m_Ball.m_ReboundPos.y.GetFloatChecked(), es_MarkZf));
+        m_DangerZone.SetActive(Show);
+    }
+
+    internal void ClearDangerZone()
+    {
+        if (m_DangerZone != null && m_DangerZone.m_Obj != null)
+            m_DangerZone.SetActive(false);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // The crowd is drawn (3D stadium with people in it)
+    internal bool CrowdVisible()
+    {
+        return m_Stadium.m_Mode == EStadiumMode.e_3d && m_Stadium.m_Desc != null && m_Stadium.m_CrowdDensity > 0 && m_CrowdAnimator[0] != null;
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // Game time of the officials and the crowd groups: their sprite states go on by DeltaTime seconds
+    internal void AnimateAllNPC(float DeltaTime)
+    {
+        CTooFloat Speed = CTooFloat.NewChecked(DeltaTime) / CGameTe.m_SecondByFrame;
+        for (int i = 0; i < m_SpriteState.Length; ++i)
+        {
+            CSpriteState State = m_SpriteState[i];
+            if (State.m_Anim == EAnimation.es_None || (int)State.m_Anim < (int)EAnimation.e_NpcAnim_JudgeBack)
+                continue;
+            CAnim3D Anim = m_NpcAnim[CSpriteState.GetNpcAnimIndex(State.m_Anim)];
+            if (Anim.m_TotalTimeTF == 0)
+                continue;
+            if (State.Anim3d(m_NpcAnim, Speed, EAnimation.e_NpcAnim_JudgeBack) == EAnimResult.e_AR_Finished)
+            {
+                if (Anim.m_Looping)
+                    State.SetAnim3d(State.m_Anim, false);
+                else
+                    State.m_CurrentTime = Anim.m_Speed >= 0 ? Anim.m_TotalTimeTF : -Anim.m_TotalTimeTF;
+            }
+        }
+    }
+
+    // Real time of the officials' and the crowd's animators, and of the chair umpire's head following the ball
+    internal void AnimateUnityAllNPC(float DeltaTime)
+    {
+        for (int i = 0; i < m_LineJudgeAnimator.Length; ++i)
+        {
+            if (m_LineJudgeAnimator[i] == null)
+                continue;
+            m_SpriteState[i].m_AnimStart.Process(m_LineJudgeAnimator[i], DeltaTime);
+            m_LineJudgeAnimator[i].Update(DeltaTime);
+        }
+
+        if (CrowdVisible())
+        {
+            for (int i = 0; i < m_CrowdAnimator.Length; ++i)
+            {
+                if (m_CrowdAnimator[i] == null)
+                    continue;
+                m_SpriteState[10 + i].m_AnimStart.Process(m_CrowdAnimator[i], DeltaTime);
+                m_CrowdAnimator[i].Update(DeltaTime);
+            }
+        }
+
+        if (m_ChairUmpireHead != null && m_ChairUmpire != null)
+        {
+            Vector3 Target = Vector3.zero;
+            if (!m_Ball.m_Hidden)
+            {
+                Vector3 Head = m_ChairUmpireHead.position * 100f, Front = m_ChairUmpire.m_Transform.forward;
+                CToo.Swap<float>(ref Head.y, ref Head.z);
+                CToo.Swap<float>(ref Front.y, ref Front.z);
+                Vector3 HeadFront = Head + Front;
+                float Dx, Dy;
+                LookToBall(ref Head, ref HeadFront, ref Head, ref HeadFront, out Dx, out Dy, 1f);
+                Target = new Vector3(Dx, Dy, 0) * Mathf.Rad2Deg;
+            }
+            m_ChairUmpireHeadCurrentRotation = Vector3.MoveTowards(m_ChairUmpireHeadCurrentRotation, Target, 180f * DeltaTime);
+            m_ChairUmpireHead.rotation = Quaternion.AngleAxis(-m_ChairUmpireHeadCurrentRotation.y, Vector3.up)
+                * Quaternion.AngleAxis(-m_ChairUmpireHeadCurrentRotation.x, m_ChairUmpire.m_Transform.right) * m_ChairUmpireHeadBaseRotation;
+        }
+    }
+
+    // The seated crowd moves its arms as the animated person of its group
+    internal void ApplyCrowdAnim()
+    {
+        if (!m_Stadium.m_Applauding || m_Stadium.m_ZoneStatic == null || !CrowdVisible())
+            return;
+        foreach (CStadium.CStaticZone Zone in m_Stadium.m_ZoneStatic)
+        {
+            if (Zone == null || Zone.m_CrowdPerson == null)
+                continue;
+            foreach (CStadium.SCrowdPerson Person in Zone.m_CrowdPerson)
+            {
+                if (Person == null || !Person.Active)
+                    continue;
+                CCrowdAnimator Group = m_CrowdAnimator[Person.AnimGroup % m_CrowdAnimator.Length];
+                if (Group == null)
+                    continue;
+                for (int k = 0; k < 2; ++k)
+                    if (Person.m_Arm[k] != null && Group.m_Arm[k] != null)
+                        Person.m_Arm[k].localRotation = Group.m_Arm[k].localRotation;
+            }
+        }
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // Angles (radians) to turn a head at HeadPos, looking to HeadTangent, toward the ball (court space): Dx up, Dy
+    // to the left from the body's front (the neck's); true when the ball is further aside than the head can turn,
+    // the more SweepCoeff the further it turns
+    internal bool LookToBall(ref Vector3 HeadPos, ref Vector3 HeadTangent, ref Vector3 NeckPos, ref Vector3 NeckTangent, out float Dx, out float Dy, float SweepCoeff)
+    {
+        Vector3 ToBall = CTF.GetVec3(m_Ball.m_Pos) - HeadPos;
+        Vector3 Front = NeckTangent - NeckPos, Look = HeadTangent - HeadPos;
+
+        Dy = Mathf.Atan2(Front.x * ToBall.y - Front.y * ToBall.x, Front.x * ToBall.x + Front.y * ToBall.y);
+        Dx = Mathf.Atan2(ToBall.z, Mathf.Sqrt(ToBall.x * ToBall.x + ToBall.y * ToBall.y))
+            - Mathf.Atan2(Look.z, Mathf.Sqrt(Look.x * Look.x + Look.y * Look.y));
+        Dx = Mathf.Clamp(Dx, -0.8f, 0.8f);
+
+        float MaxTurn = Mathf.Lerp(60f, 90f, Mathf.Clamp01(SweepCoeff)) * Mathf.Deg2Rad;
+        if (Mathf.Abs(Dy) <= MaxTurn)
+            return false;
+        Dy = Mathf.Sign(Dy) * MaxTurn;
+        return true;
+    }
 }

@@ -134,7 +134,7 @@ internal partial class CPlayer : CSkinEntity
         }
         if (!playerIsOnService)
         {
-            curPlayingMainAnim = this.GetBaseStrike(curPlayingMainAnim);
+            curPlayingMainAnim = GetBaseStrike(curPlayingMainAnim);
         }
         bool smash = curPlayingMainAnim == EAnimation.e_Smash || curPlayingMainAnim == EAnimation.e_SmashBH;
         CAnim3D anim = this.m_Anim[(int)curPlayingMainAnim];

@@ -147,7 +147,7 @@ internal partial class CCourt
 					}
 				}
 				CPlayer player = this.m_Player[playerNum];
-				player.GetPointInBone(player.m_pBoneHead, new SPointTF(CTF.m_0, this.es_Net_PoleWidth * player.m_ScaleFromBaseHeight, CTF.m_0), out aim);
+				player.GetPointInBone(player.m_pBoneHead, new SPointTF(CTF.m_0, es_Net_PoleWidth * player.m_ScaleFromBaseHeight, CTF.m_0), out aim);
 				if (player.m_SpriteState.m_Anim == EAnimation.e_NbStrike)
 				{
 					aim.x = player.x.GetFloatChecked();
@@ -189,7 +189,7 @@ internal partial class CCourt
 				aim = lookTarget - aim;
 				CToo.Swap<float>(ref aim.y, ref aim.z);
 				aim.Normalize();
-				float smooth = (cameraMode == ECameraMode.e_3rdPerson) ? 0.15f : this.es_MarkZf;
+				float smooth = (cameraMode == ECameraMode.e_3rdPerson) ? 0.15f : es_MarkZf;
 				if (this.m_Ball.m_NbRebound >= 2 || this.m_Ball.m_Hidden)
 				{
 					aim.y = (aim.x = 0f);
@@ -224,13 +224,13 @@ internal partial class CCourt
 				}
 				player.m_SubjectiveAngX = Mathf.Lerp(player.m_SubjectiveAngX, angle, smooth);
 				Cam.m_Ang.x = player.m_SubjectiveAngX;
-				float maxDelta = (cameraMode == ECameraMode.e_3rdPerson) ? (Cam.m_HalfFov[0] * this.es_NonDecalHeight) : 0.5235988f;
+				float maxDelta = (cameraMode == ECameraMode.e_3rdPerson) ? (Cam.m_HalfFov[0] * es_NonDecalHeight) : 0.5235988f;
 				Cam.m_Ang.y = Mathf.MoveTowards(Cam.m_Ang.y, 0f, maxDelta);
 				if (player.m_Side > 0)
 				{
 					Cam.m_Ang.y = Cam.m_Ang.y - 3.14159274f;
 				}
-				maxDelta = ((cameraMode == ECameraMode.e_3rdPerson) ? (Cam.m_HalfFov[1] * this.es_NonDecalHeight) : 0.34906587f);
+				maxDelta = ((cameraMode == ECameraMode.e_3rdPerson) ? (Cam.m_HalfFov[1] * es_NonDecalHeight) : 0.34906587f);
 				if (cameraMode == ECameraMode.e_3rdPerson)
 				{
 					if (Cam.m_Ang.x < 0f)
@@ -256,7 +256,7 @@ internal partial class CCourt
 				{
 					for (i = 0; i < 3; i++)
 					{
-						float rate = (i == 1) ? 0.75f : this.es_MarkZf;
+						float rate = (i == 1) ? 0.75f : es_MarkZf;
 						Cam.m_Pos[i] = Mathf.Lerp(Cam.m_Pos[i], camTarget[i], rate);
 					}
 				}
@@ -399,7 +399,7 @@ internal partial class CCourt
 								worldPos = CTF.GetVec3(futurePos);
 							}
 							worldPos.z = 0f;
-							if (player.m_Side * side > 0f || (Mathf.Abs(Cam.m_Pos.z) * this.es_MouseAimZ < CMath.Abs(player.y).GetInt() && Cam.m_Pos.y > (player.m_Talent[33] << 1).GetInt()))
+							if (player.m_Side * side > 0f || (Mathf.Abs(Cam.m_Pos.z) * es_MouseAimZ < CMath.Abs(player.y).GetInt() && Cam.m_Pos.y > (player.m_Talent[33] << 1).GetInt()))
 							{
 								worldPos.z = player.m_Talent[33].GetFloatChecked();
 							}
@@ -436,7 +436,7 @@ internal partial class CCourt
 					if (!this.m_Ball.m_Hidden)
 					{
 						lookDir.Normalize();
-						CTooFloat aheadTime = this.m_Ball.m_Time + this.es_CameraTimeAhead;
+						CTooFloat aheadTime = this.m_Ball.m_Time + es_CameraTimeAhead;
 						bool afterBounce = aheadTime >= this.m_Ball.m_GroundTime;
 						if (afterBounce)
 						{
@@ -470,13 +470,13 @@ internal partial class CCourt
 								planeDir.y = viewPos.y;
 								planeDir.z = viewPos.z;
 								planeDir.Normalize();
-								if (ballSample == 2 || this.m_Ball.y.GetFloatChecked() * side < nearestY - this.es_MinSideDistToRotate)
+								if (ballSample == 2 || this.m_Ball.y.GetFloatChecked() * side < nearestY - es_MinSideDistToRotate)
 								{
 									if (planeDir.y > -Cam.m_SinHalfFov[1] || this.m_Ball.m_NbRebound <= 2)
 									{
 										if (this.m_Ball.m_GoSide == 0 || this.m_Ball.m_GoSide * this.m_Ball.m_Speed.y.GetFloatChecked() > 0f)
 										{
-											if (this.m_Ball.y.GetFloatChecked() * side < nearestY - this.es_MinSideDistToRotate)
+											if (this.m_Ball.y.GetFloatChecked() * side < nearestY - es_MinSideDistToRotate)
 											{
 												zoomSmooth = 0.92f;
 											}
@@ -541,7 +541,7 @@ internal partial class CCourt
 						minDir[i] = Mathf.Max(minDir[i], -this.m_CamCapDir[i]);
 						maxDir[i] = Mathf.Min(maxDir[i], this.m_CamCapDir[i]);
 					}
-					if (!zoomActive && Mathf.Abs(Cam.m_Translation) < this.es_MinSideDistToRotate)
+					if (!zoomActive && Mathf.Abs(Cam.m_Translation) < es_MinSideDistToRotate)
 					{
 						this.m_CamCapDir[1] = Cam.m_SinHalfFov[1];
 						this.m_CamCapDir[0] = Cam.m_SinHalfFov[0] + Mathf.Abs((float)Cam.m_Translation) / 800f;
@@ -599,7 +599,7 @@ internal partial class CCourt
 					{
 						Cam.m_Zoom = 0.75f;
 						Cam.m_Ang.x = Cam.m_BaseAngX;
-						if (Mathf.Abs((float)Cam.m_Translation) > this.es_MinSideDistToRotate)
+						if (Mathf.Abs((float)Cam.m_Translation) > es_MinSideDistToRotate)
 						{
 							float rotation = -Mathf.Atan2((float)Cam.m_Translation, Cam.m_Pos.y) * 0.5f;
 							Cam.m_Ang.y = Mathf.Lerp(Cam.m_Ang.y, -rotation, (1f - angSmooth) * 2f);
@@ -622,7 +622,7 @@ internal partial class CCourt
 							}
 							Cam.m_Ang.y = Mathf.Lerp(Cam.m_Ang.y, rotY, 1f - angSmooth);
 						}
-						else if (Mathf.Abs((float)Cam.m_Translation) <= this.es_MinSideDistToRotate)
+						else if (Mathf.Abs((float)Cam.m_Translation) <= es_MinSideDistToRotate)
 						{
 							Cam.m_Ang.y = 0f;
 						}
@@ -718,13 +718,13 @@ internal partial class CCourt
 								if (ballSample != 0)
 								{
 									this.Projection(Cam, sampledPos.x, sampledPos.y, Mathf.Max(0f, sampledPos.z), out projX, out projY);
-									if (ballSample == 2 || this.m_Ball.y.GetFloatChecked() * side < minY - this.es_MinSideDistToRotate)
+									if (ballSample == 2 || this.m_Ball.y.GetFloatChecked() * side < minY - es_MinSideDistToRotate)
 									{
 										if (projY < 480f || this.m_Ball.m_NbRebound <= 2)
 										{
 											if (this.m_Ball.m_GoSide * this.m_Ball.m_Speed.y > 0)
 											{
-												if (this.m_Ball.y.GetFloatChecked() * side < minY - this.es_MinSideDistToRotate)
+												if (this.m_Ball.y.GetFloatChecked() * side < minY - es_MinSideDistToRotate)
 												{
 													zoomSmooth = 0.9f;
 												}

@@ -142,7 +142,7 @@ internal partial class CPlayer : CSkinEntity
 		m_Dg_Origin = CTooFloat.GetPosF(ref Ball.m_Origin);
 		CBall.SCurve Curve = SendBallToSub(Ball.m_Origin, out Ball.m_Speed0, ref Sc.AimX, ref Sc.TargetY, Kmh, ref Wz, ref Wx, Sc.SkillNum, Sc.Precision, StrikeType, Sc.CurvedSlice, Ball.m_NbRebound != 0);
 		PhysicalPrecision(Sc, ref Ball.m_Speed0, ref Wz, ref Wx);
-		Ball.SetSpin(Wz, Wx, true, Sc.CurvedSlice ? ESpinMode.e_Spin_Curved : ESpinMode.e_Spin_Normal);
+		Ball.SetSpin(Wz, Wx, true, Sc.CurvedSlice ? ESpinMode.e_Spin_CurvedSlice : ESpinMode.e_Spin_Normal);
 
 		return Curve;
 	}

@@ -701,15 +701,15 @@ internal class CBall : CObject3D
 
 	// ---------------------------------------------------------------------------------------------
 	// Is a rebound at Pos a fault? The serve must land in the service box (m_ServiceSide), a rally ball in the half it
-	// goes to (m_GoSide), lines included. InBackPolygon: Pos is where the ball left the court in the air (the ball
-	// counts its whole radius, not the radius it squashes to on a rebound). EvaluateHelperPred: only say it (aiming,
+	// goes to (m_GoSide), lines included. blInBackPolygon: Pos is where the ball left the court in the air (the ball
+	// counts its whole radius, not the radius it squashes to on a rebound). blEvaluateHelperPred: only say it (aiming,
 	// helper); else m_Fault gets it.
-	internal bool CheckFault(ref SPointTF Pos, bool InBackPolygon, bool EvaluateHelperPred)
+	internal bool CheckFault(ref SPointTF Pos, bool blInBackPolygon, bool blEvaluateHelperPred)
 	{
 		int Side = m_GoSide;
 		if (Side == 0)
 			Side = Pos.y >= 0 ? 1 : -1;
-		CTooFloat Margin = InBackPolygon ? CCourt.es_BallRadius : CCourt.es_BallRadiusInRebound;
+		CTooFloat Margin = blInBackPolygon ? CCourt.es_BallRadius : CCourt.es_BallRadiusInRebound;
 		bool Fault;
 		if (Pos.y * Side < -Margin)
 			Fault = true;
@@ -723,7 +723,7 @@ internal class CBall : CObject3D
 			CTooFloat Lane = m_pCourt.m_DoubleTeam[m_pCourt.BallGoToTeam()] ? CCourt.es_GroundLaneOutside : CCourt.es_GroundLaneInside;
 			Fault = CMath.Abs(Pos.x) > Lane + Margin || CMath.Abs(Pos.y) > CCourt.es_GroundBaseLine + Margin;
 		}
-		if (!EvaluateHelperPred)
+		if (!blEvaluateHelperPred)
 			m_Fault = Fault ? EFault.e_Out : EFault.e_None;
 		return Fault;
 	}

@@ -604,7 +604,7 @@ partial class CPlayer: CSkinEntity
 		return CurrentRotation != 0 ? CTF.m_1 : CTF.Pc(190);
 	}
 
-	internal static bool ScalableTime(EAnimation Anim)
+	internal bool ScalableTime(EAnimation Anim)
 	{
 		return Anim >= EAnimation.es_PlayerStartScaled && Anim <= EAnimation.es_PlayerEndScaled
 		|| Anim == EAnimation.e_NbStrike;

@@ -158,7 +158,7 @@ internal partial class	CCourt
 
 						if (hasMenu) CToo.m_Ini.SetValue("Intern", "Replay", (CGameTe.m_Replay.m_NbSnapShot == 0) ? 0 : 1);
 						
-						CGameSys.m_pCurrent.Stop(null);
+						CGameSys.m_pCurrent.Stop((string)null);
 						m_GameState = EGameState.e_GS_MatchEnded;
 					}
 					else

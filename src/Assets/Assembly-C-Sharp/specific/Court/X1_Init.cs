@@ -162,10 +162,10 @@ internal partial class CCourt
     new SExportStat { Name = "BreakvsGameBP",   Mode = SExportStat.EMode.e_Percent,     Speed = false, Num = EMatchStat.e_MS_BreakPointConverted,  Other = EMatchStat.e_MS_GameWithBreakPoint },
   } ;
 
-  private static readonly float[] m_CamCapDir = new float[ 2 ] ;
+  private readonly float[] m_CamCapDir = new float[ 2 ] ;
 
-  private static CRectangle   m_ScreenZone = new CRectangle( 0, 0, 640, 480 ) ;
-  private static CRectangle   m_ZoneMinMax = new CRectangle( 740, 480, -100, 0 ) ;
+  private CRectangle   m_ScreenZone = new CRectangle( 0, 0, 640, 480 ) ;
+  private CRectangle   m_ZoneMinMax = new CRectangle( 740, 480, -100, 0 ) ;
   private static readonly  CSide     m_TmpMulSide = new CSide() ;
 
   private static string       m_ForbiddenNameChars = "[]()" ;

@@ -184,7 +184,7 @@ CTooFloat Acceleration, out CTooFloat HiAcc,out CTooFloat HiDecel)
 HiDecel=Acceleration*CTF.Pc(120)+9;
 HiDecel=CMath.Max(new CTooFloat(9),HiDecel*m_pCourt.m_HiDeceleration);
 }//======================================================================================================================
-internal void Reset(bool Serve) {
+internal void Reset(bool Serve = false) {
  int i;
  m_NbFrameToStrikeAlt=m_NbFrameToStrike=es_FTS_Unknown;
  m_DoNoStrikeBeforeFrame=0;

@@ -18,7 +18,7 @@ partial class CCourt {
 					CAssert.Check(CMath.OppSign(pPot.x, pPar.x) || (pPot.m_Num&1) != 1 || CMath.Abs(pPot.y) < es_GroundBaseLine || CMath.Abs(pPar.y) < es_GroundBaseLine);
 					m_HandleDouble = false;
 					if (pPar.m_Info.Soul != ESoul.e_Human) {
-						CSprite.SStep sStep = m_Ball.GetStep(m_Ball.m_TopStep[0], false);
+						CBall.CAll sStep = m_Ball.GetStep(m_Ball.m_TopStep[0], false);
 						bool setFetchNet = sStep.Pos.z > 275 /* netH+ballRadius*/;
 
 						//which player is on the ball line
@@ -146,7 +146,7 @@ partial class CCourt {
 								 || (CMath.Abs(m_Ball.x) > ballRadInRebound && m_Ball.x * m_Ball.m_Speed.x > 0)) && m_Ball.z > 40
 				 ) {
 				CTooFloat time = m_Ball.m_ReboundStep[rebound]*CGameTe.m_SecondByFrame - m_Ball.m_Time;
-				CSprite.SStep sStep = m_Ball.GetStep(m_Ball.m_ReboundStep[rebound], false);
+				CBall.CAll sStep = m_Ball.GetStep(m_Ball.m_ReboundStep[rebound], false);
 				SPointTF goodPos = sStep.Pos;
 				int doub;
 				for (doub = 0; doub < (m_DoubleTeam[team] ? 2 : 1); doub++) {
@@ -289,6 +289,15 @@ partial class CCourt {
 			for (int judge = 0; judge < 5; judge++)
 				if (m_SpriteState[judge].m_Anim != EAnimation.e_NpcAnim_JudgeGoUp)
 					SetJudgeAnim((EAnimatedNpc) judge, EAnimation.e_NpcAnim_JudgeGoUp, true);
+	}
+
+	// The players' animations go on by a frame
+	internal void AnimSprites() {
+		for (int pl = 0; pl < 4; pl++) {
+			CPlayer pPot = m_Player[m_InvertPlayerOrder ? 3-pl : pl];
+			if (pPot.m_Info.Soul != ESoul.e_None)
+				pPot.Animate();
+		}
 	}
 
 	internal CPlayer GetPreviousStrikingPlayer() {

@@ -261,19 +261,19 @@ partial class CPlayer : CSkinEntity
 		internal const int None = 0, Left = 1, Right = -1, Back = -1;
 	}
 	internal static SInputStrike[] m_DefaultInputStrike = {
-		new SInputStrike() { Button=(int)EInputButton.Power, Axe=gpAxee.None },
-		new SInputStrike() { Button=(int)EInputButton.Power, Axe=gpAxee.Left },
-		new SInputStrike() { Button=(int)EInputButton.Power, Axe=gpAxee.Right },
+		new SInputStrike() { Button=EInputButton.Power, Axe=gpAxee.None },
+		new SInputStrike() { Button=EInputButton.Power, Axe=gpAxee.Left },
+		new SInputStrike() { Button=EInputButton.Power, Axe=gpAxee.Right },
 
-		new SInputStrike() { Button=(int)EInputButton.Consistency, Axe=gpAxee.None },
-		new SInputStrike() { Button=(int)EInputButton.Consistency, Axe=gpAxee.Left },
-		new SInputStrike() { Button=(int)EInputButton.Consistency, Axe=gpAxee.Right },
+		new SInputStrike() { Button=EInputButton.Consistency, Axe=gpAxee.None },
+		new SInputStrike() { Button=EInputButton.Consistency, Axe=gpAxee.Left },
+		new SInputStrike() { Button=EInputButton.Consistency, Axe=gpAxee.Right },
 
-		new SInputStrike() { Button=(int)EInputButton.Precision, Axe=gpAxee.None },
-		new SInputStrike() { Button=(int)EInputButton.Precision, Axe=gpAxee.Left },
-		new SInputStrike() { Button=(int)EInputButton.Precision, Axe=gpAxee.Right },
+		new SInputStrike() { Button=EInputButton.Precision, Axe=gpAxee.None },
+		new SInputStrike() { Button=EInputButton.Precision, Axe=gpAxee.Left },
+		new SInputStrike() { Button=EInputButton.Precision, Axe=gpAxee.Right },
 
-		new SInputStrike() { Button=(int)EInputButton.None, Axe=gpAxee.Back }
+		new SInputStrike() { Button=EInputButton.None, Axe=gpAxee.Back }
 	};
 	#endregion
 	#region MemberVariable

@@ -991,7 +991,8 @@ partial class CCourt
                 LookToBall(ref Head, ref HeadFront, ref Head, ref HeadFront, out Dx, out Dy, 1f);
                 Target = new Vector3(Dx, Dy, 0) * Mathf.Rad2Deg;
             }
-            m_ChairUmpireHeadCurrentRotation = Vector3.MoveTowards(m_ChairUmpireHeadCurrentRotation, Target, 180f * DeltaTime);
+            for (int k = 0; k < 2; ++k)
+                m_ChairUmpireHeadCurrentRotation[k] = Mathf.MoveTowards(m_ChairUmpireHeadCurrentRotation[k], Target[k], 180f * DeltaTime);
             m_ChairUmpireHead.rotation = Quaternion.AngleAxis(-m_ChairUmpireHeadCurrentRotation.y, Vector3.up)
                 * Quaternion.AngleAxis(-m_ChairUmpireHeadCurrentRotation.x, m_ChairUmpire.m_Transform.right) * m_ChairUmpireHeadBaseRotation;
         }

@@ -776,7 +776,7 @@ internal class CBall : CObject3D
 		m_TraceDir.Normalize();
 		m_TracePreview = Preview;
 		m_Trace = es_TraceTime.GetFloatChecked();
-		m_MyColor = m_CreatePreview ? Color.red : Color.white;
+		m_MyColor = m_CreatePreview ? new Color(1f, 0f, 0f, 1f) : Color.white;
 	}
 
 	// ---------------------------------------------------------------------------------------------

@@ -30,7 +30,7 @@ internal static class CPredictionCopy
     static internal void CopyPredInit(this CPlayer Dst, CPlayer Src)
     {
         Dst.CopyPred(Src);
-        if (Dst.m_Info.Soul != CCoach.HSoul.Null)
+        if (Dst.m_Info.Soul != ESoul.e_None)
         {
             Dst.SaveBoth();
             Dst.m_PrevPredPos = Dst.m_Transform.localPosition;
@@ -255,7 +255,7 @@ internal static class CPredictionCopy
         for (int i = 0; i < Dst.m_Player.Length; i++)
         {
             CPlayer P2 = Src.m_Player[i];
-            if (P2.m_Info.Soul != CCoach.HSoul.Null)
+            if (P2.m_Info.Soul != ESoul.e_None)
                 Dst.m_Player[i].CopyPred(P2);
         }
         for (int i = 0; i < Dst.m_SpriteState.Length; i++)

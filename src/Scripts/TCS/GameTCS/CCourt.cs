@@ -350,10 +350,10 @@ internal partial class CCourt
             {
                 int Num = i ^ FirstPlayer;
                 CPlayer Man = m_Player[Num];
-                Pos = Tour.GetPlayerTour(Man.m_InfoBnk.TourNum).Compet[DoubleMatch ? 1 : 0].Rank[TourCat.Tour][0].Pos + 1;
+                Pos = Tour.GetPlayerTour(Man.m_InfoBnk.TourNum).Compet[DoubleMatch ? 1 : 0].Rank[(int)TourCat.Tour][0].Pos + 1;
                 if (m_DoubleTeam[Num])
                 {
-                    int Partner = Tour.GetPlayerTour(m_Player[Num + 2].m_InfoBnk.TourNum).Compet[DoubleMatch ? 1 : 0].Rank[TourCat.Tour][0].Pos + 1;
+                    int Partner = Tour.GetPlayerTour(m_Player[Num + 2].m_InfoBnk.TourNum).Compet[DoubleMatch ? 1 : 0].Rank[(int)TourCat.Tour][0].Pos + 1;
                     Export(Fp, "{0} ({1}) & {2} ({3}) ",
                         Man.m_InfoBnk.Name, Pos,
                         m_Player[Num + 2].m_InfoBnk.Name, Partner);

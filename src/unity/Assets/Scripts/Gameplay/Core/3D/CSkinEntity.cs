@@ -154,7 +154,7 @@ internal class CSkinEntity : CInterpolableObject3D
 
             if (RootName)
             {
-                if(!t.name.StartsWithCase(BoneName))
+                if(!CToo.StartsWithCase(t.name, BoneName))
                     continue;
             }
             else

@@ -332,6 +332,8 @@ internal static class CPredictionCopy
         Dst.m_CreatePreview = Src.m_CreatePreview;
         Dst.m_ClippedNet = Src.m_ClippedNet;
         Dst.m_Net = Src.m_Net;
+        Dst.m_NetStep = Src.m_NetStep;
+        Dst.m_NetAhead = Src.m_NetAhead;
         for (int i = 0; i < Dst.m_Previous.Length; i++)
             Dst.m_Previous[i].CopyPred(Src.m_Previous[i]);
         Dst.m_pMotionBlur = Src.m_pMotionBlur;

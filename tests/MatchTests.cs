@@ -1,0 +1,374 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[CollectionDefinition("Game", DisableParallelization = true)]
+public class GameCollection { }
+
+// The match as the game runs it: the game object on its camera, started by the Unity player loop stand-in, a Training
+// Club match set up through the ini and CGameTe.StartGame, then CCourt, CPlayer and CBall frame by frame.
+[Collection("Game")]
+public class MatchTests : IDisposable
+{
+    private readonly string m_Profile = Path.Combine(Path.GetTempPath(), "tem2-match-" + Guid.NewGuid().ToString("N"));
+    private readonly string m_OldData = Environment.GetEnvironmentVariable("TEM2_DATA");
+    private readonly string m_OldProfile = Environment.GetEnvironmentVariable("TEM2_PROFILE");
+    private static CGameTe s_Game;
+
+    public MatchTests()
+    {
+        Directory.CreateDirectory(m_Profile);
+        Environment.SetEnvironmentVariable("TEM2_DATA", GameData());
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Profile);
+        Boot();
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
+    }
+
+    private static string GameData()
+    {
+        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(d.FullName, "data", "Tennis.Ini"))) d = d.Parent;
+        return Path.Combine(d.FullName, "data");
+    }
+
+    // The game's main object, as the scene holds it: CGameTe on the main camera, with the split-screen camera
+    private static void Boot()
+    {
+        if (s_Game == null)
+        {
+            GameObject Cam = new GameObject("Main Camera");
+            Cam.AddComponent<Camera>();
+            Cam.AddComponent<AudioListener>();
+            s_Game = Cam.AddComponent<CGameTe>();
+            s_Game.m_SplitCam = new GameObject("Split Camera").AddComponent<Camera>();
+        }
+        for (int i = 0; i < 600 && (CGameSys.m_Initializing != CGameSys.EInitializing.e_None || CGameSys.m_pCurrent == null); i++)
+            PlayerLoopStandIn.Step();
+        Assert.Equal(CGameSys.EInitializing.e_None, CGameSys.m_Initializing);
+    }
+
+    // A Training Club match between two AIs on the trial's court
+    private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet, uint Seed = 1234)
+    {
+        CToo.m_Ini.SetValue("TrainingClub", "NbSet", NbSet);
+        CToo.m_Ini.SetValue("TrainingClub", "GamesPerSet", GamesPerSet);
+        CToo.m_Ini.SetValue("TrainingClub", "TieInLastSet", (int)TieInLastSet);
+        CToo.m_Ini.SetValue("TrainingClub", "PlayerCfg", 0);
+        CToo.m_Ini.SetValue("TrainingClub", "Court", CCourt.es_TrialCourt);
+        for (int p = 1; p <= 2; p++)
+        {
+            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Soul", (int)ESoul.e_AI);
+            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", 3);
+        }
+        CGameSys.m_Random.SetSeed(Seed);
+        Assert.True(s_Game.StartGame("TrainingClub", null, true));
+        for (int i = 0; i < 600 && CGameSys.m_Initializing != CGameSys.EInitializing.e_None; i++)
+            PlayerLoopStandIn.Step();
+        CCourt Court = CGameTe.m_Court;
+        Assert.Equal(CCourt.es_TrialCourt, Court.m_Num);
+        return Court;
+    }
+
+    // Frames until Done (at most MaxFrames); false if it never came
+    private static bool RunUntil(Func<bool> Done, int MaxFrames)
+    {
+        for (int i = 0; i < MaxFrames; i++)
+        {
+            if (Done())
+                return true;
+            PlayerLoopStandIn.Step();
+        }
+        return Done();
+    }
+
+    private static bool Ended(CCourt Court)
+    {
+        return Court.m_GameState == EGameState.e_GS_MatchEnd || Court.m_GameState == EGameState.e_GS_MatchEnded;
+    }
+
+    // Every point of a match, as the score stands after it (sets, games, points)
+    private static List<string> PlayAndLogPoints(CCourt Court, int MaxFrames)
+    {
+        List<string> Log = new List<string>();
+        string Last = null;
+        RunUntil(() =>
+        {
+            string Now = string.Format("{0}-{1} {2} {3}-{4}", Court.m_Set[0], Court.m_Set[1],
+                string.Join(",", Array.ConvertAll(Court.m_Score, s => s[0] + "/" + s[1])), Court.m_Points[0], Court.m_Points[1]);
+            if (Now != Last)
+                Log.Add(Last = Now);
+            return Ended(Court);
+        }, MaxFrames);
+        return Log;
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    [Fact]
+    public void AiMatchPlaysToItsEndWithATennisScoreAndStatsThatAddUp()
+    {
+        CCourt Court = StartMatch(1, 4, ETieInLastSet.e_Normal);
+        Assert.True(RunUntil(() => Ended(Court), 60 * 60 * 120));
+
+        int Winner = Court.m_Set[0] > Court.m_Set[1] ? 0 : 1;
+        Assert.Equal(1, Court.m_Set[Winner]);
+        Assert.Equal(0, Court.m_Set[Winner ^ 1]);
+        int[] Games = Court.m_Score[0];
+        // A set of 4 games: won two games ahead (4-0 to 4-2, 5-3), or by the tie-break at 4-4 (5-4)
+        Assert.True((Games[Winner] == 4 && Games[Winner ^ 1] <= 2) || (Games[Winner] == 5 && (Games[Winner ^ 1] == 3 || Games[Winner ^ 1] == 4)),
+            Games[0] + "/" + Games[1]);
+        if (Games[Winner] == 5 && Games[Winner ^ 1] == 4)
+            Assert.True(Court.m_ScoreTie[0][Winner ^ 1] >= 0);
+
+        // Each point of the set is counted once: in the rallies of the set and in the rallies won by length
+        CTooFloat Rallies = Court.m_Stat[0][0].m_Stat[(int)EMatchStat.e_MS_TotalRally];
+        CTooFloat Won = 0;
+        for (int t = 0; t < 2; t++)
+            Won += Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_ShortRallyWon] + Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_MediumRallyWon]
+                + Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_LongRallyWon];
+        Assert.Equal(Rallies, Won);
+        Assert.True(Rallies >= 4 * Games[Winner]);
+        // Serves: the first serves in are part of the first serves, a double fault is a second serve missed
+        for (int t = 0; t < 2; t++)
+        {
+            CTooFloat[] s = Court.m_Stat[0][t].m_Stat;
+            Assert.True(s[(int)EMatchStat.e_MS_1stServeIn] <= s[(int)EMatchStat.e_MS_1stServeTotal]);
+            Assert.True(s[(int)EMatchStat.e_MS_1stServeWon] <= s[(int)EMatchStat.e_MS_1stServeIn]);
+            Assert.True(s[(int)EMatchStat.e_MS_2ndServeIn] + s[(int)EMatchStat.e_MS_DoubleFaults] <= s[(int)EMatchStat.e_MS_1stServeTotal] - s[(int)EMatchStat.e_MS_1stServeIn]);
+        }
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // Points given as the court's end of point gives them (CCourt.NewPoint)
+    private static void Points(CCourt Court, string Teams)
+    {
+        foreach (char c in Teams)
+            Court.NewPoint(c - '0', false);
+    }
+
+    [Fact]
+    public void ScoringDeuceAdvantageTieBreakLastSetAndChangesOfEndsAndServer()
+    {
+        CCourt Court = StartMatch(2, 6, ETieInLastSet.e_Off);
+        int Server = Court.m_ServerTeam & 1;
+
+        // Deuce, advantage, back to deuce, game
+        Points(Court, "010101");
+        Assert.Equal(3, Court.m_Points[0]);
+        Assert.Equal(3, Court.m_Points[1]);
+        Assert.Equal(1, Court.m_NbDeuce);
+        Points(Court, "0");
+        Assert.Equal(4, Court.m_Points[0]);
+        Points(Court, "1");
+        Assert.Equal(3, Court.m_Points[0]);
+        Assert.Equal(3, Court.m_Points[1]);
+        Assert.Equal(2, Court.m_NbDeuce);
+        Points(Court, "00");
+        Assert.Equal(1, Court.m_Score[0][0]);
+        Assert.Equal(0, Court.m_Points[0] + Court.m_Points[1]);
+        // After the first game: the other team serves and the players change ends
+        Assert.NotEqual(Server, Court.m_ServerTeam & 1);
+        Assert.Equal(ESwapEnds.e_SwapEnds_Play, Court.m_WillSwapEnds);
+        Court.m_WillSwapEnds = ESwapEnds.e_SwapEnds_None;
+
+        // 6-6 in the first set: a tie-break to 7, won by two, the server changing after its first point, then every two
+        while (Court.m_Score[0][0] + Court.m_Score[0][1] < 12)
+            Points(Court, Court.m_Score[0][0] <= Court.m_Score[0][1] ? "0000" : "1111");
+        Assert.Equal(6, Court.m_Score[0][0]);
+        Assert.Equal(6, Court.m_Score[0][1]);
+        Assert.Equal(3, Court.m_Tie);
+        Assert.Equal(2, Court.m_Match);
+        Court.m_WillSwapEnds = ESwapEnds.e_SwapEnds_None;
+        int TieServer = Court.m_ServerTeam & 1;
+        Points(Court, "0");
+        Assert.NotEqual(TieServer, Court.m_ServerTeam & 1);
+        Points(Court, "11");
+        Assert.Equal(TieServer, Court.m_ServerTeam & 1);
+        Points(Court, "001");                                    // 3-3: six points, the players change ends
+        Assert.Equal(ESwapEnds.e_SwapEnds_Play, Court.m_WillSwapEnds);
+        Points(Court, "010101");                                 // 6-6 in the tie-break: not yet
+        Assert.Equal(0, Court.m_Set[0] + Court.m_Set[1]);
+        Points(Court, "00");                                     // 8-6
+        Assert.Equal(1, Court.m_Set[0]);
+        Assert.Equal(7, Court.m_Score[0][0]);
+        Assert.Equal(6, Court.m_ScoreTie[0][1]);
+        Assert.Equal(0, Court.m_Tie);
+        Assert.Equal(1, Court.m_SetNum);
+
+        // Second set to the other team, 6-0; the last set reaches 6-6 and has no tie-break: two games ahead, 8-6
+        for (int g = 0; g < 6; g++)
+            Points(Court, "1111");
+        Assert.Equal(1, Court.m_Set[1]);
+        Assert.Equal(2, Court.m_SetNum);
+        while (Court.m_Score[2][0] + Court.m_Score[2][1] < 12)
+            Points(Court, Court.m_Score[2][0] <= Court.m_Score[2][1] ? "0000" : "1111");
+        Assert.Equal(0, Court.m_Tie);
+        Points(Court, "0000");
+        Assert.Equal(7, Court.m_Score[2][0]);
+        Assert.False(Ended(Court));
+        Points(Court, "0000");
+        Assert.Equal(8, Court.m_Score[2][0]);
+        Assert.Equal(6, Court.m_Score[2][1]);
+        Assert.Equal(2, Court.m_Set[0]);
+        Assert.True(Ended(Court));
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // The server's serve at Speed0 (cm/s) from where he stands, with the court's own ball, as the serve code sends it
+    private static void Serve(CCourt Court, SPointTF Speed0)
+    {
+        CPlayer Server = Court.m_Player[Court.m_Server];
+        CBall Ball = Court.m_Ball;
+        Court.m_ServicePhase = EServicePhase.e_SP_Hit;
+        Ball.SetNewOrigin(Server.x, Server.y, 270);
+        Ball.m_Speed0 = Speed0;
+        Ball.SetSpin(10, 0);
+        Ball.m_GoSide.Set(-Server.m_Side);
+        Ball.PreRebound();
+        Ball.m_NbStrike = 1;
+        Court.LastStrike(Server, Court.m_ServiceNum != 0 ? 6 : 5, EStrikeControl.e_Normal);
+    }
+
+    // A serve from Server toward the far half: vertical speeds tried until the ball lands (and touches the net) as wanted
+    private static SPointTF FindServe(CCourt Court, Func<CBall, bool> Wanted)
+    {
+        CPlayer Server = Court.m_Player[Court.m_Server];
+        CBall Ball = Court.m_Ball;
+        SPointTF Aim = new SPointTF(CCourt.es_GroundLaneInside * Ball.m_ServiceSide * Server.m_Side / 2 - Server.x, -640 * Server.m_Side - Server.y, 0);
+        Aim.Normalize();
+        for (int vz = -900; vz <= 300; vz += 2)
+        {
+            SPointTF Speed0 = Aim * 4000;
+            Speed0.z = vz;
+            Serve(Court, Speed0);
+            if (Wanted(Ball))
+                return Speed0;
+        }
+        throw new Exception("no such serve");
+    }
+
+    private static void WaitForServe(CCourt Court)
+    {
+        Assert.True(RunUntil(() => Court.m_GameState == EGameState.e_GS_Service && Court.m_ServicePhase < EServicePhase.e_SP_Hit, 60 * 20));
+    }
+
+    [Fact]
+    public void ServiceFaultDoubleFaultAndLet()
+    {
+        CCourt Court = StartMatch(1, 6, ETieInLastSet.e_Normal);
+        CBall Ball = Court.m_Ball;
+        WaitForServe(Court);
+        int ServerTeam = Court.m_ServerTeam & 1;
+
+        // Long: a fault, the second serve comes
+        SPointTF Long = FindServe(Court, b => b.m_NetAhead == CBall.ENet.e_None && b.m_ReboundStep[0] != -1
+            && CMath.Abs(b.m_ReboundPos.y) > CCourt.es_GroundServiceLine + 30 && CMath.Abs(b.m_ReboundPos.y) < CCourt.es_GroundBaseLine);
+        Serve(Court, Long);
+        Assert.True(RunUntil(() => Ball.m_NbRebound != 0, 60 * 5));
+        Assert.Equal(EFault.e_Out, Ball.m_Fault);
+        Assert.Equal(1, Court.m_ServiceNum);
+        Assert.Equal(EServicePhase.e_SP_WaitRestart, Court.m_ServicePhase);
+
+        // A let on the second serve: touches the net, lands in the box, the second serve is played again
+        WaitForServe(Court);
+        SPointTF Let = FindServe(Court, b => b.m_NetAhead == CBall.ENet.e_Clipped && b.m_ReboundStep[0] != -1
+            && !b.CheckFault(ref b.m_ReboundPos, false, true));
+        Serve(Court, Let);
+        Assert.True(RunUntil(() => Ball.m_NbRebound != 0, 60 * 5));
+        Assert.Equal(CBall.ENet.e_Clipped, Ball.m_Net);
+        Assert.Equal(EFault.e_None, Ball.m_Fault);
+        Assert.Equal(1, Court.m_ServiceNum);
+        Assert.Equal(0, Court.m_Points[0] + Court.m_Points[1]);
+
+        // Into the net on the second serve: a double fault, the point to the receivers
+        WaitForServe(Court);
+        SPointTF Net = FindServe(Court, b => b.m_NetAhead == CBall.ENet.e_Stopped);
+        Serve(Court, Net);
+        Assert.True(RunUntil(() => Court.m_Points[0] + Court.m_Points[1] != 0, 60 * 5));
+        Assert.Equal(1, Court.m_Points[ServerTeam ^ 1]);
+        Assert.Equal(CTF.m_1, Court.m_Stat[0][ServerTeam].m_Stat[(int)EMatchStat.e_MS_DoubleFaults]);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    // A groundstroke from the baseline at 110 km/h, 10 degrees up, 1 m high: the flight and bounce the court gives it
+    private static CBall Strike(CCourt Court, CTooFloat Topspin, CTooFloat Slice)
+    {
+        CBall Ball = Court.m_Ball;
+        Ball.Reset();
+        Court.m_GameState = EGameState.e_GS_Rally;
+        Ball.m_NbStrike = 2;
+        Ball.m_GoSide.Set(-1);
+        Ball.SetNewOrigin(0, 1189, 100);
+        CTooFloat v = CTF.Fi(110) / CCourt.es_BallInAir;
+        int a = 10 * 4096 / 360;
+        Ball.m_Speed0 = new SPointTF(0, -v * CTF.Cos(a), v * CTF.Sin(a));
+        Ball.SetSpin(Topspin, Slice);
+        Ball.PreRebound(true);
+        return Ball;
+    }
+
+    [Fact]
+    public void BallFlightAndBounceOfAKnownStrike()
+    {
+        CCourt Court = StartMatch(1, 6, ETieInLastSet.e_Normal);
+
+        CBall Ball = Strike(Court, 0, 0);
+        int R = Ball.m_ReboundStep[0];
+        CTooFloat Dt = CGameTe.m_SecondByFrame;
+        // Flat: over the net, lands in the far half after about a second, the top of the flight before the net
+        Assert.Equal(CBall.ENet.e_None, Ball.m_NetAhead);
+        Assert.InRange(Ball.m_ReboundPos.y.GetFloatChecked(), -1189f, -500f);
+        Assert.InRange((R * Dt).GetFloatChecked(), 0.7f, 1.5f);
+        Assert.True(Ball.m_TopStep[0] > 0 && Ball.GetStep(Ball.m_TopStep[0]).Pos.y > 0);
+        // The bounce: the vertical speed turned up and cut by the restitution, the ball slowed along the court
+        SPointTF In = Ball.GetStep(R - 1).Speed, Out = Ball.GetStep(R).Speed;
+        Assert.True(In.z < 0 && Out.z > 0);
+        Assert.InRange((Out.z / -In.z).GetFloatChecked(), 0.6f, 0.9f);
+        Assert.InRange((Out.y / In.y).GetFloatChecked(), 0.4f, 0.95f);
+        // Played frame by frame, the ball goes through the same steps and rebounds there, in
+        for (int i = 0; i < R; i++)
+            Ball.Curve();
+        Assert.Equal(1, Ball.m_NbRebound);
+        Assert.Equal(EFault.e_None, Ball.m_Fault);
+        CTooFloat FlatLength = Ball.m_AllReboundPos[0].y, FlatOut = Out.y;
+
+        // The same strike with topspin dives shorter and jumps off the court faster; with slice it floats longer
+        Ball = Strike(Court, 40, 0);
+        Assert.True(Ball.m_ReboundPos.y > FlatLength);
+        Assert.True(Ball.GetStep(Ball.m_ReboundStep[0]).Speed.y < FlatOut);
+        Ball = Strike(Court, 0, 30);
+        Assert.True(Ball.m_ReboundStep[0] == -1 || Ball.m_AllReboundPos[0].y < FlatLength);
+
+        // Played again from the same strike, the flight is the same to the last bit
+        Ball = Strike(Court, 0, 0);
+        Assert.Equal(FlatLength, Ball.m_AllReboundPos[0].y);
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    [Fact]
+    public void DemoRecordedThenPlayedBackGivesTheSamePoints()
+    {
+        CToo.m_Ini.SetValue("Record", "AutoRecord", 1);
+        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 777);
+        List<string> Recorded = PlayAndLogPoints(Court, 60 * 60 * 60);
+        Assert.True(Ended(Court));
+        s_Game.Stop();
+        CToo.m_Ini.SetValue("Record", "AutoRecord", 0);
+        string Demo = Path.Combine(CGameSys.m_DataFolder, "Profiles", "Demos", "LastGame.dmo");
+        Assert.True(File.Exists(Demo));
+
+        // Played back with another seed: the demo gives its own, and the same inputs give the same points
+        CToo.m_Ini.SetValue("Intern", "RecordPlay", Demo);
+        Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 4321);
+        Assert.Equal(EDemoMode.e_Playing, CGameSys.m_DemoMode);
+        List<string> Played = PlayAndLogPoints(Court, 60 * 60 * 60);
+        CToo.m_Ini.SetValue("Intern", "RecordPlay", string.Empty);
+        Assert.Equal(Recorded, Played);
+    }
+}

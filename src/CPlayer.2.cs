@@ -237,7 +237,7 @@ internal partial class CPlayer : CSkinEntity
 		}
 	}
 
-	internal static void SetRotationAxis(CMatTF Mat, ref SPointTF Axis, CTooFloat Ang)
+	internal void SetRotationAxis(CMatTF Mat, ref SPointTF Axis, CTooFloat Ang)
 	{
 		Mat.RotationAxis(Axis, CMath.GetPreciseSin(-Ang), CMath.GetPreciseCos(-Ang));
 	}
@@ -502,6 +502,12 @@ internal partial class CPlayer : CSkinEntity
 			}
 		}
 		return rTooFloat4;
+	}
+
+	// Where the player will be in Time seconds, carried by his inertia
+	internal void GetFuturePos(out SPointTF Pos, CTooFloat Time, bool Cool)
+	{
+		GetInertiaPos(out Pos, Cool, CMath.Max(CTF.m_0, Time));
 	}
 
 	internal void SetAiThinkDelay(EAiThinkDelay AiThinkDelay)

@@ -261,7 +261,7 @@ internal partial class CPlayer : CSkinEntity
 			return EBallHit.e_BH_No;
 		}
 		ball.m_Origin = ball.m_Pos;
-		ball.m_GoSide.Set(-(CTooFloat)this.m_Side);
+		ball.m_GoSide.Set(-this.m_Side);
 		return result;
 	}
 

@@ -255,6 +255,11 @@ partial class CPlayer : CSkinEntity
 	};
 	#endregion
 	#region DefaultInputStrike
+	// Direction of the stick with a strike button (m_Jy = -Axe * Side: forward is topspin, backward slice)
+	internal static class gpAxee
+	{
+		internal const int None = 0, Left = 1, Right = -1, Back = -1;
+	}
 	internal static SInputStrike[] m_DefaultInputStrike = {
 		new SInputStrike() { Button=EInputButton.Power, Axe=gpAxee.None },
 		new SInputStrike() { Button=EInputButton.Power, Axe=gpAxee.Left },

@@ -109,7 +109,7 @@ internal partial class CCourt
 
     internal void UpdateInternetScore()
     {
-        if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_Host2)
+        if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress)
         return;
 
         CNetworkSys.m_SessionName = m_Player[0].m_InfoBnk.ShortName + " vs " + m_Player[1].m_InfoBnk.ShortName;
@@ -208,7 +208,7 @@ internal partial class CCourt
     {
         if (CGameSys.m_DemoMode == EDemoMode.e_DM_PlaySingle)
                 m_Num = GroundNum;
-        else if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_Host2 || CNetworkSys.m_Hosting)
+        else if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress || CNetworkSys.m_Hosting)
         {
             m_Num = GroundNum;
             if (m_Num == 0)

@@ -212,7 +212,7 @@ internal partial class CCourt
 		{
 			pDemoFile.WriteShort((short)m_LastCheatCode);
 		}
-		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_NS_PlayingReception && (eDemoSpecialEvent & EDemoSpecialEvent.Speed) != 0)
+		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && (eDemoSpecialEvent & EDemoSpecialEvent.Speed) != 0)
 		{
 			pDemoFile.WriteSByte((sbyte)(CNetwork.GetLastLagRatio() * 255.99f));
 		}
@@ -232,7 +232,7 @@ internal partial class CCourt
 			}
 			pDemoFile.WriteTF(CGameTe.m_CurrentTime);
 			pDemoFile.WriteInt(m_LastSetTime);
-			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_NS_PlayingReception)
+			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 			{
 				pDemoFile.WriteInt(m_WaitTime);
 			}

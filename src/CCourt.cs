@@ -364,7 +364,7 @@ internal partial class CCourt {
     int PlayerCount = 0;
     for (int i = 0; i < 4; i++) {
       if (m_Player[i].m_Info.Soul == ESoul.e_Human) {
-        if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_NwGameOnline && m_Player[i].m_Distant) {
+        if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && m_Player[i].m_Distant) {
           continue;
         }
         PlayerCount |= 1 << (i & 1);
@@ -378,7 +378,7 @@ internal partial class CCourt {
     if (CGameSys.m_DemoMode == EDemoMode.e_Recording && SplitScreen == 1) {
       SplitScreen = 0;
     }
-    bool Active = ((SplitScreen == 2) || ((SplitScreen == 1) && (PlayerCount == 3) && (CNetworkSys.m_Status != CNetworkSys.EStatus.e_NwGameOnline || CoopDouble())));
+    bool Active = ((SplitScreen == 2) || ((SplitScreen == 1) && (PlayerCount == 3) && (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress || CoopDouble())));
     const float RefRatio = 4f / 3f;
     float LogicalWidthOfCourt = 640f;
     float AspectRatio = LogicalWidthOfCourt * m_Stadium.Get2dCourtAspectRatio() / RefRatio;
@@ -441,7 +441,7 @@ internal partial class CCourt {
         CGameTe.UpdateCam3d();
       }
       Cam.m_UnityCam.rect = new Rect(0, 0, 1, 1);
-      if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_NwGameOnline && !CNetworkSys.m_Hosting && !CoopDouble()) {
+      if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && !CNetworkSys.m_Hosting && !CoopDouble()) {
         m_SplitScreen = ESplitScreen.e_OppSide;
       } else {
         m_SplitScreen = ESplitScreen.e_No;

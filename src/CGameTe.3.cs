@@ -60,12 +60,12 @@ internal partial class CGameTe : CGame
 				if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Error)
 				{
 					m_ConnectionLostOnStart = true;
-					CNetworkSys.m_Status = CNetworkSys.EStatus.e_InMatch;
+					CNetworkSys.m_Status = CNetworkSys.EStatus.e_InProgress;
 				}
 				else if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Spectating)
 				{
 					if (CNetworkSys.m_Hosting)
-						CNetworkSys.m_Status = CNetworkSys.EStatus.e_InMatch;
+						CNetworkSys.m_Status = CNetworkSys.EStatus.e_InProgress;
 				}
 				else
 				{
@@ -74,7 +74,7 @@ internal partial class CGameTe : CGame
 						CNetworkSys.m_Status = CNetworkSys.EStatus.e_NotConnected;
 						CNetworkSys.GlobalServerContact();
 						CNetworkSys.m_PublicId = 0;
-						CNetworkSys.m_Status = CNetworkSys.EStatus.e_InMatch;
+						CNetworkSys.m_Status = CNetworkSys.EStatus.e_InProgress;
 					}
 				}
 
@@ -110,7 +110,7 @@ internal partial class CGameTe : CGame
 				{
 					m_Court.m_Player[PlayerNum].m_Distant = false;
 				}
-				if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_Connected)
+				if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress)
 				{
 					if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_Disabled)
 						CNetworkSys.m_Status = CNetworkSys.EStatus.e_NotConnected;
@@ -229,7 +229,7 @@ internal partial class CGameTe : CGame
 		}
 
 		#region NwPlayer and NwTv Specific
-		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InMatch)
+		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 		{
 			Debug.LogFormat("\n\t===Net Start===\n\tNbLagFrame = {0:D}; NbHuman = {1:D}\n", CNetworkSys.m_NbLagFrame, CNetwork.m_NbLocalHuman);
 
@@ -275,7 +275,7 @@ internal partial class CGameTe : CGame
 		}
 		#endregion
 
-		CToo.m_Ini.SetValue("NW_Intern", "Status", CNetworkSys.m_Status == CNetworkSys.EStatus.e_InMatch);
+		CToo.m_Ini.SetValue("NW_Intern", "Status", CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress);
 		CToo.m_Ini.SetValue("Intern", "DemoPlayback", (CGameSys.m_DemoMode == EDemoMode.e_Playing) ? (m_Court.m_DemoFromNetwork ? 2 : 1) : 0);
 		CToo.m_Ini.SetValue("Intern", "DemoMode", (int)CGameSys.m_DemoMode);
 		CToo.m_Ini.SetValue("NW_Intern", "TrialTime", -1);
@@ -347,7 +347,7 @@ internal partial class CGameTe : CGame
 		#endregion
 
 		#region NwPlayer Specific
-		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InMatch)
+		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 		{
 			string hello = CMenuManagerSys.GetTextDirect("ChatStart");
 			CNetworkSys.AddChatLine(hello ?? "***", -1, true, false);
@@ -359,7 +359,7 @@ internal partial class CGameTe : CGame
 		#endregion
 
 		#region NET Sessions
-		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InMatch)
+		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 		{
 			CPredictionCopy.CopyPredInit( m_pPredCourt, m_Court );
 			CPredictionCopy.CopyPred( m_pPredCourt, m_Court );
@@ -433,7 +433,7 @@ internal partial class CGameTe : CGame
 
 		if (FirstTime)
 		{
-			if ((CNetworkSys.m_Status == CNetworkSys.EStatus.e_InMatch) || (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Error))
+			if ((CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress) || (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Error))
 			{
 				m_OnlineMatchLost = false;
 

@@ -305,7 +305,7 @@ partial class CGameTe : CGame
 
     internal static EStadiumMode GetStadiumMode()
     {
-        if (CGameSys.m_Trial && CGameSys.m_DayLeft < 0 && CNetworkSys.m_Status == CNetworkSys.EStatus.Connected) // Temp trial limit (can play but no rank and reward)
+        if (CGameSys.m_Trial && CGameSys.m_DayLeft < 0 && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress) // Temp trial limit (can play but no rank and reward)
         {
             return EStadiumMode.e_2d;
         }
@@ -406,26 +406,26 @@ partial class CGameTe : CGame
 
         if (SendState == 1)
         {
-            CNetwork.SendMiscState(Pause ? CNetworkSys.EMisc.Pause : CNetworkSys.EMisc.Resume);
-            if (CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.Pause)
+            CNetwork.SendMiscState(Pause ? CNetworkSys.EMisc.e_Pause : CNetworkSys.EMisc.e_None);
+            if (CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.e_Pause)
             {
-                CNetwork.SetOtherPeerState(CNetworkSys.EMisc.Resume);
+                CNetwork.SetOtherPeerState(CNetworkSys.EMisc.e_None);
             }
         }
-        else if (CNetworkSys.m_Status == CNetworkSys.EStatus.Connected)
+        else if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
         {
             if (!Pause)
             {
-                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.Pause)
+                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_Pause)
                 {
-                    CNetwork.m_MiscStatus = CNetworkSys.EMisc.Resume;
+                    CNetwork.m_MiscStatus = CNetworkSys.EMisc.e_None;
                 }
             }
             else
             {
-                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.Resume)
+                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_None)
                 {
-                    CNetwork.m_MiscStatus = CNetworkSys.EMisc.Pause;
+                    CNetwork.m_MiscStatus = CNetworkSys.EMisc.e_Pause;
                 }
             }
         }

@@ -146,7 +146,7 @@ internal partial class CPlayer : CSkinEntity
 		int result = 1;
 		if (m_pCourt.m_SplitScreen == CCourt.ESplitScreen.e_Yes)
 		{
-			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InCoopGame && m_pCourt.m_SplitScreen == CCourt.ESplitScreen.e_OppSide)
+			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && m_pCourt.m_SplitScreen == CCourt.ESplitScreen.e_OppSide)
 			{
 				if (CGameTe.m_Cam3D.m_Pos.z > 0f)
 				{

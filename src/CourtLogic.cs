@@ -170,7 +170,7 @@ partial class CCourt
 	// This kind of cheatings discover hidden feature!
 	internal void EnterCheatCode()
 	{
-		if(CNetworkSys.m_Status!=CNetworkSys.EStatus.NW_IdleRecorder)// Network demos can't be altered with cheat code
+		if(CNetworkSys.m_Status!=CNetworkSys.EStatus.e_InProgress)// Network demos can't be altered with cheat code
 		{
 			if(Input.GetKey(KeyCode.BackQuote)&&Input.GetKey(KeyCode.RightShift)&&Input.GetKey(KeyCode.KeypadMinus))
 			{
@@ -246,7 +246,7 @@ partial class CCourt
 					else
 						CGameTe.PrintInfo("NormalBall");
 				}
-				else if(CNetworkSys.m_Status==CNetworkSys.EStatus.NW_IdleRecorder)
+				else if(CNetworkSys.m_Status==CNetworkSys.EStatus.e_InProgress)
 				{
 					CheatEnabled=false;
 				}
@@ -475,7 +475,7 @@ partial class CCourt
 		Fp.WriteByte((byte)m_Feminize);
 		Fp.WriteSByte((sbyte)m_ReturnerTeam);
 		Fp.WriteSByte((sbyte)m_ServerTeam);
-		Fp.WriteBool(CNetworkSys.m_Status==CNetworkSys.EStatus.NW_IdleRecorder);
+		Fp.WriteBool(CNetworkSys.m_Status==CNetworkSys.EStatus.e_InProgress);
 		Fp.WriteSByte((sbyte)CNetworkSys.m_NbLagFrame);
 		Fp.WriteTF(CPlayer.m_EliteSweetSpotScale);
 		Fp.WriteTF(CPlayer.m_WtaServeSpeedCoeff);

@@ -23,7 +23,7 @@ internal partial class CGameTe : CGame
 
     void GameLoopSub()
     {
-        if (!CGameSys.m_Active && CNetworkSys.m_Status != CNetworkSys.EStatus.e_Connected)
+        if (!CGameSys.m_Active && CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress)
             return;
 
         CGameSys.m_LastFixedTime = Time.time;
@@ -93,7 +93,7 @@ internal partial class CGameTe : CGame
                     MyLateFixedUpdate(!(m_SkippingTo == ESkippingDemoPlay.e_SDP_None));
                 }
 
-                if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected && CInput.m_ModifierFlag != m_PreviousInputModifier)
+                if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && CInput.m_ModifierFlag != m_PreviousInputModifier)
                 {
                     string Bindings = string.Empty;
                     if (CInput.m_ModifierFlag != 0)
@@ -145,7 +145,7 @@ internal partial class CGameTe : CGame
                     }
                 }
 
-                if (CGameSys.m_Menu == EMenuState.e_Out && CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected && m_Court.m_GameState != EGameState.e_GS_MatchEnd && m_Court.m_GameState != EGameState.e_GS_MatchEnded)
+                if (CGameSys.m_Menu == EMenuState.e_Out && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && m_Court.m_GameState != EGameState.e_GS_MatchEnd && m_Court.m_GameState != EGameState.e_GS_MatchEnded)
                 {
                     m_RunGame = m_Network.InterfaceUpdated(loopCount > 0);
                     if (m_RunGame)
@@ -711,7 +711,7 @@ internal partial class CGameTe : CGame
 
             if (IsRepaintEvent)
             {
-                if (CGameSys.m_Menu > EMenuState.e_Out && CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected && m_Court.m_GameState != EGameState.e_GS_MatchEnded && m_pMenuTimeOff != null)
+                if (CGameSys.m_Menu > EMenuState.e_Out && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && m_Court.m_GameState != EGameState.e_GS_MatchEnded && m_pMenuTimeOff != null)
                 {
                     if (m_pMenuTimeOff.m_ParamSet == null)
                     {

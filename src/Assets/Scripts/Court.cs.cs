@@ -124,7 +124,7 @@ internal partial class CCourt
 					else
 					{
 						playerNum = this.m_CamAutoPlayer;
-						if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected && this.CoopDouble() && this.m_Player[playerNum].m_Distant && !this.m_Player[playerNum + 2 & 3].m_Distant)
+						if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && this.CoopDouble() && this.m_Player[playerNum].m_Distant && !this.m_Player[playerNum + 2 & 3].m_Distant)
 						{
 							playerNum = (playerNum + 2 & 3);
 						}
@@ -141,7 +141,7 @@ internal partial class CCourt
 				else
 				{
 					playerNum = (OppositeSplitScreen ? 1 : 0);
-					if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected && this.CoopDouble() && this.m_Player[playerNum].m_Distant && !this.m_Player[playerNum + 2 & 3].m_Distant)
+					if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && this.CoopDouble() && this.m_Player[playerNum].m_Distant && !this.m_Player[playerNum + 2 & 3].m_Distant)
 					{
 						playerNum = (playerNum + 2 & 3);
 					}

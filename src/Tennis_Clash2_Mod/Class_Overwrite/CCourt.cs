@@ -32,17 +32,17 @@ internal partial class CCourt
 			m_pLineJudgeChairName = m_Stadium.GetLineJudgeChairName();
 		}
 		CToo.m_Ini.SetValue("Intern", "DavisMatch", m_DavisMatch);
-		if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_NS_GameEnd || CNetworkSys.m_Hosting)
+		if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress || CNetworkSys.m_Hosting)
 		{
 			if (CGameSys.m_DemoMode != EDemoMode.e_DM_Record)
 			{
-				m_PlayerCfg = CToo.m_Ini.GetInt((CNetworkSys.m_Status == CNetworkSys.EStatus.e_NS_GameEnd) ? "NW_Intern" : Section, "PlayerCfg", 0);
+				m_PlayerCfg = CToo.m_Ini.GetInt((CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress) ? "NW_Intern" : Section, "PlayerCfg", 0);
 				m_NbGamePerSet = CToo.m_Ini.GetInt(Section, "GamesPerSet", 6);
 				m_TieInLastSet = (ETieInLastSet)CToo.m_Ini.GetInt(Section, "TieInLastSet", 0);
 				m_NwControlMode = (EControlMode)CToo.m_Ini.GetInt("Network", "Arcade", 0);
 				m_NwPreview = CToo.m_Ini.GetInt("Network", "Preview", 0);
 				m_NwTiredness = CToo.m_Ini.GetBool("Network", "Tiredness", false);
-				if (CGameSys.m_Trial && CNetworkSys.m_Status != CNetworkSys.EStatus.e_NS_GameEnd && !m_WorldTourMatch)
+				if (CGameSys.m_Trial && CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress && !m_WorldTourMatch)
 				{
 					m_NbSet = 1;
 				}
@@ -115,7 +115,7 @@ internal partial class CCourt
 		m_ShowHelperOnlyFor = -1;
 		bool hasHuman = false;
 		int i;
-		if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_NS_GameEnd)
+		if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress)
 		{
 			CToo.m_Ini.SetValue("NW_Intern", "Trial", 0.0);
 			for (i = 0; i < CGameSys.m_MaxPlayers; i++)
@@ -383,7 +383,7 @@ internal partial class CCourt
 						break;
 					}
 				}
-				if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_NS_GameEnd)
+				if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 				{
 					for (skill = 37; skill <= 41; skill++)
 					{
@@ -511,7 +511,7 @@ internal partial class CCourt
 		m_SwapChairUmpire = CToo.m_Ini.GetBool("Game", "SwapChairUmpire", true);
 		if (CGameSys.m_DemoMode != EDemoMode.e_DM_Record)
 		{
-			if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_NS_GameEnd)
+			if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress)
 			{
 				m_NbPointInTieBreak = CToo.m_Ini.GetInt("Game", "NbTieBreakPoint", 7, true);
 				m_NbPointInMasterTieBreak = CToo.m_Ini.GetInt("Game", "NbMasterTbPoint", 10, true);
@@ -632,7 +632,7 @@ internal partial class CCourt
 		m_GoingToAddSimulTime = (m_AddSimulTime = 0);
 		EGameState resumedState = EGameState.e_GS_Service;
 		bool resumeWorldTour = CToo.m_Ini.GetBool("WT_Sav", "InMatch", false) && Section.Equals("WorldTour", StringComparison.OrdinalIgnoreCase);
-		bool resumeTrainingClub = CNetworkSys.m_Status != CNetworkSys.EStatus.e_NS_GameEnd && CGameSys.m_DemoMode != EDemoMode.e_DM_Record && m_GameType == 1 && CToo.m_Ini.GetInt("Intern", "TcMatch", -1, false) == -2;
+		bool resumeTrainingClub = CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress && CGameSys.m_DemoMode != EDemoMode.e_DM_Record && m_GameType == 1 && CToo.m_Ini.GetInt("Intern", "TcMatch", -1, false) == -2;
 		if (CGameSys.m_DemoMode != EDemoMode.e_DM_Record)
 		{
 			m_DemoResumeMatch = false;
@@ -807,7 +807,7 @@ internal partial class CCourt
 		{
 			m_AutoPause = true;
 		}
-		Application.runInBackground = (!m_AutoPause || CNetworkSys.m_Status == CNetworkSys.EStatus.e_NS_GameEnd);
+		Application.runInBackground = (!m_AutoPause || CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress);
 		for (i = 0; i < 4; i++)
 		{
 			CPlayer player = m_Player[i];
@@ -838,7 +838,7 @@ internal partial class CCourt
 				player.m_Good.x = player.x;
 				player.m_LoadedBallDifficultyScale = player.m_BallDifficultyScale;
 				player.m_LoadedPrecisionScale = player.m_PrecisionScale;
-				if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_NS_GameEnd)
+				if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 				{
 					player.m_BallDifficultyScale = m_InitBallDiff[(int)m_NwControlMode];
 					player.m_PrecisionScale = m_InitPrecision[(int)m_NwControlMode];
@@ -876,7 +876,7 @@ internal partial class CCourt
 			SetEliteMode(elitePlayer);
 		}
 		m_GameState = EGameState.e_GS_WaitaBit;
-		m_NetworkGame = (CNetworkSys.m_Status == CNetworkSys.EStatus.e_NS_GameEnd || m_DemoFromNetwork);
+		m_NetworkGame = (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress || m_DemoFromNetwork);
 		if (m_WorldTourMatch && CGameSys.m_DemoMode != EDemoMode.e_DM_Record)
 		{
 			int[] teamRank = new int[2];
@@ -1050,6 +1050,6 @@ internal partial class CCourt
 			UpdateShadow(-1);
 		}
 		m_DemoJustStarted = false;
-		m_RenderResult = (CNetworkSys.m_Status != CNetworkSys.EStatus.e_NS_GameEnd || m_NbLagFrame == 0);
+		m_RenderResult = (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress || m_NbLagFrame == 0);
 	}
 }

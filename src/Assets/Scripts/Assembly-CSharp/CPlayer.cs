@@ -23,7 +23,7 @@ internal partial class CPlayer : CSkinEntity
                 m_Talent[es_SafeStrikeHeight] = 1;
             }
         }
-        if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InMatch)
+        if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
         {
             m_Talent[33] = CMath.Clamp(m_Talent[33], 155, es_MaxHeight);
         }

@@ -253,7 +253,7 @@ internal partial class CCourt
                     simulTimeFactor = CTF.Pc(20);
                 }
             }
-            if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_PeersConnected && CGameSys.m_DemoMode != EDemoMode.e_DM_PointDemo)
+            if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress && CGameSys.m_DemoMode != EDemoMode.e_DM_PointDemo)
             {
                 this.m_NbGamePerSet = CToo.m_Ini.GetInt(this.m_IniSection, "GamesPerSet", 6, true);
                 this.m_NbPointInTieBreak = CToo.m_Ini.GetInt("Game", "NbTieBreakPoint", 7, true);

@@ -19,7 +19,7 @@ using CF32 = System.Single;
 internal partial class CPlayer : CSkinEntity {
 	internal bool CustomizeOutfit(bool NewScaling, int OnlyNum = -1)
 	{
-		if(CNetworkSys.m_Status != CNetworkSys.EStatus.e_Client && CGameSys.m_DemoMode != EDemoMode.e_IsPlaying)
+		if(CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress && CGameSys.m_DemoMode != EDemoMode.e_IsPlaying)
 		{
 			LoadOutfitConfig();
 		}

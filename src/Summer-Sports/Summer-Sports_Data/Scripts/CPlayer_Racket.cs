@@ -99,7 +99,7 @@ internal partial class CPlayer {
 			}
 		}
 		m_BlockTime = CGameTe.m_CurrentTime + BlockTime;
-		if (m_Aimed && Ball.m_NbRebound != 0 && CNetworkSys.m_Status != CNetworkSys.EStatus.e_Playing && (int)CGameSys.m_DemoMode != 2 && CGameTe.m_pStrikeNeedButton.GetBool()) {
+		if (m_Aimed && Ball.m_NbRebound != 0 && CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress && (int)CGameSys.m_DemoMode != 2 && CGameTe.m_pStrikeNeedButton.GetBool()) {
 			if (m_Fire != 0) {
 				m_NbDefaultStrike = 0;
 			} else if (Sc.RelativeRunSpeed < es_SafeStrikeHeight.Pc()) {
@@ -512,7 +512,7 @@ CurveTopDist: {45}";
 				Ball.CreateTrace(true);
 			}
 		}
-		if (!DisableFire && CNetworkSys.m_Status == CNetworkSys.EStatus.e_Playing && !m_pCourt.m_Prediction) {
+		if (!DisableFire && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && !m_pCourt.m_Prediction) {
 			CNetwork.Scoring(2); // Scoring that player has hit
 		}
 		RestoreInput();

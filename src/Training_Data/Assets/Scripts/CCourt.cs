@@ -10,7 +10,7 @@ internal partial class	CCourt
 	{
 		if (!m_Prediction)
 		{
-			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected)
+			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 			{
 				// Clear future frame sound
 				foreach (SSoundByFrame soundByFrame in m_SoundByFrame[m_Frame & es_BufferingFrameMask])
@@ -128,9 +128,9 @@ internal partial class	CCourt
 						// Host can give up to become Invited
 						// Invited can give up to become Host
 
-						if ((CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected || CNetworkSys.m_Status == CNetworkSys.EStatus.e_Unconnected))
+						if ((CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress || CNetworkSys.m_Status == CNetworkSys.EStatus.e_Error))
 						{
-							if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Unconnected && CGameTe.m_NwTrialTime == -3)
+							if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Error && CGameTe.m_NwTrialTime == -3)
 							{
 								CToo.m_Ini.SetValue("NW_Intern", "OtherQuit", 2);
 							}
@@ -265,7 +265,7 @@ internal partial class	CCourt
 		DrawTime();
 
 		if (!m_Prediction && m_NbLagFrame != 0 && 
-			CNetworkSys.m_Status == CNetworkSys.EStatus.e_Connected && 
+			CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && 
 			m_GameState != EGameState.e_GS_MatchEnd && m_GameState != EGameState.e_GS_MatchEnded)
 		{	CCourt			pPredCourt = CGameTe.m_pPredCourt;
 			bool			bPredPrediction = pPredCourt.m_Prediction;

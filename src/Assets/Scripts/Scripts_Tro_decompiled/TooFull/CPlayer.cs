@@ -87,7 +87,7 @@ internal partial class CPlayer : CSkinEntity
 		{
 			this.m_Animator.SetSpeed(mainStart.m_CurrentSpeed, this.m_Animator.m_CurrentAnim);
 		}
-		if (CNetworkSys.m_Status == CNetworkSys.EStatus.es_ConfirmMatchStart)
+		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 		{
 			for (int layer = 0; layer < 2; layer++)
 			{
@@ -594,7 +594,7 @@ internal partial class CPlayer : CSkinEntity
 				this.m_Jx = ((UnityEngine.Mathf.Abs(this.m_MouseJx) <= 3f) ? CTF.m_0 : CTooFloat.NewChecked(UnityEngine.Mathf.Clamp(this.m_MouseJx / 5f, -1f, 1f)));
 				this.m_Jy = ((UnityEngine.Mathf.Abs(this.m_MouseJy) <= 3f) ? CTF.m_0 : CTooFloat.NewChecked(UnityEngine.Mathf.Clamp(this.m_MouseJy / 5f, -1f, 1f)));
 			}
-			else if (CNetworkSys.m_Status != CNetworkSys.EStatus.es_ConfirmMatchStart || !CGameTe.m_pPredCourt.m_Prediction)
+			else if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress || !CGameTe.m_pPredCourt.m_Prediction)
 			{
 				this.MouseAiming(In, (CTooFloat)mulJoyY, CPlayer.m_pCourt.m_MouseAim);
 			}

@@ -816,7 +816,7 @@ partial class CGameTe : CGame
 	internal bool ForceActive()
 	{
 		return	(!m_Court.m_AutoPause && m_RunGame)
-			|| CNetworkSys.m_Status >= CNetworkSys.EStatus.e_OnConnectionEnd
+			|| CNetworkSys.m_Status >= CNetworkSys.EStatus.e_Connecting
 			|| m_SkippingTo != ESkippingDemoPlay.e_SDP_None;
 	}
 

@@ -443,14 +443,14 @@ internal class CMenuManagerTe : CMenuManager
 			{
 				if((int)CGameTe.m_Court.m_GameState < 4 || (int)CGameTe.m_Court.m_GameState >= 6)
 				{
-					if(CNetworkSys.m_Status == CNetworkSys.EStatus.e_Status_Playing)
+					if(CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
 					{
 						CGameTe.m_WinMatch = CNetworkSys.m_Hosting ? 2 : 1;
 						CGameTe.SetMyBadWhenGaveUp();
 					}
 					else CGameTe.m_Court.WinMatch(1,true);
 
-					CNetwork.SendMiscState(CNetworkSys.EMisc.e_Misc_GiveUp,true);
+					CNetwork.SendMiscState(CNetworkSys.EMisc.e_GiveUp,true);
 				}
 				return false;
 			}
@@ -558,7 +558,7 @@ internal class CMenuManagerTe : CMenuManager
 
 			case EActionTe.e_Action_UpdateHelper:
 			{
-				if(CNetworkSys.m_Status <= CNetworkSys.EStatus.e_Status_None && CGameSys.m_DemoMode != EDemoMode.e_DM_Record)
+				if(CNetworkSys.m_Status <= CNetworkSys.EStatus.e_NotConnected && CGameSys.m_DemoMode != EDemoMode.e_DM_Record)
 				{
 					for(int i=0;i<4;i++)
 					{

@@ -86,7 +86,8 @@ internal class CNetwork
     internal static string m_NbGameELO = string.Empty;
 
     private static int m_FrameSent, m_FrameApplied, m_NbWait, m_NbCall;
-    private static bool m_ScoringSent, m_StartSent, m_Rematch;
+    private static bool m_ScoringSent, m_StartSent, m_Rematch, m_SeedPending;
+    private static uint[] m_StartSeed = new uint[3];
     private static float m_LastLagRatio;
     private static int m_ServerIndex;
 
@@ -357,11 +358,12 @@ internal class CNetwork
         CToo.m_Ini.SetValue("NW_Intern", "StadiumBak", Packet.GetInt());
         CToo.m_Ini.SetValue("NW_Intern", "NbSetBak", Court.m_NbSet);
         CNetworkSys.m_NbLagFrame = Packet.GetSbyte();
-        uint s1 = (uint)Packet.GetInt(), s2 = (uint)Packet.GetInt(), s3 = (uint)Packet.GetInt();
+        for (int i = 0; i < 3; i++)
+            m_StartSeed[i] = (uint)Packet.GetInt();
+        m_SeedPending = true;
         ResetFrames();
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_InProgress;
         CGameSys.m_pCurrent.StartGame(Section, "NwGame", true);
-        CGameSys.m_Random.SetSeed(s1, s2, s3);
     }
 
     // The first NbLagFrame frames are played with no input, on both peers
@@ -519,7 +521,7 @@ internal class CNetwork
     // Misc states
     // ---------------------------------------------------------------------------------------------
     // Tells the other peer what this one does (when it changes, or always with Force). The host's first state of a
-    // match (e_Idle) comes after the match's settings.
+    // match (e_Idle) comes after the match's settings; the client takes the host's random seeds at its own.
     internal static void SendMiscState(CNetworkSys.EMisc State, bool Force = false)
     {
         if (State == m_MiscStatus && !Force)
@@ -527,8 +529,16 @@ internal class CNetwork
         m_MiscStatus = State;
         if (!CNetworkBase.IsConnected())
             return;
-        if (State == CNetworkSys.EMisc.e_Idle && CNetworkSys.m_Hosting && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && !m_StartSent)
-            SendStart();
+        if (State == CNetworkSys.EMisc.e_Idle && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
+        {   // the match starts here on both peers, its court made: from the host's random seeds on
+            if (CNetworkSys.m_Hosting && !m_StartSent)
+                SendStart();
+            else if (!CNetworkSys.m_Hosting && m_SeedPending)
+            {
+                CGameSys.m_Random.SetSeed(m_StartSeed[0], m_StartSeed[1], m_StartSeed[2]);
+                m_SeedPending = false;
+            }
+        }
         var Packet = new CSendingPacket(CNetworkSys.EId.e_Misc);
         Packet.AddByte((byte)State);
         CNetworkSys.Send(Packet);
@@ -579,8 +589,8 @@ internal class CNetwork
         {
             int Port = CToo.m_Ini.GetInt("NW_Intern", "Port", 7777) + Way;
             CToo.m_Ini.SetValue("NW_Intern", "Port", Port);
-            if (Way == 0 && CNetworkSys.Host(Port))
-                CToo.m_Ini.SetValue("NW_Intern", "Hosting", 1);
+            if (Way == 0)
+                CNetworkSys.Host(Port);
         }
         else if (Action.Action == EAction.e_Action_SelectServer || Action.Action == EAction.e_Action_Misc)
         {

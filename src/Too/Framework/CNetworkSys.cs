@@ -61,7 +61,7 @@ internal static class CNetworkSys
     // One game listed by the web server
     internal class SServer
     {
-        internal int Id, Elo, Status;
+        internal int Id, Elo;
         internal string Name, Score;
         internal bool Taken;
     }
@@ -144,9 +144,9 @@ internal static class CNetworkSys
         m_EmailCode = 0;
         foreach (char c in Email.ToLowerInvariant())
             m_EmailCode = (m_EmailCode ^ c) * 16777619;
-        var Values = ParseAnswer(CInternet.LoadUrl(string.Format("{0}?open=1&name={1}&elo={2}&bld={3}&emc={4:X}",
+        var Values = ParseAnswer(CInternet.LoadUrl(string.Format("{0}?open=1&name={1}&elo={2}&emc={3:X}",
             m_pKeepSessionAliveUrl, Escape(m_SessionName.Length > 0 ? m_SessionName : CGameSys.m_GameNameShort),
-            CToo.m_Ini.GetInt("OnlineRanking", "Elo", 1000), CGameSys.m_GameBuild, m_EmailCode)));
+            CToo.m_Ini.GetInt("OnlineRanking", "Elo", 1000), m_EmailCode)));
         m_SessionId = GetInt(Values, "sid");
         m_MyId = GetInt(Values, "uid");
         m_LastKeepAlive = GetTime();
@@ -216,7 +216,7 @@ internal static class CNetworkSys
         m_pServerList.Clear();
         if (!OpenSession())
             return false;
-        string Answer = CInternet.LoadUrl(string.Format("{0}?sid={1}&bld={2}", m_pServerListUrl, m_SessionId, CGameSys.m_GameBuild));
+        string Answer = CInternet.LoadUrl(string.Format("{0}?sid={1}", m_pServerListUrl, m_SessionId));
         if (ParseAnswer(Answer) == null)
             return false;
         foreach (string Line in Answer.Replace("\r", string.Empty).Split('\n'))
@@ -228,8 +228,7 @@ internal static class CNetworkSys
                 continue;
             m_pServerList.Add(new SServer
             {
-                Id = int.Parse(Field[0]), Name = Field[1], Elo = int.Parse(Field[2]), Status = int.Parse(Field[3]),
-                Score = Field[4], Taken = Field[5] == "1"
+                Id = int.Parse(Field[0]), Name = Field[1], Elo = int.Parse(Field[2]), Score = Field[4], Taken = Field[5] == "1"
             });
         }
         return true;
@@ -328,10 +327,11 @@ internal static class CNetworkSys
     internal static void Process()
     {
         ProcessServerAnswer();
-        if (m_Hosting && CNetworkRoot.m_NbPeer == 0)
+        if (m_Hosting)
         {
+            int NbPeer = CNetworkRoot.m_NbPeer;
             CNetworkRoot.AcceptPeers();
-            if (CNetworkRoot.m_NbPeer != 0)
+            if (CNetworkRoot.m_NbPeer > NbPeer)
                 m_LastReceive = GetTime();
         }
         if (CNetworkBase.IsConnected())
@@ -416,6 +416,7 @@ internal static class CNetworkSys
             Packet.AddSbyte((sbyte)PlayerNum);
             Packet.AddString(Text);
             CNetworkSys.Send(Packet);
+            CNetworkBase.SendMessages();
             if (m_SessionId != 0)
                 CInternet.LoadUrlAsync(string.Format("{0}?sid={1}&txt={2}", m_pChatLogUrl, m_SessionId, Escape(Line)));
         }
@@ -469,6 +470,7 @@ internal static class CNetworkSys
         var Packet = new CSendingPacket(EId.e_BlockChat);
         Packet.AddBool(Block);
         Send(Packet);
+        CNetworkBase.SendMessages();
     }
 
     internal static void OtherBlockChat(bool Blocked)

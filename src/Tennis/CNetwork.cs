@@ -214,7 +214,8 @@ internal class CNetwork
         CNetworkBase.Close();
         m_WaitingForPacket = false;
         if (InMatch)
-        {
+        {   // the match ends here; m_Hosting still tells the teams apart for its score and ELO
+            CNetworkRoot.Close();
             CNetworkSys.m_Status = CNetworkSys.EStatus.e_Error;
             CGameTe.m_NwTrialTime = -3;
             if (CGameTe.m_WinMatch == 0 && CGameTe.m_Court.m_GameState != EGameState.e_GS_MatchEnded)

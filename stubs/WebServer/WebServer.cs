@@ -221,7 +221,7 @@ public class WebServer
             m_Games[Hosted.Id] = Hosted;
         }
         Hosted.Addr = Ip + ":" + Int(Q, "port");
-        Hosted.Name = Clean(Q["name"] ?? Session.Name);
+        Hosted.Name = string.IsNullOrEmpty(Q["name"]) ? Session.Name : Clean(Q["name"]);
         Hosted.Elo = Int(Q, "elo", Session.Elo);
         Hosted.Status = Int(Q, "st");
         Hosted.Score = Clean(Q["sc"]);

@@ -135,7 +135,7 @@ internal static class CNetworkSys
 
     private static string Escape(string Text) { return Uri.EscapeDataString(Text ?? string.Empty); }
 
-    // Opens a session with the web server, if none is open
+    // Opens a session with the web server, if none is open, under the name of the game or of the local player
     internal static bool OpenSession()
     {
         if (m_SessionId != 0)
@@ -145,7 +145,7 @@ internal static class CNetworkSys
         foreach (char c in Email.ToLowerInvariant())
             m_EmailCode = (m_EmailCode ^ c) * 16777619;
         var Values = ParseAnswer(CInternet.LoadUrl(string.Format("{0}?open=1&name={1}&elo={2}&emc={3:X}",
-            m_pKeepSessionAliveUrl, Escape(m_SessionName.Length > 0 ? m_SessionName : CGameSys.m_GameNameShort),
+            m_pKeepSessionAliveUrl, Escape(m_SessionName.Length > 0 ? m_SessionName : CToo.m_Ini.GetString(CNetwork.es_Section + "_p1", "Name", CGameSys.m_GameNameShort)),
             CToo.m_Ini.GetInt("OnlineRanking", "Elo", 1000), m_EmailCode)));
         m_SessionId = GetInt(Values, "sid");
         m_MyId = GetInt(Values, "uid");

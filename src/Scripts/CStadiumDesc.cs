@@ -31,7 +31,7 @@ public class CStadiumDesc : MonoBehaviour
     public GameObject[]                 m_ServeSpeed;
     public GameObject[]                 m_SpeedUnit;
     public GameObject[]                 m_MatchTime;
-    public Light[]                      m_ShadowingLight;
+    public Light[]                      m_ShadowingLight = new Light[0];
     public float                        m_ColorScale = 1.0f;
     public Vector3                      m_SeatForward = new Vector3(-1, 0, 0);
 	public Vector3	m_PlaneSeatDelta = new Vector3(0.0f, -0.02f, +0.05f);
@@ -47,7 +47,7 @@ public class CStadiumDesc : MonoBehaviour
     public Vector3                      m_SeatRotatedForward = new Vector3(-1, 0, 0);
     public float                        m_SeatB_RotY = -45.0f;
     public int                          m_NbChairPerRow = 1;
-    public CSeatZone[]                  m_SeatZone;
+    public CSeatZone[]                  m_SeatZone = new CSeatZone[0];
     public string                       PlaneSeatContains = string.Empty;
     public GameObject[]                 m_Prop;
     internal CStadiumProp[][]           m_PropDesc;
@@ -304,7 +304,7 @@ public class CStadiumDesc : MonoBehaviour
                         CObject3D o = Court.m_pCrowdType[iType][iState][iGender][iChar];
                         if (o != null)
                         {
-                            o.m_Obj.transform.SetLayerRecursively(CrowdLayer);
+                            CToo.SetLayerRecursively(o.m_Obj.transform, CrowdLayer);
                             o.SetActive(S.m_Applauding || iState == 0);
                         }
                     }

@@ -494,7 +494,7 @@ internal class CStadium {
 	//---------------------------------------------------------------------------
 	internal void SetMode(EStadiumMode Mode, bool Init = false) {
 		if ((Mode != m_Mode && m_Mode != EStadiumMode.e_Uninitialized) || Init) {
-			if (Mode == EStadiumMode.e_None) { m_Applauding = false; }
+			if (Mode == EStadiumMode.e_2d) { m_Applauding = false; }
 
 			CGameSys.m_pCurrent.StartCoroutine( SetModeCoroutine( Mode, Init ) );
 		}
@@ -562,8 +562,8 @@ internal class CStadium {
 					if ( m_Desc != null )
 					{
 						m_Desc.gameObject.SetActive( false );
-						m_Desc.m_Ground.SetActive( false );
-						m_Desc.m_Extra.SetActive( false );
+						if ( m_Desc.m_Ground != null ) { m_Desc.m_Ground.SetActive( false ); }
+						if ( m_Desc.m_Extra != null ) { m_Desc.m_Extra.SetActive( false ); }
 						m_CrowdRootAnimated.SetActive( false );
 						m_CrowdRootStatic.SetActive( false );
 					}
@@ -583,8 +583,8 @@ internal class CStadium {
 					if ( m_Desc != null && SceneManager.GetActiveScene().name == m_Name )
 					{
 						m_Desc.gameObject.SetActive( true );
-						m_Desc.m_Ground.SetActive( true );
-						m_Desc.m_Extra.SetActive( true );
+						if ( m_Desc.m_Ground != null ) { m_Desc.m_Ground.SetActive( true ); }
+						if ( m_Desc.m_Extra != null ) { m_Desc.m_Extra.SetActive( true ); }
 						( m_Applauding ? m_CrowdRootAnimated : m_CrowdRootStatic ).SetActive( true );
 					}
 					else
@@ -665,7 +665,7 @@ internal class CStadium {
 
 	//---------------------------------------------------------------------------
 	void UpdateAllReflectionProbe() {
-		if ( m_Mode != EStadiumMode.e_3d ) { return; } 
+		if ( m_Mode != EStadiumMode.e_3d || m_Desc.m_Extra == null ) { return; } 
 
 		ReflectionProbe[] Probes = m_Desc.m_Extra.GetComponentsInChildren<ReflectionProbe>();
 

@@ -12,6 +12,14 @@ namespace UnityEngine
         public Vector3 size { get; set; }
     }
 
+    // One mesh (a sub-mesh of it) and where it goes, for Mesh.CombineMeshes
+    public struct CombineInstance
+    {
+        public Mesh mesh { get; set; }
+        public int subMeshIndex { get; set; }
+        public Matrix4x4 transform { get; set; }
+    }
+
     public class Mesh : Object
     {
         private Vector3[] m_Vertices = new Vector3[0];
@@ -47,6 +55,37 @@ namespace UnityEngine
                 if (i < 0 || i >= m_Vertices.Length) throw new ArgumentException("Mesh.SetIndices: index " + i + " is out of the " + m_Vertices.Length + " vertices");
             m_Indices = (int[])indices.Clone();
             m_Topology = topology;
+        }
+
+        // This stand-in keeps one index list: a mesh has one sub-mesh
+        public int subMeshCount { get { return 1; } }
+
+        // The meshes moved by their transforms, merged into this one (vertices, normals, uvs and indices)
+        public void CombineMeshes(CombineInstance[] combine)
+        {
+            var verts = new System.Collections.Generic.List<Vector3>();
+            var norms = new System.Collections.Generic.List<Vector3>();
+            var uvs = new System.Collections.Generic.List<Vector2>();
+            var indices = new System.Collections.Generic.List<int>();
+            foreach (CombineInstance c in combine)
+            {
+                int first = verts.Count;
+                Vector3[] n = c.mesh.normals;
+                Vector2[] u = c.mesh.uv;
+                Vector3[] v = c.mesh.m_Vertices;
+                for (int i = 0; i < v.Length; i++)
+                {
+                    verts.Add(c.transform.MultiplyPoint3x4(v[i]));
+                    norms.Add(i < n.Length ? c.transform.MultiplyVector(n[i]).normalized : Vector3.zero);
+                    uvs.Add(i < u.Length ? u[i] : Vector2.zero);
+                }
+                foreach (int i in c.mesh.m_Indices) indices.Add(first + i);
+                m_Topology = c.mesh.m_Topology;
+            }
+            vertices = verts.ToArray();
+            normals = norms.ToArray();
+            uv = uvs.ToArray();
+            m_Indices = indices.ToArray();
         }
 
         internal override Object CloneAsset()

@@ -22,8 +22,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return m_Parent == null ? m_LocalPosition : m_Parent.localToWorld.MultiplyPoint3x4(m_LocalPosition); }
-            set { m_LocalPosition = m_Parent == null ? value : m_Parent.worldToLocal.MultiplyPoint3x4(value); }
+            get { return m_Parent == null ? m_LocalPosition : m_Parent.localToWorldMatrix.MultiplyPoint3x4(m_LocalPosition); }
+            set { m_LocalPosition = m_Parent == null ? value : m_Parent.worldToLocalMatrix.MultiplyPoint3x4(value); }
         }
 
         public Quaternion rotation
@@ -79,11 +79,11 @@ namespace UnityEngine
             if (p != null) gameObject.ActivateTree();
         }
 
-        public Vector3 TransformPoint(Vector3 p) { return localToWorld.MultiplyPoint3x4(p); }
-        public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocal.MultiplyPoint3x4(p); }
+        public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
+        public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 TransformVector(Vector3 v) { return localToWorld.MultiplyVector(v); }
+        public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
 
         private Vector3 lossyScale
         {
@@ -95,22 +95,22 @@ namespace UnityEngine
             }
         }
 
-        private Matrix4x4 localToWorld
+        public Matrix4x4 localToWorldMatrix
         {
             get
             {
                 Matrix4x4 m = Matrix4x4.TRS(m_LocalPosition, m_LocalRotation, m_LocalScale);
-                return m_Parent == null ? m : m_Parent.localToWorld * m;
+                return m_Parent == null ? m : m_Parent.localToWorldMatrix * m;
             }
         }
 
-        private Matrix4x4 worldToLocal
+        public Matrix4x4 worldToLocalMatrix
         {
             get
             {
                 Matrix4x4 m = Matrix4x4.Scale(new Vector3(Div(1f, m_LocalScale.x), Div(1f, m_LocalScale.y), Div(1f, m_LocalScale.z)))
                             * Matrix4x4.Rotate(Quaternion.Inverse(m_LocalRotation)) * Matrix4x4.Translate(-m_LocalPosition);
-                return m_Parent == null ? m : m * m_Parent.worldToLocal;
+                return m_Parent == null ? m : m * m_Parent.worldToLocalMatrix;
             }
         }
 

@@ -250,7 +250,7 @@ internal partial class CCourt
 		m_DemoSaveForm = false;
 		if (m_GiveUp != -1 && !Ended)
 		{
-			CGameSys.m_pCurrent.DemoClose();
+			((CGameTe)CGameSys.m_pCurrent).DemoClose();
 		}
 	}
 

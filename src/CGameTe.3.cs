@@ -375,6 +375,14 @@ internal partial class CGameTe : CGame
 		return CGameSys.OpenInGameMenu(Name, Param1);
 	}
 
+	// Records when the game was last played and at which difficulties (the stats LastRunTime, Difficulty, Difficulty3D).
+	internal void SetLastRunningTime()
+	{
+		CAchievements.SetStat((EAchievementStat)Array.IndexOf(m_StatID, "LastRunTime"), (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(), false);
+		CAchievements.SetStat((EAchievementStat)Array.IndexOf(m_StatID, "Difficulty"), CGameSys.m_DifficultyLevel, false);
+		CAchievements.SetStat((EAchievementStat)Array.IndexOf(m_StatID, "Difficulty3D"), CGameSys.m_Difficulty3dLevel, false);
+	}
+
 	public override bool Stop(string Mode = null)
 	{
 		if (m_Court.m_GameState != EGameState.e_GS_MatchEnded)

@@ -377,7 +377,7 @@ partial class CGameTe : CGame
             return;
         }
 
-        if (CGameSys.m_Menu != EMenuState.Match || CMenuManagerSys.m_pTopMenu != null && (CMenuManagerSys.m_pTopMenu.m_Flag & CMenuItem.EFlag.DontSendPauseOnEscape) != 0)
+        if (CGameSys.m_Menu != EMenuState.Match || CMenuManagerSys.m_pTopMenu != null && (CMenuManagerSys.m_pTopMenu.m_Flag & CMenu.EFlag.DontSendPauseOnEscape) != 0)
         {
             base.SetPause(Pause, SendState);
         }

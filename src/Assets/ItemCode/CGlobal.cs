@@ -39,6 +39,7 @@ internal static class CGlobal
     internal static int es_MinRamGB = 1;
     internal const string es_GameVersion = "1.0e";
     internal const int es_MaxDayTrial = -1;
+    internal const float es_PI = 3.14159265f;
 
     internal const string es_TrialCheckFile = @"Menu/Scripts/MenuBase2" + ".Def";
     internal const string es_MenuPerfCheck = @"Menu/Scripts/WT" + "_Performance" + ".def";

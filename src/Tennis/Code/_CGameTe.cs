@@ -714,7 +714,7 @@ partial class CGameTe : CGame
 			{
 				CMenuManagerSys.SetTopMenu(CGameSys.m_BufferedMenu[i], CMenuManagerSys.ESetTopMenuFlag.DeleteHistory|CMenuManagerSys.ESetTopMenuFlag.Refresh|CMenuManagerSys.ESetTopMenuFlag.Escape);
 
-			if((CMenuManagerSys.m_pTopMenu.m_Flag & CMenuManagerSys.ESetTopMenuFlag.InGame) == 0)
+			if((CMenuManagerSys.m_pTopMenu.m_Flag & CMenu.EFlag.InGame) == 0)
 				m_RunGame = false;
 
 				CLoop.Exit(ELoop.e_Menu);

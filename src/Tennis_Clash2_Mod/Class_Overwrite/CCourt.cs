@@ -972,7 +972,7 @@ internal partial class CCourt
 		}
 		UpdateInternetScore();
 		m_pHudCustom = null;
-		if (CGameSys.m_Menu != CGameSys.EMenu.e_M_Off)
+		if (CGameSys.m_Menu != EMenuState.e_MS_NotLoaded)
 		{
 			CMenu currentMenu = CMenuManagerSys.m_pCurrentMenu;
 			m_pHudMenu = CMenuManagerSys.GetMenu("Hud");

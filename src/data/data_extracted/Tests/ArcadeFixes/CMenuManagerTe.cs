@@ -8,6 +8,7 @@ using TMPro;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using String = System.String;
+using EAction = CMenuItem.EAction;
 
 internal class CMenuManagerTe : CMenuManager
 {
@@ -412,7 +413,7 @@ internal class CMenuManagerTe : CMenuManager
 
 		if(CGameTe.m_Court.m_pHudAboveMenu != null)
 		{
-			if(CGameSys.m_Menu <= es_Menu.e_Menu_NULL ||
+			if(CGameSys.m_Menu <= EMenuState.e_MS_Nothing ||
 			   (!CMenuManagerSys.m_FullScreen && CMenuManagerSys.m_InGame) )
 			{
 				CMenuManagerSys.Reload(CGameTe.m_Court.m_pHudAboveMenu,CMenu.EReload.e_Reload_Texturing);

@@ -18,7 +18,7 @@ partial class CCourt {
 					CAssert.Check(CMath.OppSign(pPot.x, pPar.x) || (pPot.m_Num&1) != 1 || CMath.Abs(pPot.y) < es_GroundBaseLine || CMath.Abs(pPar.y) < es_GroundBaseLine);
 					m_HandleDouble = false;
 					if (pPar.m_Info.Soul != ESoul.e_Human) {
-						CSprite.SStep sStep = m_Ball.GetStep(m_Ball.m_TopStep[0], false);
+						CBall.CAll sStep = m_Ball.GetStep(m_Ball.m_TopStep[0], false);
 						bool setFetchNet = sStep.Pos.z > 275 /* netH+ballRadius*/;
 
 						//which player is on the ball line
@@ -146,7 +146,7 @@ partial class CCourt {
 								 || (CMath.Abs(m_Ball.x) > ballRadInRebound && m_Ball.x * m_Ball.m_Speed.x > 0)) && m_Ball.z > 40
 				 ) {
 				CTooFloat time = m_Ball.m_ReboundStep[rebound]*CGameTe.m_SecondByFrame - m_Ball.m_Time;
-				CSprite.SStep sStep = m_Ball.GetStep(m_Ball.m_ReboundStep[rebound], false);
+				CBall.CAll sStep = m_Ball.GetStep(m_Ball.m_ReboundStep[rebound], false);
 				SPointTF goodPos = sStep.Pos;
 				int doub;
 				for (doub = 0; doub < (m_DoubleTeam[team] ? 2 : 1); doub++) {

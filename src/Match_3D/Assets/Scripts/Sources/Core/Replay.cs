@@ -426,7 +426,7 @@ internal class CReplay
 				&& CMenuManagerSys.DoAction(null, CMenuBook.EItemLink.es_back, 1, CMenuItem.EFlag.es_Choice, null, 0) == false)
 			{
 				// Asked exiting replay
-				CGameSys.m_Menu = CGameSys.EMenuState.es_None;
+				CGameSys.m_Menu = EMenuState.es_None;
 				return;
 			}
 

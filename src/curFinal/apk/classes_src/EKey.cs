@@ -1,0 +1,48 @@
+// Game keys: index of CInput.m_KeyCode.
+internal enum EKey
+{
+    e_Key_Pause,
+    e_Key_Chat,
+    e_Key_F4,
+    e_Key_F5,
+    e_Key_F8,
+    e_Key_F9,	// F9 to F12: one per player (e_Key_F9 + i)
+    e_Key_F10,
+    e_Key_F11,
+    e_Key_F12,
+    e_Key_Numpad0,
+    e_Key_Numpad2,
+    e_Key_Numpad3,
+    e_Key_Numpad4,
+    e_Key_Numpad5,
+    e_Key_Numpad6,
+    e_Key_Numpad7,
+    e_Key_Numpad8,
+    e_Key_Numpad9,
+    e_Key_NumpadPeriod,
+    e_Key_CustomCamera,
+    e_Key_SaveCamera,
+    e_Key_ResetCamera,
+    e_Key_SwapCameraEnds,
+    e_Key_ReloadAnim,
+    e_Key_Replay,
+    e_Key_Mph,
+    e_Key_ServeImpact,
+    e_Key_DetailLevel,
+    e_Key_SkipPoint,
+    e_Key_SkipImportantPoint,
+    e_Key_SkipGame,
+    e_Key_SkipSet,
+    e_Key_Screenshot,
+    e_Key_Save2dCourt,
+    e_Key_HideGui,
+    e_ReplayLeft,
+    e_ReplayRight,
+    e_Replay_Begin,
+    e_Replay_End = e_Replay_Begin + 11,	// the 10 replay speed keys lie between, one per CReplay.m_Speed
+    _CHAT_TRIGGER,	// toggles the chat block; the preset chats follow
+    _CHAT_TRIGGER_01,
+    _CHAT_TRIGGER_MAX = _CHAT_TRIGGER_01 + 9,
+    e_Key_PresetChatFirst = _CHAT_TRIGGER_01,
+    e_Key_PresetChatLast = _CHAT_TRIGGER_MAX
+}

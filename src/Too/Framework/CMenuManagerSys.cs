@@ -640,8 +640,9 @@ internal class CMenuManagerSys
 
     internal static CCodeText GetCodeText(string Code, bool Warn)
     {
-        if (Warn && CMenuSys.GetText(Code, false) == null) Debug.LogWarningFormat("Warning: no text '{0}' in the language file", Code);
-        return new CCodeText(Code);
+        string Text = CMenuSys.GetText(Code, false);
+        if (Warn && Text == null) Debug.LogWarningFormat("Warning: no text '{0}' in the language file", Code);
+        return new CCodeText(Code, Text);
     }
 
     // Reads <Folder>/<Language>.txt (English when it is missing): "Code = Text" lines, \n for a new line;

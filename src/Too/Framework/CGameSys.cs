@@ -277,10 +277,10 @@ internal class CGameSys : MonoBehaviour
     public virtual bool UpdateIni(CTooIni pDefaultIni)
     {
         bool Added = false;
-        for (CTooIni.CSection pSection = pDefaultIni.Get1stSection(); pSection != null; pSection = pSection.m_Next)
+        for (CTooIni.CSection pSection = pDefaultIni.Get1stSection(); pSection != null; pSection = pSection.m_Next as CTooIni.CSection)
         {
             CTooIni.CSection pMine = CToo.m_Ini.FindSection(pSection.m_Name, true);
-            for (CTooIni.CEntry pEntry = pSection.m_Entry; pEntry != null; pEntry = pEntry.m_Next)
+            for (CTooIni.CEntry pEntry = pSection.m_Entry; pEntry != null; pEntry = pEntry.m_Next as CTooIni.CEntry)
             {
                 if (pMine.FindEntry(pEntry.m_Name) != null) continue;
                 pMine.SetValue(pEntry.m_Name, pEntry.m_Value);

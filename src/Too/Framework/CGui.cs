@@ -58,7 +58,13 @@ internal static class CGui
 
     internal static void Clear(bool Black = true)
     {
-        if (Black) GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), Texture2D.blackTexture);
+        if (Black)
+        {
+            Color Prev = GUI.color;
+            GUI.color = Color.black;
+            GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), Texture2D.whiteTexture);
+            GUI.color = Prev;
+        }
         m_TextPos = Vector2.zero;
     }
 

@@ -86,7 +86,7 @@ internal static class CInput
         m_ModifierFlag = (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? es_Shift : 0)
                        | (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl) ? es_Control : 0)
                        | (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt) ? es_Alt : 0);
-        float Now = Time.unscaledTime;
+        float Now = Time.realtimeSinceStartup;
         foreach (SKey pKey in m_KeyCode)
         {
             bool Match = pKey.m_KeyCode != KeyCode.None && pKey.m_Modifier == m_ModifierFlag;

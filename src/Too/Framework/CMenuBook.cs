@@ -71,7 +71,7 @@ internal class CMenuBook
                 for (string Flag = CInterpreter.GetToken(Line, ref Offset); Flag.Length > 0; Flag = CInterpreter.GetToken(Line, ref Offset))
                 {
                     CMenu.EFlag f;
-                    if (Enum.TryParse(Flag, true, out f)) pMenu.m_Flag |= f;
+                    if (Enum.TryParse(Flag, true, out f) || Enum.TryParse("e_" + Flag, true, out f)) pMenu.m_Flag |= f;
                     else Warn(l, "unknown menu flag " + Flag);
                 }
                 m_Menu.Add(pMenu);

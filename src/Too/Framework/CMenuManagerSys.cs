@@ -327,7 +327,7 @@ internal class CMenuManagerSys
 
     internal static void GotSomeInput()
     {
-        m_LastInputTime = Time.unscaledTime;
+        m_LastInputTime = Time.realtimeSinceStartup;
     }
 
     // Runs the item's actions from FirstAction on (Way 0: chosen; -1/+1: slid); a list item moves its index.
@@ -561,7 +561,7 @@ internal class CMenuManagerSys
         CStringList pList = new CStringList();
         CTooIni.CSection pSection = CToo.m_Ini.FindSection(Name, false);
         if (pSection == null) Debug.LogWarningFormat("Warning: no section '{0}' for the list of Item '{1}'", Name, pItem.m_gi.m_Name);
-        for (CTooIni.CEntry e = pSection != null ? pSection.m_Entry : null; e != null; e = e.m_Next)
+        for (CTooIni.CEntry e = pSection != null ? pSection.m_Entry : null; e != null; e = e.m_Next as CTooIni.CEntry)
             if (!pList.m_EntryDic.ContainsKey(e.m_Name))
                 pList.m_EntryDic.Add(e.m_Name, new CStringList.CEntry(e.m_Name, e.m_Name.ToLowerInvariant(), false));
         pList.m_Entry = new CStringList.CEntry[pList.m_EntryDic.Count];
@@ -696,7 +696,7 @@ internal class CMenuManagerSys
         if (Replace) File.Clear();
         List<string> Entries = new List<string>();
         CTooIni.CSection pSection = CToo.m_Ini.FindSection(Section, false);
-        for (CTooIni.CEntry e = pSection != null ? pSection.m_Entry : null; e != null; e = e.m_Next) Entries.Add(e.m_Name + "=" + e.m_Value);
+        for (CTooIni.CEntry e = pSection != null ? pSection.m_Entry : null; e != null; e = e.m_Next as CTooIni.CEntry) Entries.Add(e.m_Name + "=" + e.m_Value);
         File[FileSection] = Entries;
         StringBuilder Out = new StringBuilder();
         foreach (KeyValuePair<string, List<string>> s in File)

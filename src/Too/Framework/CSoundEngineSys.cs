@@ -17,7 +17,7 @@ internal static class CSoundEngine
         m_MusicSource = Obj.AddComponent<AudioSource>();
     }
 
-    // Plays a variant of the effect Key (SubNum -1: any) on its channel; Reset stops what the channel plays.
+    // Plays a variant of the effect Key (SubNum -1: any) on its channel; without Reset it waits for the channel.
     // Returns the variant, or -1 when the effect has no clip.
     internal static int Play(string Key, bool Reset, int Pan, int SubNum, int Channel, float Volume)
     {
@@ -32,9 +32,11 @@ internal static class CSoundEngine
         Channel = Mathf.Max(0, Channel);
         while (m_FxSource.Count <= Channel) m_FxSource.Add(m_Obj.AddComponent<AudioSource>());
         AudioSource Source = m_FxSource[Channel];
-        if (Reset) Source.Stop();
+        if (!Reset && Source.isPlaying) return SubNum;
+        Source.clip = Clip;
         Source.panStereo = Mathf.Clamp(Pan / 64f, -1f, 1f);
-        Source.PlayOneShot(Clip, Volume * CToo.m_Ini.GetFloat("Sound", "FxVolume", 1f));
+        Source.volume = Volume * CToo.m_Ini.GetFloat("Sound", "FxVolume", 1f);
+        Source.Play();
         m_LastPlayedClip = Clip;
         return SubNum;
     }

@@ -19,6 +19,7 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
+        public float panStereo { get; set; }
         public bool loop { get; set; }
 
         public bool isPlaying { get { return m_Playing && clip != null && (loop || Time.time - m_Start < clip.length); } }

@@ -52,6 +52,13 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName) { s_Pending = sceneName; }
 
+        // Only one scene is ever loaded here, and Unity does not unload the last loaded scene
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            Debug.LogWarning("Unloading the last loaded scene " + sceneName + " is not supported");
+            return null;
+        }
+
         internal static void LoadPending()
         {
             if (s_Pending == null) return;
@@ -65,5 +72,19 @@ namespace UnityEngine.SceneManagement
             new GameObject(m_Active.m_Name);
             sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
         }
+    }
+}
+
+namespace UnityEngine
+{
+    // Stand-in for UnityEngine.AsyncOperation: what a scene load or unload gives back
+    public class AsyncOperation
+    {
+    }
+
+    // Stand-in for UnityEngine.Cursor: the system cursor's visibility
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
     }
 }

@@ -1,83 +1,89 @@
-using System;
-
-// A menu item's (or action's) configuration: its own ini entry (number -1) and its parameters, parsed
-// from the menu script one by one (ParseParam). Item and menu are those being parsed, Form how the
-// menu shows the value: a parameter's value doesn't depend on them.
+// The settings of a menu item or of one of its actions: the ini entry it works on (index -1) and its parameters
+// (index 0 on). A configuration without parameters reads its entry at index 0 too.
 internal class CCfg
 {
-    internal static bool        m_ParseOk;      // the last ParseParam found a parameter
-    internal CTooIni.CEntry     m_pEntry;
-    internal int                m_NbParam;
-    private CParam[]            m_Param         = new CParam[0];
+    internal static bool m_ParseOk;
 
-    internal CCfg(CTooIni.CEntry Entry = null) { m_pEntry = Entry; }
+    internal CGameSys.CIniEntry m_pIniEntry;
+    internal CParam[] m_Param;
+    internal int m_NbParam;
 
-    // Room for Nb parameters
+    internal CCfg(int NbParam)
+    {
+        m_Param = new CParam[NbParam];
+    }
+
+    internal static CCfg Bind(string Section, string Key)
+    {
+        return new CCfg(0) { m_pIniEntry = new CGameSys.CIniEntry(Section, Key, string.Empty) };
+    }
+
+    internal CTooIni.CEntry m_pEntry { get { return m_pIniEntry != null ? m_pIniEntry.m_pEntry : null; } }
+
+    bool IsEntry(int Index) { return Index < 0 || (Index == 0 && m_NbParam == 0 && m_pIniEntry != null); }
+
+    internal string GetString(int Index = 0)
+    {
+        if (IsEntry(Index)) return m_pIniEntry != null ? m_pIniEntry.GetString() : string.Empty;
+        return Index < m_NbParam && m_Param[Index] != null ? m_Param[Index].GetString() : string.Empty;
+    }
+
+    internal double GetValue(int Index = 0)     { return CGameSys.ParseValue(GetString(Index)); }
+    internal float GetFloat(int Index = 0)      { return (float)GetValue(Index); }
+    internal int GetInt(int Index = 0)          { return (int)GetValue(Index); }
+    internal bool GetBool(int Index = 0)        { return GetValue(Index) != 0; }
+
+    internal CParam GetParam(int Index)
+    {
+        return Index >= 0 && Index < m_NbParam ? m_Param[Index] : null;
+    }
+
+    internal void SetString(string Value, int Index = -1)
+    {
+        if (Index < 0) { if (m_pIniEntry != null) m_pIniEntry.SetValue(Value); }
+        else if (Index < m_NbParam && m_Param[Index] != null) m_Param[Index].SetString(Value);
+    }
+
+    internal void SetValue(double Value, int Index = -1)    { SetString(CGameSys.FormatValue(Value), Index); }
+    internal void SetValue(bool Value, int Index = -1)      { SetString(Value ? "1" : "0", Index); }
+
+    // Makes room for Nb parameters.
     internal void NeedParam(int Nb)
     {
-        if (m_Param.Length < Nb) Array.Resize(ref m_Param, Nb);
+        if (m_Param.Length < Nb) System.Array.Resize(ref m_Param, Nb);
+        if (m_NbParam < Nb) m_NbParam = Nb;
     }
 
-    internal CParam GetParam(int Num) { return Num >= 0 && Num < m_NbParam ? m_Param[Num] : null; }
-
-    // Num -1: the item's own entry
-    internal double GetValue(int Num = -1)
+    // Reads the ini entry to work on, "Section/Key", from a script line.
+    internal int ParseEntry(string Buf, int Offset)
     {
-        if (Num < 0) return m_pEntry != null ? m_pEntry.GetValue() : 0;
-        return Num < m_NbParam ? m_Param[Num].GetValue() : 0;
-    }
-
-    internal int    GetInt(int Num = -1)    { return (int)GetValue(Num); }
-    internal float  GetFloat(int Num = -1)  { return (float)GetValue(Num); }
-    internal bool   GetBool(int Num = -1)   { return GetValue(Num) != 0; }
-
-    internal string GetString(int Num = -1)
-    {
-        if (Num < 0) return m_pEntry != null ? m_pEntry.GetString(string.Empty) : string.Empty;
-        return Num < m_NbParam ? m_Param[Num].GetString() : string.Empty;
-    }
-
-    internal void SetValue(double Value, int Num = -1)
-    {
-        if (Num < 0) { if (m_pEntry != null) m_pEntry.SetValue(Value); }
-        else if (Num < m_NbParam) m_Param[Num].SetValue(Value);
-    }
-
-    internal void SetString(string Value, int Num = -1)
-    {
-        if (Num < 0) { if (m_pEntry != null) m_pEntry.SetValue(Value); }
-        else if (Num < m_NbParam) m_Param[Num].SetString(Value);
-    }
-
-    // Parses the next parameter of Buf at Offset (a token as CToo.GetString reads it on the line;
-    // Quotes: "quoted text" is one token); returns the offset after it
-    internal int ParseParam(string Buf, int Offset, CMenuItem Item, CMenu pMenu, int Form, bool Quotes)
-    {
-        string Token = CToo.GetString(Buf, ref Offset, true, Quotes);
-        m_ParseOk = Token.Length > 0;
-        if (m_ParseOk) AddParam(Token);
+        string Token = CInterpreter.GetToken(Buf, ref Offset);
+        int Slash = Token.IndexOf('/');
+        if (Slash > 0) m_pIniEntry = new CGameSys.CIniEntry(Token.Substring(0, Slash), Token.Substring(Slash + 1), string.Empty);
+        else m_ParseOk = false;
         return Offset;
     }
 
-    // Str is the parameter
-    internal int ParseParam(string Str, CMenuItem Item, CMenu pMenu, int Form)
+    // Adds the next parameter of a script line (Form: the line's content as it stands). A missing one leaves
+    // m_ParseOk false unless Optional.
+    internal int ParseParam(string Buf, int Offset, CMenuItem Item, CMenu pMenu, int Form, bool Optional)
     {
-        return ParseParam(Str, 0, Item, pMenu, Form, true);
+        bool Quoted;
+        string Token = CInterpreter.GetToken(Buf, ref Offset, out Quoted);
+        if (Token.Length == 0 && !Quoted)
+        {
+            if (!Optional) m_ParseOk = false;
+            return Offset;
+        }
+        NeedParam(m_NbParam + 1);
+        m_Param[m_NbParam - 1] = new CParam(CInterpreter.Parse(Token, Quoted));
+        return Offset;
     }
 
-    private void AddParam(string Token)
+    // Sets parameter Index from a token.
+    internal void ParseParam(string Token, CMenuItem Item, CMenu pMenu, int Index)
     {
-        CParam p = new CParam();
-        int End = Token.IndexOf(']');
-        if (Token[0] == '[' && End > 1)
-        {
-            CTooIni.CSection Section = CToo.m_Ini.FindSection(Token.Substring(1, End - 1), true);
-            string Key = Token.Substring(End + 1);
-            CTooIni.CEntry Entry = Section.FindEntry(Key) ?? Section.AddEntry(Key, string.Empty, null);
-            p.m_Tree = new CInterpreter.CTreeLeafIni(new CCfg(Entry));
-        }
-        else p.SetString(Token);
-        NeedParam(m_NbParam + 1);
-        m_Param[m_NbParam++] = p;
+        NeedParam(Index + 1);
+        m_Param[Index] = new CParam(CInterpreter.Parse(Token, false));
     }
 }

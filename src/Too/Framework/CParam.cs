@@ -1,24 +1,15 @@
-// A parameter of a menu item's action (CCfg): a number or a text, or an ini entry ("[Section]Key"),
-// which the parameter then reads and writes through the entry's CCfg (m_Tree).
+// A parameter of a menu item's action: a constant, a menu parameter or an ini entry (see CInterpreter).
+// Writing it writes through: an ini entry parameter is how an action hands a result back to the menu.
 internal class CParam
 {
-    internal CInterpreter.CTreeLeafIni  m_Tree;
-    internal double                     m_Value;
-    internal string                     m_String;
+    internal CInterpreter.CTree m_Tree;
 
-    internal double GetValue()  { return m_Tree != null ? m_Tree.m_Cfg.GetValue() : m_Value; }
-    internal int    GetInt()    { return (int)GetValue(); }
-    internal string GetString() { return m_Tree != null ? m_Tree.m_Cfg.GetString() : (m_String ?? CTooIni.FormatNumber(m_Value)); }
+    internal CParam(CInterpreter.CTree Tree) { m_Tree = Tree; }
 
-    internal void SetValue(double Value)
-    {
-        if (m_Tree != null) m_Tree.m_Cfg.SetValue(Value);
-        else { m_Value = Value; m_String = null; }
-    }
-
-    internal void SetString(string Value)
-    {
-        if (m_Tree != null) m_Tree.m_Cfg.SetString(Value);
-        else { m_String = Value; CTooIni.ParseNumber(Value, out m_Value); }
-    }
+    internal string GetString()             { return m_Tree.GetString(); }
+    internal double GetValue()              { return m_Tree.GetValue(); }
+    internal int GetInt()                   { return (int)m_Tree.GetValue(); }
+    internal void SetString(string Value)   { m_Tree.SetString(Value); }
+    internal void SetValue(double Value)    { m_Tree.SetValue(Value); }
+    internal void SetValue(bool Value)      { m_Tree.SetValue(Value ? 1 : 0); }
 }

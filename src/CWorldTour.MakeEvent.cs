@@ -20,7 +20,7 @@ internal partial class CWorldTour
 		}
 		for (int i = 0; i < m_NbPlayerActive; i++)
 		{
-			int TourNum = m_SortedPlayer[0][i].r2p[(int)(sbyte)ESurface.e_Surface_Parquet][c][0];
+			int TourNum = m_SortedPlayer[0][i].r2p[(int)(sbyte)ETour.e_Tour_Pro][c][0];
 			SPlayerTour pTour = GetPlayerTour(TourNum);
 			CPlayerBnk pBnk2 = GetPlayerBnk(TourNum);
 			if (m_pNextIn[c][TourNum] != -1)

@@ -349,7 +349,7 @@ internal partial class CWorldTour
             {   int norm = g_DefaultSkill[s,1,i];
                 if (norm==0)
                     pb.Skill[i] = g_DefaultSkill[s,0,i];
-                else if (i==(int)ESkill.e_Athleticism)
+                else if (i==(int)ESkill.e_Speed)
                 {   norm = Mathf.RoundToInt((TemRandom()*2f-1)*norm);
                     pb.Skill[i] = Mathf.Clamp(g_DefaultSkill[s,0,i]+norm,0,100);
                 }
@@ -357,8 +357,8 @@ internal partial class CWorldTour
                     pb.Skill[i] = Mathf.Clamp(Mathf.Round(CToo.GetGaussianNum(g_DefaultSkill[s,0,i],norm*1.5f,norm*0.5f )),0,100);
                 else pb.Skill[i] = Mathf.Clamp(Mathf.Round(CToo.GetGaussianNum(g_DefaultSkill[s,0,i],norm*3   ,norm      )),0,100);
             }
-            if (pb.Talent[(int)ESkill.e_FirstService]==0)
-                pb.Talent[(int)ESkill.e_FirstService] = TemRandom()<0.9f ? 1 : -1;
+            if (pb.Talent[(int)ETalent.e_Hand]==0)
+                pb.Talent[(int)ETalent.e_Hand] = TemRandom()<0.9f ? 1 : -1;
             if (pb.GlobalSingleDouble>es_MinSat && pb.Style!=EPlayStyle.e_AllRounder && pb.Style!=EPlayStyle.e_Volleyer && pb.Style!=EPlayStyle.e_Varied)
                 pb.Style = EPlayStyle.e_Varied;
         }
@@ -366,7 +366,7 @@ internal partial class CWorldTour
         {   int Sum = 0;
             float MaxSkill = 0; // light top down within specialized skills
             for (i=j=0; i<42; i++)
-                if (g_DefaultSkill[0,1,i]!=0 && i!=(int)ESkill.e_Athleticism)
+                if (g_DefaultSkill[0,1,i]!=0 && i!=(int)ESkill.e_Speed)
                 {   Sum += (int)pb.Skill[i];
                     j++;
                     MaxSkill = Mathf.Max(MaxSkill,pb.Skill[i]);
@@ -374,11 +374,11 @@ internal partial class CWorldTour
             float RatioK = 15*3*j/(float)Sum;
             MaxSkill *= 0.1f;
             for (i=j=0; i<42; i++)
-                if (g_DefaultSkill[0,1,i]!=0 && i!=(int)ESkill.e_Athleticism)
+                if (g_DefaultSkill[0,1,i]!=0 && i!=(int)ESkill.e_Speed)
                 {   pb.Skill[i] = Mathf.Clamp(pb.Skill[i]*(1+CToo.Random()*0.1f)-MaxSkill,0,100);
                     pb.Skill[i] = (int)(pb.Skill[i]*RatioK);
                 }
-                else if (i==(int)ESkill.e_Athleticism) pb.Skill[i] = Mathf.Clamp((int)(pb.Skill[i]*(1+CToo.Random()*0.1f)),0,100);
+                else if (i==(int)ESkill.e_Speed) pb.Skill[i] = Mathf.Clamp((int)(pb.Skill[i]*(1+CToo.Random()*0.1f)),0,100);
         }
 
         AdaptSpecialSkills(pb);
@@ -421,14 +421,14 @@ internal partial class CWorldTour
             FixDoublesSpecialistSkills(pb);
         }
         else minDoublesSpirit = Mathf.Max(SpiritNorm*95-35,0);
-        pb.Skill[(int)ESkill.e_Spirit] = Mathf.Round(Math.Min(90,Mathf.Max(pb.Skill[(int)ESkill.e_Spirit],Mathf.Round(minDoublesSpirit)))); // max skill = 90
+        pb.Skill[(int)ESkill.e_DoubleSpirit] = Mathf.Round(Math.Min(90,Mathf.Max(pb.Skill[(int)ESkill.e_DoubleSpirit],Mathf.Round(minDoublesSpirit)))); // max skill = 90
 
         float RankNorm = CPlayerBnk.GetSkillNorm(pb.BestRank,pb.Date[4]+Mathf.Max(pb.Date[5],14)/2)*100+3;
         int BestRank = AddBase ? (int)(RankNorm*0.5f) : 0;
         for (i=j=k=0; i<m_SpecialSkill.Length; i++)
         {   k = (int)m_SpecialSkill[i];
             pb.Skill[k] = Mathf.Max(1,pb.Skill[k]);
-            if (k==(int)ESkill.e_Spirit)
+            if (k==(int)ESkill.e_DoubleSpirit)
             {   pb.Skill[k]+= TemRandom((int)(BestRank*0.8f));
                 pb.Skill[k] = Mathf.Min(Mathf.Lerp(20,90,SpiritNorm),pb.Skill[k]);
             }
@@ -475,13 +475,13 @@ internal partial class CWorldTour
         
         // minimum serve skill
         float serve = (91f-pb.BestRank*0.75f)*2;
-        float curserve = pb.Skill[(int)ESkill.e_FirstService] + pb.Skill[(int)ESkill.e_SecondService];
+        float curserve = pb.Skill[(int)ESkill.e_Service_Power] + pb.Skill[(int)ESkill.e_Service_Consistency];
         if (curserve < serve)
         {
             float migap = serve - curserve;
-            float vrange = 100f - pb.Skill[(int)ESkill.e_FirstService] + 100f - pb.Skill[(int)ESkill.e_SecondService];
+            float vrange = 100f - pb.Skill[(int)ESkill.e_Service_Power] + 100f - pb.Skill[(int)ESkill.e_Service_Consistency];
             for (i=0; i< 2; i++)
-            {   k = i==0 ? (int)ESkill.e_FirstService : (int)ESkill.e_SecondService;
+            {   k = i==0 ? (int)ESkill.e_Service_Power : (int)ESkill.e_Service_Consistency;
                 pb.Skill[k] += migap * (100f-pb.Skill[k])/vrange;
             }
         }

@@ -45,7 +45,7 @@ internal partial class CWorldTour
                 }
                 else
                 {
-                    if( RestDay || pb.Skill[(int)ESkill.e_Physical] == 0f || ( m_GotInjuredCount > InjuredCount && !TrainWhenInjured ) )
+                    if( RestDay || pb.Skill[(int)ESkill.e_ShortTermForm] == 0f || ( m_GotInjuredCount > InjuredCount && !TrainWhenInjured ) )
                     {
                         forceDefaultEquipment = true;
                         TrainerSkill = ETrainerSkill.e_TS_Physiotherapist;
@@ -224,9 +224,9 @@ internal partial class CWorldTour
                         case EJuniorActivity.e_JA_Strategy:
                         {
                             float Scale = 1f;
-                            if( pb.Skill[(int)ESkill.e_Strategy] >= 1f )
+                            if( pb.Skill[(int)ESkill.e_Experience] >= 1f )
                             {
-                                pb.Skill[(int)ESkill.e_Strategy] -= 1f;
+                                pb.Skill[(int)ESkill.e_Experience] -= 1f;
                             }
                             else
                             {
@@ -241,9 +241,9 @@ internal partial class CWorldTour
                         case EJuniorActivity.e_JA_MindShaping:
                         {
                             float Scale = 1f;
-                            if( pb.Skill[(int)ESkill.e_Strategy] >= 1f )
+                            if( pb.Skill[(int)ESkill.e_Experience] >= 1f )
                             {
-                                pb.Skill[(int)ESkill.e_Strategy] -= 1f;
+                                pb.Skill[(int)ESkill.e_Experience] -= 1f;
                             }
                             else
                             {
@@ -316,7 +316,7 @@ internal partial class CWorldTour
     {
         float ResValue = pb.GetPotential( SkillNum, CPlayerBnk.EPotentialMode.e_PM_MaxPotential );
 
-        int MaxAge = 18 - Mathf.RoundToInt( 2 * pb.Talent[(int)ETalent.e_FE_EarlyBloomer] * 0.01f );
+        int MaxAge = 18 - Mathf.RoundToInt( 2 * pb.Talent[(int)ETalent.e_Prodigy] * 0.01f );
         float YearProportion = m_Global.DayOfYear / 365f;
         float HalfIndex = Mathf.Min( 1f, ( pb.GetCurrentAge( false ) - 14 + YearProportion ) / ( MaxAge - 14 - 0.5f ) );
 
@@ -350,7 +350,7 @@ internal partial class CWorldTour
         }
         }
 
-        if( SkillNum >= ESkill.e_Declic && SkillNum <= ESkill.e_BackhandVolley )
+        if( SkillNum >= ESkill.e_ForehandVolley && SkillNum <= ESkill.e_BackhandVolley )
         {
             // do nothing
         }
@@ -413,7 +413,7 @@ internal partial class CWorldTour
         float SpeedTraining = CToo.m_Ini.GetFloat( "WT_JuniorTraining", m_MulSkillDiff[m_Global.Difficulty], 0.35f ) * Scale;
 
         float NormPowSkill = PowSkill;
-        PowSkill *= 1f + pb.Talent[(int)ETalent.e_FE_Technical] / 2000f;
+        PowSkill *= 1f + pb.Talent[(int)ETalent.e_FastLearner] / 2000f;
         CstVal = Mathf.Min( 105f, CstVal + AddTalent );
 
         float InvTrainScale = SpeedTraining;
@@ -583,7 +583,7 @@ internal partial class CWorldTour
             {
                 if( TrainerAvailable( PlayerNum, st.Mode, (short)st.Num ) )
                 {
-                    if( st.Mode == ETrainingKind.e_Normal )
+                    if( st.Mode == ETrainingKind.e_Skill )
                     {
                         TrainSkill( PlayerNum, (ESkill)st.Num, NbHour, 1f, ETrainingMode.e_Normal );
                     }
@@ -674,7 +674,7 @@ internal partial class CWorldTour
         if( p.Human )
         {
             CPlayerBnk pb = GetPlayerBnk( p.TourNum );
-            if( pb.Talent[(int)ETalent.e_FE_DeterminedOld] != 0f && pb.GetCurrentAge( false ) <= 22 )
+            if( pb.Talent[(int)ETalent.e_Elderly] != 0f && pb.GetCurrentAge( false ) <= 22 )
             {
                 for( int Num = 0; Num < ( NbDay * 2 ); ++Num )
                 {
@@ -685,7 +685,7 @@ internal partial class CWorldTour
     }
 
     // --
-    internal static int BeautifulNumber( int Num, int NbDigit, int Mod )
+    internal static int BeautifulNumber( int Num, int NbDigit = 2, int Mod = 1 )
     {
         int NewDigit = (int)Mathf.Log10( Num ) + 1;
         NewDigit = Mathf.Max( 0, NewDigit - NbDigit );

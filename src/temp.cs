@@ -16,7 +16,7 @@ internal partial class CWorldTour
 		if (CToo.m_Ini.GetBool("CpuMatch", "View"))
 		{
 			eTypeRank = (ETypeRank)CToo.m_Ini.GetInt("CpuMatch", "ViewTypeRank");
-			if (eTypeRank >= ETypeRank.e_Count)
+			if (eTypeRank >= ETypeRank.e_Max)
 			{
 				eTypeRank = ETypeRank.e_None;
 			}
@@ -27,7 +27,7 @@ internal partial class CWorldTour
 		CArray.Fill(m_pNextIn[0], -1);
 		CArray.Fill(m_pNextIn[1], -1);
 		CArray.Fill3d(m_NbPlayerIn, -1);
-		CArray.Clear(m_Wildcard);
+		CArray.Fill3d(m_Wildcard, 0);
 
 		m_Global.RetiringTime = (m_Global.Week < 52 && m_Global.Week >= 50);
 	   	for (i = 0; i < m_NbPlayerActive; i++)
@@ -563,7 +563,7 @@ internal partial class CWorldTour
 		for (j = 0; j < 2; j++)
 		{
 			// Insertion des joueurs
-			for (ETour Class = ETour.e_Tour_Pro; Class < ETour.e_Tour_Count; Class++)
+			for (ETour Class = ETour.e_Tour_Pro; Class < ETour.e_NbTour; Class++)
 			{
 				int iNbPlayer = GetNbActivePlayer(Class);
 				int iAccessiblePlayers = iNbPlayer / ((sbyte)Class == 0 ? 5 : 8);
@@ -1211,7 +1211,7 @@ internal partial class CWorldTour
 			for (i = 0; i < es_MaxTournamentPerWeek; i++)
 			{
 				STournamentWeek pWeekNext = m_TournamentOfNextWeek[i][j];
-				for (EForcePlayerIn Force = EForcePlayerIn.e_NextWeekMain; Force < EForcePlayerIn.e_Count; Force++)
+				for (EForcePlayerIn Force = EForcePlayerIn.e_NextWeekMain; Force < EForcePlayerIn.e_Nb; Force++)
 				{
 					if ((Force != EForcePlayerIn.e_CurrentWeekMain) && (pWeekNext.BnkNum == -1 || pWeekNext.Qualif))
 					{

@@ -318,7 +318,7 @@ internal partial class CWorldTour
           section1.SetValue(str1, pValue1, CToo.m_Ini);
           int pIndex1 = humanExtra2.AtTournament != (sbyte) -1 ? (int) humanExtra2.AtTournament : nextPlannedTournament;
           section.SetValue("NextOrCurrentTournamentName", s1 ?? (pIndex1 != -1 ? this.m_TourBnk[pIndex1].Name : "-1"), CToo.m_Ini);
-          CWorldTour.ELocationType pValue2 = s1 != null ? CWorldTour.ELocationType.e_LT_DavisCup : (humanExtra2.AtTournament != (sbyte) -1 ? CWorldTour.ELocationType.e_LT_Tournament : (nextPlannedTournament != -1 ? CWorldTour.ELocationType.e_LT_Track : CWorldTour.ELocationType.e_LT_CoachCenter));
+          CWorldTour.ELocationType pValue2 = s1 != null ? CWorldTour.ELocationType.e_DavisCup : (humanExtra2.AtTournament != (sbyte) -1 ? CWorldTour.ELocationType.e_Tournament : (nextPlannedTournament != -1 ? CWorldTour.ELocationType.e_CoachCenter : CWorldTour.ELocationType.e_CoachCenterNoPlannedTournament));
           section.SetValue("CurrentLocationType", (double) (int) pValue2, CToo.m_Ini);
           section.SetValue("TrainingSurface", (double) (int) CCoach.GroundToCoachCourt(tourNum.TrainingSurface), CToo.m_Ini);
           float pValue3 = (float) ((double) (tourNum.PlayingSurface - 37 + tourNum.PlayingSurfaceAlt) * 2.0 / 4.0 - 1.0);

@@ -12,15 +12,15 @@ internal partial class CWorldTour
 			this.m_PlayerBnkAll[(int)this.m_Wind] = null;
 			this.ClearExtraArrays();
 		}
-		pPlayerIni = CWorldTour.TourTypeName(pPlayerIni);
-		pTourIni = CWorldTour.TourTypeName(pTourIni);
+		pPlayerIni = TourTypeName(pPlayerIni);
+		pTourIni = TourTypeName(pTourIni);
 		CPlayerBnk[] playerBnk = this.m_PlayerBnk;
 		this.m_PlayerBnk = null;
 		this.m_TourBnk = null;
 		this.m_NbModdedBase[(int)this.m_Wind] = 0;
 		if (this.m_Country[0].m_Name[(int)this.m_Wind] == null)
 		{
-			string text = CWorldTour.TourTypeName("Ini/PlayerNames.ATP.txt");
+			string text = TourTypeName("Ini/PlayerNames.ATP.txt");
 			string text2 = CTooFile.ReadAllFile(text, false);
 			for (int i = 0; i < this.m_NbCountry; i++)
 			{
@@ -37,8 +37,8 @@ internal partial class CWorldTour
 					num2 += 2;
 					string @string = text2.Substring(num2, 3);
 					num2 += 4;
-					int countryNum = this.GetCountryNum(@string, CWorldTour.EFindCountry.e_FC_Code3L, text, 0);
-					CWorldTour.EName ename = (CToo.StartsWith(text2, "First", num2) ? CWorldTour.EName.e_N_First : CWorldTour.EName.e_N_Last);
+					int countryNum = this.GetCountryNum(@string, CWorldTour.EFindCountry.e_FC_Code3L, text);
+					CWorldTour.EName ename = (CToo.StartsWith(text2, "First", num2) ? CWorldTour.EName.e_First : CWorldTour.EName.e_Last);
 					CWorldTour.CCountry ccountry = this.m_Country[countryNum];
 					int num3 = text2.IndexOf(">>", num2);
 					if (num3 < 0)

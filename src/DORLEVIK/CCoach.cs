@@ -1,6 +1,15 @@
 using UnityEngine;
 
 internal class CCoach {
+    internal const int NO_TOURNAMENT_FINAL = -1;
+
+    internal class CPlayerCaract {
+        internal enum ELevel {
+            e_PoorlyTrained = 1,
+            e_HighlyTrained = 4,
+        }
+    }
+
     internal class SContract {
         internal class SState {
             internal float Reputation;
@@ -1047,7 +1056,7 @@ internal class CCoach {
         if (!SkillAlreadySet) {
             m_Name = "Coach";
             m_CenterCountry = (StaticInit ? 0 : CGame.m_Tour.GetCountryNum("Fr"));
-            m_TrainerSkill = (StaticInit ? ETrainerSkill.e_TS_TopSpin : ((ETrainerSkill)CWorldTour.TemRandom(5) + 1));
+            m_TrainerSkill = (StaticInit ? ETrainerSkill.e_TS_Rally : ((ETrainerSkill)CWorldTour.TemRandom(5) + 1));
             m_TrainerSkillLevel = 0.75f;
             m_Charisma = 0.5f;
             m_Business = 0.25f;
@@ -1184,7 +1193,7 @@ internal class CCoach {
             for (int j = 0; j < 2; j++) {
                 for (int k = 0; k < 52; k++) {
                     SCareer career = playerBnk.Career[j][(lastWeek + k) % 52];
-                    if (career.TournamentBnk == -1 || career.Is(SCareer.EFlag.e_SF_WildCard)) {
+                    if (career.TournamentBnk == -1 || career.Is(SCareer.EFlag.e_WildCard)) {
                         continue;
                     }
                     CWorldTour.STournamentBnk tournament = CGame.m_Tour.m_TourBnk[career.TournamentBnk];
@@ -1232,7 +1241,7 @@ internal class CCoach {
                     SCareer yearEnd = CGame.m_Tour.m_MenuCareer[51];
                     sHumanExtra.YearlyStat[year][type][(l == 0) ? 0 : 4] = yearEnd.Pos[l][0];
                     sHumanExtra.YearlyStat[year][type][1] += sReview.Gain;
-                    int rankLimit = CGame.m_Tour.GetMainTournamentTypeRankLimit((ETour)l);
+                    int rankLimit = (int)CGame.m_Tour.GetMainTournamentTypeRankLimit((ETour)l);
                     int nbTitle = 0;
                     for (int m = 0; m < rankLimit; m++) {
                         nbTitle += sReview.NbTitle[m];

@@ -16,6 +16,7 @@ internal partial class CWorldTour {
   };
 
   internal class SDavisCup {
+    internal const int NO_PLAYER = -1;
     internal int Round;
     internal int NbRound;
     internal int NbTeam;
@@ -537,7 +538,7 @@ internal partial class CWorldTour {
 
   internal class SRankDb {
     internal short PlayerNum;
-    internal SRankInfoDb[][][] Info = CArrayTe.NewSRankInfoDb(52, 2, 2, false);
+    internal SRankInfoDb[][][] Info = CArrayTe.NewSRankInfoDb(52, 2, 2);
     internal int Save(CTooFile Fp) {
       Fp.WriteShort(PlayerNum);
       for(int i = 0; i < Info.Length; i++)

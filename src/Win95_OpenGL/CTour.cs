@@ -63,11 +63,11 @@ partial class CWorldTour
 				}
 			if (IfHuman && iGood != -1)
 			{
-				if (!CGameSys.m_Trial && m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_None && iGood <= (int)EPerformance.e_Perf_Rank10)
+				if (!CGameSys.m_Trial && m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_NotDone && iGood <= (int)EPerformance.e_Perf_Rank10)
 				{
 					if (m_PerfDef != null && m_PerfDef.IndexOf("MenuData") >= 0)
 						m_DoubleTrialCheck = CWorldTour.EDoubleCheck.e_Passed;
-					if (m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_None)
+					if (m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_NotDone)
 					{
 						m_DoubleTrialCheck = CWorldTour.EDoubleCheck.e_Failed;
 						ct.PerfRank = 0;
@@ -229,7 +229,7 @@ partial class CWorldTour
 						for (int iTotal = 0; iTotal < 2; iTotal++)
 						{
 							CWorldTour.SRankInfoDb dbinfo = rdb.Info[iWeek][iSingle][iTotal];
-							dbinfo.Pos = pb.Career[iSingle][1].Pos[iJunior][iTotal];
+							dbinfo.Pos = (short)pb.Career[iSingle][1].Pos[iJunior][iTotal];
 							dbinfo.Points = pb.Career[iSingle][1].Points[iJunior][iTotal];
 							dbinfo.Delta = pt.Compet[iSingle].Rank[iJunior][iTotal].DeltaPos;
 							dbinfo.NbTournament = (sbyte)pt.Compet[iSingle].Rank[iJunior][iTotal].NbPlayedTournament;

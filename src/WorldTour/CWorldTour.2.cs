@@ -143,7 +143,7 @@ partial class CWorldTour
         }
         if (mPlayerIndex[0] == -7 && mPlayerIndex[1] == -7)
         {
-          int pick = this.TemRandom(2);
+          int pick = TemRandom(2);
           mPlayerIndex[pick] = -2;
           mPlayerIndex[pick ^ 1] = (int) match.Player[pick ^ 1];
           match.Wo = true;
@@ -329,7 +329,7 @@ partial class CWorldTour
             {
               CAssert.Check((int) playerTour.PlayingSurface != -1, string.Empty);
               int playingSurface = (int) playerTour.PlayingSurface;
-              playerBnk.Skill[playingSurface] = Mathf.Max(47.5f + (float) this.TemRandom() * 5f, playerBnk.Skill[playingSurface]);
+              playerBnk.Skill[playingSurface] = Mathf.Max(47.5f + (float) TemRandom() * 5f, playerBnk.Skill[playingSurface]);
             }
             if ((double) playerTour.NbPlayedHour == 0.0)
             {

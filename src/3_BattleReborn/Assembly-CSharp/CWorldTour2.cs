@@ -599,31 +599,31 @@ internal partial class CWorldTour
 		{
 			if (GoalRank > 200)
 			{
-				GoalRank = this.BeautifulNumber(GoalRank, 2, 1) - 1;
+				GoalRank = BeautifulNumber(GoalRank, 2, 1) - 1;
 			}
 			else if (GoalRank >= 100)
 			{
-				GoalRank = this.BeautifulNumber(GoalRank, 3, 5) - 1;
+				GoalRank = BeautifulNumber(GoalRank, 3, 5) - 1;
 			}
 			else if (GoalRank > 55)
 			{
-				GoalRank = this.BeautifulNumber(GoalRank, 2, 5) - 1;
+				GoalRank = BeautifulNumber(GoalRank, 2, 5) - 1;
 			}
 		}
 		DropRank = Mathf.Min((int)((float)index * num2 + num3), this.m_NbPlayerActive - 50);
 		if (DropRank > 200)
 		{
-			DropRank = this.BeautifulNumber(DropRank, 2, 1) - 1;
+			DropRank = BeautifulNumber(DropRank, 2, 1) - 1;
 			return;
 		}
 		if (DropRank >= 100)
 		{
-			DropRank = this.BeautifulNumber(DropRank, 3, 5) - 1;
+			DropRank = BeautifulNumber(DropRank, 3, 5) - 1;
 			return;
 		}
 		if (DropRank > 55)
 		{
-			DropRank = this.BeautifulNumber(DropRank, 2, 5) - 1;
+			DropRank = BeautifulNumber(DropRank, 2, 5) - 1;
 		}
 	}
 

@@ -498,7 +498,7 @@ internal partial class CWorldTour
         SPlayerTour playerTour = this.GetPlayerTour(PlayerNum);
         CPlayerBnk playerBnk = this.GetPlayerBnk(PlayerNum);
         CCoach.SHumanExtra humanExtra = this.GetHumanExtra(playerTour);
-        bool flag = this.TemRandom() < 0.6f;
+        bool flag = TemRandom() < 0.6f;
         float totalReputation = this.GetTotalReputation(playerTour);
         if ((int)humanExtra.Sponsor != -1 && humanExtra.SponsorNbWeek != 0)
         {
@@ -515,7 +515,7 @@ internal partial class CWorldTour
             }
             CWorldTour.SSponsor sSponsor = this.m_Sponsor[(int)humanExtra.Sponsor];
             this.WaitForMenu(CWorldTour.EMenu.e_Menu_SponsorEnded, -1, -1, PlayerNum, 0f, 0f, false);
-            if (totalReputation >= sSponsor.ReputationMin && totalReputation <= sSponsor.ReputationMax && (totalReputation >= humanExtra.ReputationWhenSigned || this.TemRandom() < totalReputation / humanExtra.ReputationWhenSigned))
+            if (totalReputation >= sSponsor.ReputationMin && totalReputation <= sSponsor.ReputationMax && (totalReputation >= humanExtra.ReputationWhenSigned || TemRandom() < totalReputation / humanExtra.ReputationWhenSigned))
             {
                 flag = true;
                 if (totalReputation != humanExtra.ReputationWhenSigned)
@@ -572,14 +572,14 @@ internal partial class CWorldTour
                         humanExtra.Sponsor = -1;
                         break;
                     }
-                    num4 = this.TemRandom(num4);
+                    num4 = TemRandom(num4);
                 }
                 else
                 {
                     CWorldTour.SSponsor sSponsor2 = this.m_Sponsor[j];
                     humanExtra.Sponsor = (sbyte)j;
                     int num5 = (int)(sSponsor2.NbWeekMax - sSponsor2.NbWeekMin + sSponsor2.WeekDelta - 1) / (int)sSponsor2.WeekDelta;
-                    humanExtra.SponsorTotalWeek = (short)Mathf.Min((int)sSponsor2.WeekDelta * (int)this.TemRandom(num5 + 1) + (int)sSponsor2.NbWeekMin, (int)sSponsor2.NbWeekMax);
+                    humanExtra.SponsorTotalWeek = (short)Mathf.Min((int)sSponsor2.WeekDelta * (int)TemRandom(num5 + 1) + (int)sSponsor2.NbWeekMin, (int)sSponsor2.NbWeekMax);
                 }
             }
         }
@@ -591,7 +591,7 @@ internal partial class CWorldTour
             return;
         }
         float num6 = totalReputation * this.m_Reputation[5] * this.m_Sponsor[(int)humanExtra.Sponsor].WageScale;
-        humanExtra.SponsorTaxes = (byte)Mathf.Clamp(this.BeautifulNumber((int)(num6 / this.m_Reputation[7]), 2, 5), 10, CWorldTour.es_ATP_FallingAge);
+        humanExtra.SponsorTaxes = (byte)Mathf.Clamp(BeautifulNumber((int)(num6 / this.m_Reputation[7]), 2, 5), 10, CWorldTour.es_ATP_FallingAge);
         num6 *= (float)humanExtra.SponsorTotalWeek / 52f;
         if (humanExtra.SponsorTotalWeek > 52)
         {
@@ -602,7 +602,7 @@ internal partial class CWorldTour
         {
             num6 *= this.m_Reputation[6];
         }
-        humanExtra.SponsorWage = this.BeautifulNumber((int)num6, 3, 25);
+        humanExtra.SponsorWage = BeautifulNumber((int)num6, 3, 25);
         int num7 = 0;
         int l = 0;
         for (int k = 0; k < 2; k++)
@@ -632,7 +632,7 @@ internal partial class CWorldTour
                     humanExtra.Objective = -1;
                     break;
                 }
-                num7 = this.TemRandom(num7);
+                num7 = TemRandom(num7);
             }
             else
             {
@@ -669,12 +669,12 @@ internal partial class CWorldTour
             int num3 = (int)((Extra.SponsorNbWeek != 0) ? Extra.SponsorNbWeek : Extra.SponsorTotalWeek);
             if (num3 >= 52)
             {
-                Extra.ObjectiveWage = this.BeautifulNumber((int)num, 3, 25);
+                Extra.ObjectiveWage = BeautifulNumber((int)num, 3, 25);
                 Extra.NbObjective = (byte)sObjective.Num;
             }
             else
             {
-                Extra.ObjectiveWage = this.BeautifulNumber((int)(num * (float)num3 / 52f), 3, 25);
+                Extra.ObjectiveWage = BeautifulNumber((int)(num * (float)num3 / 52f), 3, 25);
                 Extra.NbObjective = (byte)((sObjective.Num * num3 + 52 - 1) / 52);
             }
         }

@@ -227,7 +227,7 @@ internal partial class CWorldTour
     int Diff;
     m_Global.Difficulty = Diff = Mathf.Clamp(CToo.m_Ini.GetInt("WT_Sav", "Diff", 3), 0, 5);
     CGameSys.m_DifficultyLevel = Diff;
-    m_GameMode = Mode != ENgMode.e_NG_Manual ? EGameMode.e_Career : (EGameMode)Mathf.Clamp(CToo.m_Ini.GetInt("WT_Intern", "GameMode"), 0, 1);
+    m_GameMode = Mode != ENgMode.e_NG_Manual ? EGameMode.e_Normal : (EGameMode)Mathf.Clamp(CToo.m_Ini.GetInt("WT_Intern", "GameMode"), 0, 1);
     m_Global.StartYear = Mathf.Clamp(CToo.m_Ini.GetInt("WT_Static", "StartYear", 2017), m_FirstYear[m_Wind], m_LastYear[m_Wind] + 1);
 
     if (m_Coach[0].m_Name.Length == 0)
@@ -406,7 +406,7 @@ internal partial class CWorldTour
     HEx.StartedTour = Junior ? ETour.e_Tour_Junior : ETour.e_Tour_Pro;
     if (CGame.m_TE)
     {
-      if (CreatePlayer && m_GameMode == EGameMode.e_Career)
+      if (CreatePlayer && m_GameMode == EGameMode.e_Normal)
       {
         float StartPercent = CToo.m_Ini.GetFloat("WT_Intern", Junior ? "StartAvrPercentJunior" : "StartAvrPercent", 5);
         float StartX = CPlayerBnk.GetExponentialPoint(StartPercent * 2) - CPlayerBnk.GetExponentialPoint(StartPercent);

@@ -334,10 +334,10 @@ internal partial class CWorldTour
                 }
                 for ( int k = 0; k < 42; k++ )
                 {
-                    if ( k == ( int )ESkill.e_Slice )
+                    if ( k == ( int )ESkill.e_TopSpin )
                     {
                         PlayerBnk.Skill[ k ] = Mathf.Min( 100.0f, FirstSection.GetFloat( CPlayerBnk.m_SkillName[ k ], -1.0f ) );
-                        if ( k == ( int )ESkill.e_Slice && PlayerBnk.Skill[ k ] < 0.0f )
+                        if ( k == ( int )ESkill.e_TopSpin && PlayerBnk.Skill[ k ] < 0.0f )
                         {
                             PlayerBnk.Skill[ k ] = Mathf.Clamp( 0.0f, FirstSection.GetFloat( "Lift", m_StyleToTopSpin[ ( byte )PlayerBnk.Style ] ), 100.0f ); // if not here we use 1st test values
                                                                                                                                                            // Low TopSpin -> each point result in much more TopSpin, High TopSpin -> each point result in less added Top Spin
@@ -635,7 +635,7 @@ internal partial class CWorldTour
             }
             for ( ESkill k = ESkill.e_Forehand_Power; ( int )k < 42; k++ )
             {
-                if ( ( k >= ESkill.e_Pressure && k <= ESkill.e_Condition )
+                if ( ( k >= ESkill.e_Surface_Slow && k <= ESkill.e_Surface_Fast )
                      || ( k == ESkill.e_ShortTermForm || k == ESkill.e_LongTermForm || k == ESkill.e_InjuryRisk || k == ESkill.e_Experience ) )
                 {
                     continue;

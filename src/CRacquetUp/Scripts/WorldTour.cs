@@ -172,7 +172,7 @@ internal partial class CWorldTour
     SPlayerTour p = GetPlayerTour(Human);
 
     for (c = 0; c < 2; c++) {
-      if (CurrentWeek && IsBusyInAnotherTournament(p.TourNum, -1, c) != EBusy.e_NotBusy)
+      if (CurrentWeek && IsBusyInAnotherTournament(p.TourNum, -1, c) != EBusy.e_Busy_Not)
         return false;
     }
     for (c = 0; c < 2; c++) {

@@ -388,7 +388,7 @@ internal partial class CWorldTour
 						}
 						else
 						{
-							this.ForcePlayerIntoQueue(PlayerNum, CWorldTour.EDoQualies.e_Yes, 0, 0, (int)chosenBnk.TrnOfweek[0][1]);
+							this.ForcePlayerIntoQueue(PlayerNum, EDoQualies.e_Yes, 0, 0, (int)chosenBnk.TrnOfweek[0][1]);
 						}
 						this.EnteredQualif(humanTour, 0, (int)chosenBnk.TrnOfweek[0][1]);
 					}
@@ -401,7 +401,7 @@ internal partial class CWorldTour
 						}
 						else if (chosenBnk.TrnOfweek[0][1] != -1)
 						{
-							this.ForcePlayerIntoQueue(PlayerNum, CWorldTour.EDoQualies.e_Yes, 1, 0, (int)chosenBnk.TrnOfweek[1][1]);
+							this.ForcePlayerIntoQueue(PlayerNum, EDoQualies.e_Yes, 1, 0, (int)chosenBnk.TrnOfweek[1][1]);
 						}
 					}
 				}

@@ -342,7 +342,7 @@ internal partial class CWorldTour
         }
 
         if (Pb <
-                (pb.Skill[(int)ESkill.e_ForeHand] -
+                (pb.Skill[(int)ESkill.e_Forehand_Power] -
                 65f) / 50 *
                 Mathf.Min(1,
                         101f /
@@ -1174,13 +1174,13 @@ internal partial class CWorldTour
             string Filename)
     {
         if (Status ==
-                EModdingStatus.e_Undecided)
+                EModdingStatus.e_NeedToCheck)
     {
             Status =
                     CTooFile.FindModdedFile(Filename) !=
                     null ?
                         EModdingStatus.e_Modded :
-                        EModdingStatus.e_NotModded;
+                        EModdingStatus.e_UnModded;
         }
 
         return Status ==

@@ -129,7 +129,7 @@ internal partial class CWorldTour
 
 			// We load the Header.
 
-			if (!File.GetChunkInfo(out ChunkID,out ChunkSize,out Version) || ChunkID != (ushort)EType.Header)
+			if (!File.GetChunkInfo(out ChunkID,out ChunkSize,out Version) || ChunkID != (ushort)EChunk.e_Chunk_Header)
 			{
 				File.Close();
 				Debug.LogWarningFormat("Warning: file '{0}' is not a correct Savefile for WorldTour !!\n",SaveFile);
@@ -140,7 +140,7 @@ internal partial class CWorldTour
 			{
 				Header.Load(File,Version);
 
-				if (m_SaveHeader.Label != es_HeaderLabel || !File.GetChunkInfo(out ChunkID,out ChunkSize,out Version) || ChunkID != (ushort)EType.HeaderCrc)
+				if (m_SaveHeader.Label != es_HeaderLabel || !File.GetChunkInfo(out ChunkID,out ChunkSize,out Version) || ChunkID != (ushort)EChunk.e_Chunk_TrnCrc)
 				{
 					File.Close();
 					Debug.LogWarningFormat("Warning: file '{0}' is not a correct Savefile for WorldTour !!\n",SaveFile);
@@ -430,34 +430,34 @@ internal partial class CWorldTour
 		if (m_WTA)
 		{
 			float OneHandProba = PureJunior ? 0.8f : 0.9f;	// pure juniors mainly play the double back all over the world, so put less probability
-			pb.Talent[(int)ESkill.e_DoubleHand] = CToo.Index(TemRandom() < OneHandProba);
-			if (pb.Talent[(int)ESkill.e_DoubleHand] != 0)
+			pb.Talent[(int)ETalent.e_DoubleHandBackhand] = CToo.Index(TemRandom() < OneHandProba);
+			if (pb.Talent[(int)ETalent.e_DoubleHandBackhand] != 0)
 			{
 				// We do this test here because SetDoubleHand is called before setting the style.
 				if (pb.Style == EPlayStyle.e_Counter)
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(40) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(40) == 0);
 				}
 				else
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(150) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(150) == 0);
 				}
 			}
 		}
 		else
 		{
 			float OneHandProba = PureJunior ? 0.65f : 0.8f;	// pure juniors mainly play the double back all over the world, so put less probability
-			pb.Talent[(int)ESkill.e_DoubleHand] = CToo.Index(TemRandom() < OneHandProba);
-			if (pb.Talent[(int)ESkill.e_DoubleHand] != 0)
+			pb.Talent[(int)ETalent.e_DoubleHandBackhand] = CToo.Index(TemRandom() < OneHandProba);
+			if (pb.Talent[(int)ETalent.e_DoubleHandBackhand] != 0)
 			{
 				// We do this test here because SetDoubleHand is called before setting the style.
 				if (pb.Style == EPlayStyle.e_Counter)
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(50) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(50) == 0);
 				}
 				else
 				{
-					pb.Talent[(int)ESkill.e_PerfectDoubleHand] = CToo.Index(TemRandom(250) == 0);
+					pb.Talent[(int)ETalent.e_DoubleHandForehand] = CToo.Index(TemRandom(250) == 0);
 				}
 			}
 		}
@@ -619,7 +619,7 @@ internal partial class CWorldTour
 		{
 			return ETrainerSkill.e_TS_Volley;
 		}
-		if ((int)Num>=(int)ESkill.e_Ice_Resistance && (int)Num<=(int)ESkill.e_Service_Flexibility)
+		if ((int)Num>=(int)ESkill.e_Speed && (int)Num<=(int)ESkill.e_Strength)
 		{
 			return ETrainerSkill.e_TS_Physical;
 		}
@@ -791,7 +791,7 @@ internal partial class CWorldTour
 			Scale *= GetTrainerBonus(AIPlayer,PlayerSkillToTrainerSkill(SkillNum));
 		}
 
-		Scale *= Mathf.Lerp(0.98f,1.03f,AIPlayer.Skill[(int)ESkill.e_Natural_Talent]*0.01f);
+		Scale *= Mathf.Lerp(0.98f,1.03f,AIPlayer.Skill[(int)ESkill.e_SelfEsteem]*0.01f);
 
 
 		float TargetSkill = AIPlayer.GetPotential(SkillNum,CPlayerBnk.EPotentialMode.e_PM_Normal);
@@ -810,7 +810,7 @@ internal partial class CWorldTour
 		int i;
 		for (i=0 ; i<NbHour ; i++)
 		{
-			if ((AIPlayer.Skill[(int)ESkill.e_Tired] == 0.0f && TirednessScale != 0.0f && Mode != ETrainingMode.e_Special)
+			if ((AIPlayer.Skill[(int)ESkill.e_ShortTermForm] == 0.0f && TirednessScale != 0.0f && Mode != ETrainingMode.e_Special)
 			   || (OldNbInjured!=m_GotInjuredCount))
 			{
 				break;

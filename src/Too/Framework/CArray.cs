@@ -66,6 +66,26 @@ internal static class CArray
         System.Array.Clear(Array, 0, Array.Length);
     }
 
+    // Multi-dimensional arrays (tables of the tour and the coach)
+    internal static void Clear<T>(T[,] Array) { System.Array.Clear(Array, 0, Array.Length); }
+    internal static void Clear<T>(T[,,,] Array) { System.Array.Clear(Array, 0, Array.Length); }
+
+    internal static void Fill<T>(T[,] Array, T Value)
+    {
+        for (int a = 0; a < Array.GetLength(0); a++)
+            for (int b = 0; b < Array.GetLength(1); b++)
+                Array[a, b] = Value;
+    }
+
+    internal static void Fill<T>(T[,,,] Array, T Value)
+    {
+        for (int a = 0; a < Array.GetLength(0); a++)
+            for (int b = 0; b < Array.GetLength(1); b++)
+                for (int c = 0; c < Array.GetLength(2); c++)
+                    for (int d = 0; d < Array.GetLength(3); d++)
+                        Array[a, b, c, d] = Value;
+    }
+
     // Copies Src into Dst from index Offset of Dst, as much as fits
     internal static void CopyFrom<T>(T[] Dst, T[] Src, int Offset = 0)
     {

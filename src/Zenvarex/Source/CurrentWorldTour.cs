@@ -622,7 +622,7 @@ partial class CWorldTour
         {
             CCountry pCountry = m_Country[i];
 
-            for (EName Name = EName.e_First; Name < EName.e_SizeOf; Name++)
+            for (EName Name = EName.e_First; Name < EName.e_Nb; Name++)
             {
                 pCountry.m_NameLeft[m_Wind][(int)Name] = pCountry.m_NameIndicence[m_Wind][(int)Name];
                 SName[] pIncidence = pCountry.m_Name[m_Wind][(int)Name];
@@ -640,7 +640,7 @@ partial class CWorldTour
     internal void RandomNamePicked(CPlayerBnk pb)
     {
         CCountry pc = m_Country[pb.Country];
-        for (EName Name = EName.e_First; Name < EName.e_SizeOf; Name++)
+        for (EName Name = EName.e_First; Name < EName.e_Nb; Name++)
         {
             pc.m_Name[m_Wind][(int)Name][m_RandomNameSource[(int)Name]].Left--;
             pc.m_NameLeft[m_Wind][(int)Name]--;

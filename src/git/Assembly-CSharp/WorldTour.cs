@@ -73,7 +73,7 @@ internal partial class CWorldTour
             }
             if (Bronze)
             {
-                career.Set(SCareer.EFlag.Bronze1);
+                career.Set(SCareer.EFlag.e_Bronze);
             }
             if (CareerWeek < 52)
             {
@@ -89,7 +89,7 @@ internal partial class CWorldTour
                     career.Partner = (short)partnerNum;
                     if (Trn.Qualif)
                     {
-                        career.Set(SCareer.EFlag.Qualif);
+                        career.Set(SCareer.EFlag.e_Qualif);
                     }
                 }
             }
@@ -219,7 +219,7 @@ internal partial class CWorldTour
         m_MenuCareerPlayerNum = PlayerNum;
         m_MenuCareerShowYear = ShowYear;
         m_MenuCareerCompetition = c;
-        CArray.Fill<short>(CWorldTour.m_RankOlderWeek, -1);
+        CArray.Fill<int>(CWorldTour.m_RankOlderWeek, -1);
         int idx;
         SPlayerTour playerTour = GetPlayerTour(PlayerNum);
         CPlayerBnk playerBnk = GetPlayerBnk(PlayerNum);

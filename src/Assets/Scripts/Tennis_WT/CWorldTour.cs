@@ -16,7 +16,7 @@ internal partial class CWorldTour {
         bool newYearReached = false;
         if (Mode == CWorldTour.ESapMode.e_SAP_PickPlayer) {
             this.SetBanks(CToo.m_Ini.GetBool("WT_Static", "WTA", false), true, false, 2);
-            this.LoadPlayerIni(null, CWorldTour.EPlayerIniLoad.e_PIL_Reload, false);
+            this.LoadPlayerIni(null, EPlayerIniLoad.e_PIL_Reload, false);
             yearIndex = 0;
             this.ClearPlayers();
         }
@@ -45,7 +45,7 @@ internal partial class CWorldTour {
             }
             else if (Mode == CWorldTour.ESapMode.e_SAP_NewYear) {
                 CToo.m_Ini.SetValue("WT_Sav", "GameOver", humanBnk.Date[5] >= CWorldTour.m_MaxYear);
-                this.WaitForMenu(((this.m_GameMode != CWorldTour.EGameMode.e_Season) ? CWorldTour.EMenu.e_Menu_ChampionShip : CWorldTour.EMenu.e_Menu_Season), -1, -1, (int)humanBnk.TourNum, (humanBnk.Date[5] >= CWorldTour.m_MaxYear) ? 0f : 1f, 0f, false);
+                this.WaitForMenu(((this.m_GameMode != CWorldTour.EGameMode.e_Season) ? CWorldTour.EMenu.e_Menu_EndOfGame : CWorldTour.EMenu.e_Menu_EndOfSeason), -1, -1, (int)humanBnk.TourNum, (humanBnk.Date[5] >= CWorldTour.m_MaxYear) ? 0f : 1f, 0f, false);
                 if (!CToo.m_Ini.GetBool("WT_Sav", "GameOver", true)) {
                     for (int i = 0; i < this.m_NbPlayerHuman; i++) {
                         CPlayerBnk humanBnk2 = this.GetHumanBnk(i, -1);
@@ -307,8 +307,8 @@ internal partial class CWorldTour {
         playerTour.CurrentLocation = (short)this.m_Coach[(int)playerTour.CoachNum].m_CenterCountry;
         playerTour.InCoachCenter = true;
         playerTour.TrainingSurface = 3;
-        playerTour.NbWeekLookingForCoach = (sbyte)this.TemRandom(es_NbWeekLookingForCoach);
-        if (this.TemRandom() < 0.2f) {
+        playerTour.NbWeekLookingForCoach = (sbyte)TemRandom(es_NbWeekLookingForCoach);
+        if (TemRandom() < 0.2f) {
             playerTour.NbWeekLookingForCoach = (sbyte)(-playerTour.NbWeekLookingForCoach);
         }
         for (int i = 0; i < 2; i++) {
@@ -516,7 +516,7 @@ internal partial class CWorldTour {
                                         }
                                     }
                                     if (m == nbLastRoundMatch * 2) {
-                                        this.RebuildCareer(groupPlayer, weekOffset, resultYear, tournamentResult, (int)CWorldTour.SCompetition.EReviewIndex.e_RevIdx_OldChampion, false, false);
+                                        this.RebuildCareer(groupPlayer, weekOffset, resultYear, tournamentResult, 0, false, false);
                                     }
                                     else {
                                         this.GetPlayerBnk(groupPlayer).RealWin = true;

@@ -200,7 +200,7 @@ internal partial class CWorldTour
 
   internal void WaitForMenu(EMenu Menu, int TrnOfWeek, int c, int Player, float Context = 0, float SubContext = 0, bool DontWait = false)
   {
-    if(m_TrialEnded.Mode != ETrialEnded.e_No && Menu != EMenu.e_Menu_TrialEnd)
+    if(m_TrialEnded.Mode != ETrialend.e_TrialEnd_None && Menu != EMenu.e_Menu_TrialEnd)
       return;
 
     bool IsError = (TrnOfWeek == -1) || (c == -1);
@@ -324,7 +324,7 @@ internal partial class CWorldTour
             SCategory TrnCat = m_Category[TrnBnk.Category];
             AtLeastOne = true;
             CToo.m_Ini.SetValue(Section, "TrnName", TrnBnk.Name);
-            CToo.m_Ini.SetValue(Section, "LostRound", GetDisplayRound(C.LostRound, C.Is(SCareer.EFlag.e_IsQalif), c, TrnBnk, false, 0, C.Is(SCareer.EFlag.e_HadBye)));
+            CToo.m_Ini.SetValue(Section, "LostRound", GetDisplayRound(C.LostRound, C.Is(SCareer.EFlag.e_Qualif), c, TrnBnk, false, 0, C.Is(SCareer.EFlag.e_HadBye)));
             CToo.m_Ini.SetValue(Section, "EntryPoints", C.Points[(int)TrnCat.Tour][0]);
             CToo.m_Ini.SetValue(Section, "RacePoints", C.Points[(int)TrnCat.Tour][1]);
             CToo.m_Ini.SetValue(Section, "EntryPos", C.Pos[(int)TrnCat.Tour][0] + 1);
@@ -333,7 +333,7 @@ internal partial class CWorldTour
             CToo.m_Ini.SetValue(Section, "RaceDelta", HumanTour.Compet[c].Rank[(int)TrnCat.Tour][1].DeltaPos);
             CToo.m_Ini.SetValue(Section, "PrizeF", CToo.FormatNumber(C.Gain, " $"));
             CToo.m_Ini.SetValue(Section, "TotalPrizeF", CToo.FormatNumber(HumanTour.Compet[c].Review[(int)TrnCat.Tour][1].Gain, " $"));
-            int Taxed = ((int)(C.Gain * TrnCat.Taxes[C.Is(SCareer.EFlag.e_IsQalif) ? 1 : 0] / 100f + 0.99f));
+            int Taxed = ((int)(C.Gain * TrnCat.Taxes[C.Is(SCareer.EFlag.e_Qualif) ? 1 : 0] / 100f + 0.99f));
             CToo.m_Ini.SetValue(Section, "TaxeF", CToo.FormatNumber(Taxed, " $"));
           }
         }

@@ -107,7 +107,7 @@ internal partial class CWorldTour
         {
             for (int hh = 0; hh < this.m_NbPlayerHuman; hh++)
             {
-                CWorldTour.SPlayerTour p = this.GetHumanTour(hh, -1);
+                SPlayerTour p = this.GetHumanTour(hh, -1);
                 if (this.TournamentPlanned(p, bnk.Week, c) == trn.BnkNum)
                 {
                     p.Compet[c].TrnInWeek = (sbyte)(p.Compet[c].LostRound = -1);
@@ -142,7 +142,7 @@ internal partial class CWorldTour
                                     winnerNum = this.GetTournamentWinners(winnerNum, c, ref partnerNum, -1);
                                     if (winnerNum != -1)
                                     {
-                                        CWorldTour.SPlayerTour pw = this.GetPlayerTour(winnerNum);
+                                        SPlayerTour pw = this.GetPlayerTour(winnerNum);
                                         if (c == 0)
                                         {
                                             int exRank = pw.Compet[c].Rank[(int)(sbyte)winnerCati.Tour][1].Index;
@@ -188,8 +188,8 @@ internal partial class CWorldTour
 
                         int player0 = this.m_TeamRace[(int)cat.Tour][playerNum].p0;
                         int player1 = this.m_TeamRace[(int)cat.Tour][playerNum].p1;
-                        CWorldTour.SPlayerTour pt0 = this.GetPlayerTour(player0);
-                        CWorldTour.SPlayerTour pt1 = this.GetPlayerTour(player1);
+                        SPlayerTour pt0 = this.GetPlayerTour(player0);
+                        SPlayerTour pt1 = this.GetPlayerTour(player1);
 
                         if (pt0.Incapacitated || pt1.Incapacitated || this.OffTime(player0, true, false) || this.OffTime(player1, true, false))
                         {
@@ -226,7 +226,7 @@ internal partial class CWorldTour
                             playerNum = player1;
                         }
                     }
-                    CWorldTour.SPlayerTour pt = this.GetPlayerTour(playerNum);
+                    SPlayerTour pt = this.GetPlayerTour(playerNum);
                     if (c != 1)
                     {
                         if (this.GetPlayerTour(playerNum).Incapacitated || this.OffTime(playerNum, true, false))
@@ -267,7 +267,7 @@ internal partial class CWorldTour
                 }
                 else
                 {
-                    CWorldTour.SPlayerTour pt = this.GetPlayerTour(playerNum);
+                    SPlayerTour pt = this.GetPlayerTour(playerNum);
                     trn.PutPlayer(i, playerNum);
                     sbyte seed = (sbyte)(m_DrawMasters[0, i] - 1);
                     pt.Compet[c].Seed = seed;
@@ -298,7 +298,7 @@ internal partial class CWorldTour
             }
             for (int hh = 0; hh < this.m_NbPlayerHuman; hh++)
             {
-                CWorldTour.SPlayerTour p = this.GetHumanTour(hh, -1);
+                SPlayerTour p = this.GetHumanTour(hh, -1);
                 if (this.TournamentPlanned(p, bnk.Week, c) == trn.BnkNum && p.Compet[c].TrnInWeek != TrnInWeek)
                 {
                     this.WaitForMenu(CWorldTour.EMenu.e_Menu_CantEnterMaster, TrnInWeek, c, this.GetHuman(hh, -1), 0f, 0f, false);
@@ -322,14 +322,14 @@ internal partial class CWorldTour
             {
                 for (int j = i + 1; j < nbPlayer; j++)
                 {
-                    CWorldTour.SPlayerTour p0 = this.GetPlayerTour(PlayerQueue[i]);
-                    CWorldTour.SPlayerTour p = this.GetPlayerTour(PlayerQueue[j]);
+                    SPlayerTour p0 = this.GetPlayerTour(PlayerQueue[i]);
+                    SPlayerTour p = this.GetPlayerTour(PlayerQueue[j]);
                     int r0 = ((UnityEngine.Mathf.Sign((float)PlayerQueue[i]) < 0f) ? 999999 : p0.Compet[c].Rank[(int)cat.Tour][0].Pos);
                     int p2 = ((UnityEngine.Mathf.Sign((float)PlayerQueue[j]) < 0f) ? 999999 : p.Compet[c].Rank[(int)cat.Tour][0].Pos);
                     if (c == 1 && UnityEngine.Mathf.Sign((float)PlayerQueue[i]) >= 0f && UnityEngine.Mathf.Sign((float)PlayerQueue[j]) >= 0f)
                     {
-                        CWorldTour.SPlayerTour p3 = this.GetPlayerTour(p0.Partner[0]);
-                        CWorldTour.SPlayerTour p4 = this.GetPlayerTour(p.Partner[0]);
+                        SPlayerTour p3 = this.GetPlayerTour(p0.Partner[0]);
+                        SPlayerTour p4 = this.GetPlayerTour(p.Partner[0]);
                         r0 += ((UnityEngine.Mathf.Sign((float)p0.Partner[0]) < 0f) ? 999999 : p3.Compet[c].Rank[(int)cat.Tour][0].Pos);
                         p2 += ((UnityEngine.Mathf.Sign((float)p.Partner[0]) < 0f) ? 999999 : p4.Compet[c].Rank[(int)cat.Tour][0].Pos);
                     }
@@ -407,7 +407,7 @@ internal partial class CWorldTour
             max = nbPlayer - trn.NbSeededPlayer;
             for (int i = (int)trn.NbSeededPlayer; i < nbPlayer; i++)
             {
-                int random = this.TemRandom(max) + 1;
+                int random = TemRandom(max) + 1;
                 max--;
                 int n;
                 for (n = 0; random != 0 && n < trn.NbMatch * 2; n++)
@@ -457,7 +457,7 @@ internal partial class CWorldTour
             CWorldTour.STournamentBnk bnk = this.GetTourBnk(trn.BnkNum);
             CWorldTour.SCategory cat = this.m_Category[(int)bnk.Category];
 
-            CWorldTour.SPlayerTour p = this.GetPlayerTour(PlayerNum);
+            SPlayerTour p = this.GetPlayerTour(PlayerNum);
             CWorldTour.SCompetition compet = p.Compet[c];
             bool human = p.Human || (c == 1 && p.Partner[0] != -1 && this.GetPlayerTour(p.Partner[0]).Human);
             if (compet.LostRound != -1)
@@ -537,7 +537,7 @@ internal partial class CWorldTour
         int bestSlotInDraw = -1;
         if (cat.TypeRank != CWorldTour.ETypeRank.e_Davis && cat.TypeRank != CWorldTour.ETypeRank.e_Master)
         {
-            CWorldTour.SPlayerTour p = this.GetPlayerTour(PlayerNum);
+            SPlayerTour p = this.GetPlayerTour(PlayerNum);
             for (int c = 0; c < 2; c++)
             {
                 CWorldTour.SCompetition compet = p.Compet[c];
@@ -558,7 +558,7 @@ internal partial class CWorldTour
                 if (c == 1)
                 {
                     CAssert.Check(p.Partner[NextWeek ? 1 : 0] != -1, string.Empty);
-                    CWorldTour.SPlayerTour partner = this.GetPlayerTour(p.Partner[NextWeek ? 1 : 0]);
+                    SPlayerTour partner = this.GetPlayerTour(p.Partner[NextWeek ? 1 : 0]);
                     if (NextWeek)
                     {
                         bool found = false;

@@ -331,8 +331,8 @@ internal partial class CWorldTour
                 item2.Name = section.GetString("Name", "Toto", true);
                 item2.ShortName = SetShortName(item2.Name, 16, -1);
                 item2.VeryShortName = SetShortName(item2.Name, 8, -1);
-                item2.MajorSkill = (CWorldTour.ETrainerSkill)section.GetInt("SkillMajor", 0, true);
-                item2.MinorSkill = (CWorldTour.ETrainerSkill)section.GetInt("SkillMinor", 0, true);
+                item2.MajorSkill = (ETrainerSkill)section.GetInt("SkillMajor", 0, true);
+                item2.MinorSkill = (ETrainerSkill)section.GetInt("SkillMinor", 0, true);
                 item2.SkillLevel[0] = section.GetFloat("SkillMajorBonus", 10f, true) * single;
                 item2.SkillLevel[1] = section.GetFloat("SkillMinorBonus", 5f, true) * single;
                 item2.SkillLevel[2] = section.GetFloat("SkillOtherBonus", 1f, true) * single;

@@ -58,7 +58,7 @@ partial class CWorldTour
 		bool	IsInjured	= TemRandom() < RiskInjury;
 		if ( InMatch )
 		{
-			if (	m_CanInjury == ECAnInjury.e_CI_No
+			if (	m_CanInjury == ECAnInjury.e_CI_Off
 				||	(m_CanInjury == ECAnInjury.e_CI_OnlyCritical && pb.Skill[es_OldAgeWTA] < 50f)
 			)
 				IsInjured	= false;
@@ -215,7 +215,7 @@ partial class CWorldTour
 			// Message
 			if ( !pt.Human )
 			{
-				if ( m_HumanMatch != EHumanMatch.e_HM_Opponent )
+				if ( m_HumanMatch != EHumanMatch.e_Normal )
 					WaitForMenu(EMenu.e_Menu_InjuredCPU, -1, -1, pb.TourNum, CoachXtra.InjuryNum, (int)CoachXtra.InjuryGravity, ForRealTime);
 			}
 			else if ( InMatch && !m_TrainingMatch )
@@ -278,8 +278,8 @@ partial class CWorldTour
 			CStat	ms		= pMatchStat[Player];
 
 			// Init. Server Chance
-			Pph		= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Ace] - m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service];
-			Pph	+= (m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_FirstServe] - m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service]) * 0.2f;
+			Pph		= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Power] - m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency];
+			Pph	+= (m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Precision] - m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency]) * 0.2f;
 
 			// #A. EnergySave apply to accuracity
 			float	efficiencyCoef	= m_Mp[Pl].m_FormOfDay;
@@ -334,10 +334,10 @@ partial class CWorldTour
 				}
 
 				// #C. First Serve Won
-				float	SaveService		= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service];
-				float	SaveFirstServe	= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_FirstServe];
-				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service]		*= 0.5f;
-				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_FirstServe]	*= 0.5f;
+				float	SaveService		= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency];
+				float	SaveFirstServe	= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Precision];
+				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency]		*= 0.5f;
+				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Precision]	*= 0.5f;
 
 				Pph					= GetServeVsReturn(	m_Mp[Pl].m_Pb, m_Mi.Compet, BonusGround,
 														m_Mp[Pl].m_XpBoost[0] * m_Mp[Pl].m_ColdBlood,
@@ -347,8 +347,8 @@ partial class CWorldTour
 														Pl & 1);
 				Pph					= GetServerChance(Pph, SersoChance);
 
-				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service]		= SaveService;
-				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_FirstServe]	= SaveFirstServe;
+				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency]		= SaveService;
+				m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Precision]	= SaveFirstServe;
 
 				Pph					= Mathf.Clamp(ServChance / (Pph + 0.001f), 0.5f, 2f) * 100f;
 
@@ -367,10 +367,10 @@ partial class CWorldTour
 				}
 				for ( T = 0; T < 2; T++ )
 				{
-					Pph		= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service] + m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_FirstServe];
+					Pph		= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency] + m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Precision];
 					if ( T != 0 )
 					{
-						float	Asx = (m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Ace] - m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service]) * 0.01f;
+						float	Asx = (m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Power] - m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency]) * 0.01f;
 						Pph *= 0.5f * (1f + Asx * 0.75f);
 					}
 					Pph		=	Mathf.Max(T != 0 ? 0f : 5f, Pph * 0.45f + 0.1f - m_Mp[Pl ^ 1].m_Force[2] * 0.5f) * 0.01f;
@@ -517,8 +517,8 @@ partial class CWorldTour
 			}
 
 			// Fastest Serve and Avg Serve
-			float	Sa	= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service] * 0.01f;
-			float	St	= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Ace] * 0.01f;
+			float	Sa	= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Consistency] * 0.01f;
+			float	St	= m_Mp[Pl].m_Pb.Skill[(int)ESkill.e_Service_Power] * 0.01f;
 			float	tF	= 95f + 106f * Sa;
 			if ( m_WTA )
 				tF	= tF * RemapFeminineScaleFromRate(m_WomanServeEfficiency, Sa);
@@ -826,8 +826,8 @@ partial class CWorldTour
 
 			CPlayerBnk	pb	= m_Mp[I].m_Pb;
 
-			MR[J] += CSqld * (pb.Skill[((int) ESkill.e_Accuracy)] + 25f)
-							 / (pb.Skill[((int) ESkill.e_Accuracy)] + pb.Skill[((int) ESkill.e_Speed)] * 3f + 100f);
+			MR[J] += CSqld * (pb.Skill[((int) ESkill.e_Lob)] + 25f)
+							 / (pb.Skill[((int) ESkill.e_Lob)] + pb.Skill[((int) ESkill.e_Speed)] * 3f + 100f);
 		}
 	}
 

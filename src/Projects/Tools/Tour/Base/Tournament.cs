@@ -27,9 +27,9 @@ internal partial class CWorldTour {
             if (i != 0)
                 return i;
             i = RankI.PointBestOther - RankJ.PointBestOther;
-            if (i == 0 && g_SortR == ETypeRank.e_Live)
+            if (i == 0 && g_SortR == (int)ERank.e_Race)
                 i = PlayerTourJ.Compet[g_SortC].Rank[(int)g_SortTour][0].Pos - PlayerTourI.Compet[g_SortC].Rank[(int)g_SortTour][0].Pos;
-            if (i == 0 && (int)g_SortTour == (int)ETour.e_Tour_Atp && Tour.GetPlayerBnk(PlayerTourI.TourNum).Junior && Tour.GetPlayerBnk(PlayerTourJ.TourNum).Junior)
+            if (i == 0 && (int)g_SortTour == (int)ETour.e_Tour_Pro && Tour.GetPlayerBnk(PlayerTourI.TourNum).Junior && Tour.GetPlayerBnk(PlayerTourJ.TourNum).Junior)
                 i = PlayerTourI.Compet[g_SortC].Rank[1][(int)g_SortR].TotalPoint - PlayerTourJ.Compet[g_SortC].Rank[1][(int)g_SortR].TotalPoint;
             if (i == 0) {
                 i = RankJ.NbPlayedTournament - RankI.NbPlayedTournament;

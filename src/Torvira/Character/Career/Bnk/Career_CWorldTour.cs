@@ -704,7 +704,7 @@ internal partial class CWorldTour
 		{
 			this.WaitForMenu(CWorldTour.EMenu.e_Menu_BoardDraw, TrnOfWeek, c, num, 1f, 0f, false);
 		}
-		if (Preview == CWorldTour.EMatchPreview.e_MP_NoneOrRealTime)
+		if (Preview == CWorldTour.EMatchPreview.e_MP_OffThenScoreMatch)
 		{
 			this.WaitForMenu(CWorldTour.EMenu.e_Menu_ShowMatch, TrnOfWeek, c, num, 0f, 0f, false);
 		}
@@ -741,7 +741,7 @@ internal partial class CWorldTour
 				}
 			}
 			CToo.m_Ini.SetValue(this.m_pSection, "WhiteOutfit", tourBnk.WhiteOutfit);
-			this.SetMenu("WT_StartRealTimeMatch", false);
+			SetMenu("WT_StartRealTimeMatch", false);
 		}
 		else
 		{
@@ -751,7 +751,7 @@ internal partial class CWorldTour
 
 	internal void RaiseXp(CPlayerBnk pb, float Xp)
 	{
-		if (this.m_GameMode == CWorldTour.EGameMode.e_GP)
+		if (this.m_GameMode == CWorldTour.EGameMode.e_Normal)
 		{
 			pb.Skill[35] = Mathf.Min(100f, pb.Skill[35] + Xp);
 		}

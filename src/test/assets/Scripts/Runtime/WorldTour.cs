@@ -28,7 +28,7 @@ partial class CWorldTour
 
 	internal SDynamicGlobal m_Global;
 
-	internal static int m_MaxYear;
+	internal static int m_MaxYear = 25;
 
 	#region Draw
 
@@ -459,13 +459,13 @@ partial class CWorldTour
 
 			if( pRank != null )
 			{
-				H2hMatch.Rank[i] = (short)(pRank.Info[Week][ (int)SRank.EFields.Single ][0].Pos + 1);
+				H2hMatch.Rank[i] = (short)(pRank.Info[Week][ 0 ][0].Pos + 1);
 			}
 		}
 
 		H2hMatch.Match.CopyFrom( Match );
 
-		if( Match.Winner != SMatch.EWinner.Player1 )
+		if( Match.Winner != 0 )
 		{
 			CToo.Swap( ref H2hMatch.Match.Player[0], ref H2hMatch.Match.Player[1] );
 
@@ -474,7 +474,7 @@ partial class CWorldTour
 				CToo.Swap( ref H2hMatch.Match.Score[i][0], ref H2hMatch.Match.Score[i][1] );
 			}
 
-			H2hMatch.Match.Winner = SMatch.EWinner.Player1;
+			H2hMatch.Match.Winner = 0;
 		}
 
 		H2hDetail.NbMatch++;
@@ -799,7 +799,7 @@ partial class CWorldTour
 
 		if( Mode == EH2HMode.e_Normal )
 		{
-			if( CWorldTour.IsHuman(PlayerNum) )
+			if( IsHuman(PlayerNum) )
 			{
 				SPlayerTour	HumanPlayer = GetHumanTour(HumanNum);
 

@@ -195,7 +195,7 @@ partial class CWorldTour
 		int						LastPlayer			= -1;
 		int						ReloadPlayer;
 		ETour					Tour				= (ETour)(sbyte)Mathf.Clamp(Action.pCfg.GetInt(5), 0, 1);			// Tour ATP
-		EGetPlayerRankingInfo	RankSorting			= (Action.pCfg.m_NbParam > 7 ? (EGetPlayerRankingInfo) Action.pCfg.GetInt(7) : EGetPlayerRankingInfo.e_GPRI_ShowDefault);
+		EGetPlayerRankingInfo	RankSorting			= (Action.pCfg.m_NbParam > 7 ? (EGetPlayerRankingInfo) Action.pCfg.GetInt(7) : EGetPlayerRankingInfo.e_GPRI_ShowRanking);
 		bool					First				= true;
 
 		if (Compet == (int)ECompet.e_Compet_Nb) Compet = 0;
@@ -451,7 +451,7 @@ partial class CWorldTour
 
 		if( m_MenuDraw.Mode == EDrawOf.e_Davis )	{ Action.pCfg.SetValue(1, -1); return 1; }
 
-		if( m_MenuDraw.Mode == EDrawOf.e_Orga )
+		if( m_MenuDraw.Mode == EDrawOf.e_Week )
 		{
 			for (int i = 0; i < es_MaxTournamentPerWeek; i++)										// Recherche du nombre de tournois de la semaine
 			{
@@ -493,7 +493,7 @@ partial class CWorldTour
 
 		if( m_MenuDraw.Mode == EDrawOf.e_Davis )		{ Action.pCfg.SetValue(0, -1); return 0; }
 
-		if( m_MenuDraw.Mode == EDrawOf.e_Orga )
+		if( m_MenuDraw.Mode == EDrawOf.e_Week )
 		{
 			for (int i = 0; i < es_MaxTournamentPerWeek; i++)							// Recherche du N° du tournoi à afficher
 			{
@@ -622,7 +622,7 @@ partial class CWorldTour
 			return m_TournamentOfWeek[0][0];
 		}
 
-		if (m_MenuDraw.Mode == EDrawOf.e_Orga)
+		if (m_MenuDraw.Mode == EDrawOf.e_Week)
 		{
 			if (n >= m_MaxTournament * 2) {
 				DavisDraw = true;

@@ -114,13 +114,13 @@ internal partial class CWorldTour
 	{
 		bool						RetVal		= true;
 		CPlayerBnk					P			= GetPlayerBnk(TourNum);
-		ETrainerSkill				Skill		= ETrainerSkill.e_TS_Aggressivity;
+		ETrainerSkill				Skill		= ETrainerSkill.e_TS_None;
 
 		switch(Kind)
 		{
 			case ETrainingKind.e_Skill:
 				Skill						= PlayerSkillToTrainerSkill((ESkill)SkillNum);
-				SkillNum					= Skill == ETrainerSkill.e_Skill_CompleteServe ? -1 : (int)Skill;
+				SkillNum					= Skill == ETrainerSkill.e_TS_None ? -1 : (int)Skill;
 			break;
 
 			case ETrainingKind.e_Mental:
@@ -132,15 +132,15 @@ internal partial class CWorldTour
 				switch((ETraining)SkillNum)
 				{
 					case ETraining.e_TP_Jogging:
-						SkillNum			= (int)ETrainerSkill.e_TS_Stamina;
+						SkillNum			= (int)ETrainerSkill.e_TS_Physical;
 					break;
 
 					case ETraining.e_TP_Bicycle:
-						SkillNum			= (int)ETrainerSkill.e_TS_Bicycle;
+						SkillNum			= (int)ETrainerSkill.e_TS_Physical;
 					break;
 
 					case ETraining.e_TP_Swimming:
-						SkillNum			= (int)ETrainerSkill.e_TS_Swimming;
+						SkillNum			= (int)ETrainerSkill.e_TS_Physical;
 					break;
 
 					default:
@@ -254,7 +254,7 @@ internal partial class CWorldTour
 	}// SetCoachQuality
 	internal void GetNbPlayerLookingForCoach(CMenuItem.SAction Action)
 	{
-		ETour					TourMask	= (ETour)(sbyte)Mathf.Clamp(Action.pCfg.GetInt(0), -1, (int)ETour.e_Nb - 1);
+		ETour					TourMask	= (ETour)(sbyte)Mathf.Clamp(Action.pCfg.GetInt(0), -1, (int)ETour.e_NbTour - 1);
 		ECompet					Compet		= (ECompet)Mathf.Clamp(Action.pCfg.GetInt(1), (int)ECompet.e_WT, (int)ECompet.e_Nb);
 
 		CCoach					C			= m_Coach[m_CurrentCoach];
@@ -270,7 +270,7 @@ internal partial class CWorldTour
 		float							FinalMaxRep	= Mathf.Min(Reputation, MaxByRank);
 
 		SetDisplayFlag(false, -1, 0);
-		CToo.m_Ini.SetValue("WT_Intern", "NbWeekSinceLastRecruit", C.m_NbWeekSinceLastRecruit.AsDouble());
+		CToo.m_Ini.SetValue("WT_Intern", "NbWeekSinceLastRecruit", (double)C.m_NbWeekSinceLastRecruit);
 
 		int ForceNum				= CToo.m_Ini.GetInt("Coach", "ForceRecruit", 0, true) - 1;
 		
@@ -385,7 +385,7 @@ internal partial class CWorldTour
 				Potential = P.GetPotential(SkillNum, Mode);
 			}
 
-			if((T.Human && T.HumanNum.AsInt() == 0) || (Potential <= C.m_PotentialDetectionValue) || !m_HavePotential[(int)SkillNum])
+			if((T.Human && (int)T.HumanNum == 0) || (Potential <= C.m_PotentialDetectionValue) || !m_HavePotential[(int)SkillNum])
 			{
 				Potential = -Potential;
 			}
@@ -836,7 +836,7 @@ internal partial class CWorldTour
 			case EEndOfGame.e_EOG_MostTitles:
 			{
 				int NbTournament = 0;
-				for(int i = 0; i < GetMainTournamentTypeRankLimit(ETour.e_Tour_Pro).AsSByte(); i++)
+				for(int i = 0; i < (sbyte)GetMainTournamentTypeRankLimit(ETour.e_Tour_Pro); i++)
 					NbTournament += (int)review.NbTitle[i];
 
 				return NbTournament;

@@ -139,7 +139,7 @@ internal partial class CWorldTour
 			chunkCrc = this.m_Coach[0].Save(Fp);
 			break;
 		case EChunk.e_Chunk_Random:
-			chunkCrc = CWorldTour.m_Random.Save(Fp);
+			Fp.WriteUInt(CWorldTour.m_Random.m_s1); Fp.WriteUInt(CWorldTour.m_Random.m_s2); Fp.WriteUInt(CWorldTour.m_Random.m_s3);
 			break;
 		case EChunk.e_Chunk_ActivePlayer:
 		{
@@ -510,7 +510,7 @@ internal partial class CWorldTour
 					this.m_Coach[0].Load(file, chunkCrc);
 					break;
 				case EChunk.e_Chunk_Random:
-					CWorldTour.m_Random.Load(file, chunkCrc);
+					CWorldTour.m_Random.SetSeed(file.ReadUInt(), file.ReadUInt(), file.ReadUInt());
 					break;
 				case EChunk.e_Chunk_ActivePlayer:
 				{
@@ -839,7 +839,7 @@ internal partial class CWorldTour
 			for (int j = 0; j < this.m_NbPlayerActive; j++)
 			{
 				CPlayerBnk playerBnk = this.GetPlayerBnk((int)this.m_pActivePlayer[j]);
-				this.AdaptSpecialSkills(playerBnk, false, 0.05f);
+				AdaptSpecialSkills(playerBnk, false, 0.05f);
 			}
 		}
 		if (this.m_SaveHeader.SavedWithSubBuild < 20190623u)

@@ -6,21 +6,21 @@ internal partial class CWorldTour {
 
 	internal const int es_AutoSaveSlot = 22;
 
-	private static int[] m_JuniorTournamentPerYear;
+	private static int[] m_JuniorTournamentPerYear = { 8, 10, 12, 14, 16 };
 
-	private static readonly int[] m_PlayerInDraw;
+	private static readonly int[] m_PlayerInDraw = new int[128];
 
-	private static readonly int[,] m_InP;
+	private static readonly int[,] m_InP = new int[2, 2];
 
-	internal static ESkill[] m_StyleToSurface;
+	internal static ESkill[] m_StyleToSurface = { ESkill.e_Surface_Slow, ESkill.e_Surface_Slow, ESkill.e_Surface_Normal, ESkill.e_Surface_MidSlow, ESkill.e_Surface_MidFast, ESkill.e_Surface_Normal, ESkill.e_Surface_MidFast, ESkill.e_Surface_Fast, ESkill.e_Surface_MidSlow, ESkill.e_Surface_Fast };
 
-	private static readonly bool[] m_CareerArchived;
+	private static readonly bool[] m_CareerArchived = new bool[2];
 
-	private static readonly bool[] m_StillPlaying;
+	private static readonly bool[] m_StillPlaying = new bool[2];
 
-	private static readonly int[] m_TrnB;
+	private static readonly int[] m_TrnB = new int[2];
 
-	private static readonly SCareer m_TmpCareer;
+	private static readonly SCareer m_TmpCareer = new SCareer();
 
 	internal int m_NbPlayerActive;
 
@@ -66,7 +66,7 @@ internal partial class CWorldTour {
 			{
 				if (ePlayResult == CWorldTour.EPlayResult.e_None)
 				{
-					this.SetMenu("WT_NotPlayed", false);
+					SetMenu("WT_NotPlayed", false);
 				}
 				return false;
 			}
@@ -78,7 +78,7 @@ internal partial class CWorldTour {
 		}
 		if (ePlayResult == CWorldTour.EPlayResult.e_None)
 		{
-			this.SetMenu("WT_NotPlayed", false);
+			SetMenu("WT_NotPlayed", false);
 			return false;
 		}
 		return ePlayResult != CWorldTour.EPlayResult.e_Now;
@@ -305,7 +305,7 @@ internal partial class CWorldTour {
 									}
 									if (!flag3)
 									{
-										CMenu cMenu = this.SetMenu("BoardDraw", true);
+										CMenu cMenu = SetMenu("BoardDraw", true);
 										if (cMenu != null)
 										{
 											cMenu.m_ParamSet.SetValue(1, (double)(this.GetHuman(k, -1) + 1));

@@ -1,3 +1,2 @@
 // Aliases that the game's files use without declaring them: one for the whole assembly.
 global using CTF = CTooFloat;
-global using ELevel = CCoach.CPlayerCaract.ELevel;

@@ -582,14 +582,19 @@ internal class CPlayerBnk
 
     // -----
     // Outfit in an ini section: one entry per outfit piece, 'Preset Num Model Hue Saturation Brightness MinSat Invert'
+    // Clear: the pieces without an outfit get an empty entry, so that a former outfit of the section doesn't stay
     internal void SaveOutfitConfig(string Section, bool Clear)
     {
-        CTooIni.CSection pSection = CToo.m_Ini.FindSection(Section, true, Clear);
+        CTooIni.CSection pSection = CToo.m_Ini.FindSection(Section, true);
         for (int i = 0; i < Outfit.Length; i++)
         {
             SOutfitCfg o = Outfit[i];
             if (o.Unassigned() || o.Name.Length == 0)
+            {
+                if (Clear && i < es_NbOutfitBnk)
+                    pSection.SetValue("Outfit_" + m_OutfitBnk[i].Name, string.Empty, CToo.m_Ini);
                 continue;
+            }
             pSection.SetValue("Outfit_" + o.Name, string.Format("{0} {1} {2} {3} {4} {5} {6} {7}", o.Preset, o.Num, o.Model, o.Hue,
                 o.Saturation, o.Brightness, o.MinSat, o.Invert ? 1 : 0), CToo.m_Ini);
         }

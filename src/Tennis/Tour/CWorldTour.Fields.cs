@@ -70,7 +70,7 @@ internal partial class CWorldTour
     internal SPlayerTour[] m_PlayerTourBak;
     internal STournamentBnk[] m_TourBnk;
     internal STournamentBnk[][] m_TourBnkAll = new STournamentBnk[2][];
-    internal SCategory[][] m_CategoryAll = new SCategory[2][];
+    internal SCategory[][] m_CategoryAll = CArray.New<SCategory>(2, 100, true);
     internal ulong[][] m_TourBnkCrc = CArray.New<ulong>(2, m_MaxYear);
     internal int m_TourBnkYear;
     internal int m_NbPlayerBnk;
@@ -453,9 +453,6 @@ internal partial class CWorldTour
             w.Clear();
         foreach (SCareer Career in m_MenuCareer)
             Career.Clear();
-        for (int i = 0; i < m_Country.Length; i++)
-            for (int w = 0; w < 2; w++)
-                m_Country[i].m_Name[w] = new SName[(int)EName.e_Nb][];
     }
 
     // ----- Table builders

@@ -439,15 +439,15 @@ internal partial class CWorldTour
             court.m_AiStat[i].Save(Fp);
         for (int i = 0; i < court.m_PrevStat.Length; i++)
             court.m_PrevStat[i].Save(Fp);
-        Fp.Write(court.m_Score);
-        Fp.Write(court.m_ScoreTie);
-        Fp.Write(court.m_Points);
-        Fp.Write(court.m_Set);
+        WriteInts(Fp, court.m_Score);
+        WriteInts(Fp, court.m_ScoreTie);
+        WriteInts(Fp, court.m_Points);
+        WriteInts(Fp, court.m_Set);
         for (int i = 0; i < court.m_Stat.Length; i++)
             for (int j = 0; j < court.m_Stat[i].Length; j++)
                 court.m_Stat[i][j].Save(Fp);
-        Fp.Write(court.m_SetTime);
-        Fp.Write(court.m_SetAddSimulTime);
+        WriteInts(Fp, court.m_SetTime);
+        WriteInts(Fp, court.m_SetAddSimulTime);
         Fp.WriteTF(CGameTe.m_CurrentTime);
         Fp.WriteInt(court.m_LastSetTime);
         Fp.WriteInt(court.m_LastSetAddSimulTime);
@@ -474,7 +474,7 @@ internal partial class CWorldTour
             Fp.WriteTF(player.m_Energy);
             Fp.WriteTF(player.m_TiredBreath);
             Fp.WriteTF(player.m_FormOfDay);
-            Fp.Write(player.m_NbServe);
+            WriteInts(Fp, player.m_NbServe);
             int MaxServe = 0;
             for (int k = 0; k < player.m_ServeResult.Length; k++)
                 MaxServe = Mathf.Max(MaxServe, Mathf.Min(player.m_NbServe[k], player.m_ServeResult[k].Length));
@@ -510,11 +510,24 @@ internal partial class CWorldTour
         Fp.WriteInt(court.m_NbBreakPointSavedByAceInThisGame);
     }
 
+    // Int arrays as CTooFile.Read reads them back
+    private static void WriteInts(CTooFile Fp, int[] Array)
+    {
+        foreach (int v in Array)
+            Fp.WriteInt(v);
+    }
+
+    private static void WriteInts(CTooFile Fp, int[][] Array)
+    {
+        foreach (int[] Row in Array)
+            WriteInts(Fp, Row);
+    }
+
     // The match file of the profile, read back into the court
     internal bool LoadMatch(string FileName, bool ForTour)
     {
         string Path = CGameSys.AddPathToProfile(ForTour ? FileName : FileName + ".match", m_WTA && ForTour ? "WTA" : null);
-        CTooFile Fp = CTooFile.Open(Path, false);
+        CTooFile Fp = CTooFile.Open(Path, FileAccess.Read, true);
         if (Fp == null)
             return false;
         bool Result = LoadMatch(Fp, Path, ForTour);

@@ -17,7 +17,7 @@ internal partial class CWorldTour
       MatchNum = 0;
 
     ref SH2hMatch M = ref H2h.H2hMatch[MatchNum];
-    ref STournamentBnk Bnk = ref GetTourBnk(M.BnkNum);
+    STournamentBnk Bnk = GetTourBnk(M.BnkNum);
     ref SCategory Cat = ref m_Category[Bnk.Category];
 
     pSection.SetValue("Year", M.Year + m_Global.StartYear);
@@ -43,7 +43,7 @@ internal partial class CWorldTour
     CPlayerBnk WinnerBnk = GetPlayerBnk(M.Match.Player[M.Match.Winner]);
     pSection.SetValue("Winner", WinnerBnk.ShortName);
     pSection.SetValue("WinnerNum", WinnerBnk.TourNum != H2h.Player[CToo.Index(H2h.Inverted)]);
-    pSection.SetValue("Score", FormatScore(in M.Match, true));
+    pSection.SetValue("Score", FormatScore(M.Match, true));
     pSection.SetValue("Round", GetDisplayRound(M.Round, M.Qualif, 0, Bnk));
     pSection.SetValue("Tour", (sbyte)Cat.Tour);
   }
@@ -181,7 +181,7 @@ internal partial class CWorldTour
       Try.SetValue(RetWhichTrn);
       Action.pCfg.SetValue(RetPos);
 
-      CToo.m_Ini.SetValue("Board", "LastResult", GetLastResult(GetPlayerTour(PlayerNum), in m_TourBnk[RetBnkTrn], WhichBoard) );
+      CToo.m_Ini.SetValue("Board", "LastResult", GetLastResult(GetPlayerTour(PlayerNum), m_TourBnk[RetBnkTrn], WhichBoard) );
     }
     else
     {
@@ -207,7 +207,7 @@ internal partial class CWorldTour
     STournamentWeek TrnWeek = TrnOfWeek >= es_MaxTournamentPerWeek ? m_TournamentOfNextWeek[TrnOfWeek - es_MaxTournamentPerWeek][c] : m_TournamentOfWeek[IsError ? 0 : TrnOfWeek][IsError ? 0 : c];
     STournamentBnk Bnk = GetTourBnk(IsError ? 0 : TrnWeek.BnkNum);
     SCategory Cat = m_Category[IsError ? 0 : Bnk.Category];
-    ref SPlayerTour HumanTour = ref GetPlayerTour(Mathf.Max(0, Player) );
+    SPlayerTour HumanTour = GetPlayerTour(Mathf.Max(0, Player) );
     CPlayerBnk HumanBnk = GetPlayerBnk(Mathf.Max(0, Player) );
     int Partner = (Player != -1) ? HumanTour.Partner[0] : -1;
     string Send = "WT_Intern";
@@ -290,7 +290,7 @@ internal partial class CWorldTour
         break;
 
       case EMenu.e_Menu_TravelNow:
-        ref CCoach.SHumanExtra HumanExtra = ref GetHumanExtra(HumanTour);
+        CCoach.SHumanExtra HumanExtra = GetHumanExtra(HumanTour);
         string DavisLoc = GetDavisCupCountryFromLocation(HumanExtra.AtTournament);
         CToo.m_Ini.SetValue(Send, "CurrentLocation", DavisLoc != null ? DavisLoc : (HumanExtra.AtTournament != -1 ? m_TourBnk[HumanExtra.AtTournament].Name : m_pCoachCenter.GetText(false)));
         Teamed = true;
@@ -320,7 +320,7 @@ internal partial class CWorldTour
             CToo.m_Ini.SetValue(Section, "PrizeF", -1);
           else
           {
-            ref STournamentBnk TrnBnk = ref m_TourBnk[C.TournamentBnk];
+            STournamentBnk TrnBnk = m_TourBnk[C.TournamentBnk];
             SCategory TrnCat = m_Category[TrnBnk.Category];
             AtLeastOne = true;
             CToo.m_Ini.SetValue(Section, "TrnName", TrnBnk.Name);
@@ -375,7 +375,7 @@ internal partial class CWorldTour
         m_WaitMenuParam[0] = HumanTour.HumanNum;
         CToo.m_Ini.SetValue(Send, "TravelBasePrice", Context);
         CToo.m_Ini.SetValue(Send, "TravelToTrn", SubContext);
-        ref CCoach.SHumanExtra Human = ref GetHumanExtra(HumanTour);
+        CCoach.SHumanExtra Human = GetHumanExtra(HumanTour);
         if(Human.Cash < 0)
           Human.PlaneClass = Human.HotelStar = 1;
         CToo.m_Ini.SetValue(Send, "PlaneClass", (ulong)Human.PlaneClass);
@@ -388,7 +388,7 @@ internal partial class CWorldTour
         break;
 
       case EMenu.e_Menu_Injured:
-        ref CCoach.SHumanExtra HumanTrav = ref GetHumanExtra(HumanTour);
+        CCoach.SHumanExtra HumanTrav = GetHumanExtra(HumanTour);
         ExportToMenu("WorldTour", true);
         m_WaitMenuParam[0] = HumanTour.HumanNum;
         m_WaitMenuParam[1] = Context;
@@ -461,7 +461,7 @@ internal partial class CWorldTour
 
       case EMenu.e_Menu_ContractEnded:
         ref CCoach pCoachToClear = ref m_Coach[m_CurrentCoach];
-        ref CCoach.SHumanExtra pHuman = ref GetHumanExtra(HumanTour);
+        CCoach.SHumanExtra pHuman = GetHumanExtra(HumanTour);
 
         m_WaitMenuParam[0] = HumanTour.HumanNum + 1;
         m_WaitMenuParam[1] = Context;
@@ -532,7 +532,7 @@ internal partial class CWorldTour
         }
         break;
       case EMenu.e_Menu_SelectTournament:
-        ref SPlayerTour pPlayer = ref GetHumanTour(Player);
+        SPlayerTour pPlayer = GetHumanTour(Player);
         string IniName = m_pSection + "_p" + (char)('1' + pPlayer.HumanNum);
         CheckIfCanChangePartner(pPlayer, CMenuManagerSys.GetIniText(IniName) );
         m_WaitMenuParam[0] = pPlayer.HumanNum + 1;
@@ -596,7 +596,7 @@ internal partial class CWorldTour
         break;
 
       case EMenu.e_Menu_TravelPlan:
-        ref CCoach.SHumanExtra HumanExtra = ref GetHumanExtra(HumanTour);
+        CCoach.SHumanExtra HumanExtra = GetHumanExtra(HumanTour);
         ref CCoach Coach = ref m_Coach[m_CurrentCoach];
 
         HumanExtra.PlaneClass = (byte)CToo.m_Ini.GetInt("WT_Intern", "PlaneClass", HumanExtra.PlaneClass);

@@ -16,7 +16,7 @@ internal partial class CWorldTour
 		if (CToo.m_Ini.GetBool("CpuMatch", "View"))
 		{
 			eTypeRank = (ETypeRank)CToo.m_Ini.GetInt("CpuMatch", "ViewTypeRank");
-			if (eTypeRank >= ETypeRank.e_Max)
+			if (eTypeRank >= ETypeRank.e_Count)
 			{
 				eTypeRank = ETypeRank.e_None;
 			}
@@ -563,7 +563,7 @@ internal partial class CWorldTour
 		for (j = 0; j < 2; j++)
 		{
 			// Insertion des joueurs
-			for (ETour Class = ETour.e_Tour_Pro; Class < ETour.e_NbTour; Class++)
+			for (ETour Class = ETour.e_Tour_Pro; Class < ETour.e_Tour_Count; Class++)
 			{
 				int iNbPlayer = GetNbActivePlayer(Class);
 				int iAccessiblePlayers = iNbPlayer / ((sbyte)Class == 0 ? 5 : 8);
@@ -1211,7 +1211,7 @@ internal partial class CWorldTour
 			for (i = 0; i < es_MaxTournamentPerWeek; i++)
 			{
 				STournamentWeek pWeekNext = m_TournamentOfNextWeek[i][j];
-				for (EForcePlayerIn Force = EForcePlayerIn.e_NextWeekMain; Force < EForcePlayerIn.e_Nb; Force++)
+				for (EForcePlayerIn Force = EForcePlayerIn.e_NextWeekMain; Force < EForcePlayerIn.e_Count; Force++)
 				{
 					if ((Force != EForcePlayerIn.e_CurrentWeekMain) && (pWeekNext.BnkNum == -1 || pWeekNext.Qualif))
 					{

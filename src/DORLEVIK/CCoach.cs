@@ -1,14 +1,7 @@
 using UnityEngine;
 
-internal class CCoach {
+internal partial class CCoach {
     internal const int NO_TOURNAMENT_FINAL = -1;
-
-    internal class CPlayerCaract {
-        internal enum ELevel {
-            e_PoorlyTrained = 1,
-            e_HighlyTrained = 4,
-        }
-    }
 
     internal class SContract {
         internal class SState {
@@ -1056,7 +1049,7 @@ internal class CCoach {
         if (!SkillAlreadySet) {
             m_Name = "Coach";
             m_CenterCountry = (StaticInit ? 0 : CGame.m_Tour.GetCountryNum("Fr"));
-            m_TrainerSkill = (StaticInit ? ETrainerSkill.e_TS_Rally : ((ETrainerSkill)CWorldTour.TemRandom(5) + 1));
+            m_TrainerSkill = (StaticInit ? ETrainerSkill.e_TS_TopSpin : ((ETrainerSkill)CWorldTour.TemRandom(5) + 1));
             m_TrainerSkillLevel = 0.75f;
             m_Charisma = 0.5f;
             m_Business = 0.25f;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using System;
 using TMPro;
 
@@ -63,11 +62,11 @@ partial class CWorldTour
 				}
 			if (IfHuman && iGood != -1)
 			{
-				if (!CGameSys.m_Trial && m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_NotDone && iGood <= (int)EPerformance.e_Perf_Rank10)
+				if (!CGameSys.m_Trial && m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_None && iGood <= (int)EPerformance.e_Perf_Rank10)
 				{
 					if (m_PerfDef != null && m_PerfDef.IndexOf("MenuData") >= 0)
 						m_DoubleTrialCheck = CWorldTour.EDoubleCheck.e_Passed;
-					if (m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_NotDone)
+					if (m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_None)
 					{
 						m_DoubleTrialCheck = CWorldTour.EDoubleCheck.e_Failed;
 						ct.PerfRank = 0;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Globals;
-using Tools;
 
 internal partial class CWorldTour
 {
@@ -154,7 +152,7 @@ internal partial class CWorldTour
     bnk = GetPlayerBnk(PlayerNum);
     if (bnk.OffTime != null) {
       for (i = OnlyNextWeek ? 1 : 0; i < (OnlyThisWeek ? 1 : 2); i++) {
-        y = m_Global.YearIndex + m_Global.StartYear - bnk.Date[(int)EDate.e_Date_Birth];
+        y = m_Global.YearIndex + m_Global.StartYear - bnk.Date[(int)EQuickDate.e_Year];
         w = m_Global.Week + i;
         if (w > 52) {
           w -= 52;
@@ -172,7 +170,7 @@ internal partial class CWorldTour
     SPlayerTour p = GetPlayerTour(Human);
 
     for (c = 0; c < 2; c++) {
-      if (CurrentWeek && IsBusyInAnotherTournament(p.TourNum, -1, c) != EBusy.e_Busy_Not)
+      if (CurrentWeek && IsBusyInAnotherTournament(p.TourNum, -1, c) != EBusy.e_NotBusy)
         return false;
     }
     for (c = 0; c < 2; c++) {

@@ -619,7 +619,7 @@ internal partial class CWorldTour
 		{
 			return ETrainerSkill.e_TS_Volley;
 		}
-		if ((int)Num>=(int)ESkill.e_Speed && (int)Num<=(int)ESkill.e_Strength)
+		if ((int)Num>=(int)ESkill.e_Ice_Resistance && (int)Num<=(int)ESkill.e_Service_Flexibility)
 		{
 			return ETrainerSkill.e_TS_Physical;
 		}
@@ -791,7 +791,7 @@ internal partial class CWorldTour
 			Scale *= GetTrainerBonus(AIPlayer,PlayerSkillToTrainerSkill(SkillNum));
 		}
 
-		Scale *= Mathf.Lerp(0.98f,1.03f,AIPlayer.Skill[(int)ESkill.e_SelfEsteem]*0.01f);
+		Scale *= Mathf.Lerp(0.98f,1.03f,AIPlayer.Skill[(int)ESkill.e_Natural_Talent]*0.01f);
 
 
 		float TargetSkill = AIPlayer.GetPotential(SkillNum,CPlayerBnk.EPotentialMode.e_PM_Normal);
@@ -810,7 +810,7 @@ internal partial class CWorldTour
 		int i;
 		for (i=0 ; i<NbHour ; i++)
 		{
-			if ((AIPlayer.Skill[(int)ESkill.e_ShortTermForm] == 0.0f && TirednessScale != 0.0f && Mode != ETrainingMode.e_Special)
+			if ((AIPlayer.Skill[(int)ESkill.e_Tired] == 0.0f && TirednessScale != 0.0f && Mode != ETrainingMode.e_Special)
 			   || (OldNbInjured!=m_GotInjuredCount))
 			{
 				break;

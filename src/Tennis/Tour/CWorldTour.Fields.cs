@@ -153,7 +153,7 @@ internal partial class CWorldTour
     internal int[] m_pSortedCountry;
     internal int[] m_NbPlayerPerCountry;
     internal int[] m_NbPlayerSortCountry;
-    internal short[] m_PerfRank = { 500, 200, 100, 50, 20, 10, 1 };     //!< EPerformance ranks
+    internal short[] m_PerfRank = { 1, 10, 20, 50, 100, 200, 500 };     //!< the rank each EPerformance (e_Perf_Rank1...) stands for
     internal static SRankDb[] m_pRankDb = new SRankDb[2];
     internal static int[,] m_RankOlderWeek = new int[2, 53];
     internal static readonly string[][] m_RankInfoEntry =

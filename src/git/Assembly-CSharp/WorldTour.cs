@@ -562,7 +562,7 @@ internal partial class CWorldTour
 
     internal bool Locked(CWorldTour.SSaveHeader Header)
     {
-        return Header.NbPlayerTotal < 0;
+        return Header.NbPlayerBnk < 0;      // UnLock flips NbPlayerBnk and NbTournament
     }
 
     internal void UnLock(bool Locking = true)
@@ -572,7 +572,7 @@ internal partial class CWorldTour
             string folder = CGameSys.m_Profile;
             if (i != 0)
             {
-                folder += "Wta/";
+                folder += "/WTA";     // as AddPathToProfile(Name, "WTA")
             }
             string[] files = CTooFile.FindFilesDirect(folder, "*.sav", true, false, false);
             foreach (string path in files)

@@ -17,13 +17,13 @@ partial class CPlayer: CSkinEntity
 		}
 		else
 		{
-			if(m_pCourt.m_PlayingSurface > (int) CCourt.ESurface.e_AC)
+			if(m_pCourt.m_PlayingSurface > 0)
 			{
 				int SkillIndex = m_pCourt.m_PlayingSurface - 1;
 				m_Skill[SkillIndex] += (100 - m_Skill[SkillIndex]) * Gain / 2;
 			}
 
-			if(m_pCourt.m_PlayingSurface < (int) CCourt.ESurface.e_HF)
+			if(m_pCourt.m_PlayingSurface < (int) ESkill.es_Surface_Max - 1)
 			{
 				int SkillIndex = m_pCourt.m_PlayingSurface + 1;
 				m_Skill[SkillIndex] += (100 - m_Skill[SkillIndex]) * Gain / 2;
@@ -244,7 +244,7 @@ partial class CPlayer: CSkinEntity
 					}
 
 					if(m_NbFrameToStrike != es_FTS_Unknown && m_Anim[(int) NewAnim].m_InfoSup[0] >= m_NbFrameToStrike * CGameTe.m_SecondByFrame)
-						if(Ball.m_NbRebound < 2 && Ball.m_Fault == ESoundType.e_ST_None || m_pCourt.m_Match == 0)
+						if(Ball.m_NbRebound < 2 && Ball.m_Fault == EFault.e_None || m_pCourt.m_Match == 0)
 						{
 							if((int) NewAnim % 11 == 6)
 							{

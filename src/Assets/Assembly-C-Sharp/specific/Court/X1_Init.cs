@@ -1,7 +1,6 @@
 using System ;
 using System.Text ;
 using UnityEngine ;
-using UnityEngine.UI ;
 using TMPro ;          // Line required for using TextMeshProUGUI
 
 
@@ -66,6 +65,21 @@ internal partial class CCourt
     e_DSE_Injured        = 4096,
     e_DSE_Coaching       = 8192,
     e_DSE_HelperUpdated  = 16384,
+    Resynched = e_DSE_Resynched,
+    HighFlagSet = e_DSE_Extra,
+    LastStrike = e_DSE_ServePos,
+    Scoring0 = e_DSE_ScoreTeam1,
+    Scoring1 = e_DSE_ScoreTeam2,
+    GameForfeit0 = e_DSE_GiveUpTeam1,
+    GameForfeit1 = e_DSE_GiveUpTeam2,
+    Form = e_DSE_Form,
+    Cheated = e_DSE_CheatCode,
+    Speed = e_DSE_AntiCheat,
+    Ended = e_DSE_Ended,
+    DebugPos = e_DSE_Debug,
+    InjuryStatus = e_DSE_Injured,
+    Coaching = e_DSE_Coaching,
+    Basic = e_DSE_HelperUpdated
   } ;
 
   internal enum EFeminize
@@ -74,6 +88,8 @@ internal partial class CCourt
     e_Off,
     e_On,
     e_Online,
+    e_No = e_Off,
+    e_Yes = e_On
   } ;
 
   internal static readonly CTooFloat
@@ -139,7 +155,7 @@ internal partial class CCourt
   {
     new SExportStat { Name = "1stServe",        Mode = SExportStat.EMode.e_Percent,     Speed = false, Num = EMatchStat.e_MS_1stServeIn,           Other = EMatchStat.e_MS_1stServeTotal },
     new SExportStat { Name = "Ace",             Mode = SExportStat.EMode.e_Normal,      Speed = false, Num = EMatchStat.e_MS_Ace,                  Other = EMatchStat.e_MS_1stServeIn },
-    new SExportStat { Name = "DoubleFault",     Mode = SExportStat.EMode.e_Normal,      Speed = false, Num = EMatchStat.e_MS_DoubleFault,          Other = EMatchStat.e_MS_1stServeIn },
+    new SExportStat { Name = "DoubleFault",     Mode = SExportStat.EMode.e_Normal,      Speed = false, Num = EMatchStat.e_MS_DoubleFaults,          Other = EMatchStat.e_MS_1stServeIn },
     new SExportStat { Name = "FastestServe",    Mode = SExportStat.EMode.e_Normal,      Speed = true,  Num = EMatchStat.e_MS_FastestServe,         Other = EMatchStat.e_MS_1stServeIn },
     new SExportStat { Name = "AvrSpeed1st",     Mode = SExportStat.EMode.e_Average,     Speed = true,  Num = EMatchStat.e_MS_Avr1stServeSpeed,     Other = EMatchStat.e_MS_1stServeIn },
     new SExportStat { Name = "AvrSpeed2nd",     Mode = SExportStat.EMode.e_Average,     Speed = true,  Num = EMatchStat.e_MS_Avr2ndServeSpeed,     Other = EMatchStat.e_MS_2ndServeIn },
@@ -365,7 +381,7 @@ internal partial class CCourt
     m_Ball.DrawOnGround() ;
     m_Ball.Draw() ;
 
-    if ( m_MouseAim.Aiming != EMouseAim.e_MA_No && CGameSys.m_DemoMode != EDemoMode.e_Yes )
+    if ( m_MouseAim.Aiming != EMouseAim.e_MA_None && CGameSys.m_DemoMode != EDemoMode.e_Yes )
     {
       Pos.x = ( m_MouseAim.Serving != 0 ) ? ( m_MouseAim.Target.x.GetFloatChecked() + CTF.GetFloatChecked( es_GroundLaneInside ) * m_MouseAim.Serving ) * .5f : m_MouseAim.Target.x.GetFloatChecked() ;
       Pos.y = m_MouseAim.Target.y.GetFloatChecked() ;

@@ -29,7 +29,7 @@ internal partial class CWorldTour {
             i = RankI.PointBestOther - RankJ.PointBestOther;
             if (i == 0 && g_SortR == (int)ERank.e_Race)
                 i = PlayerTourJ.Compet[g_SortC].Rank[(int)g_SortTour][0].Pos - PlayerTourI.Compet[g_SortC].Rank[(int)g_SortTour][0].Pos;
-            if (i == 0 && (int)g_SortTour == (int)ETour.e_Tour_Pro && Tour.GetPlayerBnk(PlayerTourI.TourNum).Junior && Tour.GetPlayerBnk(PlayerTourJ.TourNum).Junior)
+            if (i == 0 && (int)g_SortTour == (int)ETour.e_Tour_Atp && Tour.GetPlayerBnk(PlayerTourI.TourNum).Junior && Tour.GetPlayerBnk(PlayerTourJ.TourNum).Junior)
                 i = PlayerTourI.Compet[g_SortC].Rank[1][(int)g_SortR].TotalPoint - PlayerTourJ.Compet[g_SortC].Rank[1][(int)g_SortR].TotalPoint;
             if (i == 0) {
                 i = RankJ.NbPlayedTournament - RankI.NbPlayedTournament;
@@ -346,7 +346,7 @@ internal partial class CWorldTour {
     //////////////////////////////////////////////////////////////////////////////////////////////////////////////
     // SMatch
     //
-    internal class SMatch {
+    internal partial class SMatch {
         [Flags]
         internal enum EFlag : byte {
             e_Host = 1 << 0,
@@ -571,7 +571,7 @@ internal partial class CWorldTour {
     //////////////////////////////////////////////////////////////////////////////////////////////////////////////
     // SRank
     //
-    internal class SRank {
+    internal partial class SRank {
         internal byte NbPlayedTournament;
         internal short Pos, DeltaPos, Index;
         internal ushort TotalPoint, PointBestOther;

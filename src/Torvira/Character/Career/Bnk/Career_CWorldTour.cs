@@ -704,7 +704,7 @@ internal partial class CWorldTour
 		{
 			this.WaitForMenu(CWorldTour.EMenu.e_Menu_BoardDraw, TrnOfWeek, c, num, 1f, 0f, false);
 		}
-		if (Preview == CWorldTour.EMatchPreview.e_MP_OffThenScoreMatch)
+		if (Preview == CWorldTour.EMatchPreview.e_MP_NoneOrRealTime)
 		{
 			this.WaitForMenu(CWorldTour.EMenu.e_Menu_ShowMatch, TrnOfWeek, c, num, 0f, 0f, false);
 		}
@@ -751,7 +751,7 @@ internal partial class CWorldTour
 
 	internal void RaiseXp(CPlayerBnk pb, float Xp)
 	{
-		if (this.m_GameMode == CWorldTour.EGameMode.e_Normal)
+		if (this.m_GameMode == CWorldTour.EGameMode.e_GP)
 		{
 			pb.Skill[35] = Mathf.Min(100f, pb.Skill[35] + Xp);
 		}

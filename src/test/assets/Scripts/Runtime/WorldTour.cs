@@ -459,13 +459,13 @@ partial class CWorldTour
 
 			if( pRank != null )
 			{
-				H2hMatch.Rank[i] = (short)(pRank.Info[Week][ 0 ][0].Pos + 1);
+				H2hMatch.Rank[i] = (short)(pRank.Info[Week][ (int)SRank.EFields.Single ][0].Pos + 1);
 			}
 		}
 
 		H2hMatch.Match.CopyFrom( Match );
 
-		if( Match.Winner != 0 )
+		if( Match.Winner != (sbyte)SMatch.EWinner.Player1 )
 		{
 			CToo.Swap( ref H2hMatch.Match.Player[0], ref H2hMatch.Match.Player[1] );
 
@@ -474,7 +474,7 @@ partial class CWorldTour
 				CToo.Swap( ref H2hMatch.Match.Score[i][0], ref H2hMatch.Match.Score[i][1] );
 			}
 
-			H2hMatch.Match.Winner = 0;
+			H2hMatch.Match.Winner = (sbyte)SMatch.EWinner.Player1;
 		}
 
 		H2hDetail.NbMatch++;

@@ -1,7 +1,6 @@
 using System;
 
 using UnityEngine;
-using UnityEngine.Profiling;
 
 internal partial class CWorldTour
 {
@@ -114,13 +113,13 @@ internal partial class CWorldTour
 	{
 		bool						RetVal		= true;
 		CPlayerBnk					P			= GetPlayerBnk(TourNum);
-		ETrainerSkill				Skill		= ETrainerSkill.e_TS_None;
+		ETrainerSkill				Skill		= ETrainerSkill.e_TS_Aggressivity;
 
 		switch(Kind)
 		{
 			case ETrainingKind.e_Skill:
 				Skill						= PlayerSkillToTrainerSkill((ESkill)SkillNum);
-				SkillNum					= Skill == ETrainerSkill.e_TS_None ? -1 : (int)Skill;
+				SkillNum					= Skill == ETrainerSkill.e_Skill_CompleteServe ? -1 : (int)Skill;
 			break;
 
 			case ETrainingKind.e_Mental:
@@ -132,15 +131,15 @@ internal partial class CWorldTour
 				switch((ETraining)SkillNum)
 				{
 					case ETraining.e_TP_Jogging:
-						SkillNum			= (int)ETrainerSkill.e_TS_Physical;
+						SkillNum			= (int)ETrainerSkill.e_TS_Stamina;
 					break;
 
 					case ETraining.e_TP_Bicycle:
-						SkillNum			= (int)ETrainerSkill.e_TS_Physical;
+						SkillNum			= (int)ETrainerSkill.e_TS_Bicycle;
 					break;
 
 					case ETraining.e_TP_Swimming:
-						SkillNum			= (int)ETrainerSkill.e_TS_Physical;
+						SkillNum			= (int)ETrainerSkill.e_TS_Swimming;
 					break;
 
 					default:
@@ -254,7 +253,7 @@ internal partial class CWorldTour
 	}// SetCoachQuality
 	internal void GetNbPlayerLookingForCoach(CMenuItem.SAction Action)
 	{
-		ETour					TourMask	= (ETour)(sbyte)Mathf.Clamp(Action.pCfg.GetInt(0), -1, (int)ETour.e_NbTour - 1);
+		ETour					TourMask	= (ETour)(sbyte)Mathf.Clamp(Action.pCfg.GetInt(0), -1, (int)ETour.e_Nb - 1);
 		ECompet					Compet		= (ECompet)Mathf.Clamp(Action.pCfg.GetInt(1), (int)ECompet.e_WT, (int)ECompet.e_Nb);
 
 		CCoach					C			= m_Coach[m_CurrentCoach];

@@ -245,7 +245,7 @@ internal partial class CWorldTour
     for (int H = 0; H < m_NbPlayerHuman; H++)
     {
       string S = "WorldTour_p" + (char)('1' + H);
-      CTooIni.CSection pSection = CToo.m_Ini.FindSection(S);
+      CTooIni.CSection pSection = CToo.m_Ini.FindSection(S, true);     // an automatic new game has no menu data
       int PlayerNum = Mode != ENgMode.e_NG_Manual ? -1 : pSection.GetInt("TourNum", -1);
       float StrengthLoaded = -1;
       bool IsNew = PlayerNum == -1;

@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Xunit;
+
+[CollectionDefinition("Tour", DisableParallelization = true)]
+public class TourCollection { }
+
+// The World Tour career through CWorldTour, started as CGame starts it (CGame.Init then InitWorldTour):
+// the shipped data (data/), the player's profile in a temp folder, the tour processed week after week
+// as the tour thread of CGameTe does it, without menus (no menu is found, so none is waited for).
+[Collection("Tour")]
+public class TourTests : IDisposable
+{
+    private readonly string m_Temp = Path.Combine(Path.GetTempPath(), "tem2-tour-" + Guid.NewGuid().ToString("N"));
+    private readonly string m_OldData = Environment.GetEnvironmentVariable("TEM2_DATA");
+    private readonly string m_OldProfile = Environment.GetEnvironmentVariable("TEM2_PROFILE");
+
+    public TourTests()
+    {
+        Directory.CreateDirectory(m_Temp);
+        Environment.SetEnvironmentVariable("TEM2_DATA", RepoData());
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Temp);
+
+        // what CGameSys.FirstStaticInit leaves for the tour: the settings, the profile, the dev mode entry
+        CToo.m_Ini = new CTooIni(CTooFile.GetBasePath() + "Tennis.Ini");
+        CToo.m_Ini.m_FileName = m_Temp + "/Tennis.Ini";                 // never written into data/
+        CGameSys.m_Profile = m_Temp + "/Profiles/Test";
+        CTooFile.CreateDir(CGameSys.m_Profile + "/");
+        CGameSys.m_pDevMode = CGameSys.TrackEntry("Game", "DevMode");
+        CGameSys.m_Trial = false;
+        CToo.m_Ini.SetValue("WT_Static", "WTA", 0);
+        CToo.m_Ini.SetValue("Game", "AutoWeeklySave", 0);
+    }
+
+    public void Dispose()
+    {
+        CGame.m_Tour = null;
+        Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
+        Directory.Delete(m_Temp, true);
+    }
+
+    private static string RepoData()
+    {
+        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(d.FullName, "data", "Tennis.Ini"))) d = d.Parent;
+        return Path.Combine(d.FullName, "data");
+    }
+
+    // ============================================================================= the program's steps
+    // CGame.Init: a new CWorldTour, its countries; InitWorldTour: the banks, then the current save, which
+    // starts a new career when there is none
+    private static CWorldTour StartCareer()
+    {
+        CWorldTour Tour = CGame.m_Tour = new CWorldTour();
+        Tour.LoadCountryNameAndStuff();
+        Tour.InitBank();
+        Assert.False(Tour.Load("WT_Current.Sav", true));               // no save yet: a new career
+        Assert.True(Tour.m_NbTournament > 0 && Tour.m_NbPlayerActive > 0);
+        return Tour;
+    }
+
+    // CGameTe.ThreadedTourProcess, one call after the other, until Done (at most MaxCalls calls)
+    private static void Play(CWorldTour Tour, Func<bool> Done, int MaxCalls = 5000)
+    {
+        Tour.m_InProcess = true;
+        for (int i = 0; i < MaxCalls && !Done(); i++)
+        {
+            CGame.m_ProcessTour = true;                                 // the menus' "continue"
+            CGame.m_ProcessTour = Tour.Process();
+        }
+        Assert.True(Done(), "the tour didn't get there");
+    }
+
+    private static void PlayWeeks(CWorldTour Tour, int NbWeek)
+    {
+        int Target = Tour.m_Global.TotalWeekNum + NbWeek;
+        Play(Tour, () => Tour.m_Global.TotalWeekNum >= Target);
+    }
+
+    private static IEnumerable<int> ActivePlayers(CWorldTour Tour)
+    {
+        for (int a = 0; a < Tour.m_NbPlayerActive; a++)
+            yield return Tour.m_pActivePlayer[a];
+    }
+
+    // The state a save must give back: calendar, players in the tour, rankings, results, careers, draws.
+    private static string Fingerprint(CWorldTour Tour)
+    {
+        StringBuilder s = new StringBuilder();
+        CWorldTour.SDynamicGlobal g = Tour.m_Global;
+        s.Append($"{g.Week} {g.DayOfWeek} {g.YearIndex} {g.StartYear} {g.TotalWeekNum} {g.RealWeek} {g.RealYear} {g.Difficulty}\n");
+        s.Append($"{Tour.m_NbPlayerTotal} {Tour.m_NbPlayerHuman} {Tour.m_NbPlayerActive} {Tour.m_NbTournament}\n");
+        foreach (int p in ActivePlayers(Tour))
+        {
+            SPlayerTour pt = Tour.GetPlayerTour(p);
+            CPlayerBnk pb = Tour.GetPlayerBnk(p);
+            s.Append(p).Append(' ').Append(pb.Name);
+            for (int c = 0; c < 2; c++)
+            {
+                CWorldTour.SCompetition ct = pt.Compet[c];
+                for (int r = 0; r < 2; r++)
+                    s.Append($" {ct.Rank[0][r].Pos}/{ct.Rank[0][r].TotalPoint}");
+                s.Append($" {ct.Review[0][0].Gain}/{ct.Review[0][1].Gain}/{string.Join(",", ct.Review[0][1].NbTitle)}");
+                for (int w = 0; w < 52; w++)
+                {
+                    SCareer k = pb.Career[c][w];
+                    s.Append($" {k.TournamentBnk},{k.LostRound},{k.Points[0][0]},{k.Gain}");
+                }
+            }
+            s.Append('\n');
+        }
+        CPlayerBnk Human = Tour.GetHumanBnk(0, -1);
+        foreach (float f in Human.Skill)
+            s.Append(f.ToString("R")).Append(' ');
+        s.Append('\n');
+        for (int t = 0; t < CWorldTour.es_MaxTournamentPerWeek; t++)
+            for (int c = 0; c < 2; c++)
+            {
+                CWorldTour.STournamentWeek w = Tour.m_TournamentOfWeek[t][c];
+                s.Append($"{w.BnkNum},{w.Round},{w.NbMatch}:");
+                for (int i = 0; i < w.NbMatch * 2; i++)
+                    s.Append(w.GetPlayer(i)).Append(',');
+                s.Append(';');
+            }
+        return s.ToString();
+    }
+
+    private static SCareer Result(CWorldTour Tour, int TrnBnk, int Points)
+    {
+        SCareer k = new SCareer();
+        k.Clear();
+        k.TournamentBnk = (short)TrnBnk;
+        k.LostRound = 3;
+        k.Points[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks] = (short)Points;
+        return k;
+    }
+
+    // ============================================================================= the tests
+    [Fact]
+    public void NewCareerPlaysThroughTheSeasonToTheNextOne()
+    {
+        CWorldTour Tour = StartCareer();
+        Assert.Equal(0, Tour.m_Global.YearIndex);
+        int StartYear = Tour.m_Global.RealYear;
+
+        Play(Tour, () => Tour.m_Global.YearIndex >= 1, 20000);
+
+        Assert.True(Tour.m_Global.RealYear > StartYear);
+        Assert.InRange(Tour.m_Global.Week, 0, 2);
+
+        // the ranking: every active pro in one order, by points, positions following the order
+        int NbRanked = 0, LastPoints = int.MaxValue;
+        for (int a = 0; a < Tour.m_NbPlayerActive; a++)
+        {
+            int p = Tour.m_SortedPlayer[0][a].r2p[(int)ETour.e_Tour_Pro][0][(int)ERank.e_Rank52Weeks];
+            if (p < 0)
+                continue;
+            CWorldTour.SRank Rank = Tour.GetPlayerTour(p).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks];
+            Assert.Equal(a, Rank.Pos);
+            Assert.True(Rank.TotalPoint <= LastPoints);
+            LastPoints = Rank.TotalPoint;
+            NbRanked++;
+        }
+        Assert.True(NbRanked > 100);
+        int Best = Tour.m_SortedPlayer[0][0].r2p[(int)ETour.e_Tour_Pro][0][(int)ERank.e_Rank52Weeks];
+        Assert.True(Tour.GetPlayerTour(Best).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks].TotalPoint > 0);
+
+        // prize money paid and titles won, in the players' reviews (index 1: the whole career)
+        long Gains = 0;
+        int Titles = 0;
+        foreach (int p in ActivePlayers(Tour))
+        {
+            CWorldTour.SReview Review = Tour.GetPlayerTour(p).Compet[0].Review[(int)ETour.e_Tour_Pro][1];
+            Gains += Review.Gain;
+            foreach (byte n in Review.NbTitle)
+                Titles += n;
+        }
+        Assert.True(Gains > 0, "no prize money paid");
+        Assert.True(Titles >= 40, "fewer titles than the season's tournaments");
+        Assert.Contains(ActivePlayers(Tour), p => Tour.GetPlayerTour(p).Compet[0].Review[0][1].NbTitle[(int)CWorldTour.ETypeRank.e_Slam] > 0);
+    }
+
+    [Fact]
+    public void SavedCareerLoadsBackToTheSameState()
+    {
+        CWorldTour Tour = StartCareer();
+        PlayWeeks(Tour, 6);
+        Assert.True(Tour.Save("TourTest.sav", CWorldTour.ESaveMatch.e_No));
+        string Saved = Fingerprint(Tour);
+
+        PlayWeeks(Tour, 2);                                             // the state moves on
+        Assert.NotEqual(Saved, Fingerprint(Tour));
+
+        Assert.True(Tour.Load("TourTest.sav", false));
+        Assert.False(Tour.m_Locked);
+        Assert.Equal(Saved, Fingerprint(Tour));
+
+        CWorldTour Other = CGame.m_Tour = new CWorldTour();             // a fresh program loading it
+        Other.LoadCountryNameAndStuff();
+        Other.InitBank();
+        Assert.True(Other.Load("TourTest.sav", true));
+        Assert.Equal(Saved, Fingerprint(Other));
+    }
+
+    [Fact]
+    public void LockedSaveDoesNotLoadUntilUnlockedAndTrialEndsInTheTop20()
+    {
+        CWorldTour Tour = StartCareer();
+        PlayWeeks(Tour, 2);
+        Assert.True(Tour.Save("Locked.sav", CWorldTour.ESaveMatch.e_No));
+        string Saved = Fingerprint(Tour);
+
+        Tour.UnLock(true);                                              // the trial locks the saves
+        Assert.False(Tour.Load("Locked.sav", false));
+        Assert.True(Tour.m_Locked);
+        Assert.NotEqual(Saved, Fingerprint(Tour));                      // a new career instead
+
+        Tour.UnLock(false);
+        Assert.True(Tour.Load("Locked.sav", false));
+        Assert.False(Tour.m_Locked);
+        Assert.Equal(Saved, Fingerprint(Tour));
+
+        // a trial career ends when the human gets into the top 20, not before, and not out of the trial
+        int Human = Tour.GetHuman(0, -1);
+        CWorldTour.SRank Rank = Tour.GetPlayerTour(Human).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks];
+        CGameSys.m_Trial = true;
+        Rank.Pos = 20;
+        Tour.FlagPerformance(Human);
+        Assert.Equal(ETrialend.e_TrialEnd_None, Tour.m_TrialEnded.Mode);
+        CGameSys.m_Trial = false;
+        Rank.Pos = 19;
+        Tour.FlagPerformance(Human);
+        Assert.Equal(ETrialend.e_TrialEnd_None, Tour.m_TrialEnded.Mode);
+        CGameSys.m_Trial = true;
+        Tour.GetPlayerTour(Human).Compet[0].PerfRank = 0;
+        Tour.FlagPerformance(Human);
+        Assert.Equal(ETrialend.e_TrialEnd_Top20, Tour.m_TrialEnded.Mode);
+        Assert.Equal(Human, (int)Tour.m_TrialEnded.PlayerNum);
+
+        int WeeksPlayed = Tour.m_Global.TotalWeekNum;
+        Tour.m_InProcess = CGame.m_ProcessTour = true;
+        Tour.Process();                                                 // the trial-end menu, then a new career
+        Assert.Equal(ETrialend.e_TrialEnd_None, Tour.m_TrialEnded.Mode);
+        Assert.True(Tour.m_Global.TotalWeekNum < WeeksPlayed);
+        Assert.Equal(0, Tour.m_Global.YearIndex);
+    }
+
+    [Fact]
+    public void RankingCountsTheBestResultsOfTheLast52Weeks()
+    {
+        CWorldTour Tour = StartCareer();
+        CToo.m_Ini.SetValue(Tour.m_RankingEntry[Tour.m_Wind], "NbBestTrnS", 6);
+
+        // a tournament that counts only when among the best: not forced, not a Masters Series, pro tour
+        int Trn = -1;
+        for (int t = 0; t < Tour.m_NbTournament && Trn == -1; t++)
+        {
+            CWorldTour.SCategory Cat = Tour.m_Category[Tour.m_TourBnk[t].Category];
+            if (!Cat.ForcedRank && Cat.Tour == ETour.e_Tour_Pro && Cat.TypeRank != CWorldTour.ETypeRank.e_MasterSeries
+                && Cat.TypeNum != CWorldTour.ECatType.e_Davis && Cat.TypeNum != CWorldTour.ECatType.e_Masters)
+                Trn = t;
+        }
+        Assert.NotEqual(-1, Trn);
+
+        // the last active pro, with 8 results: 80 points 51 weeks ago, then 10 to 70
+        int Player = -1;
+        foreach (int p in ActivePlayers(Tour))
+            if (!Tour.IsHuman(p) && !Tour.GetPlayerBnk(p).Junior)
+                Player = p;
+        CPlayerBnk pb = Tour.GetPlayerBnk(Player);
+        SPlayerTour pt = Tour.GetPlayerTour(Player);
+        for (int w = 0; w < 52; w++)
+            pb.Career[0][w].Clear();
+        pb.Career[0][51].CopyFrom(Result(Tour, Trn, 80));
+        for (int i = 1; i <= 7; i++)
+            pb.Career[0][2 * i].CopyFrom(Result(Tour, Trn, 10 * i));
+
+        Tour.MakeRanking(CWorldTour.EUpdateDeltaPos.e_No);
+        CWorldTour.SRank Rank = pt.Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks];
+        Assert.Equal(80 + 70 + 60 + 50 + 40 + 30, Rank.TotalPoint);        // the best 6 of 8
+        Assert.Equal(8, Rank.NbPlayedTournament);
+
+        // a week later, the 80 points are 52 weeks old: they drop and the 20 points count instead
+        CWorldTour.SCompetition ct = pt.Compet[0];
+        ct.TrnInWeek = -1;
+        ct.Playing = ct.CareerArchived = false;
+        Tour.ArchiveCareer(Player, false, 2);
+        Assert.Equal(-1, pb.Career[0][0].TournamentBnk);
+        Tour.MakeRanking(CWorldTour.EUpdateDeltaPos.e_No);
+        Assert.Equal(70 + 60 + 50 + 40 + 30 + 20, Rank.TotalPoint);
+        Assert.Equal(7, Rank.NbPlayedTournament);
+    }
+
+    [Fact]
+    public void DrawPlacesTheSeedsApartAndInRankingOrder()
+    {
+        CWorldTour Tour = StartCareer();
+
+        // the seeding pattern: seeds 0 and 1 in the two halves, 0 to 3 in the four quarters...
+        CWorldTour.SMatch[] Draw = CArrayTe.NewSMatch(16);
+        Tour.PlaceSeed(32, 16, Draw);
+        AssertSeedsApart(32, 32, i => Draw[i >> 1].Player[i & 1]);
+        Assert.Equal(0, Draw[0].Player[0]);
+        Assert.Equal(1, Draw[15].Player[1]);
+
+        // the draws of the first weeks: seeds apart, in the order of the entry ranking
+        int NbChecked = 0;
+        for (int Week = 0; Week < 3; Week++)
+        {
+            for (int t = 0; t < CWorldTour.es_MaxTournamentPerWeek; t++)
+            {
+                CWorldTour.STournamentWeek w = Tour.m_TournamentOfWeek[t][0];
+                if (w.BnkNum == -1 || w.Qualif || w.NbSeededPlayer < 2)
+                    continue;
+                CWorldTour.SCategory Cat = Tour.m_Category[Tour.GetTourBnk(w.BnkNum).Category];
+                if (Cat.TypeNum == CWorldTour.ECatType.e_Davis || Cat.TypeNum == CWorldTour.ECatType.e_Masters)
+                    continue;
+                int Size = w.NbMatch * 2;
+                AssertSeedsApart(Size, w.NbSeededPlayer, i => w.Seed[i]);
+                int[] SlotOfSeed = new int[w.NbSeededPlayer];
+                for (int i = 0; i < Size; i++)
+                    if (w.Seed[i] >= 0 && w.Seed[i] < w.NbSeededPlayer)
+                        SlotOfSeed[w.Seed[i]] = i;
+                for (int s = 1; s < w.NbSeededPlayer; s++)
+                    Assert.True(w.Rank[SlotOfSeed[s - 1]][0] < w.Rank[SlotOfSeed[s]][0], "seeds out of ranking order");
+                for (int i = 0; i < Size; i++)
+                    if (w.Seed[i] < 0 && w.GetPlayer(i) >= 0 && w.Seed[i] != -4 && w.Seed[i] != -3)
+                        Assert.True(w.Rank[i][0] > w.Rank[SlotOfSeed[w.NbSeededPlayer - 1]][0] || w.Rank[i][0] < 0);
+                NbChecked++;
+            }
+            PlayWeeks(Tour, 1);
+        }
+        Assert.True(NbChecked >= 3);
+    }
+
+    // Each seed once, and for every power of two k up to the number of seeds, the seeds below k each in
+    // their own block of Size/k slots
+    private static void AssertSeedsApart(int Size, int NbSeed, Func<int, int> SeedAt)
+    {
+        int[] SlotOfSeed = new int[NbSeed];
+        for (int s = 0; s < NbSeed; s++) SlotOfSeed[s] = -1;
+        for (int i = 0; i < Size; i++)
+        {
+            int s = SeedAt(i);
+            if (s < 0 || s >= NbSeed) continue;
+            Assert.Equal(-1, SlotOfSeed[s]);
+            SlotOfSeed[s] = i;
+        }
+        Assert.DoesNotContain(-1, SlotOfSeed);
+        for (int k = 2; k <= NbSeed; k <<= 1)
+        {
+            HashSet<int> Blocks = new HashSet<int>();
+            for (int s = 0; s < k; s++)
+                Assert.True(Blocks.Add(SlotOfSeed[s] / (Size / k)), $"seeds {k} apart share a block");
+        }
+    }
+}

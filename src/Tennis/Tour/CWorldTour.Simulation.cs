@@ -482,13 +482,13 @@ internal partial class CWorldTour
             for (int k = 0; k < player.m_ServeResult.Length; k++)
                 for (int j = 0, Nb = Mathf.Min(player.m_NbServe[k], MaxServe); j < Nb; j++)
                     player.m_ServeResult[k][j].Save(Fp);
-            Fp.WriteShort(player.m_XpBoostNbPoint);
+            Fp.WriteShort((short)player.m_XpBoostNbPoint);
             Fp.WriteTF(player.m_XpBoost);
             for (int j = 0; j < 42; j++)
                 Fp.WriteTF(player.m_Skill[j]);
             for (int k = 0; k < 2; k++)
                 for (int j = 0; j < 18; j++)
-                    Fp.WriteShort(player.m_CoachingValue[k][j]);
+                    Fp.WriteShort((short)player.m_CoachingValue[k][j]);
             Fp.WriteTF(player.m_CoachingMalus);
             Fp.WriteTF(player.m_CoachingTemporaryMalus);
             Fp.WriteTF(player.m_CoachingLastChangeTime);
@@ -504,7 +504,7 @@ internal partial class CWorldTour
         Fp.WriteFloat(court.m_Stadium.m_CrowdDensity);
         Fp.WriteInt((int)court.m_RestMode);
         for (int i = 0; i < 2; i++)
-            Fp.WriteSByte(court.m_DoubleSwapReturnSide[i]);
+            Fp.WriteSByte((sbyte)court.m_DoubleSwapReturnSide[i]);
         Fp.WriteInt(court.m_PlayerCfg);
         Fp.WriteInt(court.m_NbDeuce);
         Fp.WriteInt(court.m_NbBreakPointSavedByAceInThisGame);

@@ -308,8 +308,8 @@ internal partial class CWorldTour {
 										CMenu cMenu = SetMenu("BoardDraw", true);
 										if (cMenu != null)
 										{
-											cMenu.m_ParamSet.SetValue(1, (double)(this.GetHuman(k, -1) + 1));
-											cMenu.m_ParamSet.SetValue(2, 1.0);
+											cMenu.m_ParamSet.SetValue(1, (float)(this.GetHuman(k, -1) + 1));
+											cMenu.m_ParamSet.SetValue(2, 1f);
 											return CWorldTour.EPlayResult.e_Now;
 										}
 									}

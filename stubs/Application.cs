@@ -9,8 +9,14 @@ namespace UnityEngine
 
     public enum StackTraceLogType { None = 0, ScriptOnly = 1, Full = 2 }
 
+    public enum RuntimePlatform { LinuxPlayer = 13, WebGLPlayer = 17 }
+
     public static class Application
     {
+        // A standalone player on this machine; its log goes to the standard error, so there is no log file
+        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static string consoleLogPath { get { return string.Empty; } }
+
         internal static readonly Dictionary<LogType, StackTraceLogType> m_StackTrace = new Dictionary<LogType, StackTraceLogType>();
         private static string s_ScreenshotFile;
         private static int s_ScreenshotSize;

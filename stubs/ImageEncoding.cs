@@ -72,6 +72,59 @@ namespace UnityEngine
             s.Write(buf, 0, buf.Length);
         }
 
+        // PNG decoding: 8 bits a channel, grey, grey+alpha, RGB or RGBA, not interlaced; null for anything else
+        internal static Color32[] DecodePng(byte[] png, out int w, out int h)
+        {
+            w = h = 0;
+            if (png.Length < 33 || png[0] != 137 || png[1] != 80 || png[2] != 78 || png[3] != 71) return null;
+            var idat = new MemoryStream();
+            int type = 0, depth = 0, interlace = 0;
+            for (int at = 8; at + 8 <= png.Length; )
+            {
+                int len = (int)ReadBigEndian(png, at);
+                string id = System.Text.Encoding.ASCII.GetString(png, at + 4, 4);
+                if (id == "IHDR")
+                {
+                    w = (int)ReadBigEndian(png, at + 8); h = (int)ReadBigEndian(png, at + 12);
+                    depth = png[at + 16]; type = png[at + 17]; interlace = png[at + 20];
+                }
+                else if (id == "IDAT") idat.Write(png, at + 8, len);
+                else if (id == "IEND") break;
+                at += 12 + len;
+            }
+            int bpp = type == 0 ? 1 : type == 4 ? 2 : type == 2 ? 3 : type == 6 ? 4 : 0;
+            if (depth != 8 || bpp == 0 || interlace != 0 || w <= 0 || h <= 0) return null;
+            idat.Position = 0;
+            byte[] raw = new byte[h * (1 + w * bpp)];
+            using (var z = new ZLibStream(idat, CompressionMode.Decompress)) z.ReadExactly(raw, 0, raw.Length);
+            int stride = w * bpp;
+            byte[] prev = new byte[stride], cur = new byte[stride];
+            var pixels = new Color32[w * h];
+            for (int y = 0; y < h; y++)
+            {
+                int f = raw[y * (stride + 1)];
+                Array.Copy(raw, y * (stride + 1) + 1, cur, 0, stride);
+                for (int i = 0; i < stride; i++)
+                {
+                    int a = i >= bpp ? cur[i - bpp] : 0, b = prev[i], c = i >= bpp ? prev[i - bpp] : 0;
+                    int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
+                    int pred = f == 1 ? a : f == 2 ? b : f == 3 ? (a + b) / 2 : f == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? b : c) : 0;
+                    cur[i] = (byte)(cur[i] + pred);
+                }
+                for (int x = 0; x < w; x++)
+                {
+                    int i = x * bpp;
+                    byte r = cur[i], g = bpp >= 3 ? cur[i + 1] : r, bl = bpp >= 3 ? cur[i + 2] : r;
+                    byte al = bpp == 4 ? cur[i + 3] : bpp == 2 ? cur[i + 1] : (byte)255;
+                    pixels[(h - 1 - y) * w + x] = new Color32(r, g, bl, al);      // Unity's rows go upwards
+                }
+                byte[] t = prev; prev = cur; cur = t;
+            }
+            return pixels;
+        }
+
+        private static uint ReadBigEndian(byte[] b, int at) { return (uint)(b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3]); }
+
         private static void BigEndian(byte[] b, int at, uint v)
         {
             b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v;

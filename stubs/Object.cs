@@ -38,6 +38,19 @@ namespace UnityEngine
         }
 
         // Keeps a root GameObject (and its children) when another scene is loaded
+        // The first live component of type T on the objects that exist
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            foreach (GameObject go in PlayerLoopStandIn.m_Objects)
+            {
+                if (!go) continue;
+                if (go is T) return go as T;
+                foreach (Component c in go.m_Components)
+                    if (c is T && c) return c as T;
+            }
+            return null;
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;

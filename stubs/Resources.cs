@@ -26,6 +26,14 @@ namespace UnityEngine
             return o;
         }
 
+        // An unloaded asset is loaded again (a new object) the next time it is asked for
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            foreach (var pair in new List<KeyValuePair<string, Object>>(s_Loaded))
+                if (ReferenceEquals(pair.Value, assetToUnload)) s_Loaded.Remove(pair.Key);
+            assetToUnload.m_Destroyed = true;
+        }
+
         internal static Object Placeholder(Type type, string path)
         {
             string name = Path.GetFileNameWithoutExtension(path);

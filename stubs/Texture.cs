@@ -139,6 +139,20 @@ namespace UnityEngine
         }
     }
 
+    // Stand-in for UnityEngine.ImageConversion.LoadImage: PNG files are decoded for real (see ImageEncoding)
+    public static class ImageConversion
+    {
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
+        {
+            Color32[] pixels = ImageEncoding.DecodePng(data, out int w, out int h);
+            if (pixels == null) return false;
+            tex.Resize(w, h);
+            tex.SetPixels32(pixels);
+            tex.Apply(false, markNonReadable);
+            return true;
+        }
+    }
+
     public class RenderTexture : Texture
     {
         private readonly int m_Width, m_Height;

@@ -4,13 +4,9 @@ using System.IO;
 using System.Text;
 using Xunit;
 
-[CollectionDefinition("Tour", DisableParallelization = true)]
-public class TourCollection { }
-
 // The World Tour career through CWorldTour, started as CGame starts it (CGame.Init then InitWorldTour):
 // the shipped data (data/), the player's profile in a temp folder, the tour processed week after week
 // as the tour thread of CGameTe does it, without menus (no menu is found, so none is waited for).
-[Collection("Tour")]
 public class TourTests : IDisposable
 {
     private readonly string m_Temp = Path.Combine(Path.GetTempPath(), "tem2-tour-" + Guid.NewGuid().ToString("N"));

@@ -35,10 +35,10 @@ internal partial class CWorldTour
             SPlayerTour p1 = GetPlayerTour(Qtrn.LastDirectAcceptance);
             int r = p1.Compet[c].Rank[(int)Cat1.Tour][0].Index;
             if (r >= BestRank) continue;
-            if (Cat2.Tour == ETour.e_Tour_Junior && Cat1.Tour == ETour.e_Tour_Pro) continue;
+            if (Cat2.Tour == ETour.e_Tour_Junior && Cat1.Tour == ETour.Main) continue;
 
             bool Cond = false;
-            if (Cat2.Tour == ETour.e_Tour_Pro && Cat1.Tour == ETour.e_Tour_Junior)
+            if (Cat2.Tour == ETour.Main && Cat1.Tour == ETour.e_Tour_Junior)
             {
                 if (Round == 0 && (int)Cat2.TypeRank >= (int)Cat1.TypeRank + 1) Cond = true;
             }
@@ -357,7 +357,7 @@ internal partial class CWorldTour
                 if (Cat.TypeNum == ECatType.e_Davis && p.Compet[0].TrnInWeek == p.Compet[1].TrnInWeek) return;
                 if (Round1 != 0) Round1--;
             }
-            if (Round <= Round1 && (int)Cat.TypeRank <= (int)o.TournamentType && (Cat.Tour == ETour.e_Tour_Pro || GetPlayerBnk(p.TourNum).Junior))
+            if (Round <= Round1 && (int)Cat.TypeRank <= (int)o.TournamentType && (Cat.Tour == ETour.Main || GetPlayerBnk(p.TourNum).Junior))
             {
                 if (++H.NbObjectiveDone == H.NbObjective)
                 {

@@ -685,7 +685,7 @@ internal partial class CWorldTour
     }
 
     // --
-    internal static int BeautifulNumber( int Num, int NbDigit, int Mod )
+    internal static int BeautifulNumber( int Num, int NbDigit = 2, int Mod = 1 )
     {
         int NewDigit = (int)Mathf.Log10( Num ) + 1;
         NewDigit = Mathf.Max( 0, NewDigit - NbDigit );

@@ -1,6 +1,8 @@
 using UnityEngine;
 
 internal partial class CCoach {
+    internal const int NO_TOURNAMENT_FINAL = -1;
+
     internal class SContract {
         internal class SState {
             internal float Reputation;
@@ -1184,7 +1186,7 @@ internal partial class CCoach {
             for (int j = 0; j < 2; j++) {
                 for (int k = 0; k < 52; k++) {
                     SCareer career = playerBnk.Career[j][(lastWeek + k) % 52];
-                    if (career.TournamentBnk == -1 || career.Is(SCareer.EFlag.e_SF_WildCard)) {
+                    if (career.TournamentBnk == -1 || career.Is(SCareer.EFlag.e_WildCard)) {
                         continue;
                     }
                     CWorldTour.STournamentBnk tournament = CGame.m_Tour.m_TourBnk[career.TournamentBnk];

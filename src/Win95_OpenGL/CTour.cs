@@ -228,7 +228,7 @@ partial class CWorldTour
 						for (int iTotal = 0; iTotal < 2; iTotal++)
 						{
 							CWorldTour.SRankInfoDb dbinfo = rdb.Info[iWeek][iSingle][iTotal];
-							dbinfo.Pos = pb.Career[iSingle][1].Pos[iJunior][iTotal];
+							dbinfo.Pos = (short)pb.Career[iSingle][1].Pos[iJunior][iTotal];
 							dbinfo.Points = pb.Career[iSingle][1].Points[iJunior][iTotal];
 							dbinfo.Delta = pt.Compet[iSingle].Rank[iJunior][iTotal].DeltaPos;
 							dbinfo.NbTournament = (sbyte)pt.Compet[iSingle].Rank[iJunior][iTotal].NbPlayedTournament;

@@ -307,8 +307,8 @@ internal partial class CWorldTour {
         playerTour.CurrentLocation = (short)this.m_Coach[(int)playerTour.CoachNum].m_CenterCountry;
         playerTour.InCoachCenter = true;
         playerTour.TrainingSurface = 3;
-        playerTour.NbWeekLookingForCoach = (sbyte)this.TemRandom(es_NbWeekLookingForCoach);
-        if (this.TemRandom() < 0.2f) {
+        playerTour.NbWeekLookingForCoach = (sbyte)TemRandom(es_NbWeekLookingForCoach);
+        if (TemRandom() < 0.2f) {
             playerTour.NbWeekLookingForCoach = (sbyte)(-playerTour.NbWeekLookingForCoach);
         }
         for (int i = 0; i < 2; i++) {

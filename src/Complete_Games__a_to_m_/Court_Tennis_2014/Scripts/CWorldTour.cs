@@ -407,7 +407,7 @@ internal partial class CWorldTour
             max = nbPlayer - trn.NbSeededPlayer;
             for (int i = (int)trn.NbSeededPlayer; i < nbPlayer; i++)
             {
-                int random = this.TemRandom(max) + 1;
+                int random = TemRandom(max) + 1;
                 max--;
                 int n;
                 for (n = 0; random != 0 && n < trn.NbMatch * 2; n++)

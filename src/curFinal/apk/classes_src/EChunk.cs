@@ -1,7 +1,7 @@
 // Chunk ids of the World Tour save, in the order the save writes them (the id is stored in the file).
 internal enum EChunk
 {
-    e_Chunk_Header,
+    e_Chunk_Header = 18688,             // 0x4900: the save code reads the ids from 18688 to 18710
     e_Chunk_TrnCrc,
     e_Chunk_Global,
     e_Chunk_DoRound,

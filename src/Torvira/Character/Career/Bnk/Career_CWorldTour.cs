@@ -741,7 +741,7 @@ internal partial class CWorldTour
 				}
 			}
 			CToo.m_Ini.SetValue(this.m_pSection, "WhiteOutfit", tourBnk.WhiteOutfit);
-			this.SetMenu("WT_StartRealTimeMatch", false);
+			SetMenu("WT_StartRealTimeMatch", false);
 		}
 		else
 		{

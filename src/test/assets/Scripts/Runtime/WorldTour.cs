@@ -28,7 +28,7 @@ partial class CWorldTour
 
 	internal SDynamicGlobal m_Global;
 
-	internal static int m_MaxYear;
+	internal static int m_MaxYear = 25;
 
 	#region Draw
 
@@ -799,7 +799,7 @@ partial class CWorldTour
 
 		if( Mode == EH2HMode.e_Normal )
 		{
-			if( CWorldTour.IsHuman(PlayerNum) )
+			if( IsHuman(PlayerNum) )
 			{
 				SPlayerTour	HumanPlayer = GetHumanTour(HumanNum);
 

@@ -269,7 +269,7 @@ internal partial class CWorldTour
 		float							FinalMaxRep	= Mathf.Min(Reputation, MaxByRank);
 
 		SetDisplayFlag(false, -1, 0);
-		CToo.m_Ini.SetValue("WT_Intern", "NbWeekSinceLastRecruit", C.m_NbWeekSinceLastRecruit.AsDouble());
+		CToo.m_Ini.SetValue("WT_Intern", "NbWeekSinceLastRecruit", (double)C.m_NbWeekSinceLastRecruit);
 
 		int ForceNum				= CToo.m_Ini.GetInt("Coach", "ForceRecruit", 0, true) - 1;
 		
@@ -384,7 +384,7 @@ internal partial class CWorldTour
 				Potential = P.GetPotential(SkillNum, Mode);
 			}
 
-			if((T.Human && T.HumanNum.AsInt() == 0) || (Potential <= C.m_PotentialDetectionValue) || !m_HavePotential[(int)SkillNum])
+			if((T.Human && (int)T.HumanNum == 0) || (Potential <= C.m_PotentialDetectionValue) || !m_HavePotential[(int)SkillNum])
 			{
 				Potential = -Potential;
 			}

@@ -4,6 +4,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using System.Threading;
 using UnityEngine.PostProcessing;
+using UnityEngine.Rendering;
 
 partial class CGameTe : CGame
 {

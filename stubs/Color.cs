@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color, Color32 and Rect (Unity's colours and rectangles), with the real maths.
+// Stand-in for UnityEngine.Color, Color32, Rect and RectInt (Unity's colours and rectangles), with the real maths.
 using System;
 
 namespace UnityEngine
@@ -91,5 +91,10 @@ namespace UnityEngine
 
         public bool Contains(Vector2 p) { return p.x >= x && p.x < xMax && p.y >= y && p.y < yMax; }
         public override string ToString() { return $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})"; }
+    }
+
+    // Named by a type alias of the game's (CArea), which uses none of its members
+    public struct RectInt
+    {
     }
 }

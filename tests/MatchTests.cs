@@ -292,7 +292,7 @@ public class MatchTests : IDisposable
         Serve(Court, Net);
         Assert.True(RunUntil(() => Court.m_Points[0] + Court.m_Points[1] != 0, 60 * 5));
         Assert.Equal(1, Court.m_Points[ServerTeam ^ 1]);
-        Assert.Equal(CTF.m_1, Court.m_Stat[0][ServerTeam].m_Stat[(int)EMatchStat.e_MS_DoubleFaults]);
+        Assert.Equal(CTooFloat.m_1, Court.m_Stat[0][ServerTeam].m_Stat[(int)EMatchStat.e_MS_DoubleFaults]);
     }
 
     // ---------------------------------------------------------------------------------------------
@@ -305,9 +305,9 @@ public class MatchTests : IDisposable
         Ball.m_NbStrike = 2;
         Ball.m_GoSide.Set(-1);
         Ball.SetNewOrigin(0, 1189, 100);
-        CTooFloat v = CTF.Fi(110) / CCourt.es_BallInAir;
+        CTooFloat v = CTooFloat.Fi(110) / CCourt.es_BallInAir;
         int a = 10 * 4096 / 360;
-        Ball.m_Speed0 = new SPointTF(0, -v * CTF.Cos(a), v * CTF.Sin(a));
+        Ball.m_Speed0 = new SPointTF(0, -v * CTooFloat.Cos(a), v * CTooFloat.Sin(a));
         Ball.SetSpin(Topspin, Slice);
         Ball.PreRebound(true);
         return Ball;

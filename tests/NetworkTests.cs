@@ -17,7 +17,6 @@ public class NetworkTests : IDisposable
     // The network layer is in the build once CToo, CTooIni, CCfg (files issue), CGameSys, CMenuManagerSys, the Unity
     // stand-in's Input (menus issue), CCourt, CPlayer (match issue) and CGameTe (start issue) are; the achievements
     // once EAchievement and EAchievementStat are. Until then the copies can't run the game's code.
-    const string es_Waits = "waits for CToo/CTooIni/CCfg, CGameSys/CMenuManagerSys, CCourt/CPlayer, CGameTe, EAchievement(Stat)";
 
     readonly string m_Profile = Path.Combine(Path.GetTempPath(), "tem2-net-" + Guid.NewGuid().ToString("N"));
     readonly string m_ProfileBak = Environment.GetEnvironmentVariable("TEM2_PROFILE");
@@ -35,7 +34,7 @@ public class NetworkTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = es_Waits)]
+    [Fact]
     public void TwoCopiesMeetThroughTheWebServerAndExchangeInputsAndMiscStates()
     {
         using (var Server = new CServer())
@@ -76,7 +75,7 @@ public class NetworkTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = es_Waits)]
+    [Fact]
     public void ACopyThatQuitsDuringTheMatchIsNoticedAndLosesIt()
     {
         using (var Server = new CServer())
@@ -96,7 +95,7 @@ public class NetworkTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = es_Waits)]
+    [Fact]
     public void AchievementsAndStatsCountedByTheGameReachSteam()
     {
         CCopy Game = new CCopy();
@@ -124,7 +123,7 @@ public class NetworkTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = es_Waits)]
+    [Fact]
     public void ACopyThatSteamDoesNotOwnStaysInTrial()
     {
         CCopy Game = new CCopy();

@@ -328,7 +328,7 @@ internal partial class CGameTe : CGame
                     }
 
                     CPlayer.m_pCourt = m_pPredCourt;
-                    m_pPredCourt.ComputeZoomedScrolling();
+                    m_pPredCourt.ComputeZoomedScrolling(m_Cam3D);
                     CPlayer.m_pCourt = m_Court;
 
                     m_Court.m_DefaultCam.CopyFrom(m_pPredCourt.m_DefaultCam);
@@ -336,7 +336,7 @@ internal partial class CGameTe : CGame
                 }
                 else
                 {
-                    m_Court.ComputeZoomedScrolling();
+                    m_Court.ComputeZoomedScrolling(m_Cam3D);
                 }
             }
         }

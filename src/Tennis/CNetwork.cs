@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using EAction = CMenuItem.EAction;
 
 // The game's side of online play: the players and the match settings exchanged through CNetworkSys, the inputs of
 // each frame (sent at once, played NbLagFrame frames later on both peers), the scoring of each point, the misc
@@ -265,10 +266,10 @@ internal class CNetwork
             Packet.AddByte((byte)Slot);
             CTooIni.CSection Section = CToo.m_Ini.FindSection(Player.m_IniSection);
             int NbEntry = 0;
-            for (CTooIni.CEntry Entry = Section != null ? Section.m_Entry : null; Entry != null; Entry = Entry.m_Next)
+            for (CTooIni.CEntry Entry = Section != null ? Section.m_Entry : null; Entry != null; Entry = (CTooIni.CEntry)Entry.m_Next)
                 NbEntry++;
             Packet.AddUShort((ushort)NbEntry);
-            for (CTooIni.CEntry Entry = Section != null ? Section.m_Entry : null; Entry != null; Entry = Entry.m_Next)
+            for (CTooIni.CEntry Entry = Section != null ? Section.m_Entry : null; Entry != null; Entry = (CTooIni.CEntry)Entry.m_Next)
             {
                 Packet.AddString(Entry.m_Name);
                 Packet.AddString(Entry.m_Value);

@@ -28,7 +28,7 @@ internal class CMenu
     {
         internal float[] m_Value = new float[10];
 
-        internal void SetValue(int Num, float Value)    { if (Num >= 0 && Num < m_Value.Length) m_Value[Num] = Value; }
+        internal void SetValue(int Num, double Value)   { if (Num >= 0 && Num < m_Value.Length) m_Value[Num] = (float)Value; }
         internal float GetValue(int Num)                { return Num >= 0 && Num < m_Value.Length ? m_Value[Num] : 0; }
         internal void ClearParams()                     { Array.Clear(m_Value, 0, m_Value.Length); }
     }

@@ -27,7 +27,7 @@ internal partial class CPlayer : CSkinEntity
 			if (Is(EPlayStyle.e_Serveur_BigServe) && Sc.UseAcceleration)
 				AccelerationModifier = (CTooFloat)1;
 			CTooFloat Threshold = (CTF.Pc(es_BodyRotationSpeed) + CGameTe.RandomF()) * distToOpp * AccelerationModifier;
-			CTooFloat speedX = m_Skill[(int)EPlayerCrSkill.e_RacketMove] * CTF.m_1percent;
+			CTooFloat speedX = m_Skill[(int)ESkill.e_Speed] * CTF.m_1percent;
 			Threshold -= CMath.Max(CTF.m_0, (CMath.Abs(y) - 1189) * 2 / m_StyleToNetWillScale[(int)m_InfoBnk.Style]);
 			speedX *= m_StyleToOpponentDistScale[(int)m_InfoBnk.Style] - CTF.Pc(75);
 			if (m_pCourt.m_DoubleTeam[(m_Num & 1) ^ 1])
@@ -268,7 +268,7 @@ internal partial class CPlayer : CSkinEntity
 			{
 				ComputePositioningMediane(Sc, false);
 				m_Good.x = CMath.Lerp(x, m_Good.x, CTF.Pm(925));
-				CTooFloat FF = m_Skill[(int)EPlayerCrSkill.e_Talent] * CTF.m_1percent;
+				CTooFloat FF = m_Skill[(int)ESkill.e_Positioning] * CTF.m_1percent;
 				CTooFloat FF2 = CGameTe.RandomF();
 				FF2 = CMath.Pow(FF2, CTF.Pc(50) + FF) * 2;
 				if (m_Good.x > 0)

@@ -222,6 +222,7 @@ internal class CGameSys : MonoBehaviour
     {
         if (m_pCurrent == null) m_pCurrent = this;
         m_Name = name;
+        DontDestroyOnLoad(gameObject);      // the game's object lives on through the stadium scenes
 
         m_DataFolder = GetDataFolder();
         m_Profile = m_DataFolder + "Profiles/" + es_ProfileName;

@@ -162,7 +162,7 @@ internal partial class CWorldTour
 
 					for (k = 0; k < iNbQualif; k++)
 					{
-						l = (pCategory.Qualif[j].NbRound == 4 ? (k + 8) : ((pCategory.Qualif[j].NbRound == 2) ? k : k + pTW.NbMatch)) * 2;
+						l = pTW.RoundToMatch[pTW.NbRound] * 2 + k;      // the qualifiers: the winners of the last round, as PlayRound puts them
 						l = pTW.GetPlayer(l);
 						pWeekCurr.PutPlayer(k + m_NbPlayerIn[j][0][iCurrWeekIndex], l);
 						if (l >= 0)
@@ -216,7 +216,7 @@ internal partial class CWorldTour
 					MakeDavis(iCurrWeekIndex, j);
 					if (j == 1 && pWeekCurr.BnkNum != -1)
 					{
-						SetDavisDoublePartner(n);
+						SetDavisDoublePartner(iCurrWeekIndex);
 					}
 				}
 				else

@@ -21,11 +21,14 @@ public class TourTests : IDisposable
 
         // what CGameSys.FirstStaticInit leaves for the tour: the settings, the profile, the dev mode entry
         CToo.m_Ini = new CTooIni(CTooFile.GetBasePath() + "Tennis.Ini");
+        CGameSys.m_GameSubBuild = uint.Parse(CToo.RemoveChars(CTooFile.ReadAllFile("Specifics/Data/SubBuild.txt"), '-', '.'));  // CGameTe.Start
         CToo.m_Ini.m_FileName = m_Temp + "/Tennis.Ini";                 // never written into data/
         CGameSys.m_Profile = m_Temp + "/Profiles/Test";
         CTooFile.CreateDir(CGameSys.m_Profile + "/");
         CGameSys.m_pDevMode = CGameSys.TrackEntry("Game", "DevMode");
+        CMenuManagerSys.ParseLanguageFile(CGameSys.GetLangage(), -1, "Text");
         CGameSys.m_Trial = false;
+        CToo.m_Ini.SetValue("Intern", "AutoNbBaseCourt", 9);              // CGame.StaticInit: the courts found in data/Courts
         CToo.m_Ini.SetValue("WT_Static", "WTA", 0);
         CToo.m_Ini.SetValue("Game", "AutoWeeklySave", 0);
     }
@@ -147,17 +150,18 @@ public class TourTests : IDisposable
         Assert.True(Tour.m_Global.RealYear > StartYear);
         Assert.InRange(Tour.m_Global.Week, 0, 2);
 
-        // the ranking: every active pro in one order, by points, positions following the order
-        int NbRanked = 0, LastPoints = int.MaxValue;
+        // the ranking: every active pro in one order, by points, positions following the order (tied players share one)
+        int NbRanked = 0, LastPoints = int.MaxValue, LastPos = -1;
         for (int a = 0; a < Tour.m_NbPlayerActive; a++)
         {
             int p = Tour.m_SortedPlayer[0][a].r2p[(int)ETour.e_Tour_Pro][0][(int)ERank.e_Rank52Weeks];
             if (p < 0)
                 continue;
             CWorldTour.SRank Rank = Tour.GetPlayerTour(p).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks];
-            Assert.Equal(a, Rank.Pos);
+            Assert.True(Rank.Pos == a || (Rank.Pos == LastPos && Rank.TotalPoint == LastPoints), $"position {Rank.Pos} at {a}");
             Assert.True(Rank.TotalPoint <= LastPoints);
             LastPoints = Rank.TotalPoint;
+            LastPos = Rank.Pos;
             NbRanked++;
         }
         Assert.True(NbRanked > 100);
@@ -219,7 +223,9 @@ public class TourTests : IDisposable
         Assert.False(Tour.m_Locked);
         Assert.Equal(Saved, Fingerprint(Tour));
 
-        // a trial career ends when the human gets into the top 20, not before, and not out of the trial
+        // a trial career ends when the human gets into the top 20, not before, and not out of the trial (the tour
+        // thread checks it)
+        Tour.m_InProcess = CGame.m_ProcessTour = true;
         int Human = Tour.GetHuman(0, -1);
         CWorldTour.SRank Rank = Tour.GetPlayerTour(Human).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks];
         CGameSys.m_Trial = true;
@@ -237,7 +243,6 @@ public class TourTests : IDisposable
         Assert.Equal(Human, (int)Tour.m_TrialEnded.PlayerNum);
 
         int WeeksPlayed = Tour.m_Global.TotalWeekNum;
-        Tour.m_InProcess = CGame.m_ProcessTour = true;
         Tour.Process();                                                 // the trial-end menu, then a new career
         Assert.Equal(ETrialend.e_TrialEnd_None, Tour.m_TrialEnded.Mode);
         Assert.True(Tour.m_Global.TotalWeekNum < WeeksPlayed);
@@ -285,6 +290,7 @@ public class TourTests : IDisposable
         ct.Playing = ct.CareerArchived = false;
         Tour.ArchiveCareer(Player, false, 2);
         Assert.Equal(-1, pb.Career[0][0].TournamentBnk);
+        Assert.Equal(70, pb.Career[0][15].Points[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks]);   // a week older
         Tour.MakeRanking(CWorldTour.EUpdateDeltaPos.e_No);
         Assert.Equal(70 + 60 + 50 + 40 + 30 + 20, Rank.TotalPoint);
         Assert.Equal(7, Rank.NbPlayedTournament);
@@ -314,17 +320,17 @@ public class TourTests : IDisposable
                 CWorldTour.SCategory Cat = Tour.m_Category[Tour.GetTourBnk(w.BnkNum).Category];
                 if (Cat.TypeNum == CWorldTour.ECatType.e_Davis || Cat.TypeNum == CWorldTour.ECatType.e_Masters)
                     continue;
-                int Size = w.NbMatch * 2;
+                int Size = w.RoundToMatch[1] * 2;                          // the first round's slots (the week is played)
                 AssertSeedsApart(Size, w.NbSeededPlayer, i => w.Seed[i]);
                 int[] SlotOfSeed = new int[w.NbSeededPlayer];
                 for (int i = 0; i < Size; i++)
                     if (w.Seed[i] >= 0 && w.Seed[i] < w.NbSeededPlayer)
                         SlotOfSeed[w.Seed[i]] = i;
                 for (int s = 1; s < w.NbSeededPlayer; s++)
-                    Assert.True(w.Rank[SlotOfSeed[s - 1]][0] < w.Rank[SlotOfSeed[s]][0], "seeds out of ranking order");
+                    Assert.True(w.Rank[SlotOfSeed[s - 1]][0] <= w.Rank[SlotOfSeed[s]][0], "seeds out of ranking order");   // tied players share a position
                 for (int i = 0; i < Size; i++)
                     if (w.Seed[i] < 0 && w.GetPlayer(i) >= 0 && w.Seed[i] != -4 && w.Seed[i] != -3)
-                        Assert.True(w.Rank[i][0] > w.Rank[SlotOfSeed[w.NbSeededPlayer - 1]][0] || w.Rank[i][0] < 0);
+                        Assert.True(w.Rank[i][0] >= w.Rank[SlotOfSeed[w.NbSeededPlayer - 1]][0] || w.Rank[i][0] < 0);
                 NbChecked++;
             }
             PlayWeeks(Tour, 1);

@@ -95,7 +95,7 @@ internal partial class CWorldTour
 		}
 		CWorldTour.ESavePlayerIniMode esavePlayerIniMode = (CWorldTour.ESavePlayerIniMode)CToo.m_Ini.GetInt("WT_Static", "SavePlayerIni", 0, true);
 		double elapsedMs = CToo.m_StopWatch.GetElapsedMs();
-		string[][] playerIni = this.LoadPlayerIni(pPlayerIni, EPlayerIniLoad.e_PIL_Init, esavePlayerIniMode != CWorldTour.ESavePlayerIniMode.e_Off);
+		string[][] playerIni = this.LoadPlayerIni(pPlayerIni, EPlayerIniLoad.e_PIL_Reload, esavePlayerIniMode != CWorldTour.ESavePlayerIniMode.e_Off);
 		UnityEngine.Debug.LogFormat("Time to load '{0}' = {1:f1}ms\n", new object[]
 		{
 			pPlayerIni,

@@ -94,12 +94,12 @@ internal partial class CWorldTour
     internal int[] m_MaxTournamentAll = new int[2];
     internal int[] m_NbTournamentAll = new int[2];
     internal int[] m_NbModdedBase = new int[2];
-    internal int[] m_BankVersion = { 1, 1 };
+    internal int[] m_BankVersion = { (int)EVersion.e_LIVE2502, (int)EVersion.e_LIVE2502 };
     internal bool[] m_BaseTourIni = new bool[2];
     internal bool[] m_DynamicOutfit = new bool[2];
     internal int[][] m_AutoWatchPlayerMatch = new int[2][];
     internal EModdingStatus[][] m_BankModStatus = CArray.New<EModdingStatus>(2, (int)EBank.e_Nb);
-    internal CSavCheck[][] m_SavCheck = CArray.New<CSavCheck>(2, 1);
+    internal CSavCheck[][] m_SavCheck = CArray.New<CSavCheck>(2, 2, false);   //!< [Wta][0: the current banks, 1: v1], made on first use
     internal ulong[] m_SavTrnCrc;
     internal string m_CurrentPlayerIni = "Ini/Players.ATP.Ini";
     internal string m_CurrentTourName = "Ini/Tour.ATP.Ini";
@@ -129,7 +129,7 @@ internal partial class CWorldTour
     internal static readonly string[] ConvertCountryCode_CountryToCountry = { "UK", "GB", "EN", "GB", "SU", "RU", "YU", "RS", "CS", "CZ", "DD", "DE" };
 
     // ----- Players, ranking
-    internal CRank2Player[][] m_SortedPlayer = new CRank2Player[1][];
+    internal CRank2Player[][] m_SortedPlayer = new CRank2Player[8][];
     internal int[] m_SortingPlayer;
     internal short[,,,] m_LastWeekSorted = new short[(int)ERankingSort.e_RS_Max, 2, 2, 2];
     internal SRaceTeam[][] m_TeamRace = CArray.New<SRaceTeam>(2, es_MaxTeamRace, true);
@@ -202,7 +202,10 @@ internal partial class CWorldTour
     internal int[] m_PlayerQueue = new int[128];
     internal int[] m_ReSeed = new int[128];
     internal SMatch[] m_BaseDraw = CArrayTe.NewSMatch(64);
-    internal int[,] m_DrawMasters = { { 1, 4, 5, 8 }, { 2, 3, 6, 7 } };   //!< seeds of the two Masters groups
+    // The Masters' group stage (FillPlayerInDraw), one row a match day: [0] the seed (1-based) put in each slot of the
+    // 1st day (slots 0-3: group seeds 1, 4, 5, 8; slots 4-7: 2, 3, 6, 7), then the 1st day's slot each slot of the
+    // 2nd and 3rd days takes, so that each player meets the 3 others of his group
+    internal int[,] m_DrawMasters = { { 1, 8, 4, 5, 2, 7, 3, 6 }, { 0, 2, 1, 3, 4, 6, 5, 7 }, { 0, 3, 1, 2, 4, 7, 5, 6 } };
     internal bool m_SwapSeeds = true;
     internal bool[] m_ForcedTrn = new bool[2];
     internal short[] m_LastD = new short[2];
@@ -215,7 +218,7 @@ internal partial class CWorldTour
     internal int m_MenuDrawPrevTrnNum = -1;
     internal long[,] m_PlayDay = NewPlayDay(false);
     internal long[,] m_PlayDay2WeekDouble = NewPlayDay(true);
-    internal long[] m_PlayDayDavis = { 0x0000000000111000L, 0x0000000001111000L, 0x0000000000111000L, 0x0000000001111000L };
+    internal long[] m_PlayDayDavis = { 0x0000000000010000L, 0x0000000001000000L, 0x0000000000100000L, 0x0000000000100000L }; // singles: 1st rubbers on friday, reverse ones on sunday; doubles on saturday
     internal long[] m_PlayDayMasters = { 0x0000000111111111L, 0x0000001111111111L };
     internal static readonly int[] m_TrnStyleToMaxRank = { 0, 10, -1, -1, -1, 30, 60, 150, 300, 600 };
     internal static readonly string[] GetWeek_MonthName = { "jan", "feb", "mar", "apr", "may", "jun", "jul", "aug", "sep", "oct", "nov", "dec" };
@@ -237,7 +240,7 @@ internal partial class CWorldTour
     internal static readonly string[] m_AccountingEntry =
     {
         "PlayEarning", "SponsorEarning", "Federation", "Taxes", "PayCoach", "Team", "Plane", "Hotel", "Equipment",
-        "BasicNeeds", "BankAgio", "Leisure", "Profit", "Total",
+        "BasicNeeds", "BankAgio", "Leisure", "Total",
     };
     internal SOutfitCfg m_FakeCfg = new SOutfitCfg();
 
@@ -489,19 +492,33 @@ internal partial class CWorldTour
         return Names;
     }
 
-    // 4 bits per day (one per round slot) over 7 days a week: the days each round is played on, first/last match half
-    private static long[,] NewPlayDay(bool TwoWeek)
+    // The days a tournament is played on (CWorldTour.SetPlayDay): 4 bits a day from the 1st day of its 1st week, [0] the
+    // days the 1st half of the current round's matches may be played, [1] those of the 2nd half. m_PlayDay[NbRound - 1]
+    // (a 96 draw: [NbRound]): the final on the last day, the rounds before one day each, the first ones split in
+    // halves over two days while days are left. m_PlayDay2WeekDouble: the doubles of a two-week tournament, every
+    // other day.
+    private static long[,] NewPlayDay(bool TwoWeekDouble)
     {
-        long[,] Days = new long[7, 2];
-        for (int Round = 0; Round < 7; Round++)
+        long[,] Days = new long[8, 2];
+        for (int Index = 0; Index < 8; Index++)
         {
-            int FirstDay = TwoWeek ? Round * 2 : Mathf.Min(Round, 6);
-            int LastDay = Mathf.Min(FirstDay + 1, 13);
-            for (int d = FirstDay; d <= LastDay && d < 14; d++)
+            if (TwoWeekDouble)
             {
-                if (d == FirstDay)
-                    Days[Round, 0] |= 1L << (4 * d);
-                Days[Round, 1] |= 1L << (4 * d);
+                for (int d = 13; d >= 1; d -= 2)
+                    Days[Index, 0] = Days[Index, 1] |= 1L << (4 * d);
+                continue;
+            }
+            int NbRound = Mathf.Min(Index + 1, 7);
+            int Day = NbRound < 7 ? 6 : 13;
+            int NbSplit = Mathf.Min(Day + 1 - NbRound, NbRound - 1);
+            for (int Round = NbRound - 1; Round >= 0; Round--)
+            {
+                Days[Index, 1] |= 1L << (4 * Day);
+                if (Round >= NbSplit)
+                    Days[Index, 0] |= 1L << (4 * Day);
+                else
+                    Days[Index, 0] |= 1L << (4 * --Day);
+                Day--;
             }
         }
         return Days;

@@ -10,8 +10,6 @@ internal class SCareer
     {
         e_Qualif = 1 << 0,
         e_WildCard = 1 << 1,
-        e_Final = 1 << 2,
-        e_Finished = 1 << 3,
         e_Forced = 1 << 4,
         e_JuniorForced = 1 << 5,
         e_CountedEntry = 1 << 6,
@@ -20,6 +18,10 @@ internal class SCareer
         e_Retirement = 1 << 9,
         e_UTS = 1 << 10,
         e_Bronze = 1 << 11,
+        // The names the rankings give the qualifying week (MakeRanking, MakeTeamRaceRanking): a won qualifying counts
+        // in the main draw's week (QualifPoints), never as a forced entry, and the race's oldest week only counts it
+        e_Final = e_Qualif,
+        e_Finished = e_Qualif,
     }
 
     internal EFlag[] Flag = new EFlag[2];

@@ -1,11 +1,11 @@
 using System;
 
-// The framework's array helpers: jagged allocation (constructing each element of a class type unless told not to), fill, clear, copy.
+// The framework's array helpers: jagged allocation (constructing each element of a class that has a constructor without arguments, unless told not to), fill, clear, copy.
 internal static class CArray
 {
     private static T NewElement<T>(bool Construct)
     {
-        if (!Construct || typeof(T).IsValueType || typeof(T) == typeof(string)) return default(T);
+        if (!Construct || typeof(T).IsValueType || typeof(T).GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, Type.EmptyTypes) == null) return default(T);
         return (T)Activator.CreateInstance(typeof(T), true);
     }
 

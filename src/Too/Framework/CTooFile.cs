@@ -414,7 +414,7 @@ internal class CTooFile
     internal void WriteULong(ulong v)   { BinaryPrimitives.WriteUInt64LittleEndian(m_Buf, v); WriteBuf(8); }
     internal void WriteFloat(float v)   { BinaryPrimitives.WriteSingleLittleEndian(m_Buf, v); WriteBuf(4); }
     internal void WriteTF(CTooFloat v)  { WriteLong(v.m_f); }
-    internal void Write(byte[] Data)    { m_Hd.Write(Data, 0, Data.Length); }
+    internal void Write(byte[] Data)    { WriteInt(Data.Length); m_Hd.Write(Data, 0, Data.Length); }   // its size, then its bytes
 
     internal virtual void WriteString(string s)
     {
@@ -426,7 +426,7 @@ internal class CTooFile
             Length >>= 7;
         }
         WriteByte((byte)Length);
-        Write(Data);
+        m_Hd.Write(Data, 0, Data.Length);
     }
 
     // Textures and asset bundles (Unity) ----------------------------------------------------------

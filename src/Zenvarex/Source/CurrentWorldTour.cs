@@ -537,7 +537,7 @@ partial class CWorldTour
             string s = "EquipmentB" + ((int)e + 1) + '_';
             int i2 = (int)e - 14;
             CCoach.m_EquipementBonus[i2][0] = EquipmentIni.GetFloat(s + "1", 0f);
-            CCoach.m_EquipementBonus[i2][1] = EquipmentIni.GetFloat(s + "1", 0f);
+            CCoach.m_EquipementBonus[i2][1] = EquipmentIni.GetFloat(s + "2", 0f);
         }
 
         m_XpForNormalRound = CToo.m_Ini.GetInt("WT_Static", "XpBaseRound", 8);

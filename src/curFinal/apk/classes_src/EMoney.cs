@@ -1,4 +1,5 @@
-// Columns of a human's accounting: earnings, then spendings, then the profit and the total.
+// Columns of a human's accounting (CCoach.SHumanExtra.Accounting: 13): earnings, then spendings, then the week's
+// balance, where the net earnings (e_MA_Profit) and every spending (CWorldTour.Pay) add up.
 internal enum EMoney
 {
     e_MA_PlayEarning,
@@ -13,6 +14,6 @@ internal enum EMoney
     e_MA_BasicNeeds,
     e_MA_BankAgio,
     e_MA_Leisure,
-    e_MA_Profit,
-    e_MA_Total
+    e_MA_Total,
+    e_MA_Profit = e_MA_Total
 }

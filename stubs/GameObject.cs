@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine.GameObject: a named object holding a Transform and its other components, active or not,
-// placed in a scene (or, for a loaded prefab, outside every scene: it then gets no frame messages).
+// placed in a scene (or, for a loaded prefab, outside every scene: it then gets no frame messages). Missing art is a
+// blank placeholder (Resources), and so are its parts: a placeholder (or a copy of one) asked for a component or a
+// child it lacks gets a blank one under the type or name asked.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +11,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal readonly bool m_IsAsset;
+        internal bool m_Placeholder;
         internal SceneManagement.SceneData m_Scene;
         private bool m_ActiveSelf = true;
         private int m_Layer;
@@ -70,18 +73,33 @@ namespace UnityEngine
         {
             foreach (Component c in m_Components)
                 if (c is T t) return t;
-            return default(T);
+            return BlankPart<T>();
         }
 
-        // Depth first, on active objects only, as in Unity
+        private T BlankPart<T>()
+        {
+            if (!m_Placeholder || !typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T).IsAbstract) return default(T);
+            var c = (Component)Activator.CreateInstance(typeof(T), true);
+            Attach(c);
+            if (c is MonoBehaviour b && activeInHierarchy) b.WakeUp();
+            return (T)(object)c;
+        }
+
+        // Depth first: the object itself whatever its state, then its active children, as in Unity
         public T GetComponentInChildren<T>()
         {
-            if (!activeInHierarchy) return default(T);
-            T found = GetComponent<T>();
-            if (found != null) return found;
+            T found = FindInChildren<T>();
+            return found != null ? found : BlankPart<T>();
+        }
+
+        private T FindInChildren<T>()
+        {
+            foreach (Component c in m_Components)
+                if (c is T t) return t;
             foreach (Transform child in transform.m_Children)
             {
-                found = child.gameObject.GetComponentInChildren<T>();
+                if (!child.gameObject.activeInHierarchy) continue;
+                T found = child.gameObject.FindInChildren<T>();
                 if (found != null) return found;
             }
             return default(T);
@@ -123,7 +141,7 @@ namespace UnityEngine
         // Copy of this object and its children for Instantiate; every original is mapped to its copy
         internal GameObject CloneTree(Transform parent, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(name, false) { m_Layer = m_Layer, m_ActiveSelf = m_ActiveSelf };
+            var go = new GameObject(name, false) { m_Layer = m_Layer, m_ActiveSelf = m_ActiveSelf, m_Placeholder = m_Placeholder };
             map[this] = go;
             map[transform] = go.transform;
             go.transform.SetLocal(transform);

@@ -37,10 +37,10 @@ namespace UnityEngine
         internal static Object Placeholder(Type type, string path)
         {
             string name = Path.GetFileNameWithoutExtension(path);
-            if (type == typeof(GameObject)) return new GameObject(name, true);
+            if (type == typeof(GameObject)) return new GameObject(name, true) { m_Placeholder = true };
             if (typeof(Component).IsAssignableFrom(type))
             {
-                var go = new GameObject(name, true);
+                var go = new GameObject(name, true) { m_Placeholder = true };
                 var c = (Component)Activator.CreateInstance(type, true);
                 go.Attach(c);
                 return c;

@@ -51,6 +51,12 @@ namespace UnityEngine
                 Transform next = null;
                 foreach (Transform c in t.m_Children)
                     if (c.name == part) { next = c; break; }
+                if (next == null && t.gameObject.m_Placeholder && part.Length > 0)
+                {
+                    GameObject blank = new GameObject(part, t.gameObject.m_IsAsset) { m_Placeholder = true };
+                    blank.transform.SetParent(t, false);
+                    next = blank.transform;
+                }
                 if (next == null) return null;
                 t = next;
             }

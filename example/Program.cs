@@ -27,6 +27,7 @@ internal static class Program
     // The main scene: what Unity loads before the first frame
     internal static CGameTe BuildMainScene()
     {
+        Resources.folder = System.IO.Path.Combine(CTooFile.GetBasePath(), "Resources");   // the art built into the player
         GameObject SplitCam = new GameObject("SplitCamera");
         SplitCam.AddComponent<Camera>().enabled = false;
         GameObject MenuCam = new GameObject("CameraMenu3D");

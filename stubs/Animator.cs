@@ -114,12 +114,12 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public AnimatorUpdateMode updateMode { get; set; }
 
-        // Unity's hash of a state or parameter name: its CRC-32
+        // Unity's hash of a state or parameter name: its CRC-32 (a null name hashes as an empty one)
         public static int StringToHash(string name)
         {
-            byte[] b = Encoding.UTF8.GetBytes(name);
+            byte[] b = Encoding.UTF8.GetBytes(name ?? string.Empty);
             int h = (int)ImageEncoding.Crc32(b, 0, b.Length);
-            lock (s_Names) s_Names[h] = name;
+            lock (s_Names) s_Names[h] = name ?? string.Empty;
             return h;
         }
 

@@ -78,7 +78,8 @@ namespace UnityEngine
 
         private T BlankPart<T>()
         {
-            if (!m_Placeholder || !typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T).IsAbstract) return default(T);
+            // An IK rig (FinalIK) works only set up on the model's bones: a blank model has none
+            if (!m_Placeholder || !typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T).IsAbstract || typeof(T).Namespace == "RootMotion.FinalIK") return default(T);
             var c = (Component)Activator.CreateInstance(typeof(T), true);
             Attach(c);
             if (c is MonoBehaviour b && activeInHierarchy) b.WakeUp();

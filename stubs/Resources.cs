@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Resources, AssetBundle and TextAsset. Art is not shipped: an asset asked for loads as a blank
 // placeholder of the type asked, named after the last part of its path (a prefab is an empty object outside every
 // scene), and the same path gives the same object again. A bundle file that does not exist gives null, as in Unity.
+// Art may be given in a plain form: the host names the folder of the player's resources (Resources.folder), and an
+// asset whose path has a file <path>.json there is built from it (ResourceFile) instead of a blank placeholder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,8 +36,13 @@ namespace UnityEngine
             assetToUnload.m_Destroyed = true;
         }
 
+        // The folder of the player's resources (set by the host), null: none
+        public static string folder;
+
         internal static Object Placeholder(Type type, string path)
         {
+            Object described = ResourceFile.Load(type, path);
+            if (described != null) return described;
             string name = Path.GetFileNameWithoutExtension(path);
             if (type == typeof(GameObject)) return new GameObject(name, true) { m_Placeholder = true };
             if (typeof(Component).IsAssignableFrom(type))

@@ -688,6 +688,9 @@ internal class CBall : CObject3D
 			m_NbRebound++;
 			if (m_NbRebound == 1 && !m_HitWall)
 				CheckFault(ref m_AllReboundPos[0], false, false);
+			if (m_NbRebound == 1 && m_NbStrike == 1 && m_pCourt != null && m_pCourt.m_GameState == EGameState.e_GS_Service)	// the serve lands: the server's serve stats
+				m_pCourt.m_Player[m_pCourt.m_Server].SaveStrikeResult(EStrikeStat.e_1stService + m_pCourt.m_ServiceNum, ref m_AllReboundPos[0],
+					m_Net == ENet.e_Stopped ? SStrikeResult.EResult.e_InNet : m_Fault != EFault.e_None ? SStrikeResult.EResult.e_Out : SStrikeResult.EResult.e_InPlay);
 			if (m_pCourt != null)
 				m_pCourt.PlaySound(-1, false, ESoundTe.e_Snd_ground, GetPan(), true, 0, m_pCourt.m_ReboundSound);
 		}

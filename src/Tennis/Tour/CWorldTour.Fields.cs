@@ -332,7 +332,7 @@ internal partial class CWorldTour
     internal static readonly float[] m_StyleToMinDoublesSpiritBonus = { -5, -5, 0, 0, 5, 5, 10, 15, 0 };
     internal static readonly float[] m_StyleToSpeeding = { -4f, -3f, 1f, -2f, 3f, 0f, 1f, 4f, -1f, 2f };
     internal static readonly float[] m_AdjustDouble = { 0.5f, 0.6f, 0.8f, 0.7f, 1f, 1.2f, 1.3f, 1.5f, 0.8f };
-    internal static readonly float[] m_VolleyTrainingBonus = { 0f, 0f, 0.05f, 0f, 0.1f, 0.1f, 0.15f, 0.25f, 0f };
+    internal static readonly float[] m_VolleyTrainingBonus = { 0f, 0f, 0.05f, 0f, 0.1f, 0.1f, 0.15f, 0.25f, 0f, 0.2f };
     // efficiency of a player of style [s] playing the tactic [t]
     internal static readonly float[,] m_StyleToTacticEfficiency = NewTacticEfficiency();
     // skill bonus of each style ([style, skill], also read by the 3d players: > 0 = the style's strong skills)

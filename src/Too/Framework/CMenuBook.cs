@@ -85,6 +85,7 @@ internal class CMenuBook
                 continue;
             }
             CMenuManagerSys.m_pCurrentMenu = pMenu;
+            if (System.Text.RegularExpressions.Regex.IsMatch(Line, "%[0-9]")) pMenu.SetParamSet();   // a menu that reads its parameters has them
             switch (Command)
             {
                 case "title":

@@ -1,8 +1,8 @@
-// The serve/return dependent values run from e_RotationPush_Normal to e_AttackStyle_Control.
+// The serve values, e_RotationPush_Normal to e_AttackStyle_Control, are set for the first and the second serve; the
+// others for the service games and the return games. 18 values (the demo and save files store 18, the XP boost last).
 internal enum ECoachingValue
 {
     e_EnergySpending,
-    e_XpBoost,
     e_Baseline,
     e_ReturnDistance,
     e_ReturnAgressivity,
@@ -16,10 +16,11 @@ internal enum ECoachingValue
     e_Dropshot,
     e_SlicedBH,
     e_CrossCourtVsDownTheLinePassing,
-    e_RotationPush_Normal,
     e_ServeSpeed,
     e_ServeSpin,
     e_ServeAimLine,
-    e_AttackStyle_Control,
-    e_Nb
+    e_XpBoost,
+    e_Nb,
+    e_RotationPush_Normal = e_ServeSpeed,
+    e_AttackStyle_Control = e_ServeAimLine
 }

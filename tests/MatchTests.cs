@@ -38,17 +38,11 @@ public class MatchTests : IDisposable
         return Path.Combine(d.FullName, "data");
     }
 
-    // The game's main object, as the scene holds it: CGameTe on the main camera, with the split-screen camera
+    // The game's main object, as the program's start builds the main scene (CGameTe on the main camera)
     private static void Boot()
     {
         if (s_Game == null)
-        {
-            GameObject Cam = new GameObject("Main Camera");
-            Cam.AddComponent<Camera>();
-            Cam.AddComponent<AudioListener>();
-            s_Game = Cam.AddComponent<CGameTe>();
-            s_Game.m_SplitCam = new GameObject("Split Camera").AddComponent<Camera>();
-        }
+            s_Game = Program.BuildMainScene();
         for (int i = 0; i < 600 && (CGameSys.m_Initializing != CGameSys.EInitializing.e_None || CGameSys.m_pCurrent == null); i++)
             PlayerLoopStandIn.Step();
         Assert.Equal(CGameSys.EInitializing.e_None, CGameSys.m_Initializing);

@@ -149,8 +149,17 @@ public class MatchTests : IDisposable
     [Fact]
     public void ScoringDeuceAdvantageTieBreakLastSetAndChangesOfEndsAndServer()
     {
+        // A match of two sets: the full version's (a trial plays one set); this test's own call, given back at its end
+        CGameSys.m_Trial = false;
+        try { PlayScoring(); }
+        finally { CGameSys.m_Trial = true; }
+    }
+
+    private static void PlayScoring()
+    {
         CCourt Court = StartMatch(2, 6, ETieInLastSet.e_Off);
         int Server = Court.m_ServerTeam & 1;
+        int Ends = Court.m_PlaySide.m_Side;
 
         // Deuce, advantage, back to deuce, game
         Points(Court, "010101");
@@ -168,8 +177,7 @@ public class MatchTests : IDisposable
         Assert.Equal(0, Court.m_Points[0] + Court.m_Points[1]);
         // After the first game: the other team serves and the players change ends
         Assert.NotEqual(Server, Court.m_ServerTeam & 1);
-        Assert.Equal(ESwapEnds.e_SwapEnds_Play, Court.m_WillSwapEnds);
-        Court.m_WillSwapEnds = ESwapEnds.e_SwapEnds_None;
+        Assert.Equal(-Ends, Court.m_PlaySide.m_Side);
 
         // 6-6 in the first set: a tie-break to 7, won by two, the server changing after its first point, then every two
         while (Court.m_Score[0][0] + Court.m_Score[0][1] < 12)
@@ -178,14 +186,15 @@ public class MatchTests : IDisposable
         Assert.Equal(6, Court.m_Score[0][1]);
         Assert.Equal(3, Court.m_Tie);
         Assert.Equal(2, Court.m_Match);
-        Court.m_WillSwapEnds = ESwapEnds.e_SwapEnds_None;
+        Ends = Court.m_PlaySide.m_Side;
         int TieServer = Court.m_ServerTeam & 1;
         Points(Court, "0");
         Assert.NotEqual(TieServer, Court.m_ServerTeam & 1);
         Points(Court, "11");
         Assert.Equal(TieServer, Court.m_ServerTeam & 1);
+        Assert.Equal(Ends, Court.m_PlaySide.m_Side);
         Points(Court, "001");                                    // 3-3: six points, the players change ends
-        Assert.Equal(ESwapEnds.e_SwapEnds_Play, Court.m_WillSwapEnds);
+        Assert.Equal(-Ends, Court.m_PlaySide.m_Side);
         Points(Court, "010101");                                 // 6-6 in the tie-break: not yet
         Assert.Equal(0, Court.m_Set[0] + Court.m_Set[1]);
         Points(Court, "00");                                     // 8-6

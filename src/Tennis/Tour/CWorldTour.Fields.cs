@@ -486,9 +486,10 @@ internal partial class CWorldTour
 
     private static string[] NewMenuName()
     {
-        string[] Names = Enum.GetNames(typeof(EMenu));
-        for (int i = 0; i < Names.Length; i++)
-            Names[i] = "WT_" + Names[i].Substring("e_Menu_".Length);
+        string[] Names = new string[(int)EMenu.e_Menu_NewTrainer + 1];
+        foreach (System.Reflection.FieldInfo f in typeof(EMenu).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            if (Names[(int)f.GetValue(null)] == null)           // the first name of a value (ChampionShip, Season: aliases)
+                Names[(int)f.GetValue(null)] = "WT_" + f.Name.Substring("e_Menu_".Length);
         return Names;
     }
 

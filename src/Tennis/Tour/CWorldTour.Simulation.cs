@@ -198,7 +198,7 @@ internal partial class CWorldTour
             pb.Skill[(int)ESkill.e_ShortTermForm] = Mathf.Max(0f, pb.Skill[(int)ESkill.e_ShortTermForm] - Cost * (1.25f - pb.Skill[(int)ESkill.e_Stamina] * 0.005f));
             CopyBackSkill(m_Mp[i]);
         }
-        if (MatchEnded)
+        if (MatchEnded || m_HumanMatch == EHumanMatch.e_None)      // injuries in the matches the human plays or watches, as on court
             return -1;
         for (int i = 0; i < m_Mi.NbPlayer; i++)
         {

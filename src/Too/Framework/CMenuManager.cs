@@ -10,7 +10,9 @@ using UnityEngine;
 //   wt_load [File]         loads a career of the profile (WT_Current.Sav when left out)
 //   wt_save [File]
 //   wt <Method> [params]   runs CWorldTour.<Method>(CMenuItem.SAction), or a slide method (item, ref action,
-//                          way, ref ret, ref sound), with the parameters written after it
+//                          way, ref ret, ref sound), with the parameters written after it; any other method gets
+//                          the parameters as its arguments (left out: their defaults)
+//   wtcfg <Method> <Section/Key> [params]   the same, the method's result (its action's entry) going to Section/Key
 //   countryflag            (item line) the item shows the flag of the player's country (Intern/Country)
 internal class CMenuManager : CMenuManagerSys
 {
@@ -25,7 +27,7 @@ internal class CMenuManager : CMenuManagerSys
 
     internal CImage m_pCountryFlag;
     int m_CountryFlagNum = -1;
-    readonly Dictionary<CMenuItem.SAction, MethodInfo> m_TourMethod = new Dictionary<CMenuItem.SAction, MethodInfo>();
+    readonly Dictionary<CCfg, MethodInfo> m_TourMethod = new Dictionary<CCfg, MethodInfo>();
 
     public override bool ParseItemAction(CMenuItem Item, CMenuItem.SAction Action, string Command, string Buf, ref int Offset, CMenu pMenu)
     {
@@ -36,21 +38,33 @@ internal class CMenuManager : CMenuManagerSys
             case "wt_load":     Action.Action = (EAction)EActionTour.e_Action_WT_Load; break;
             case "wt_save":     Action.Action = (EAction)EActionTour.e_Action_WT_Save; break;
             case "wt":
+            case "wtcfg":
                 string Name = CInterpreter.GetToken(Buf, ref Offset);
-                MethodInfo Method = typeof(CWorldTour).GetMethod(Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.IgnoreCase);
+                MethodInfo Method = null;                       // of overloads, the menu form (action first), else the first one
+                foreach (MethodInfo m in typeof(CWorldTour).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
+                    if (string.Equals(m.Name, Name, StringComparison.OrdinalIgnoreCase) && Array.TrueForAll(m.GetParameters(), p => IsScriptType(p.ParameterType))
+                        && (Method == null || m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(CMenuItem.SAction)))
+                        Method = m;
                 if (Method == null)
                 {
                     Debug.LogWarningFormat("Warning: CWorldTour has no method '{0}' (Item '{1}/{2}')", Name, pMenu.m_Name, Item.m_gi.m_Name);
                     return false;
                 }
                 Action.Action = (EAction)EActionTour.e_Action_WT_Method;
-                m_TourMethod[Action] = Method;
+                m_TourMethod[Action.pCfg] = Method;
+                if (Command == "wtcfg") Offset = Action.pCfg.ParseEntry(Buf, Offset);
                 break;
             default:
                 return base.ParseItemAction(Item, Action, Command, Buf, ref Offset, pMenu);
         }
         ParseParams(Action, Buf, ref Offset, Item, pMenu);
         return true;
+    }
+
+    static bool IsScriptType(Type T)
+    {
+        if (T.IsByRef) T = T.GetElementType();
+        return T.IsPrimitive || T.IsEnum || T == typeof(string) || T == typeof(CMenuItem.SAction) || T == typeof(CMenuItem);
     }
 
     public override bool ParseItemCommand(CMenuItem Item, ref string Command, string Buf, ref int Offset, CMenu pMenu, ref int ActionToCopy, ref int NextLine, ref bool ToJustify)
@@ -67,10 +81,24 @@ internal class CMenuManager : CMenuManagerSys
         switch ((EActionTour)Action.Action)
         {
             case EActionTour.e_Action_WT_Method:
-                MethodInfo Method = m_TourMethod[Action];
-                if (Method.GetParameters().Length == 1)
+                MethodInfo Method = m_TourMethod[Cfg];
+                ParameterInfo[] Param = Method.GetParameters();
+                if (Param.Length != 5 || Param[0].ParameterType != typeof(CMenuItem))
                 {
-                    if (Way == 0) Method.Invoke(CGame.m_Tour, new object[] { Action });
+                    if (Way != 0) return false;
+                    object[] Args = new object[Param.Length];
+                    for (int i = 0, p = 0; i < Param.Length; i++)
+                    {
+                        Type T = Param[i].ParameterType.IsByRef ? Param[i].ParameterType.GetElementType() : Param[i].ParameterType;
+                        if (T == typeof(CMenuItem.SAction)) Args[i] = Action;
+                        else if (Param[0].ParameterType == typeof(CMenuItem.SAction) || p >= Cfg.m_NbParam)
+                            Args[i] = Param[i].HasDefaultValue ? Param[i].DefaultValue : (T.IsValueType ? Activator.CreateInstance(T) : null);
+                        else if (T.IsEnum) Args[i] = Enum.ToObject(T, Cfg.GetInt(p++));
+                        else if (T == typeof(string)) Args[i] = Cfg.GetString(p++);
+                        else Args[i] = Convert.ChangeType(T == typeof(bool) ? Cfg.GetBool(p++) : (object)Cfg.GetValue(p++), T);
+                    }
+                    object Result = Method.Invoke(CGame.m_Tour, Args);
+                    if (Result != null && Array.IndexOf(Args, Action) < 0) Cfg.SetString(Convert.ToString(Result, System.Globalization.CultureInfo.InvariantCulture), -1);
                     return false;
                 }
                 object[] Arg = { pItem, ActionNum, Way, Ret, Sound };

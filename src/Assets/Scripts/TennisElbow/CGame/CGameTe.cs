@@ -744,11 +744,11 @@ partial class CGameTe : CGame
 			Debug.Log(Info);
 		}
 
-		m_WaitForTourThread.Set();
-
 		CGame.m_Tour.m_InProcess = false;
 
 		m_TourThreadInDeepCall = DeepCall;
+
+		m_WaitForTourThread.Set();
 
 		m_WaitForMainThread.WaitOne();
 

@@ -19,7 +19,7 @@ internal partial class CWorldTour
 		string Name = CTooFile.CleanFilename(pBnk.Name);
 		string Filename = string.Format("{0}{1}_YearlyStat # {2}.csv", CGameSys.m_DataFolder, "TEM2", Name);
 
-		 CTooFile File = CTooFile.Create(Filename);
+		 CTooFile File = CTooFile.Create(Filename, true);
 		if (File == null)
 		{
 			Debug.LogWarningFormat("Warning: can't create CSV file '{0}'\n", Filename);

@@ -677,7 +677,8 @@ internal class CPlayerBnk
         }
         Grunt = (byte)Ini.GetInt(Section, "Grunt", Grunt);
         GruntFrequency = (byte)Ini.GetInt(Section, "GruntFrequency", GruntFrequency);
-        LoadCharacterSheetInfo(Section);
+        if (Init || CGame.m_TE)                 // the manager's menus don't edit the skills (the tour's saves import the menus)
+            LoadCharacterSheetInfo(Section);
     }
 
     // Body, hand, skills and talents from the character sheet

@@ -437,7 +437,7 @@ internal partial class CWorldTour
         m_Global = new SDynamicGlobal();
         m_MenuDraw = new SMenuDraw();
         m_Davis = CArray.New<SDavisCup>(2, true);
-        m_Country = CArray.New<CCountry>(es_MaxCountry, true);
+        m_Country = CArray.New<CCountry>(256, true);               // FlagWinningDavisCountry clears 256
         m_ActivePlayerDb = CArray.New<SActivePlayerDb>(2, m_MaxYear, true);
         m_pTournamentResultDb = new CByteBuffer[m_MaxYear];
         m_pHeadToHeadCache = new SHeadToHead[es_NbH2hCache][];

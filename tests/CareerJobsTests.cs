@@ -4,15 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
-
-[CollectionDefinition("CareerLock", DisableParallelization = true)]
-public class CareerLockCollection { }
+using static Career;
 
 // The World Tour's jobs (issue 10, items 2-6) played from the program's start as a player plays them: the example
 // in its own process (GameProcess), fed key lines, its screens and files read back. A trial's first career is a
 // men's or a women's one, drawn at random; the calendar is the same in both. In the menus, Return on a question
 // takes its first answer, which always goes on, so a run of Returns plays week after week.
-public class CareerJobsTests
+internal static class Career
 {
     // ----- Key lines
     internal static string[] Keys(params object[] Parts)
@@ -40,18 +38,22 @@ public class CareerJobsTests
     }
 
     // The texts of the screens whose first line matches Title
-    internal static List<string[]> ScreensOf(GameProcess Game, string Title)
+    internal static List<string[]> ScreensOf(GameProcess Game, string Title) { return ScreensOf(Game.Screens, Title); }
+
+    internal static List<string[]> ScreensOf(string Screens, string Title)
     {
-        return Regex.Split(Game.Screens, @"^--- screen, frame \d+ ---\r?\n", RegexOptions.Multiline)
+        return Regex.Split(Screens, @"^--- screen, frame \d+ ---\r?\n", RegexOptions.Multiline)
             .Select(s => s.Split('\n').Select(l => l.TrimEnd('\r')).ToArray())
             .Where(s => s.Length > 0 && Regex.IsMatch(s[0], Title)).ToList();
     }
 
     // The weeks the hub showed ("2017, week 3"), in order (a week shown again after another menu counted once)
-    internal static List<string> Weeks(GameProcess Game)
+    internal static List<string> Weeks(GameProcess Game) { return Weeks(Game.Screens); }
+
+    internal static List<string> Weeks(string Screens)
     {
         List<string> Weeks = new List<string>();
-        foreach (string[] s in ScreensOf(Game, "^World Tour: "))
+        foreach (string[] s in ScreensOf(Screens, "^World Tour: "))
         {
             string Week = Regex.Match(s.Length > 1 ? s[1] : "", @"^  (\d+, week \d+):").Groups[1].Value;
             if (Week.Length > 0 && (Weeks.Count == 0 || Weeks[Weeks.Count - 1] != Week)) Weeks.Add(Week);
@@ -65,7 +67,11 @@ public class CareerJobsTests
         Assert.True(m.Success, $"no '{Before} N' in '{Line}'");
         return float.Parse(m.Groups[1].Value.Replace(",", ""), System.Globalization.CultureInfo.InvariantCulture);
     }
+}
 
+// Jobs 2, 4 and 6
+public class CareerJobsTests
+{
     // 2. A new career: the player made and changed, the calendar, a tournament planned and entered through its
     //    qualifying (the rules give a player without a ranking the qualifying of a Challenger)
     [Fact]
@@ -96,48 +102,6 @@ public class CareerJobsTests
             Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
         }
     }
-    // 3. Weeks played: the draw of the human's tournament, his match simulated, the week's result (round, points,
-    //    prize), his expenses, the ranking of every week; the season ends and the next begins; the events of the
-    //    calendar (the Masters Cup, the Team Cup) played, their champions in the records after a restart
-    [Fact]
-    public void WeeksArePlayedThroughTheSeasonWithItsEvents()
-    {
-        using (var Game = new GameProcess())
-        {
-            Assert.Equal(0, Game.Play(100000, Keys(ToHub, PlanChallenger, Times(70, "Return"), Quit)));
-
-            Assert.NotEmpty(ScreensOf(Game, "^Draw of Porment Challenger"));
-            Assert.Contains(ScreensOf(Game, "^Porment Challenger: Player - "), s => s.Contains("  Round: Qualifying 1st round"));
-            string[] Result = ScreensOf(Game, "^Week's result: Porment Challenger").Single();
-            Assert.Matches(@"^  Reached: ", Result[1]);
-            Assert.Matches(@"^  Points \d+, rank \d+$", Result[2]);
-            Assert.Matches(@"^  Prize [\d,]+ \$, taxes [\d,]+ \$$", Result[3]);
-            Assert.True(Number(Result[3], "Prize") > 0);
-            Assert.NotEqual(261, Number(Result[2], "rank"));                   // the ranking made again that week
-            string[] Travel = ScreensOf(Game, "^Travel: ").First();
-            Assert.True(Number(Travel[0], "cash") < 3000);                      // the start's cash, less the first expenses
-
-            Assert.Single(ScreensOf(Game, "^Years left in the career: 24"));    // the season's end
-            Assert.Contains("2018, week 1", Weeks(Game));                       // the next one
-            foreach (string Auto in new[] { "Tour22.sav", "Tour23.sav", "Tour24.sav" })
-                Assert.True(File.Exists(Save(Game, Auto)), Auto);               // the weekly autosaves
-
-            // the program again: the player's year, the events' champions
-            Assert.Equal(0, Game.Play(5000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
-                "DownArrow", "DownArrow", "DownArrow", "Return", "DownArrow", "LeftArrow", "UpArrow", "Return",
-                "DownArrow", Times(18, "LeftArrow"), "UpArrow", "Return", "Escape", Quit)));
-            string[] Sheet = ScreensOf(Game, "^Player \\(").Last();
-            Assert.Matches(@"^  Career: \d+ wins, [1-9]\d* losses", Sheet[3]);
-            string[] Records = ScreensOf(Game, "^Records").Where(s => s.Contains("  Tournament: 102")).Last();
-            Assert.Contains("  Sorkgrour Masters Cup: 1 past champions", Records);
-            Assert.Matches(@"^  2017: \S+ d\. \S+ \d", Records[4]);
-            Records = ScreensOf(Game, "^Records").Where(s => s.Contains("  Tournament: 84")).Last();
-            Assert.Contains("  Liantstialv Team Cup: 1 past champions", Records);
-            Assert.Matches(@"^  2017: \S+ d\. \S+ \d", Records[4]);
-            Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
-        }
-    }
-
     // 4. Coach and staff: a trainer hired (his wage paid every week) and fired; the training hours of a tournament
     //    given to the rally, and the skills it trains up
     [Fact]
@@ -170,29 +134,6 @@ public class CareerJobsTests
         }
     }
 
-    // 5. The trial's limit: the career ends in its third season (saved in slot V), a new one starts; loading the
-    //    ended career ends it again
-    [Fact]
-    public void TrialCareerEndsInTheThirdSeasonAndStaysEnded()
-    {
-        using (var Game = new GameProcess())
-        {
-            Assert.Equal(0, Game.Play(100000, Keys(ToHub, Times(118, "Return"), Quit)));
-            Assert.Single(ScreensOf(Game, "^The trial is over: the trial career ends here \\(saved in slot V\\)"));
-            List<string> Played = Weeks(Game);
-            Assert.Contains("2018, week 52", Played);
-            Assert.DoesNotContain("2019, week 1", Played);                      // no third season
-            Assert.Equal("2016, week 52", Played[Played.IndexOf("2018, week 52") + 1]);  // a new career instead
-            Assert.True(File.Exists(Save(Game, "Tour21.sav")));
-
-            // the ended career loaded again (Load a career, slot V) and played on: it ends again
-            Assert.Equal(0, Game.Play(100000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "DownArrow", "Return",
-                Times(4, "DownArrow"), "Return", Times(3, "Return"), Quit)));
-            Assert.Single(ScreensOf(Game, "^The trial is over: the trial career ends here"));
-            Assert.DoesNotContain("2019, week 1", Weeks(Game));
-            Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
-        }
-    }
     // 6. Views and exports: the rankings (singles and doubles), the player sheet, the yearly CSV, the outfit kept
     //    in the career, the head-to-head with the opponent of the human's match, in the records
     [Fact]
@@ -242,9 +183,95 @@ public class CareerJobsTests
     }
 }
 
+// A career played through two seasons from the start (Challenger planned, then Return after Return): the first
+// season and a restart, then the second season to the trial's end and the ended career loaded again. Played once
+// for the two tests below.
+public sealed class TwoSeasons : IDisposable
+{
+    internal readonly GameProcess Game = new GameProcess();
+    internal readonly string Season, Restart, ToTrialEnd, Reloaded, Log;
+
+    public TwoSeasons()
+    {
+        Assert.Equal(0, Game.Play(100000, Keys(ToHub, PlanChallenger, Times(70, "Return"), Quit)));
+        Season = Game.Screens;
+        Assert.True(File.Exists(Save(Game, "Tour22.sav")) && File.Exists(Save(Game, "Tour23.sav")) && File.Exists(Save(Game, "Tour24.sav")));
+        Log = Game.Log;
+        // the program again: the player's sheet, the records of the Masters Cup (tournament 102) and the Team Cup (84)
+        Assert.Equal(0, Game.Play(5000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
+            "DownArrow", "DownArrow", "DownArrow", "Return", "DownArrow", "LeftArrow", "UpArrow", "Return",
+            "DownArrow", Times(18, "LeftArrow"), "UpArrow", "Return", "Escape", Quit)));
+        Restart = Game.Screens;
+        Log += Game.Log;
+        Assert.Equal(0, Game.Play(100000, Keys(ToHub, Times(55, "Return"), Quit)));
+        ToTrialEnd = Game.Screens;
+        Log += Game.Log;
+        // the ended career loaded again (Load a career, slot V) and played on
+        Assert.Equal(0, Game.Play(100000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "DownArrow", "Return",
+            Times(4, "DownArrow"), "Return", Times(3, "Return"), Quit)));
+        Reloaded = Game.Screens;
+        Log += Game.Log;
+    }
+
+    public void Dispose() { Game.Dispose(); }
+}
+
+public class CareerSeasonsTests : IClassFixture<TwoSeasons>
+{
+    private readonly TwoSeasons m_Run;
+
+    public CareerSeasonsTests(TwoSeasons Run) { m_Run = Run; }
+
+    // 3. Weeks played: the draw of the human's tournament, his match simulated, the week's result (round, points,
+    //    prize), his expenses, the ranking of every week; the season ends and the next begins, with the weekly
+    //    autosaves; the events of the calendar (the Masters Cup, the Team Cup) played, their champions in the records
+    [Fact]
+    public void WeeksArePlayedThroughTheSeasonWithItsEvents()
+    {
+        string Season = m_Run.Season;
+        Assert.NotEmpty(ScreensOf(Season, "^Draw of Porment Challenger"));
+        Assert.Contains(ScreensOf(Season, "^Porment Challenger: Player - "), s => s.Contains("  Round: Qualifying 1st round"));
+        string[] Result = ScreensOf(Season, "^Week's result: Porment Challenger").Single();
+        Assert.Matches(@"^  Reached: ", Result[1]);
+        Assert.Matches(@"^  Points \d+, rank \d+$", Result[2]);
+        Assert.Matches(@"^  Prize [\d,]+ \$, taxes [\d,]+ \$$", Result[3]);
+        Assert.True(Number(Result[3], "Prize") > 0);
+        Assert.NotEqual(261, Number(Result[2], "rank"));                       // the ranking made again that week
+        Assert.True(Number(ScreensOf(Season, "^Travel: ").First()[0], "cash") < 3000);   // the start's cash, less the expenses
+        Assert.Single(ScreensOf(Season, "^Years left in the career: 24"));      // the season's end
+        Assert.Contains("2018, week 1", Weeks(Season));                         // the next one
+
+        string[] Sheet = ScreensOf(m_Run.Restart, "^Player \\(").Last();
+        Assert.Matches(@"^  Career: \d+ wins, [1-9]\d* losses", Sheet[3]);
+        string[] Records = ScreensOf(m_Run.Restart, "^Records").Where(s => s.Contains("  Tournament: 102")).Last();
+        Assert.Contains("  Sorkgrour Masters Cup: 1 past champions", Records);
+        Assert.Matches(@"^  2017: \S+ d\. \S+ \d", Records[4]);
+        Records = ScreensOf(m_Run.Restart, "^Records").Where(s => s.Contains("  Tournament: 84")).Last();
+        Assert.Contains("  Liantstialv Team Cup: 1 past champions", Records);
+        Assert.Matches(@"^  2017: \S+ d\. \S+ \d", Records[4]);
+        Assert.DoesNotMatch("Crash(ed|ing) in", m_Run.Log);
+    }
+
+    // 5. The trial's limit: the career ends in its third season (saved in slot V), a new one starts; loading the
+    //    ended career ends it again
+    [Fact]
+    public void TrialCareerEndsInTheThirdSeasonAndStaysEnded()
+    {
+        Assert.Single(ScreensOf(m_Run.ToTrialEnd, "^The trial is over: the trial career ends here \\(saved in slot V\\)"));
+        List<string> Played = Weeks(m_Run.ToTrialEnd);
+        Assert.Contains("2018, week 52", Played);
+        Assert.DoesNotContain("2019, week 1", Played);                          // no third season
+        Assert.Equal("2016, week 52", Played[Played.IndexOf("2018, week 52") + 1]);   // a new career instead
+        Assert.True(File.Exists(Save(m_Run.Game, "Tour21.sav")));
+
+        Assert.Single(ScreensOf(m_Run.Reloaded, "^The trial is over: the trial career ends here"));
+        Assert.DoesNotContain("2019, week 1", Weeks(m_Run.Reloaded));
+        Assert.DoesNotMatch("Crash(ed|ing) in", m_Run.Log);
+    }
+}
+
 // 5. Save, load and continue; a locked save (the tour's own lock, CWorldTour.UnLock) is not loaded: the program
-//    says so and starts a new career. In a collection of its own: it sets the profile of the program's statics.
-[Collection("CareerLock")]
+//    says so and starts a new career
 public class CareerSaveTests
 {
     [Fact]
@@ -252,31 +279,31 @@ public class CareerSaveTests
     {
         using (var Game = new GameProcess())
         {
-            string[] ToSave = CareerJobsTests.Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return");
-            Assert.Equal(0, Game.Play(100000, CareerJobsTests.Keys(CareerJobsTests.ToHub, CareerJobsTests.Times(3, "Return"),
+            string[] ToSave = Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return");
+            Assert.Equal(0, Game.Play(100000, Keys(ToHub, Times(3, "Return"),
                 ToSave, "DownArrow", "Return",                                   // week 3 saved in slot B
-                CareerJobsTests.Times(6, "UpArrow"), "Return", "Return",         // weeks 4 and 5
-                CareerJobsTests.Times(7, "DownArrow"), "Return", "DownArrow", "DownArrow", "Return",   // slot B loaded
-                CareerJobsTests.Quit)));
-            Assert.Contains("2017, week 5", CareerJobsTests.Weeks(Game));
-            Assert.StartsWith("  2017, week 3:", CareerJobsTests.ScreensOf(Game, "^World Tour: Player$").Last()[1]);
-            Assert.True(File.Exists(CareerJobsTests.Save(Game, "Tour01.sav")));
+                Times(6, "UpArrow"), "Return", "Return",         // weeks 4 and 5
+                Times(7, "DownArrow"), "Return", "DownArrow", "DownArrow", "Return",   // slot B loaded
+                Quit)));
+            Assert.Contains("2017, week 5", Weeks(Game));
+            Assert.StartsWith("  2017, week 3:", ScreensOf(Game, "^World Tour: Player$").Last()[1]);
+            Assert.True(File.Exists(Save(Game, "Tour01.sav")));
 
             // the program again: the career goes on from WT_Current.Sav (saved on quitting)
-            Assert.Equal(0, Game.Play(100000, CareerJobsTests.Keys(CareerJobsTests.ToHub, "Return", CareerJobsTests.Quit)));
-            Assert.StartsWith("  2017, week 3:", CareerJobsTests.ScreensOf(Game, "^World Tour: Player$").First()[1]);
-            Assert.Equal(new[] { "2017, week 3", "2017, week 4" }, CareerJobsTests.Weeks(Game));
+            Assert.Equal(0, Game.Play(100000, Keys(ToHub, "Return", Quit)));
+            Assert.StartsWith("  2017, week 3:", ScreensOf(Game, "^World Tour: Player$").First()[1]);
+            Assert.Equal(new[] { "2017, week 3", "2017, week 4" }, Weeks(Game));
 
             // the saves locked: the program says so and starts a new career; the locked slot gives a new one too
             string OldProfile = CGameSys.m_Profile;
             CGameSys.m_Profile = Path.Combine(Game.Profile, "Profiles", "Default");
             new CWorldTour().UnLock(true);
             CGameSys.m_Profile = OldProfile;
-            Assert.Equal(0, Game.Play(100000, CareerJobsTests.Keys("wait 30", "Return", CareerJobsTests.ToHub,
+            Assert.Equal(0, Game.Play(100000, Keys("wait 30", "Return", ToHub,
                 "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return",   // Load a career
-                "DownArrow", "DownArrow", "Return", CareerJobsTests.Quit)));                                         // slot B
-            Assert.Single(CareerJobsTests.ScreensOf(Game, "^The saved careers are locked \\(this copy runs as a trial\\): a new career starts"));
-            Assert.All(CareerJobsTests.ScreensOf(Game, "^World Tour: Player$"), s => Assert.StartsWith("  2016, week 52:", s[1]));
+                "DownArrow", "DownArrow", "Return", Quit)));                                         // slot B
+            Assert.Single(ScreensOf(Game, "^The saved careers are locked \\(this copy runs as a trial\\): a new career starts"));
+            Assert.All(ScreensOf(Game, "^World Tour: Player$"), s => Assert.StartsWith("  2016, week 52:", s[1]));
             Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
         }
     }

@@ -754,6 +754,9 @@ internal class CPlayerBnk
         for (int c = 0; c < 2; c++)
             for (int w = 0; w < 52; w++)
                 Career[c][w].Save(Fp);
+        Fp.WriteBool(Evolve.RankPerYear != null);      // a player made during the game evolves as the bank's (no EvolveBasePlayer chunk for him)
+        if (Evolve.RankPerYear != null)
+            Evolve.Save(Fp);
         return GetSaveVersion();
     }
 
@@ -814,5 +817,7 @@ internal class CPlayerBnk
         for (int c = 0; c < 2; c++)
             for (int w = 0; w < 52; w++)
                 Career[c][w].Load(Fp, Version);
+        if (Fp.ReadBool())
+            Evolve.Load(Fp, Version, this);
     }
 }

@@ -37,6 +37,47 @@ internal static class Career
         return File.Exists(Women) ? Women : Men;
     }
 
+    // GameProcess.Play, with each key line sent once the screens have answered the line before (a new screen, or
+    // 5 s): the tour's thread may take longer than the second the main thread waits for it (the first week's code
+    // compiled on a loaded machine), and a key line read meanwhile goes to no menu. "wait" lines go at once.
+    internal static int Play(GameProcess Game, int MaxFrames, string[] Lines)
+    {
+        var Info = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" " + MaxFrames)
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+        };
+        Info.Environment["TEM2_PROFILE"] = Game.Profile;
+        var Out = new System.Text.StringBuilder();
+        var Err = new System.Text.StringBuilder();
+        int NbScreen = 0;
+        using (var P = System.Diagnostics.Process.Start(Info))
+        {
+            P.OutputDataReceived += (o, e) => { if (e.Data != null) lock (Out) { Out.AppendLine(e.Data); if (e.Data.StartsWith("--- screen")) NbScreen++; } };
+            P.ErrorDataReceived += (o, e) => { if (e.Data != null) lock (Err) Err.AppendLine(e.Data); };
+            P.BeginOutputReadLine();
+            P.BeginErrorReadLine();
+            foreach (string Line in Lines)
+            {
+                int Before;
+                lock (Out) Before = NbScreen;
+                P.StandardInput.WriteLine(Line);
+                P.StandardInput.Flush();
+                if (Line.StartsWith("wait") || Line == "quit")
+                    continue;
+                for (var Clock = System.Diagnostics.Stopwatch.StartNew(); Clock.ElapsedMilliseconds < 5000 && !P.HasExited; System.Threading.Thread.Sleep(2))
+                    lock (Out)
+                        if (NbScreen > Before)
+                            break;
+            }
+            P.StandardInput.Close();
+            if (!P.WaitForExit(600000)) P.Kill(true);
+            P.WaitForExit();
+            lock (Out) Game.Screens = Out.ToString();
+            lock (Err) Game.Log = Err.ToString();
+            return P.ExitCode;
+        }
+    }
+
     // The texts of the screens whose first line matches Title
     internal static List<string[]> ScreensOf(GameProcess Game, string Title) { return ScreensOf(Game.Screens, Title); }
 
@@ -79,7 +120,7 @@ public class CareerJobsTests
     {
         using (var Game = new GameProcess())
         {
-            Assert.Equal(0, Game.Play(100000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "Return",   // World Tour, New career
+            Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "Return",   // World Tour, New career
                 "DownArrow", "DownArrow", "RightArrow", "RightArrow",          // the country
                 "DownArrow", "DownArrow", "DownArrow", "Return",               // Start the career
                 PlanChallenger, Times(8, "Return"), Quit)));
@@ -109,7 +150,7 @@ public class CareerJobsTests
     {
         using (var Game = new GameProcess())
         {
-            Assert.Equal(0, Game.Play(100000, Keys(ToHub, "DownArrow", "DownArrow", "DownArrow", "Return",     // Coach and staff
+            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "DownArrow", "Return",     // Coach and staff
                 "DownArrow", "DownArrow", "Return", "Escape", "UpArrow", "UpArrow", "UpArrow",                // hire the first trainer
                 PlanChallenger, Times(6, "Return"), "DownArrow", "Return", Times(6, "Return"), Quit)));      // the training: rally
 
@@ -122,7 +163,7 @@ public class CareerJobsTests
             Assert.NotEmpty(ScreensOf(Game, "^Porment Challenger: Player - "));   // the match after the training
 
             // the program again: the skills trained, the wages paid; the trainer fired
-            Assert.Equal(0, Game.Play(5000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
+            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
                 "DownArrow", "Return", "DownArrow", "DownArrow", "Return", "Escape", Quit)));
             string[] Sheet = ScreensOf(Game, "^Player \\(").Last();
             string Skills = Sheet.Single(l => l.StartsWith("  Forehand "));
@@ -141,7 +182,7 @@ public class CareerJobsTests
     {
         using (var Game = new GameProcess())
         {
-            Assert.Equal(0, Game.Play(100000, Keys(ToHub, Times(4, "DownArrow"), "Return", "DownArrow", "Return", "Escape",   // rankings
+            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, Times(4, "DownArrow"), "Return", "DownArrow", "Return", "Escape",   // rankings
                 "UpArrow", "UpArrow", "Return", "DownArrow", "DownArrow", "Return",                                          // player sheet, CSV
                 "UpArrow", "Return", "DownArrow", "Return", "DownArrow", "DownArrow", "Return", "Escape",                    // a blue shirt
                 "UpArrow", "UpArrow", PlanChallenger, Times(16, "Return"),                                                     // a match
@@ -176,7 +217,7 @@ public class CareerJobsTests
             Assert.Matches("^  Head-to-head with the last opponent, " + Regex.Escape(Opponent) + @": (1-0|0-1)$", H2h);
 
             // the program again: the outfit is the career's
-            Assert.Equal(0, Game.Play(5000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "DownArrow", "Return", Quit)));
+            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "DownArrow", "Return", Quit)));
             Assert.Contains(ScreensOf(Game, "^Outfit of Player"), s => s.Contains("  Shirt: 0 1 255 170 100 100 25 0"));
             Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
         }
@@ -193,21 +234,21 @@ public sealed class TwoSeasons : IDisposable
 
     public TwoSeasons()
     {
-        Assert.Equal(0, Game.Play(100000, Keys(ToHub, PlanChallenger, Times(70, "Return"), Quit)));
+        Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, PlanChallenger, Times(70, "Return"), Quit)));
         Season = Game.Screens;
         Assert.True(File.Exists(Save(Game, "Tour22.sav")) && File.Exists(Save(Game, "Tour23.sav")) && File.Exists(Save(Game, "Tour24.sav")));
         Log = Game.Log;
         // the program again: the player's sheet, the records of the Masters Cup (tournament 102) and the Team Cup (84)
-        Assert.Equal(0, Game.Play(5000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
+        Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
             "DownArrow", "DownArrow", "DownArrow", "Return", "DownArrow", "LeftArrow", "UpArrow", "Return",
             "DownArrow", Times(18, "LeftArrow"), "UpArrow", "Return", "Escape", Quit)));
         Restart = Game.Screens;
         Log += Game.Log;
-        Assert.Equal(0, Game.Play(100000, Keys(ToHub, Times(55, "Return"), Quit)));
+        Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, Times(55, "Return"), Quit)));
         ToTrialEnd = Game.Screens;
         Log += Game.Log;
         // the ended career loaded again (Load a career, slot V) and played on
-        Assert.Equal(0, Game.Play(100000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "DownArrow", "Return",
+        Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "DownArrow", "Return",
             Times(4, "DownArrow"), "Return", Times(3, "Return"), Quit)));
         Reloaded = Game.Screens;
         Log += Game.Log;
@@ -280,7 +321,7 @@ public class CareerSaveTests
         using (var Game = new GameProcess())
         {
             string[] ToSave = Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return");
-            Assert.Equal(0, Game.Play(100000, Keys(ToHub, Times(3, "Return"),
+            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, Times(3, "Return"),
                 ToSave, "DownArrow", "Return",                                   // week 3 saved in slot B
                 Times(6, "UpArrow"), "Return", "Return",         // weeks 4 and 5
                 Times(7, "DownArrow"), "Return", "DownArrow", "DownArrow", "Return",   // slot B loaded
@@ -290,7 +331,7 @@ public class CareerSaveTests
             Assert.True(File.Exists(Save(Game, "Tour01.sav")));
 
             // the program again: the career goes on from WT_Current.Sav (saved on quitting)
-            Assert.Equal(0, Game.Play(100000, Keys(ToHub, "Return", Quit)));
+            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "Return", Quit)));
             Assert.StartsWith("  2017, week 3:", ScreensOf(Game, "^World Tour: Player$").First()[1]);
             Assert.Equal(new[] { "2017, week 3", "2017, week 4" }, Weeks(Game));
 
@@ -299,7 +340,7 @@ public class CareerSaveTests
             CGameSys.m_Profile = Path.Combine(Game.Profile, "Profiles", "Default");
             new CWorldTour().UnLock(true);
             CGameSys.m_Profile = OldProfile;
-            Assert.Equal(0, Game.Play(100000, Keys("wait 30", "Return", ToHub,
+            Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "Return", ToHub,
                 "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return",   // Load a career
                 "DownArrow", "DownArrow", "Return", Quit)));                                         // slot B
             Assert.Single(ScreensOf(Game, "^The saved careers are locked \\(this copy runs as a trial\\): a new career starts"));

@@ -31,6 +31,7 @@ public class TourTests : IDisposable
         CToo.m_Ini.SetValue("Intern", "AutoNbBaseCourt", 9);              // CGame.StaticInit: the courts found in data/Courts
         CToo.m_Ini.SetValue("WT_Static", "WTA", 0);
         CToo.m_Ini.SetValue("Game", "AutoWeeklySave", 0);
+        CMenuManagerSys.Manager.Dispose();                                // no menu (a test before may have loaded the scripts)
     }
 
     public void Dispose()

@@ -282,8 +282,11 @@ public class CareerSeasonsTests : IClassFixture<TwoSeasons>
         Assert.Single(ScreensOf(Season, "^Years left in the career: 24"));      // the season's end
         Assert.Contains("2018, week 1", Weeks(Season));                         // the next one
 
+        Assert.Contains(ScreensOf(Season, "^Porment Challenger: Player - "), s => s.Any(l => Regex.IsMatch(l, @"^  Form of the day \d+ %, energy [\d.]+ %")));
         string[] Sheet = ScreensOf(m_Run.Restart, "^Player \\(").Last();
         Assert.Matches(@"^  Career: \d+ wins, [1-9]\d* losses", Sheet[3]);
+        Assert.True(Number(Sheet[4], "Cash") < 0);                              // a season's expenses
+        Assert.True(Number(Sheet.Single(l => l.StartsWith("  Forehand ")), "Forehand") < 5);   // skills untrained drop
         string[] Records = ScreensOf(m_Run.Restart, "^Records").Where(s => s.Contains("  Tournament: 102")).Last();
         Assert.Contains("  Sorkgrour Masters Cup: 1 past champions", Records);
         Assert.Matches(@"^  2017: \S+ d\. \S+ \d", Records[4]);

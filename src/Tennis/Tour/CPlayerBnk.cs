@@ -677,7 +677,8 @@ internal class CPlayerBnk
         }
         Grunt = (byte)Ini.GetInt(Section, "Grunt", Grunt);
         GruntFrequency = (byte)Ini.GetInt(Section, "GruntFrequency", GruntFrequency);
-        LoadCharacterSheetInfo(Section);
+        if (Init || CGame.m_TE)                 // the manager's menus don't edit the skills (the tour's saves import the menus)
+            LoadCharacterSheetInfo(Section);
     }
 
     // Body, hand, skills and talents from the character sheet
@@ -753,6 +754,9 @@ internal class CPlayerBnk
         for (int c = 0; c < 2; c++)
             for (int w = 0; w < 52; w++)
                 Career[c][w].Save(Fp);
+        Fp.WriteBool(Evolve.RankPerYear != null);      // a player made during the game evolves as the bank's (no EvolveBasePlayer chunk for him)
+        if (Evolve.RankPerYear != null)
+            Evolve.Save(Fp);
         return GetSaveVersion();
     }
 
@@ -813,5 +817,7 @@ internal class CPlayerBnk
         for (int c = 0; c < 2; c++)
             for (int w = 0; w < 52; w++)
                 Career[c][w].Load(Fp, Version);
+        if (Fp.ReadBool())
+            Evolve.Load(Fp, Version, this);
     }
 }

@@ -127,6 +127,8 @@ namespace UnityEngine
                 else if (!char.IsDigit(keyName[0]) && Enum.TryParse(keyName, true, out KeyCode k) && Enum.IsDefined(typeof(KeyCode), k))
                 {
                     s_Held[k] = frames;
+                    if (k == KeyCode.Return || k == KeyCode.KeypadEnter) s_InputString += '\n';     // Unity types these too
+                    else if (k == KeyCode.Backspace) s_InputString += '\b';
                     continue;
                 }
                 Console.Error.WriteLine("Input: unknown key '" + t + "'");

@@ -28,6 +28,7 @@ public class MenusTests : IDisposable
     public void Dispose()
     {
         if (m_Obj != null) UnityEngine.Object.DestroyImmediate(m_Obj);
+        CMenuManagerSys.Manager.Dispose();                      // no menu left for the next tests
         CGameSys.m_pCurrent = null;
         Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
         Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
@@ -65,10 +66,10 @@ public class MenusTests : IDisposable
     {
         Start();
         CMenu Main = CMenuManagerSys.GetMenu("MainTe");
-        Assert.Equal(new[] { "Exhibition", "WorldTour", "Demos", "Options", "Quit" }, Main.m_Item.ConvertAll(i => i.m_gi.m_Name).ToArray());
+        Assert.Equal(new[] { "Exhibition", "WorldTour", "Online", "Demos", "Options", "Quit" }, Main.m_Item.ConvertAll(i => i.m_gi.m_Name).ToArray());
         Assert.Equal(CMenuItem.EAction.e_Action_Goto, Main.m_Item[0].m_pAction[0].Action);
         Assert.Equal("Exhibition", Main.m_Item[0].m_pAction[0].pCfg.GetString(0));
-        Assert.Equal(CMenuItem.EAction.e_Action_Quit, Main.m_Item[4].m_pAction[0].Action);
+        Assert.Equal(CMenuItem.EAction.e_Action_Quit, Main.m_Item[5].m_pAction[0].Action);
 
         // every menu the code opens by name is in the scripts, from the included files as well
         foreach (string Name in new[] { "Hud", "HudAbove", "InGameAnnounce", "MenuTimeOff", "MessageGeneric", "CrashLog", "CrashLogUploading",

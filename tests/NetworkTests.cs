@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -6,49 +7,44 @@ using System.Runtime.Loader;
 using System.Threading;
 using Xunit;
 
-// Online play, Steam and achievements. Each copy of the game runs in its own load context (its own statics), as a
-// program of its own would; the game's web server runs on loopback. The copies are reached by reflection.
+// Online play, Steam and achievements. Each copy of the program runs in its own load context (its own statics and its
+// own profile folder), as a program of its own would: started as example/ starts it, driven frame by frame and by
+// keys through its menus; the game's web server runs on loopback. The copies are reached by reflection.
 [CollectionDefinition("Network", DisableParallelization = true)]
 public class NetworkCollection { }
 
 [Collection("Network")]
 public class NetworkTests : IDisposable
 {
-    // The network layer is in the build once CToo, CTooIni, CCfg (files issue), CGameSys, CMenuManagerSys, the Unity
-    // stand-in's Input (menus issue), CCourt, CPlayer (match issue) and CGameTe (start issue) are; the achievements
-    // once EAchievement and EAchievementStat are. Until then the copies can't run the game's code.
-
-    readonly string m_Profile = Path.Combine(Path.GetTempPath(), "tem2-net-" + Guid.NewGuid().ToString("N"));
-    readonly string m_ProfileBak = Environment.GetEnvironmentVariable("TEM2_PROFILE");
-
-    public NetworkTests()
-    {
-        Directory.CreateDirectory(m_Profile);
-        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Profile);
-    }
+    readonly List<CCopy> m_Copies = new List<CCopy>();
 
     public void Dispose()
     {
-        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_ProfileBak);
-        Directory.Delete(m_Profile, true);
+        foreach (CCopy Copy in m_Copies)
+            Copy.Quit();
     }
 
     // ---------------------------------------------------------------------------------------------
     [Fact]
-    public void TwoCopiesMeetThroughTheWebServerAndExchangeInputsAndMiscStates()
+    public void TwoCopiesMeetThroughTheWebServerAndExchangeInputsMiscStatesAndChat()
     {
         using (var Server = new CServer())
         {
-            CCopy Host = NewOnlineCopy("Host Player"), Client = NewOnlineCopy("Client Player");
+            CCopy Host = StartCopy("Hugo Host"), Client = StartCopy("Carl Client");
 
-            Link(Host, Client);
+            Meet(Host, Client);
             Assert.Equal(Client.Get("CNetworkSys.m_MyId"), Host.Get("CNetworkSys.m_OpponentId"));
             Assert.Equal(1200, Client.Get("CNetworkSys.m_OpponentElo"));
-            Assert.Equal("Client Player", Host.Get("CGameTe.m_Court.m_Player[1].m_InfoBnk.Name"));
+            Assert.Equal("Carl Client", Host.Get("CGameTe.m_Court.m_Player[1].m_InfoBnk.Name"));
+            Assert.Equal("Hugo Host", Client.Get("CGameTe.m_Court.m_Player[0].m_InfoBnk.Name"));
             Assert.Equal(true, Host.Get("CGameTe.m_Court.m_Player[1].m_Distant"));
             Assert.Equal(false, Client.Get("CGameTe.m_Court.m_Player[1].m_Distant"));
+            Assert.Contains("Opponent: Carl Client", Host.Screen());
 
-            // One frame: each copy's human pushes the stick and a button; each gets the other's input
+            // One frame of the match (no menu up): each copy's human pushes the stick and a button; each gets the
+            // other's input
+            Host.Call("CMenuManagerSys.ExitMenu");
+            Client.Call("CMenuManagerSys.ExitMenu");
             SetInput(Host, 0, 5, 7, 2);
             SetInput(Client, 1, 20, 3, 1);
             bool HostRan = false, ClientRan = false;
@@ -61,12 +57,23 @@ public class NetworkTests : IDisposable
             Assert.Equal(Host.Get("CGameTe.m_Court.m_Player[0].m_Jx.m_f"), Client.Get("CGameTe.m_Court.m_Player[0].m_Jx.m_f"));
             Assert.Equal(Host.Get("CGameTe.m_Court.m_Player[0].m_Jy.m_f"), Client.Get("CGameTe.m_Court.m_Player[0].m_Jy.m_f"));
             Assert.NotEqual(0L, Client.Get("CGameTe.m_Court.m_Player[0].m_Jx.m_f"));
+            Host.Call("CMenuManagerSys.MenuRestore");
+            Client.Call("CMenuManagerSys.MenuRestore");
 
-            // A misc state
+            // A misc state, taken by the other copy's frames
             object Pause = Host.Enum("CNetworkSys+EMisc", "e_Pause");
             Host.Call("CNetwork.SendMiscState", Pause, false);
-            WaitFor(() => Process(Client) && Client.Get("CNetworkSys.m_OtherPeerState").ToString() == "e_Pause");
+            WaitFor(() => Client.Step() && Client.Get("CNetworkSys.m_OtherPeerState").ToString() == "e_Pause");
             Assert.Equal(Convert.ToInt32(Pause), Client.Call("CToo.m_Ini.GetInt", "NW_Intern", "OtherPeerState", -1));
+
+            // A chat line: shown on both sides under the speaker's name, and kept in the server's chat log
+            Client.Call("CNetworkSys.AddChatLine", "Good luck", 1, true, true);
+            WaitFor(() => Host.Step() && ((List<string>)Host.Get("CNetworkSys.m_pChatLine")).Count == 1);
+            string Line = ((List<string>)Host.Get("CNetworkSys.m_pChatLine"))[0];
+            Assert.Equal(((List<string>)Client.Get("CNetworkSys.m_pChatLine"))[0], Line);
+            Assert.EndsWith(": Good luck", Line);
+            WaitFor(() => Server.Web.ChatLog.Count == 1);
+            Assert.Equal("Carl Client: " + Line, Server.Web.ChatLog[0]);
 
             // The host's game is listed with its opponent: nobody else can join it
             Client.Call("CNetworkSys.GetServerList");
@@ -76,17 +83,29 @@ public class NetworkTests : IDisposable
 
     // ---------------------------------------------------------------------------------------------
     [Fact]
-    public void ACopyThatQuitsDuringTheMatchIsNoticedAndLosesIt()
+    public void ACopyThatQuitsIsNoticedAndOneThatDiesDuringTheMatchLosesIt()
     {
         using (var Server = new CServer())
         {
-            CCopy Host = NewOnlineCopy("Host Player"), Client = NewOnlineCopy("Client Player");
-            Link(Host, Client);
+            CCopy Host = StartCopy("Hugo Host"), Client = StartCopy("Carl Client");
+            Meet(Host, Client);
+
+            // Before the match: the client's player quits the program; the host waits for another opponent, listed again
+            Client.Quit();
+            WaitFor(() => Host.Step() && Host.Get("CNetworkSys.m_Status").ToString() == "e_WaitingOpponent");
+            Assert.Equal(0, Host.Get("CNetworkRoot.m_NbPeer"));
+            Assert.DoesNotContain("Carl Client", Host.Screen());
+            WaitFor(() => (bool)Host.Call("CNetworkSys.GetServerList") && Host.Get("CNetworkSys.m_pServerList[0].Taken").Equals(false));
+
+            // In the match: another client joins; its program dies, its socket closes; the host wins the match
+            Client = StartCopy("Carl Client");
+            Join(Host, Client);
             foreach (CCopy Copy in new[] { Host, Client })
+            {   // the match under way (as StartGame and the court leave it)
                 Copy.Set("CNetworkSys.m_Status", Copy.Enum("CNetworkSys+EStatus", "e_InProgress"));
-
-            Client.Call("CNetworkSys.Uninit", false);      // its socket closes, as when the program dies
-
+                Copy.Set("CGameTe.m_Court.m_GameState", Copy.Enum("EGameState", "e_GS_Play"));
+            }
+            Client.Call("CNetworkSys.Uninit", false);
             WaitFor(() => Process(Host) && Host.Get("CNetworkSys.m_Status").ToString() == "e_Error");
             Assert.Equal(1, Host.Get("CGameTe.m_WinMatch"));        // the host's team wins
             Assert.Equal(-3f, Host.Get("CGameTe.m_NwTrialTime"));   // the other peer quit
@@ -98,13 +117,12 @@ public class NetworkTests : IDisposable
     [Fact]
     public void AchievementsAndStatsCountedByTheGameReachSteam()
     {
-        CCopy Game = new CCopy();
+        CCopy Game = NewCopy(null);
         Game.Set("SteamManager.Initialized", true);        // this test's own call: a copy that Steam owns
-        string[] AchievementID = (string[])Game.Get("CGame.m_AchievementID"), StatID = (string[])Game.Get("CGame.m_StatID");
-        Game.Call("CAchievements.Init", Game.Get("CGame.es_SteamStatsVersion"), AchievementID, StatID,
-            Game.Get(Game.New("CGame"), "m_AchievementStatType"), null);
-        Assert.Equal(2, SteamStat(Game, "StatsVersion"));
+        Game.Start();
+        Assert.Equal(2, SteamStat(Game, "StatsVersion"));   // the stats are marked with the game's version at the start
 
+        string[] AchievementID = (string[])Game.Get("CGame.m_AchievementID"), StatID = (string[])Game.Get("CGame.m_StatID");
         int Top10 = Array.IndexOf(AchievementID, "Rank10");
         Game.Call("CAchievements.UnlockAchievement", Game.Enum("EAchievement", Top10));
         Assert.True(SteamAchieved(Game, "Rank10"));
@@ -126,48 +144,59 @@ public class NetworkTests : IDisposable
     [Fact]
     public void ACopyThatSteamDoesNotOwnStaysInTrial()
     {
-        CCopy Game = new CCopy();
+        CCopy Game = NewCopy(null);
         Game.Set("CGameSys.m_Steam", true);                 // a Steam build; SteamManager answers "not owned"
-        object Camera = Game.New("UnityEngine.GameObject", "Main Camera");     // CGameTe sits on the main camera
-        Game.AddComponent(Camera, "UnityEngine.Camera");
-        Game.AddComponent(Camera, "UnityEngine.AudioListener");
-        object Main = Game.AddComponent(Camera, "CGameTe");
-        Game.CallOn(Main, "FirstStaticInit", "Tennis.Ini");
-        Game.CallOn(Main, "StaticInit", "Tennis Elbow Manager 2");
+        Game.Start();
 
         Assert.Equal(false, Game.Get("SteamManager.Initialized"));
         Assert.Equal(true, Game.Get("CGameSys.m_ForcedTrial"));
         Assert.Equal(true, Game.Get("CGameSys.m_Trial"));
-        Assert.Contains("SteamCP", (System.Collections.Generic.List<string>)Game.Get("UnityEngine.Analytics.Analytics.Events"));
+        Assert.Contains("SteamCP", (List<string>)Game.Get("UnityEngine.Analytics.Analytics.Events"));
     }
 
     // =============================================================================================
-    // A copy set up as CGameTe.StaticInit sets the network up, with its player in NwGame_p1
-    static CCopy NewOnlineCopy(string PlayerName)
+    // A copy of the program with a profile of its own; with a player name, the profile's settings give the online
+    // player (NwGame_p1, a human), an ELO and any free port to host on
+    CCopy NewCopy(string PlayerName)
     {
-        var Copy = new CCopy();
-        foreach (string Page in new[] { "KeepSessionAlive:TE4_SessionAlive", "ServerList:TE4_ServerList", "Server:TE4_Server", "ChatLog:TE4_ChatLog" })
-            Copy.Set("CNetworkSys.m_p" + Page.Split(':')[0] + "Url", "http://games.example/tennis/online/" + Page.Split(':')[1] + ".php");
-        Copy.Set("CToo.m_Ini", Copy.New("CTooIni", "Tennis.Ini"));
-        Copy.Call("CToo.m_Ini.SetValue", "OnlineRanking", "Elo", 1200);
-        Copy.Call("CToo.m_Ini.SetValue", "NwGame_p1", "Name", PlayerName);
-        Copy.Call("CToo.m_Ini.SetValue", "NwGame_p1", "Soul", 1);
+        string Folder = Path.Combine(Path.GetTempPath(), "tem2-net-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(Folder, "Profiles"));
+        if (PlayerName != null)
+            File.WriteAllText(Path.Combine(Folder, "Profiles", "Default.ini"),
+                "[NwGame_p1]\nName=" + PlayerName + "\nSoul=1\n\n[OnlineRanking]\nElo=1200\n\n[NW_Intern]\nPort=0\n");   // any free port
+        var Copy = new CCopy(Folder);
+        m_Copies.Add(Copy);
         return Copy;
     }
 
-    // The host lists its game; the client finds it in the list, joins it; both say hello and send their players
-    static void Link(CCopy Host, CCopy Client)
+    // A copy of the program started to its main menu
+    CCopy StartCopy(string PlayerName)
     {
-        Assert.Equal(true, Host.Call("CNetworkSys.Host", 0));
-        Assert.Equal("e_WaitingOpponent", Host.Get("CNetworkSys.m_Status").ToString());
-        WaitFor(() => (bool)Client.Call("CNetworkSys.GetServerList") && (int)Client.Get("CNetworkSys.m_pServerList.Count") == 1);
-        Client.Call("CNetwork.Connecting", Client.Call("CNetworkSys.Join", Client.Get("CNetworkSys.m_pServerList[0].Id")));
-        Assert.Equal("e_Connecting", Client.Get("CNetworkSys.m_Status").ToString());
+        CCopy Copy = NewCopy(PlayerName);
+        Copy.Start();
+        return Copy;
+    }
 
-        WaitFor(() => Process(Host) && (int)Host.Get("CNetworkRoot.m_NbPeer") == 1);
-        Host.Call("CNetwork.Connecting", (object)null);         // as CGameTe.Update does when the peer comes
-        WaitFor(() => Process(Host) & Process(Client)
-            && (int)Host.Get("CNetworkSys.m_OpponentId") != 0 && (bool)Client.Get("CGameTe.m_Court.m_Player[0].m_Distant"));
+    // Through the menus: the host hosts a game; the client finds it listed and joins it; both say hello and send
+    // their players
+    static void Meet(CCopy Host, CCopy Client)
+    {
+        Host.Choose("Online play");
+        Host.Choose("Host a game");
+        Assert.Equal("e_WaitingOpponent", Host.Get("CNetworkSys.m_Status").ToString());
+        Join(Host, Client);
+    }
+
+    static void Join(CCopy Host, CCopy Client)
+    {
+        Client.Choose("Online play");
+        Client.Choose("Join a game");
+        Assert.Contains("Game: Hugo Host (1200)", Client.Screen());
+        Client.Choose("Game: Hugo Host");
+        Assert.Equal("e_Connecting", Client.Get("CNetworkSys.m_Status").ToString());
+        WaitFor(() => Host.Step() & Client.Step()
+            && (int)Host.Get("CNetworkSys.m_OpponentId") != 0 && (bool)Client.Get("CGameTe.m_Court.m_Player[0].m_Distant")
+            && Host.Get("CNetworkSys.m_Status").ToString() == "e_Connecting" && Host.Screen().Contains("Opponent: Carl Client"));
     }
 
     static void SetInput(CCopy Copy, int Slot, int Direction, int Amplitude, int Fire)
@@ -203,41 +232,46 @@ public class NetworkTests : IDisposable
         var Clock = System.Diagnostics.Stopwatch.StartNew();
         while (!Condition())
         {
-            Assert.True(Clock.ElapsedMilliseconds < 5000, "timed out");
-            Thread.Sleep(5);
+            Assert.True(Clock.ElapsedMilliseconds < 10000, "timed out");
+            Thread.Sleep(1);
         }
     }
 
     // The game's web server on loopback, where the copies' web addresses lead (TEM2_SERVER)
     sealed class CServer : IDisposable
     {
-        readonly WebServer m_Server = new WebServer();
+        internal readonly WebServer Web = new WebServer();
 
-        internal CServer() { Environment.SetEnvironmentVariable("TEM2_SERVER", "127.0.0.1:" + m_Server.Start(0)); }
+        internal CServer() { Environment.SetEnvironmentVariable("TEM2_SERVER", "127.0.0.1:" + Web.Start(0)); }
 
         public void Dispose()
         {
-            m_Server.Stop();
+            Web.Stop();
             Environment.SetEnvironmentVariable("TEM2_SERVER", null);
         }
     }
 
-    // A copy of the game's code and its stand-ins in a load context of its own
+    // A copy of the program (the game's code, its stand-ins and example/) in a load context of its own
     sealed class CCopy : AssemblyLoadContext
     {
         const BindingFlags es_All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
-        readonly Assembly m_Game, m_Stubs;
-        readonly System.Collections.Generic.Dictionary<string, Assembly> m_Loaded = new System.Collections.Generic.Dictionary<string, Assembly>();
+        static readonly string[] es_Assemblies = { "Assembly-CSharp", "Stubs", "Example" };
+        readonly Assembly m_Game, m_Stubs, m_Example;
+        readonly Dictionary<string, Assembly> m_Loaded = new Dictionary<string, Assembly>();
+        readonly string m_Profile;
+        bool m_Started;
 
-        internal CCopy() : base(true)
+        internal CCopy(string Profile) : base(true)
         {
+            m_Profile = Profile;
             m_Game = LoadFromAssemblyName(new AssemblyName("Assembly-CSharp"));
             m_Stubs = LoadFromAssemblyName(new AssemblyName("Stubs"));
+            m_Example = LoadFromAssemblyName(new AssemblyName("Example"));
         }
 
         protected override Assembly Load(AssemblyName Name)
         {
-            if (Name.Name != "Assembly-CSharp" && Name.Name != "Stubs")
+            if (Array.IndexOf(es_Assemblies, Name.Name) < 0)
                 return null;
             Assembly Loaded;
             if (!m_Loaded.TryGetValue(Name.Name, out Loaded))
@@ -245,7 +279,61 @@ public class NetworkTests : IDisposable
             return Loaded;
         }
 
-        Type GetType(string Name) { return m_Game.GetType(Name) ?? m_Stubs.GetType(Name); }
+        // The program's start (example/): the main scene, then frames until the main menu shows
+        internal void Start()
+        {
+            string ProfileBak = Environment.GetEnvironmentVariable("TEM2_PROFILE");
+            Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Profile);
+            try
+            {
+                Call("Program.BuildMainScene");
+                m_Started = true;
+                for (int i = 0; i < 100 && !Screen().Contains("Online play"); i++)
+                    Step();
+            }
+            finally { Environment.SetEnvironmentVariable("TEM2_PROFILE", ProfileBak); }
+            Assert.Contains("Online play", Screen());
+        }
+
+        internal bool Step() { return (bool)Call("UnityEngine.PlayerLoopStandIn.Step"); }
+
+        // The texts on the screen, one a line
+        internal string Screen() { return string.Join("\n", (IEnumerable<string>)Get("UnityEngine.PlayerLoopStandIn.shownTexts")); }
+
+        // Keys typed, a line a frame, and the frames they take
+        internal void Keys(params string[] Lines)
+        {
+            foreach (string Line in Lines)
+            {
+                Call("UnityEngine.PlayerLoopStandIn.QueueInput", Line);
+                for (int i = 0; i < 3; i++)
+                    Step();
+            }
+        }
+
+        // The player moves down the menu to the item whose text starts with Text and chooses it
+        internal void Choose(string Text)
+        {
+            for (int i = 0; i < 20 && !Screen().Contains("> " + Text); i++)
+                Keys("DownArrow");
+            Assert.Contains("> " + Text, Screen());
+            Keys("Return");
+        }
+
+        // The player closes the program's window: it quits as the game quits, and its profile goes
+        internal void Quit()
+        {
+            if (m_Started)
+            {
+                Call("UnityEngine.PlayerLoopStandIn.QueueInput", "quit");
+                for (int i = 0; i < 10 && Step(); i++) { }
+                m_Started = false;
+            }
+            if (Directory.Exists(m_Profile))
+                Directory.Delete(m_Profile, true);
+        }
+
+        Type GetType(string Name) { return m_Game.GetType(Name) ?? m_Stubs.GetType(Name) ?? m_Example.GetType(Name); }
 
         internal object Enum(string Type, object Value)
         {

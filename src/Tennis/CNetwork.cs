@@ -204,6 +204,7 @@ internal class CNetwork
         CNetworkSys.Send(new CSendingPacket(CNetworkSys.EId.e_Reject));
         CNetworkBase.Close();
         CNetworkSys.m_OpponentId = 0;
+        CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_WaitingOpponent;
         CNetworkSys.GlobalServerContact(true);
     }
@@ -213,6 +214,7 @@ internal class CNetwork
     {
         Debug.Log("Network: the other peer is gone");
         CNetworkBase.Close();
+        CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
         m_WaitingForPacket = false;
         if (InMatch)
         {   // the match ends here; m_Hosting still tells the teams apart for its score and ELO
@@ -284,11 +286,11 @@ internal class CNetwork
             CNetworkSys.Send(Packet);
     }
 
-    // The other peer's players: written in NwGameDist_pN and loaded from there
+    // The other peer's players: written in NwGameDist_pN and loaded from there; their names go to NW_Intern/Opponent
     private static void ReceivePlayers(CPacket Packet)
     {
         CCourt Court = CGameTe.m_Court;
-        string Base = Court.m_IniSection;
+        string Base = Court.m_IniSection, Names = string.Empty;
         Court.m_IniSection = es_DistantSection;
         while (!Packet.IsAtEnd())
         {
@@ -307,8 +309,10 @@ internal class CNetwork
             Player.m_Info.Receive(Packet);
             Player.m_Distant = true;
             CNetworkSys.m_pPlayerName[Slot] = Player.m_InfoBnk.ShortName;
+            Names += (Names.Length > 0 ? " / " : string.Empty) + Player.m_InfoBnk.Name;
         }
         Court.m_IniSection = Base;
+        CToo.m_Ini.SetValue("NW_Intern", "Opponent", Names);
     }
 
     // The host starts the match: the client gets the settings the host's court was made with, the lag frames and
@@ -365,7 +369,8 @@ internal class CNetwork
         m_SeedPending = true;
         ResetFrames();
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_InProgress;
-        CGameSys.m_pCurrent.StartGame(Section, "NwGame", true);
+        if (CGameSys.m_pCurrent.StartGame(Section, "NwGame", true))
+            CMenuManagerSys.ExitMenu();     // as the host's menu leaves for the match
     }
 
     // The first NbLagFrame frames are played with no input, on both peers
@@ -591,8 +596,8 @@ internal class CNetwork
         {
             int Port = CToo.m_Ini.GetInt("NW_Intern", "Port", 7777) + Way;
             CToo.m_Ini.SetValue("NW_Intern", "Port", Port);
-            if (Way == 0)
-                CNetworkSys.Host(Port);
+            if (Way == 0 && CNetworkSys.Host(Port))
+                CToo.m_Ini.SetValue("NW_Intern", "Port", CNetworkSys.m_Port);     // the port listened on (0: any free one)
         }
         else if (Action.Action == EAction.e_Action_SelectServer || Action.Action == EAction.e_Action_Misc)
         {

@@ -15,6 +15,7 @@ using System.Web;
 public class WebServer
 {
     const int es_SessionTimeOut = 60;      // seconds without a call before a session and its game are dropped
+    const int es_StatusConnecting = 4;     // st= from this on (the game's CNetworkSys.EStatus.e_Connecting): a peer is linked
 
     class CSession { public int Sid, Uid; public string Name; public int Elo; public DateTime LastSeen; }
     class CGame { public int Id, Sid, Opponent, Status, Elo, Pt; public string Addr, Name, Score; }
@@ -37,6 +38,8 @@ public class WebServer
     public readonly List<string> Reputations = new List<string>();
     public readonly Dictionary<string, string> EloStates = new Dictionary<string, string>();
     public readonly List<CUpload> Uploads = new List<CUpload>();
+
+    public TextWriter Log;                 // when set, each call and the first line of its answer are written there
 
     public WebServer(string UploadFolder = null) { m_UploadFolder = UploadFolder; }
 
@@ -105,6 +108,8 @@ public class WebServer
             Code = 500;
             Text = "ERR " + e.Message;
         }
+        if (Log != null)
+            lock (Log) Log.WriteLine(Context.Request.Url.PathAndQuery + " -> " + Text.Replace("\n", " "));
         byte[] Body = Encoding.UTF8.GetBytes(Text + "\n");
         try
         {
@@ -226,7 +231,8 @@ public class WebServer
         Hosted.Status = Int(Q, "st");
         Hosted.Score = Clean(Q["sc"]);
         Hosted.Pt = Int(Q, "pt");
-        if (Q["opp"] != null) Hosted.Opponent = Int(Q, "opp");
+        if (Q["opp"] != null && (Int(Q, "opp") != 0 || Hosted.Status < es_StatusConnecting))
+            Hosted.Opponent = Int(Q, "opp");    // a host linked to a peer whose id it doesn't know yet keeps its joiner
         return "OK\nid=" + Hosted.Id;
     }
 

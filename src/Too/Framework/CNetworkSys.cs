@@ -294,6 +294,7 @@ internal static class CNetworkSys
         m_Hosting = false;
         m_OpponentId = 0;
         m_PingMs = -1;
+        CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
         m_OtherPeerState = EMisc.e_None;
         if (m_Status != EStatus.e_Disabled && m_Status != EStatus.e_Error)
             m_Status = EStatus.e_NotConnected;

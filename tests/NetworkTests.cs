@@ -288,8 +288,12 @@ public class NetworkTests : IDisposable
             {
                 Call("Program.BuildMainScene");
                 m_Started = true;
-                for (int i = 0; i < 100 && !Screen().Contains("Online play"); i++)
+                for (int i = 0; i < 60 || !Screen().Contains("Online play"); i++)
+                {
+                    Assert.True(i < 3000, "no main menu");
+                    CloseMessage();
                     Step();
+                }
             }
             finally { Environment.SetEnvironmentVariable("TEM2_PROFILE", ProfileBak); }
             Assert.Contains("Online play", Screen());
@@ -311,9 +315,17 @@ public class NetworkTests : IDisposable
             }
         }
 
+        // A message shown over the menus (the World Tour begun at the start may tell of an injury): read and closed
+        internal void CloseMessage()
+        {
+            if (Screen().Contains("> OK"))
+                Keys("Return");
+        }
+
         // The player moves down the menu to the item whose text starts with Text and chooses it
         internal void Choose(string Text)
         {
+            CloseMessage();
             for (int i = 0; i < 20 && !Screen().Contains("> " + Text); i++)
                 Keys("DownArrow");
             Assert.Contains("> " + Text, Screen());

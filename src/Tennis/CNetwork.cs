@@ -415,8 +415,9 @@ internal class CNetwork
             SInterfaceMessage Out = m_Output[m_FrameSent & (es_NbFrameBuffer - 1)];
             var Packet = new CSendingPacket(CNetworkSys.EId.e_Interface);
             Packet.AddInt(m_FrameSent);
-            Packet.AddByte((byte)m_NbLocalHuman);
-            for (int k = 0, j = 0; k < 2; k++)
+            Packet.AddByte((byte)Mathf.Max(1, m_NbLocalHuman));
+            int j = 0;
+            for (int k = 0; k < 2; k++)
             {
                 CPlayer Player = Court.m_Player[Court.m_LocalPlayer[k]];
                 if (Player.m_Info.Soul != ESoul.e_Human || Player.m_Distant)
@@ -430,6 +431,13 @@ internal class CNetwork
                 if (j++ == 0 && !m_ScoringSent)
                     Interface.Score = m_Scoring;
                 Packet.AddUShort(Interface.Data);
+            }
+            if (j == 0)
+            {   // no human here: a slot with no input still carries the scoring
+                Out.Interface[0].Data = 0;
+                Out.Interface[0].Special = true;
+                Out.Interface[0].Score = m_ScoringSent ? 0 : m_Scoring;
+                Packet.AddUShort(Out.Interface[0].Data);
             }
             m_ScoringSent |= m_Scoring != 0;
             Out.Header.Id = CNetworkSys.EId.e_Interface;

@@ -151,6 +151,7 @@ internal partial class CGameTe : CGame
 			if ((m_AutoRecord != EAutoRecord.e_no) && (CGameSys.m_DemoMode != EDemoMode.e_Playing))
 				CGameSys.m_DemoMode = EDemoMode.e_Recording;
 
+			CNetwork.SeedMatch();
 			if (m_Rematch)
 			{
 				CGameSys.m_Random.SetSeed((uint)(m_RandSeed * 3), 613566701u, 858993401u);

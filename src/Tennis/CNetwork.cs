@@ -148,6 +148,8 @@ internal class CNetwork
                 break;
             case CNetworkSys.EId.e_Misc:
                 var State = (CNetworkSys.EMisc)Packet.GetByte();
+                if (State == CNetworkSys.EMisc.e_Pause || (State == CNetworkSys.EMisc.e_None && CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.e_Pause))
+                    CGameTe.m_NewPause = State == CNetworkSys.EMisc.e_Pause ? 1 : 0;   // the other peer's pause pauses this one, its end ends it
                 SetOtherPeerState(State);
                 if (State == CNetworkSys.EMisc.e_GiveUp && CGameTe.m_WinMatch == 0)
                     CGameTe.m_WinMatch = CNetworkSys.m_Hosting ? 1 : 2;     // the other peer gave up: this one wins
@@ -334,9 +336,8 @@ internal class CNetwork
         Packet.AddSbyte((sbyte)Court.m_Num);
         Packet.AddInt(CToo.m_Ini.GetInt(Court.m_IniSection, "Stadium", -1));
         Packet.AddSbyte((sbyte)CNetworkSys.m_NbLagFrame);
-        Packet.AddInt((int)CGameSys.m_Random.m_s1);
-        Packet.AddInt((int)CGameSys.m_Random.m_s2);
-        Packet.AddInt((int)CGameSys.m_Random.m_s3);
+        for (int i = 0; i < 3; i++)
+            Packet.AddInt((int)m_StartSeed[i]);
         CNetworkSys.Send(Packet);
         m_StartSent = true;
         m_Rematch = false;
@@ -535,8 +536,28 @@ internal class CNetwork
     // ---------------------------------------------------------------------------------------------
     // Misc states
     // ---------------------------------------------------------------------------------------------
+    // An online match starts here, before its court is made: the host keeps the random seeds its court starts from
+    // (sent with the match's settings), the client takes them, so that both courts are made alike
+    internal static void SeedMatch()
+    {
+        if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress)
+            return;
+        CRandom Random = CGameSys.m_Random;
+        if (CNetworkSys.m_Hosting)
+        {
+            m_StartSeed[0] = Random.m_s1;
+            m_StartSeed[1] = Random.m_s2;
+            m_StartSeed[2] = Random.m_s3;
+        }
+        else if (m_SeedPending)
+        {
+            Random.SetSeed(m_StartSeed[0], m_StartSeed[1], m_StartSeed[2]);
+            m_SeedPending = false;
+        }
+    }
+
     // Tells the other peer what this one does (when it changes, or always with Force). The host's first state of a
-    // match (e_Idle) comes after the match's settings; the client takes the host's random seeds at its own.
+    // match (e_Idle, its court made) comes after the match's settings.
     internal static void SendMiscState(CNetworkSys.EMisc State, bool Force = false)
     {
         if (State == m_MiscStatus && !Force)
@@ -544,16 +565,8 @@ internal class CNetwork
         m_MiscStatus = State;
         if (!CNetworkBase.IsConnected())
             return;
-        if (State == CNetworkSys.EMisc.e_Idle && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
-        {   // the match starts here on both peers, its court made: from the host's random seeds on
-            if (CNetworkSys.m_Hosting && !m_StartSent)
-                SendStart();
-            else if (!CNetworkSys.m_Hosting && m_SeedPending)
-            {
-                CGameSys.m_Random.SetSeed(m_StartSeed[0], m_StartSeed[1], m_StartSeed[2]);
-                m_SeedPending = false;
-            }
-        }
+        if (State == CNetworkSys.EMisc.e_Idle && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && CNetworkSys.m_Hosting && !m_StartSent)
+            SendStart();
         var Packet = new CSendingPacket(CNetworkSys.EId.e_Misc);
         Packet.AddByte((byte)State);
         CNetworkSys.Send(Packet);
@@ -634,7 +647,8 @@ internal class CNetwork
             {
                 CToo.m_Ini.SetValue("NW_Intern", "Rematch", 1);
                 m_Rematch = true;
-                CGameSys.m_pCurrent.StartGame(CGameTe.m_Court.m_IniSection, "NwGame", true);
+                if (CGameSys.m_pCurrent.StartGame(CGameTe.m_Court.m_IniSection, "NwGame", true))
+                    CMenuManagerSys.ExitMenu();
             }
         }
         else if (ActionTe == CMenuManagerTe.EActionTe.e_Action_CancelEloPenalty)

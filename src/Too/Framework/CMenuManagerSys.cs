@@ -247,7 +247,7 @@ internal class CMenuManagerSys
     // Leaves the menus for the game; MenuRestore brings the history back.
     internal static void ExitMenu()
     {
-        if (m_pTopMenu != null) m_pSavedTop = m_pTopMenu;
+        if (m_pTopMenu != null && (m_pTopMenu.m_Flag & CMenu.EFlag.InGame) == 0) m_pSavedTop = m_pTopMenu;   // a menu over the match is no menu to come back to
         m_pTopMenu = null;
         m_InGame = false;
         CGameSys.m_Menu = EMenuState.e_Out;

@@ -91,6 +91,7 @@ internal static class CNetworkSys
     internal static bool m_ChatBlocked, m_OtherBlockMyChat;
     internal static List<string> m_pChatLine = new List<string>();
     internal static string m_ChatText = string.Empty;
+    private static bool m_ChatActive;
     internal static string[] m_pPlayerName = new string[4];
 
     private static readonly Stopwatch m_pClock = Stopwatch.StartNew();
@@ -439,7 +440,9 @@ internal static class CNetworkSys
     // Each frame: while Active, the keys typed make the chat line, Enter sends it; Clear drops what was typed
     internal static void ChatInput(bool Active, bool Clear)
     {
-        if (Clear || !Active)
+        bool Opening = Active && !m_ChatActive;     // the key typed as the chat opens (pause, chat) is no text
+        m_ChatActive = Active;
+        if (Clear || !Active || Opening)
         {
             m_ChatText = string.Empty;
             return;

@@ -148,6 +148,8 @@ internal class CNetwork
                 break;
             case CNetworkSys.EId.e_Misc:
                 var State = (CNetworkSys.EMisc)Packet.GetByte();
+                if (State == CNetworkSys.EMisc.e_Pause || (State == CNetworkSys.EMisc.e_None && CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.e_Pause))
+                    CGameTe.m_NewPause = State == CNetworkSys.EMisc.e_Pause ? 1 : 0;   // the other peer's pause pauses this one, its end ends it
                 SetOtherPeerState(State);
                 if (State == CNetworkSys.EMisc.e_GiveUp && CGameTe.m_WinMatch == 0)
                     CGameTe.m_WinMatch = CNetworkSys.m_Hosting ? 1 : 2;     // the other peer gave up: this one wins
@@ -204,6 +206,7 @@ internal class CNetwork
         CNetworkSys.Send(new CSendingPacket(CNetworkSys.EId.e_Reject));
         CNetworkBase.Close();
         CNetworkSys.m_OpponentId = 0;
+        CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_WaitingOpponent;
         CNetworkSys.GlobalServerContact(true);
     }
@@ -213,6 +216,7 @@ internal class CNetwork
     {
         Debug.Log("Network: the other peer is gone");
         CNetworkBase.Close();
+        CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
         m_WaitingForPacket = false;
         if (InMatch)
         {   // the match ends here; m_Hosting still tells the teams apart for its score and ELO
@@ -284,11 +288,11 @@ internal class CNetwork
             CNetworkSys.Send(Packet);
     }
 
-    // The other peer's players: written in NwGameDist_pN and loaded from there
+    // The other peer's players: written in NwGameDist_pN and loaded from there; their names go to NW_Intern/Opponent
     private static void ReceivePlayers(CPacket Packet)
     {
         CCourt Court = CGameTe.m_Court;
-        string Base = Court.m_IniSection;
+        string Base = Court.m_IniSection, Names = string.Empty;
         Court.m_IniSection = es_DistantSection;
         while (!Packet.IsAtEnd())
         {
@@ -307,8 +311,10 @@ internal class CNetwork
             Player.m_Info.Receive(Packet);
             Player.m_Distant = true;
             CNetworkSys.m_pPlayerName[Slot] = Player.m_InfoBnk.ShortName;
+            Names += (Names.Length > 0 ? " / " : string.Empty) + Player.m_InfoBnk.Name;
         }
         Court.m_IniSection = Base;
+        CToo.m_Ini.SetValue("NW_Intern", "Opponent", Names);
     }
 
     // The host starts the match: the client gets the settings the host's court was made with, the lag frames and
@@ -330,9 +336,8 @@ internal class CNetwork
         Packet.AddSbyte((sbyte)Court.m_Num);
         Packet.AddInt(CToo.m_Ini.GetInt(Court.m_IniSection, "Stadium", -1));
         Packet.AddSbyte((sbyte)CNetworkSys.m_NbLagFrame);
-        Packet.AddInt((int)CGameSys.m_Random.m_s1);
-        Packet.AddInt((int)CGameSys.m_Random.m_s2);
-        Packet.AddInt((int)CGameSys.m_Random.m_s3);
+        for (int i = 0; i < 3; i++)
+            Packet.AddInt((int)m_StartSeed[i]);
         CNetworkSys.Send(Packet);
         m_StartSent = true;
         m_Rematch = false;
@@ -365,7 +370,8 @@ internal class CNetwork
         m_SeedPending = true;
         ResetFrames();
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_InProgress;
-        CGameSys.m_pCurrent.StartGame(Section, "NwGame", true);
+        if (CGameSys.m_pCurrent.StartGame(Section, "NwGame", true))
+            CMenuManagerSys.ExitMenu();     // as the host's menu leaves for the match
     }
 
     // The first NbLagFrame frames are played with no input, on both peers
@@ -410,8 +416,9 @@ internal class CNetwork
             SInterfaceMessage Out = m_Output[m_FrameSent & (es_NbFrameBuffer - 1)];
             var Packet = new CSendingPacket(CNetworkSys.EId.e_Interface);
             Packet.AddInt(m_FrameSent);
-            Packet.AddByte((byte)m_NbLocalHuman);
-            for (int k = 0, j = 0; k < 2; k++)
+            Packet.AddByte((byte)Mathf.Max(1, m_NbLocalHuman));
+            int j = 0;
+            for (int k = 0; k < 2; k++)
             {
                 CPlayer Player = Court.m_Player[Court.m_LocalPlayer[k]];
                 if (Player.m_Info.Soul != ESoul.e_Human || Player.m_Distant)
@@ -425,6 +432,13 @@ internal class CNetwork
                 if (j++ == 0 && !m_ScoringSent)
                     Interface.Score = m_Scoring;
                 Packet.AddUShort(Interface.Data);
+            }
+            if (j == 0)
+            {   // no human here: a slot with no input still carries the scoring
+                Out.Interface[0].Data = 0;
+                Out.Interface[0].Special = true;
+                Out.Interface[0].Score = m_ScoringSent ? 0 : m_Scoring;
+                Packet.AddUShort(Out.Interface[0].Data);
             }
             m_ScoringSent |= m_Scoring != 0;
             Out.Header.Id = CNetworkSys.EId.e_Interface;
@@ -522,8 +536,28 @@ internal class CNetwork
     // ---------------------------------------------------------------------------------------------
     // Misc states
     // ---------------------------------------------------------------------------------------------
+    // An online match starts here, before its court is made: the host keeps the random seeds its court starts from
+    // (sent with the match's settings), the client takes them, so that both courts are made alike
+    internal static void SeedMatch()
+    {
+        if (CNetworkSys.m_Status != CNetworkSys.EStatus.e_InProgress)
+            return;
+        CRandom Random = CGameSys.m_Random;
+        if (CNetworkSys.m_Hosting)
+        {
+            m_StartSeed[0] = Random.m_s1;
+            m_StartSeed[1] = Random.m_s2;
+            m_StartSeed[2] = Random.m_s3;
+        }
+        else if (m_SeedPending)
+        {
+            Random.SetSeed(m_StartSeed[0], m_StartSeed[1], m_StartSeed[2]);
+            m_SeedPending = false;
+        }
+    }
+
     // Tells the other peer what this one does (when it changes, or always with Force). The host's first state of a
-    // match (e_Idle) comes after the match's settings; the client takes the host's random seeds at its own.
+    // match (e_Idle, its court made) comes after the match's settings.
     internal static void SendMiscState(CNetworkSys.EMisc State, bool Force = false)
     {
         if (State == m_MiscStatus && !Force)
@@ -531,16 +565,8 @@ internal class CNetwork
         m_MiscStatus = State;
         if (!CNetworkBase.IsConnected())
             return;
-        if (State == CNetworkSys.EMisc.e_Idle && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
-        {   // the match starts here on both peers, its court made: from the host's random seeds on
-            if (CNetworkSys.m_Hosting && !m_StartSent)
-                SendStart();
-            else if (!CNetworkSys.m_Hosting && m_SeedPending)
-            {
-                CGameSys.m_Random.SetSeed(m_StartSeed[0], m_StartSeed[1], m_StartSeed[2]);
-                m_SeedPending = false;
-            }
-        }
+        if (State == CNetworkSys.EMisc.e_Idle && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && CNetworkSys.m_Hosting && !m_StartSent)
+            SendStart();
         var Packet = new CSendingPacket(CNetworkSys.EId.e_Misc);
         Packet.AddByte((byte)State);
         CNetworkSys.Send(Packet);
@@ -591,8 +617,8 @@ internal class CNetwork
         {
             int Port = CToo.m_Ini.GetInt("NW_Intern", "Port", 7777) + Way;
             CToo.m_Ini.SetValue("NW_Intern", "Port", Port);
-            if (Way == 0)
-                CNetworkSys.Host(Port);
+            if (Way == 0 && CNetworkSys.Host(Port))
+                CToo.m_Ini.SetValue("NW_Intern", "Port", CNetworkSys.m_Port);     // the port listened on (0: any free one)
         }
         else if (Action.Action == EAction.e_Action_SelectServer || Action.Action == EAction.e_Action_Misc)
         {
@@ -621,7 +647,8 @@ internal class CNetwork
             {
                 CToo.m_Ini.SetValue("NW_Intern", "Rematch", 1);
                 m_Rematch = true;
-                CGameSys.m_pCurrent.StartGame(CGameTe.m_Court.m_IniSection, "NwGame", true);
+                if (CGameSys.m_pCurrent.StartGame(CGameTe.m_Court.m_IniSection, "NwGame", true))
+                    CMenuManagerSys.ExitMenu();
             }
         }
         else if (ActionTe == CMenuManagerTe.EActionTe.e_Action_CancelEloPenalty)

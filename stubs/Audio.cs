@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.AudioListener, AudioSource and AudioClip: nothing is heard; the volume and what plays are
-// kept. A source plays for its clip's length (the clips are art: a placeholder clip lasts 0 seconds), or on if it loops.
+// kept, and each clip played is written in the log ("AudioSource.Play: <clip>"). A source plays for its clip's length
+// (the clips are art: a placeholder clip lasts 0 seconds), or on if it loops.
 namespace UnityEngine
 {
     public class AudioClip : Object
@@ -28,6 +29,7 @@ namespace UnityEngine
         {
             m_Playing = true;
             m_Start = Time.time;
+            Debug.Log("AudioSource.Play: " + (clip != null ? clip.name : "-") + (loop ? " (loop)" : string.Empty));
         }
 
         public void Stop() { m_Playing = false; }

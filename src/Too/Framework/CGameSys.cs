@@ -336,7 +336,10 @@ internal class CGameSys : MonoBehaviour
 
         CMenu pMain = ShowMainMenu ? CMenuManagerSys.GetMenu(CMenuManagerSys.m_MainMenu) : null;
         if (pMain != null)
+        {
             CMenuManagerSys.SetTopMenu(pMain, CMenuManagerSys.ESetTopMenuFlag.DeleteHistory);
+            PlayMusic(EMusic.e_Music_Menu, true);
+        }
     }
 
     // The input devices (mouse, two keyboards, four gamepads) and the player each one drives.

@@ -28,6 +28,7 @@ internal static class CLoop
         m_InLoop[(int)Loop] = false;
         m_CrashInLoop = Loop;
         Debug.LogErrorFormat("Crash in loop {0}{1}", Loop, e != null ? ": " + e : string.Empty);
+        if (CGameSys.m_pCurrent != null) CGameSys.m_pCurrent.Crashed();
         NeedToSendReport(EReport.e_Report_Crash);
     }
 
@@ -36,6 +37,10 @@ internal static class CLoop
         Debug.LogErrorFormat("{0}: {1}\n{2}", Message, e, Info);
     }
 
-    // The report is sent from the next frame (CGameTe.Update opens the crash log menu)
-    internal static void NeedToSendReport(EReport Report) { m_NeedToSendReport = Report; }
+    // The report is sent from the next frames: the screenshot that goes with it is taken, then CGameTe.Update opens the crash log menu
+    internal static void NeedToSendReport(EReport Report)
+    {
+        m_NeedToSendReport = Report;
+        if (Report != EReport.e_Report_RAMError && CGameSys.m_pCurrent != null) CGameSys.m_pCurrent.SaveScreenshotJpg(null, true);
+    }
 }

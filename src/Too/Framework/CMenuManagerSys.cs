@@ -263,6 +263,7 @@ internal class CMenuManagerSys
         m_FullScreen = true;
         CGameSys.m_Menu = EMenuState.e_SlideIn;
         m_pTopMenu.OnEnter(true);
+        CGameSys.PlayMusic(EMusic.e_Music_Menu, true);
     }
 
     internal static bool IsTopMenu(string Name)
@@ -312,6 +313,7 @@ internal class CMenuManagerSys
         if (Up || Down || Left || Right || Choose || Back) GotSomeInput();
 
         CMenu pMenu = m_pTopMenu;
+        if (Up || Down || Left || Right) CGameSys.PlaySound(ESound.e_SndMisc_Move);
         if (Up) pMenu.Select(-1);
         if (Down) pMenu.Select(1);
         CMenuItem pItem = pMenu.GetSelected();

@@ -45,6 +45,7 @@ internal static class CSoundEngine
     {
         AudioClip Clip = Resources.Load<AudioClip>(Path);
         if (Clip == null || m_MusicSource == null) return;
+        if (Loop && m_MusicSource.clip == Clip && m_MusicSource.isPlaying) return;     // already on
         m_MusicSource.clip = Clip;
         m_MusicSource.loop = Loop;
         m_MusicSource.volume = CToo.m_Ini.GetFloat("Sound", "MusicVolume", 1f);

@@ -120,6 +120,7 @@ internal class CTooFile
         if (Modded != null)
         {
             m_OpenFromOutside = true;
+            CGameSys.m_Modded = true;                   // the game runs with a mod's files
             return Modded;
         }
         string Full = GetBasePath() + Name;
@@ -182,9 +183,10 @@ internal class CTooFile
         return s.ToString();
     }
 
-    // Name numbered (Name0001.ext...) so that no file has it yet; as given, relative to the current folder
+    // Name numbered (Name0001.ext...) so that no file has it yet; a relative name is in the profile folder
     internal static string GetNumeratedName(string Name, int Max)
     {
+        if (!Path.IsPathRooted(Name)) Name = CGameSys.m_DataFolder + Name;   // a file the game writes: in the profile folder
         string Ext = Name.Substring(PutExt(Name, string.Empty).Length);
         string Format = "D" + Max.ToString().Length;
         string NewName = Name;

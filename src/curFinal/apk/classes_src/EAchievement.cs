@@ -1,27 +1,28 @@
+// The achievements the game unlocks; each value is the index of its Steam name in CGame.m_AchievementID
 internal enum EAchievement
 {
     e_ACH_WT_Breaker,
-    e_Ach_BreakPointSavedWithAce,
-    e_Ach_BreakPointSaved3TimesInAnyGame,
-    e_Ach_VolleyDropWinner,
-    e_Ach_WinTieBreak,
-    e_Ach_VeryLongRallyWinner,
-    e_Ach_DoubleBagel,
-    e_Ach_DoubleBagled,
-    e_Ach_Bagel,
-    e_Ach_LosePointWithAceOnMatchPoint,
-    e_Ach_TieTier,
-    e_Ach_Workaholic,
-    e_Hack_TEM2,
-    e_ACH_Apparemment_pas,
-    Achv_Davis_Cup,
-    Achv_Grand_Slam,
-    e_AI_1stDeal,
-    e_AI_1stPlayer,
-    e_AI_4Managed,
-    e_AI_5Assist,
-    e_CC_Equip,
-    e_Achievement_Top10,
+    e_Ach_BreakPointSavedWithAce = 36,          // SaveBreakPointWithAce
+    e_Ach_BreakPointSaved3TimesInAnyGame = 37,  // Save3BreakPointInSameGameWithAce
+    e_Ach_VolleyDropWinner = 42,                // VolleyDropShotWinner
+    e_Ach_WinTieBreak = 41,                     // WinTieBreak
+    e_Ach_VeryLongRallyWinner = 44,             // LongRally
+    e_Ach_DoubleBagel = 38,                     // Win6_0
+    e_Ach_DoubleBagled = 39,                    // Lose6_0
+    e_Ach_Bagel = 39,                           // Lose6_0
+    e_Ach_LosePointWithAceOnMatchPoint = 43,    // WinMatchAfterSavingMatchPoint
+    e_Ach_TieTier = 41,                         // WinTieBreak
+    e_Ach_Workaholic = 47,                      // Tactician
+    e_Hack_TEM2 = 45,                           // Modding
+    e_ACH_Apparemment_pas = 45,                 // Modding
+    Achv_Davis_Cup = 34,                        // GrandSlam
+    Achv_Grand_Slam = 33,                       // GrandSlamNonYear
+    e_AI_1stDeal = 52,                          // AnOfferHeCantRefuse
+    e_AI_1stPlayer = 51,                        // DanceWithTheStar
+    e_AI_4Managed = 48,                         // ATeam
+    e_AI_5Assist = 49,                          // FullyStaffed
+    e_CC_Equip = 50,                            // WithTennisCourtView
+    e_Achievement_Top10 = 27,                   // Rank10
     e_Achievement_Top1_Difficulty0 = 22,	// CTour unlocks 22 + difficulty (0..5) for the year-end number one
     e_Achievement_Top1_Difficulty1,
     e_Achievement_Top1_Difficulty2,

@@ -1,5 +1,6 @@
 internal enum ESound
 {
     e_None,
-    e_SndMisc_HostDone
+    e_SndMisc_HostDone,
+    e_SndMisc_Move          // the menu's selection moved
 }

@@ -36,6 +36,7 @@ partial class CGameTe : CGame
 		CMenuManagerSys.m_MainMenu = "MainTe";
 		CGameSys.m_MaxDayTrial = -1;
 		CGameSys.m_MaxPlayers = 4;
+		CGameSys.m_pMusicMask = g_MusicMask;
 
 		CGameSys.m_TrialCheckFile = "Menu/Scripts/MenuBase2.Def";
 		CGameSys.m_TrialCheckCode = "ABCD";

@@ -281,6 +281,7 @@ public class CareerSeasonsTests : IClassFixture<TwoSeasons>
         Assert.True(Number(ScreensOf(Season, "^Travel: ").First()[0], "cash") < 3000);   // the start's cash, less the expenses
         Assert.Single(ScreensOf(Season, "^Years left in the career: 24"));      // the season's end
         Assert.Contains("2018, week 1", Weeks(Season));                         // the next one
+        Assert.Contains("Achievement unlocked: NbSeason_1", m_Run.Log);          // the season counted (the NbSeason stat)
 
         Assert.Contains(ScreensOf(Season, "^Porment Challenger: Player - "), s => s.Any(l => Regex.IsMatch(l, @"^  Form of the day \d+ %, energy [\d.]+ %")));
         string[] Sheet = ScreensOf(m_Run.Restart, "^Player \\(").Last();

@@ -4,7 +4,7 @@ using UnityEngine.Networking;
 
 internal partial class CGameTe : CGame
 {
-   internal static void UpdateCam3d(CCamTe Cam = null, float Height = -1, float Aperture = -1, bool InitCam = true)
+   internal static void UpdateCam3d(CCamTe Cam = null, float Height = -1, float Aperture = -1, bool InitCam = false)
    {
       if(m_pCameraMode == null) return;
       if(Cam == null) Cam = m_Cam3D;

@@ -82,7 +82,7 @@ namespace UnityEngine
             if (!m_Placeholder || !typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T).IsAbstract || typeof(T).Namespace == "RootMotion.FinalIK") return default(T);
             var c = (Component)Activator.CreateInstance(typeof(T), true);
             Attach(c);
-            if (c is Renderer r) r.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };   // a model's renderer has its material
+            if (c is Renderer r) r.sharedMaterial = new Material { name = name, mainTexture = new Texture2D(1, 1) { name = name } };   // a model's material and texture
             if (c is MonoBehaviour b && activeInHierarchy) b.WakeUp();
             return (T)(object)c;
         }

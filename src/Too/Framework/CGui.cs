@@ -59,12 +59,7 @@ internal static class CGui
     internal static void Clear(bool Black = true)
     {
         if (Black)
-        {
-            Color Prev = GUI.color;
-            GUI.color = Color.black;
-            GUI.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), Texture2D.whiteTexture);
-            GUI.color = Prev;
-        }
+            GL.Clear(false, true, Color.black);     // before the camera renders (OnPreRender): no GUI call there
         m_TextPos = Vector2.zero;
     }
 

@@ -14,7 +14,6 @@ internal enum EStrikeControl
     e_None,
 
     // Names other pieces give to the same values
-    e_DefenseStrike = e_DefenseLob,
     e_FireLast = e_NbStrike,
     e_EndOfGrunts = e_DropShot
 }

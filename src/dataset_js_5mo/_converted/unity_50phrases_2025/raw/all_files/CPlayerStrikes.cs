@@ -477,7 +477,7 @@ partial class CPlayer : CSkinEntity {
 				}
 
 			}else{
-				m_StrikeControl = m_Jy != 0 ? EStrikeControl.e_DefenseStrike : EStrikeControl.e_SafeStrike;
+				m_StrikeControl = m_Jy != 0 ? EStrikeControl.e_TopSpin : EStrikeControl.e_Normal;
 				FEnergyMalus = 100;
 
 				Sc.CrowdAttitude = 2;

@@ -49,7 +49,7 @@ public class MatchTests : IDisposable
     }
 
     // A Training Club match between two AIs on the trial's court
-    private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet, uint Seed = 1234)
+    private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet, uint Seed = 1234, int Level2 = 3)
     {
         CToo.m_Ini.SetValue("TrainingClub", "NbSet", NbSet);
         CToo.m_Ini.SetValue("TrainingClub", "GamesPerSet", GamesPerSet);
@@ -59,7 +59,7 @@ public class MatchTests : IDisposable
         for (int p = 1; p <= 2; p++)
         {
             CToo.m_Ini.SetValue("TrainingClub_p" + p, "Soul", (int)ESoul.e_AI);
-            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", 3);
+            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", p == 1 ? 3 : Level2);
         }
         CGameSys.m_Random.SetSeed(Seed);
         Assert.True(s_Game.StartGame("TrainingClub", null, true));
@@ -104,60 +104,72 @@ public class MatchTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = "No rally yet: the AI returner reaches the serve too late (it starts ~12 frames after the bounce and accelerates to 5 of m_MaxSpeed slowly), so every point is the server's and a tie-break never ends")]
+    [Fact]
     public void AiMatchPlaysToItsEndWithATennisScoreAndStatsThatAddUp()
     {
-        CCourt Court = StartMatch(1, 4, ETieInLastSet.e_Normal);
-        Assert.True(RunUntil(() => Ended(Court), 60 * 60 * 120));
+        // Player 2 a level above (the computer's level 0 is its best): a short match
+        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 1234, 0);
+        Assert.True(RunUntil(() => Ended(Court), 60 * 60 * 5));
 
         int Winner = Court.m_Set[0] > Court.m_Set[1] ? 0 : 1;
         Assert.Equal(1, Court.m_Set[Winner]);
         Assert.Equal(0, Court.m_Set[Winner ^ 1]);
         int[] Games = Court.m_Score[0];
-        // A set of 4 games: won two games ahead (4-0 to 4-2, 5-3), or by the tie-break at 4-4 (5-4)
-        Assert.True((Games[Winner] == 4 && Games[Winner ^ 1] <= 2) || (Games[Winner] == 5 && (Games[Winner ^ 1] == 3 || Games[Winner ^ 1] == 4)),
-            Games[0] + "/" + Games[1]);
-        if (Games[Winner] == 5 && Games[Winner ^ 1] == 4)
-            Assert.True(Court.m_ScoreTie[0][Winner ^ 1] >= 0);
+        // A set of 2 games: won two games ahead (2-0, 3-1), or by the tie-break at 2-2 (3-2, the loser's tie-break points kept)
+        Assert.True((Games[Winner] == 2 && Games[Winner ^ 1] == 0) || (Games[Winner] == 3 && Games[Winner ^ 1] == 1)
+            || (Games[Winner] == 3 && Games[Winner ^ 1] == 2 && Court.m_ScoreTie[0][Winner ^ 1] >= 0), Games[0] + "/" + Games[1]);
 
-        // Each point of the set is counted once: in the rallies of the set and in the rallies won by length
-        CTooFloat Rallies = Court.m_Stat[0][0].m_Stat[(int)EMatchStat.e_MS_TotalRally];
+        // Rallies were played: the returns came back, some points went past four strikes
+        CTooFloat[][] s = { Court.m_Stat[0][0].m_Stat, Court.m_Stat[0][1].m_Stat };
+        Assert.True(s[0][(int)EMatchStat.e_MS_TotalRallyStrikes] > 2 * s[0][(int)EMatchStat.e_MS_TotalRally]);
+        Assert.True(s[0][(int)EMatchStat.e_MS_MediumRallyWon] + s[1][(int)EMatchStat.e_MS_MediumRallyWon] > 0);
+        // Each point is counted once: in the points won, in the rallies, in the rallies won by length, and once served
+        CTooFloat Points = s[0][(int)EMatchStat.e_MS_TotalPoint] + s[1][(int)EMatchStat.e_MS_TotalPoint];
+        Assert.True(Points >= 4 * (Games[0] + Games[1]));
+        Assert.Equal(Points, s[0][(int)EMatchStat.e_MS_TotalRally]);
+        Assert.Equal(Points, s[0][(int)EMatchStat.e_MS_1stServeTotal] + s[1][(int)EMatchStat.e_MS_1stServeTotal]);
         CTooFloat Won = 0;
         for (int t = 0; t < 2; t++)
-            Won += Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_ShortRallyWon] + Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_MediumRallyWon]
-                + Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_LongRallyWon];
-        Assert.Equal(Rallies, Won);
-        Assert.True(Rallies >= 4 * Games[Winner]);
-        // Serves: the first serves in are part of the first serves, a double fault is a second serve missed
+            Won += s[t][(int)EMatchStat.e_MS_ShortRallyWon] + s[t][(int)EMatchStat.e_MS_MediumRallyWon] + s[t][(int)EMatchStat.e_MS_LongRallyWon];
+        Assert.Equal(Points, Won);
         for (int t = 0; t < 2; t++)
         {
-            CTooFloat[] s = Court.m_Stat[0][t].m_Stat;
-            Assert.True(s[(int)EMatchStat.e_MS_1stServeIn] <= s[(int)EMatchStat.e_MS_1stServeTotal]);
-            Assert.True(s[(int)EMatchStat.e_MS_1stServeWon] <= s[(int)EMatchStat.e_MS_1stServeIn]);
-            Assert.True(s[(int)EMatchStat.e_MS_2ndServeIn] + s[(int)EMatchStat.e_MS_DoubleFaults] <= s[(int)EMatchStat.e_MS_1stServeTotal] - s[(int)EMatchStat.e_MS_1stServeIn]);
+            // Serves: the first serves in are part of the serves, a double fault is a second serve missed
+            Assert.True(s[t][(int)EMatchStat.e_MS_1stServeWon] <= s[t][(int)EMatchStat.e_MS_1stServeIn]);
+            Assert.Equal(s[t][(int)EMatchStat.e_MS_1stServeTotal], s[t][(int)EMatchStat.e_MS_1stServeIn] + s[t][(int)EMatchStat.e_MS_2ndServeIn] + s[t][(int)EMatchStat.e_MS_DoubleFaults]);
+            // Serve speeds in km/h: the fastest is one of them, the average below it
+            Assert.InRange(s[t][(int)EMatchStat.e_MS_FastestServe].GetFloatChecked(), 60f, 260f);
+            Assert.True(s[t][(int)EMatchStat.e_MS_Avr1stServeSpeed] <= s[t][(int)EMatchStat.e_MS_FastestServe] * s[t][(int)EMatchStat.e_MS_1stServeIn]);
         }
     }
 
     // ---------------------------------------------------------------------------------------------
-    // Points given as the court's end of point gives them (CCourt.NewPoint)
+    // Points given as the court's end of point gives them (CCourt.NewPoint), each a winner
     private static void Points(CCourt Court, string Teams)
     {
         foreach (char c in Teams)
+        {
+            Court.m_Last[0] = c - '0';                          // a winner struck by the team's player
+            Court.m_Ball.m_Fault = EFault.e_None;
             Court.NewPoint(c - '0', false);
+        }
+    }
+
+    // Games to Team, four points each, until the set stands at Games0/Games1 (the other team first when behind)
+    private static void GamesTo(CCourt Court, int Games0, int Games1)
+    {
+        int[] g = Court.m_Score[Court.m_SetNum];
+        while (g[0] < Games0 || g[1] < Games1)
+            Points(Court, g[0] < Games0 && (g[0] <= g[1] || g[1] >= Games1) ? "0000" : "1111");
     }
 
     [Fact]
     public void ScoringDeuceAdvantageTieBreakLastSetAndChangesOfEndsAndServer()
     {
-        // A match of two sets: the full version's (a trial plays one set); this test's own call, given back at its end
-        CGameSys.m_Trial = false;
-        try { PlayScoring(); }
-        finally { CGameSys.m_Trial = true; }
-    }
-
-    private static void PlayScoring()
-    {
-        CCourt Court = StartMatch(2, 6, ETieInLastSet.e_Off);
+        // The trial's exhibition: one set, a tie-break at 6-6 (the only set is the first one)
+        Assert.True(CGameSys.m_Trial);
+        CCourt Court = StartMatch(2, 6, ETieInLastSet.e_Normal);
+        Assert.Equal(1, Court.m_NbSet);
         int Server = Court.m_ServerTeam & 1;
         int Ends = Court.m_PlaySide.m_Side;
 
@@ -178,12 +190,12 @@ public class MatchTests : IDisposable
         // After the first game: the other team serves and the players change ends
         Assert.NotEqual(Server, Court.m_ServerTeam & 1);
         Assert.Equal(-Ends, Court.m_PlaySide.m_Side);
+        // A set is won two games ahead: 6-5 goes on
+        GamesTo(Court, 6, 5);
+        Assert.False(Ended(Court));
 
-        // 6-6 in the first set: a tie-break to 7, won by two, the server changing after its first point, then every two
-        while (Court.m_Score[0][0] + Court.m_Score[0][1] < 12)
-            Points(Court, Court.m_Score[0][0] <= Court.m_Score[0][1] ? "0000" : "1111");
-        Assert.Equal(6, Court.m_Score[0][0]);
-        Assert.Equal(6, Court.m_Score[0][1]);
+        // 6-6: a tie-break to 7, won by two, the server changing after its first point, then every two
+        GamesTo(Court, 6, 6);
         Assert.Equal(3, Court.m_Tie);
         Assert.Equal(2, Court.m_Match);
         Ends = Court.m_PlaySide.m_Side;
@@ -197,28 +209,23 @@ public class MatchTests : IDisposable
         Assert.Equal(-Ends, Court.m_PlaySide.m_Side);
         Points(Court, "010101");                                 // 6-6 in the tie-break: not yet
         Assert.Equal(0, Court.m_Set[0] + Court.m_Set[1]);
-        Points(Court, "00");                                     // 8-6
+        Points(Court, "00");                                     // 8-6: the set 7-6, the match
         Assert.Equal(1, Court.m_Set[0]);
         Assert.Equal(7, Court.m_Score[0][0]);
         Assert.Equal(6, Court.m_ScoreTie[0][1]);
-        Assert.Equal(0, Court.m_Tie);
-        Assert.Equal(1, Court.m_SetNum);
+        Assert.True(Ended(Court));
 
-        // Second set to the other team, 6-0; the last set reaches 6-6 and has no tie-break: two games ahead, 8-6
-        for (int g = 0; g < 6; g++)
-            Points(Court, "1111");
-        Assert.Equal(1, Court.m_Set[1]);
-        Assert.Equal(2, Court.m_SetNum);
-        while (Court.m_Score[2][0] + Court.m_Score[2][1] < 12)
-            Points(Court, Court.m_Score[2][0] <= Court.m_Score[2][1] ? "0000" : "1111");
+        // The setting without a tie-break in the last set: 6-6 goes on, won two games ahead, 8-6
+        Court = StartMatch(1, 6, ETieInLastSet.e_AllOff);
+        GamesTo(Court, 6, 6);
         Assert.Equal(0, Court.m_Tie);
-        Points(Court, "0000");
-        Assert.Equal(7, Court.m_Score[2][0]);
+        GamesTo(Court, 7, 6);
         Assert.False(Ended(Court));
-        Points(Court, "0000");
-        Assert.Equal(8, Court.m_Score[2][0]);
-        Assert.Equal(6, Court.m_Score[2][1]);
-        Assert.Equal(2, Court.m_Set[0]);
+        GamesTo(Court, 7, 7);
+        GamesTo(Court, 8, 7);
+        Assert.False(Ended(Court));
+        GamesTo(Court, 9, 7);
+        Assert.Equal(1, Court.m_Set[0]);
         Assert.True(Ended(Court));
     }
 

@@ -268,7 +268,7 @@ public class MatchTests : IDisposable
         Assert.True(RunUntil(() => Court.m_GameState == EGameState.e_GS_Service && Court.m_ServicePhase < EServicePhase.e_SP_Hit, 60 * 20));
     }
 
-    [Fact(Skip = "Not followed yet: after the long first serve m_ServiceNum stays 0")]
+    [Fact]
     public void ServiceFaultDoubleFaultAndLet()
     {
         CCourt Court = StartMatch(1, 6, ETieInLastSet.e_Normal);
@@ -306,7 +306,7 @@ public class MatchTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    // A groundstroke from the baseline at 100 km/h, 6 degrees up, 1 m high: the flight and bounce the court gives it
+    // A groundstroke from the baseline at 100 km/h, 10 degrees up, 1 m high: the flight and bounce the court gives it
     private static CBall Strike(CCourt Court, CTooFloat Topspin, CTooFloat Slice)
     {
         CBall Ball = Court.m_Ball;
@@ -316,14 +316,14 @@ public class MatchTests : IDisposable
         Ball.m_GoSide.Set(-1);
         Ball.SetNewOrigin(0, 1189, 100);
         CTooFloat v = CTooFloat.Fi(100) / CCourt.es_BallInAir;
-        int a = 6 * 4096 / 360;
+        int a = 10 * 4096 / 360;
         Ball.m_Speed0 = new SPointTF(0, -v * CTooFloat.Cos(a), v * CTooFloat.Sin(a));
         Ball.SetSpin(Topspin, Slice);
         Ball.PreRebound(true);
         return Ball;
     }
 
-    [Fact(Skip = "CBall's bounce: a topspin ball keeps less of its speed along the court than a flat one (the friction of the spin at the bounce to check)")]
+    [Fact]
     public void BallFlightAndBounceOfAKnownStrike()
     {
         CCourt Court = StartMatch(1, 6, ETieInLastSet.e_Normal);
@@ -341,12 +341,14 @@ public class MatchTests : IDisposable
         Assert.True(In.z < 0 && Out.z > 0);
         Assert.InRange((Out.z / -In.z).GetFloatChecked(), 0.6f, 0.9f);
         Assert.InRange((Out.y / In.y).GetFloatChecked(), 0.4f, 0.95f);
+        CTooFloat FlatLength = Ball.m_ReboundPos.y, FlatKept = Out.y / In.y;
+        SPointTF Landing = Ball.GetStep(R).Pos;
         // Played frame by frame, the ball goes through the same steps and rebounds there, in
         for (int i = 0; i < R; i++)
             Ball.Curve();
         Assert.Equal(1, Ball.m_NbRebound);
         Assert.Equal(EFault.e_None, Ball.m_Fault);
-        CTooFloat FlatLength = Ball.m_AllReboundPos[0].y, FlatKept = Out.y / In.y;
+        Assert.Equal(Landing, Ball.m_Pos);
 
         // The same strike with topspin dives shorter and keeps more of its speed at the bounce; with slice it floats longer
         Ball = Strike(Court, 40, 0);
@@ -357,7 +359,7 @@ public class MatchTests : IDisposable
 
         // Played again from the same strike, the flight is the same to the last bit
         Ball = Strike(Court, 0, 0);
-        Assert.Equal(FlatLength, Ball.m_AllReboundPos[0].y);
+        Assert.Equal(FlatLength, Ball.m_ReboundPos.y);
     }
 
     // ---------------------------------------------------------------------------------------------

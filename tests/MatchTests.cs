@@ -16,6 +16,7 @@ public class MatchTests : IDisposable
     private readonly string m_OldData = Environment.GetEnvironmentVariable("TEM2_DATA");
     private readonly string m_OldProfile = Environment.GetEnvironmentVariable("TEM2_PROFILE");
     private static CGameTe s_Game;
+    private static bool s_InMatch;
 
     public MatchTests()
     {
@@ -27,6 +28,7 @@ public class MatchTests : IDisposable
 
     public void Dispose()
     {
+        StopMatch();
         Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
         Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
     }
@@ -48,9 +50,19 @@ public class MatchTests : IDisposable
         Assert.Equal(CGameSys.EInitializing.e_None, CGameSys.m_Initializing);
     }
 
+    // The match is left as the menus leave it (CGameTe.Stop: the stats saved, the demo closed)
+    private static void StopMatch()
+    {
+        if (s_InMatch)
+            s_Game.Stop();
+        s_InMatch = false;
+    }
+
     // A Training Club match between two AIs on the trial's court
     private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet, uint Seed = 1234, int Level2 = 3)
     {
+        CToo.m_Ini.SetValue("TrainingClub", "GameType", 1);                // the menu's "Start the match"
+        CToo.m_Ini.SetValue("Intern", "GameType", 1);
         CToo.m_Ini.SetValue("TrainingClub", "NbSet", NbSet);
         CToo.m_Ini.SetValue("TrainingClub", "GamesPerSet", GamesPerSet);
         CToo.m_Ini.SetValue("TrainingClub", "TieInLastSet", (int)TieInLastSet);
@@ -61,8 +73,10 @@ public class MatchTests : IDisposable
             CToo.m_Ini.SetValue("TrainingClub_p" + p, "Soul", (int)ESoul.e_AI);
             CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", p == 1 ? 3 : Level2);
         }
+        StopMatch();
         CGameSys.m_Random.SetSeed(Seed);
         Assert.True(s_Game.StartGame("TrainingClub", null, true));
+        s_InMatch = true;
         for (int i = 0; i < 600 && CGameSys.m_Initializing != CGameSys.EInitializing.e_None; i++)
             PlayerLoopStandIn.Step();
         CCourt Court = CGameTe.m_Court;
@@ -363,23 +377,23 @@ public class MatchTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = "Needs a match that ends (see AiMatchPlaysToItsEnd...)")]
+    [Fact]
     public void DemoRecordedThenPlayedBackGivesTheSamePoints()
     {
         CToo.m_Ini.SetValue("Record", "AutoRecord", 1);
-        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 777);
-        List<string> Recorded = PlayAndLogPoints(Court, 60 * 60 * 60);
+        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 777, 0);
+        List<string> Recorded = PlayAndLogPoints(Court, 60 * 60 * 5);
         Assert.True(Ended(Court));
-        s_Game.Stop();
+        StopMatch();
         CToo.m_Ini.SetValue("Record", "AutoRecord", 0);
         string Demo = Path.Combine(CGameSys.m_DataFolder, "Profiles", "Demos", "LastGame.dmo");
         Assert.True(File.Exists(Demo));
 
         // Played back with another seed: the demo gives its own, and the same inputs give the same points
         CToo.m_Ini.SetValue("Intern", "RecordPlay", Demo);
-        Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 4321);
+        Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 4321, 0);
         Assert.Equal(EDemoMode.e_Playing, CGameSys.m_DemoMode);
-        List<string> Played = PlayAndLogPoints(Court, 60 * 60 * 60);
+        List<string> Played = PlayAndLogPoints(Court, 60 * 60 * 5);
         CToo.m_Ini.SetValue("Intern", "RecordPlay", string.Empty);
         Assert.Equal(Recorded, Played);
     }

@@ -693,13 +693,8 @@ internal class CBall : CObject3D
 			if (m_NbRebound == 1 && !m_HitWall)
 			{
 				CheckFault(ref m_AllReboundPos[0], false, false);
-				if (m_pCourt != null && !m_pCourt.m_Prediction)		// the last strike's fate: its stats and the umpire's call
-				{
-					if (m_Fault != EFault.e_None)
-						m_pCourt.LastStrikeOut();
-					else
-						m_pCourt.m_Player[m_pCourt.m_Last[0]].LastStrikeIn();
-				}
+				if (m_Fault != EFault.e_None && m_pCourt != null && !m_pCourt.m_Prediction)	// the umpire's call, the striker's error
+					m_pCourt.LastStrikeOut();
 			}
 			if (m_NbRebound == 1 && m_NbStrike == 1 && m_pCourt != null && m_pCourt.m_GameState == EGameState.e_GS_Service)	// the serve lands: the server's serve stats
 				m_pCourt.m_Player[m_pCourt.m_Server].SaveStrikeResult(EStrikeStat.e_1stService + m_pCourt.m_ServiceNum, ref m_AllReboundPos[0],

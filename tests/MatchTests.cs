@@ -7,47 +7,59 @@ using Xunit;
 [CollectionDefinition("Game", DisableParallelization = true)]
 public class GameCollection { }
 
-// The match as the game runs it: the game object on its camera, started by the Unity player loop stand-in, a Training
-// Club match set up through the ini and CGameTe.StartGame, then CCourt, CPlayer and CBall frame by frame.
-[Collection("Game")]
-public class MatchTests : IDisposable
+// The game for the match tests, booted once as the program's start builds the main scene (CGameTe on the main camera);
+// at the end it closes and its objects are destroyed, so that nothing of it (the tour thread, a script reading the keys)
+// runs on into the tests after.
+public sealed class MatchGame : IDisposable
 {
     private readonly string m_Profile = Path.Combine(Path.GetTempPath(), "tem2-match-" + Guid.NewGuid().ToString("N"));
     private readonly string m_OldData = Environment.GetEnvironmentVariable("TEM2_DATA");
     private readonly string m_OldProfile = Environment.GetEnvironmentVariable("TEM2_PROFILE");
+    internal readonly CGameTe m_Game;
+
+    public MatchGame()
+    {
+        Directory.CreateDirectory(m_Profile);
+        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(d.FullName, "data", "Tennis.Ini"))) d = d.Parent;
+        Environment.SetEnvironmentVariable("TEM2_DATA", Path.Combine(d.FullName, "data"));
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Profile);
+        m_Game = Program.BuildMainScene();
+        for (int i = 0; i < 600 && (CGameSys.m_Initializing != CGameSys.EInitializing.e_None || CGameSys.m_pCurrent == null); i++)
+            PlayerLoopStandIn.Step();
+        Assert.Equal(CGameSys.EInitializing.e_None, CGameSys.m_Initializing);
+    }
+
+    // As the game closes (what Unity sends on quitting): the match stopped, the tour thread ended; then its objects go
+    public void Dispose()
+    {
+        m_Game.OnApplicationQuit();
+        CGameTe.m_MainThreadEnded = false;              // a static of the closed game: the next one starts again
+        for (MonoBehaviour b; (b = UnityEngine.Object.FindObjectOfType<MonoBehaviour>()) != null; )
+            UnityEngine.Object.DestroyImmediate(b.gameObject);
+        CGameSys.m_pCurrent = null;
+        Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
+        Directory.Delete(m_Profile, true);
+    }
+}
+
+// The match as the game runs it: a Training Club match set up through the ini and CGameTe.StartGame as the exhibition
+// menu starts it, then CCourt, CPlayer and CBall frame by frame through the Unity player loop stand-in.
+[Collection("Game")]
+public class MatchTests : IClassFixture<MatchGame>, IDisposable
+{
     private static CGameTe s_Game;
     private static bool s_InMatch;
 
-    public MatchTests()
+    public MatchTests(MatchGame Game)
     {
-        Directory.CreateDirectory(m_Profile);
-        Environment.SetEnvironmentVariable("TEM2_DATA", GameData());
-        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Profile);
-        Boot();
+        s_Game = Game.m_Game;
     }
 
     public void Dispose()
     {
         StopMatch();
-        Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
-        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
-    }
-
-    private static string GameData()
-    {
-        DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "data", "Tennis.Ini"))) d = d.Parent;
-        return Path.Combine(d.FullName, "data");
-    }
-
-    // The game's main object, as the program's start builds the main scene (CGameTe on the main camera)
-    private static void Boot()
-    {
-        if (s_Game == null)
-            s_Game = Program.BuildMainScene();
-        for (int i = 0; i < 600 && (CGameSys.m_Initializing != CGameSys.EInitializing.e_None || CGameSys.m_pCurrent == null); i++)
-            PlayerLoopStandIn.Step();
-        Assert.Equal(CGameSys.EInitializing.e_None, CGameSys.m_Initializing);
     }
 
     // The match is left as the menus leave it (CGameTe.Stop: the stats saved, the demo closed)

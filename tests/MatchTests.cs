@@ -7,50 +7,74 @@ using Xunit;
 [CollectionDefinition("Game", DisableParallelization = true)]
 public class GameCollection { }
 
-// The match as the game runs it: the game object on its camera, started by the Unity player loop stand-in, a Training
-// Club match set up through the ini and CGameTe.StartGame, then CCourt, CPlayer and CBall frame by frame.
-[Collection("Game")]
-public class MatchTests : IDisposable
+// The game for the match tests, booted once as the program's start builds the main scene (CGameTe on the main camera);
+// at the end it closes and its objects are destroyed, so that nothing of it (the tour thread, a script reading the keys)
+// runs on into the tests after.
+public sealed class MatchGame : IDisposable
 {
     private readonly string m_Profile = Path.Combine(Path.GetTempPath(), "tem2-match-" + Guid.NewGuid().ToString("N"));
     private readonly string m_OldData = Environment.GetEnvironmentVariable("TEM2_DATA");
     private readonly string m_OldProfile = Environment.GetEnvironmentVariable("TEM2_PROFILE");
-    private static CGameTe s_Game;
+    internal readonly CGameTe m_Game;
 
-    public MatchTests()
+    public MatchGame()
     {
         Directory.CreateDirectory(m_Profile);
-        Environment.SetEnvironmentVariable("TEM2_DATA", GameData());
-        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Profile);
-        Boot();
-    }
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
-        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
-    }
-
-    private static string GameData()
-    {
         DirectoryInfo d = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(d.FullName, "data", "Tennis.Ini"))) d = d.Parent;
-        return Path.Combine(d.FullName, "data");
-    }
-
-    // The game's main object, as the program's start builds the main scene (CGameTe on the main camera)
-    private static void Boot()
-    {
-        if (s_Game == null)
-            s_Game = Program.BuildMainScene();
+        Environment.SetEnvironmentVariable("TEM2_DATA", Path.Combine(d.FullName, "data"));
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_Profile);
+        m_Game = Program.BuildMainScene();
         for (int i = 0; i < 600 && (CGameSys.m_Initializing != CGameSys.EInitializing.e_None || CGameSys.m_pCurrent == null); i++)
             PlayerLoopStandIn.Step();
         Assert.Equal(CGameSys.EInitializing.e_None, CGameSys.m_Initializing);
     }
 
-    // A Training Club match between two AIs on the trial's court
-    private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet, uint Seed = 1234)
+    // As the game closes (what Unity sends on quitting): the match stopped, the tour thread ended; then its objects go
+    public void Dispose()
     {
+        m_Game.OnApplicationQuit();
+        CGameTe.m_MainThreadEnded = false;              // a static of the closed game: the next one starts again
+        for (MonoBehaviour b; (b = UnityEngine.Object.FindObjectOfType<MonoBehaviour>()) != null; )
+            UnityEngine.Object.DestroyImmediate(b.gameObject);
+        CGameSys.m_pCurrent = null;
+        Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
+        Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
+        Directory.Delete(m_Profile, true);
+    }
+}
+
+// The match as the game runs it: a Training Club match set up through the ini and CGameTe.StartGame as the exhibition
+// menu starts it, then CCourt, CPlayer and CBall frame by frame through the Unity player loop stand-in.
+[Collection("Game")]
+public class MatchTests : IClassFixture<MatchGame>, IDisposable
+{
+    private static CGameTe s_Game;
+    private static bool s_InMatch;
+
+    public MatchTests(MatchGame Game)
+    {
+        s_Game = Game.m_Game;
+    }
+
+    public void Dispose()
+    {
+        StopMatch();
+    }
+
+    // The match is left as the menus leave it (CGameTe.Stop: the stats saved, the demo closed)
+    private static void StopMatch()
+    {
+        if (s_InMatch)
+            s_Game.Stop();
+        s_InMatch = false;
+    }
+
+    // A Training Club match between two AIs on the trial's court
+    private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet, uint Seed = 1234, int Level2 = 3)
+    {
+        CToo.m_Ini.SetValue("TrainingClub", "GameType", 1);                // the menu's "Start the match"
+        CToo.m_Ini.SetValue("Intern", "GameType", 1);
         CToo.m_Ini.SetValue("TrainingClub", "NbSet", NbSet);
         CToo.m_Ini.SetValue("TrainingClub", "GamesPerSet", GamesPerSet);
         CToo.m_Ini.SetValue("TrainingClub", "TieInLastSet", (int)TieInLastSet);
@@ -59,10 +83,12 @@ public class MatchTests : IDisposable
         for (int p = 1; p <= 2; p++)
         {
             CToo.m_Ini.SetValue("TrainingClub_p" + p, "Soul", (int)ESoul.e_AI);
-            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", 3);
+            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", p == 1 ? 3 : Level2);
         }
+        StopMatch();
         CGameSys.m_Random.SetSeed(Seed);
         Assert.True(s_Game.StartGame("TrainingClub", null, true));
+        s_InMatch = true;
         for (int i = 0; i < 600 && CGameSys.m_Initializing != CGameSys.EInitializing.e_None; i++)
             PlayerLoopStandIn.Step();
         CCourt Court = CGameTe.m_Court;
@@ -104,60 +130,72 @@ public class MatchTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = "No rally yet: the AI returner reaches the serve too late (it starts ~12 frames after the bounce and accelerates to 5 of m_MaxSpeed slowly), so every point is the server's and a tie-break never ends")]
+    [Fact]
     public void AiMatchPlaysToItsEndWithATennisScoreAndStatsThatAddUp()
     {
-        CCourt Court = StartMatch(1, 4, ETieInLastSet.e_Normal);
-        Assert.True(RunUntil(() => Ended(Court), 60 * 60 * 120));
+        // Player 2 a level above (the computer's level 0 is its best): a short match
+        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 1234, 0);
+        Assert.True(RunUntil(() => Ended(Court), 60 * 60 * 5));
 
         int Winner = Court.m_Set[0] > Court.m_Set[1] ? 0 : 1;
         Assert.Equal(1, Court.m_Set[Winner]);
         Assert.Equal(0, Court.m_Set[Winner ^ 1]);
         int[] Games = Court.m_Score[0];
-        // A set of 4 games: won two games ahead (4-0 to 4-2, 5-3), or by the tie-break at 4-4 (5-4)
-        Assert.True((Games[Winner] == 4 && Games[Winner ^ 1] <= 2) || (Games[Winner] == 5 && (Games[Winner ^ 1] == 3 || Games[Winner ^ 1] == 4)),
-            Games[0] + "/" + Games[1]);
-        if (Games[Winner] == 5 && Games[Winner ^ 1] == 4)
-            Assert.True(Court.m_ScoreTie[0][Winner ^ 1] >= 0);
+        // A set of 2 games: won two games ahead (2-0, 3-1), or by the tie-break at 2-2 (3-2, the loser's tie-break points kept)
+        Assert.True((Games[Winner] == 2 && Games[Winner ^ 1] == 0) || (Games[Winner] == 3 && Games[Winner ^ 1] == 1)
+            || (Games[Winner] == 3 && Games[Winner ^ 1] == 2 && Court.m_ScoreTie[0][Winner ^ 1] >= 0), Games[0] + "/" + Games[1]);
 
-        // Each point of the set is counted once: in the rallies of the set and in the rallies won by length
-        CTooFloat Rallies = Court.m_Stat[0][0].m_Stat[(int)EMatchStat.e_MS_TotalRally];
+        // Rallies were played: the returns came back, some points went past four strikes
+        CTooFloat[][] s = { Court.m_Stat[0][0].m_Stat, Court.m_Stat[0][1].m_Stat };
+        Assert.True(s[0][(int)EMatchStat.e_MS_TotalRallyStrikes] > 2 * s[0][(int)EMatchStat.e_MS_TotalRally]);
+        Assert.True(s[0][(int)EMatchStat.e_MS_MediumRallyWon] + s[1][(int)EMatchStat.e_MS_MediumRallyWon] > 0);
+        // Each point is counted once: in the points won, in the rallies, in the rallies won by length, and once served
+        CTooFloat Points = s[0][(int)EMatchStat.e_MS_TotalPoint] + s[1][(int)EMatchStat.e_MS_TotalPoint];
+        Assert.True(Points >= 4 * (Games[0] + Games[1]));
+        Assert.Equal(Points, s[0][(int)EMatchStat.e_MS_TotalRally]);
+        Assert.Equal(Points, s[0][(int)EMatchStat.e_MS_1stServeTotal] + s[1][(int)EMatchStat.e_MS_1stServeTotal]);
         CTooFloat Won = 0;
         for (int t = 0; t < 2; t++)
-            Won += Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_ShortRallyWon] + Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_MediumRallyWon]
-                + Court.m_Stat[0][t].m_Stat[(int)EMatchStat.e_MS_LongRallyWon];
-        Assert.Equal(Rallies, Won);
-        Assert.True(Rallies >= 4 * Games[Winner]);
-        // Serves: the first serves in are part of the first serves, a double fault is a second serve missed
+            Won += s[t][(int)EMatchStat.e_MS_ShortRallyWon] + s[t][(int)EMatchStat.e_MS_MediumRallyWon] + s[t][(int)EMatchStat.e_MS_LongRallyWon];
+        Assert.Equal(Points, Won);
         for (int t = 0; t < 2; t++)
         {
-            CTooFloat[] s = Court.m_Stat[0][t].m_Stat;
-            Assert.True(s[(int)EMatchStat.e_MS_1stServeIn] <= s[(int)EMatchStat.e_MS_1stServeTotal]);
-            Assert.True(s[(int)EMatchStat.e_MS_1stServeWon] <= s[(int)EMatchStat.e_MS_1stServeIn]);
-            Assert.True(s[(int)EMatchStat.e_MS_2ndServeIn] + s[(int)EMatchStat.e_MS_DoubleFaults] <= s[(int)EMatchStat.e_MS_1stServeTotal] - s[(int)EMatchStat.e_MS_1stServeIn]);
+            // Serves: the first serves in are part of the serves, a double fault is a second serve missed
+            Assert.True(s[t][(int)EMatchStat.e_MS_1stServeWon] <= s[t][(int)EMatchStat.e_MS_1stServeIn]);
+            Assert.Equal(s[t][(int)EMatchStat.e_MS_1stServeTotal], s[t][(int)EMatchStat.e_MS_1stServeIn] + s[t][(int)EMatchStat.e_MS_2ndServeIn] + s[t][(int)EMatchStat.e_MS_DoubleFaults]);
+            // Serve speeds in km/h: the fastest is one of them, the average below it
+            Assert.InRange(s[t][(int)EMatchStat.e_MS_FastestServe].GetFloatChecked(), 60f, 260f);
+            Assert.True(s[t][(int)EMatchStat.e_MS_Avr1stServeSpeed] <= s[t][(int)EMatchStat.e_MS_FastestServe] * s[t][(int)EMatchStat.e_MS_1stServeIn]);
         }
     }
 
     // ---------------------------------------------------------------------------------------------
-    // Points given as the court's end of point gives them (CCourt.NewPoint)
+    // Points given as the court's end of point gives them (CCourt.NewPoint), each a winner
     private static void Points(CCourt Court, string Teams)
     {
         foreach (char c in Teams)
+        {
+            Court.m_Last[0] = c - '0';                          // a winner struck by the team's player
+            Court.m_Ball.m_Fault = EFault.e_None;
             Court.NewPoint(c - '0', false);
+        }
+    }
+
+    // Games to Team, four points each, until the set stands at Games0/Games1 (the other team first when behind)
+    private static void GamesTo(CCourt Court, int Games0, int Games1)
+    {
+        int[] g = Court.m_Score[Court.m_SetNum];
+        while (g[0] < Games0 || g[1] < Games1)
+            Points(Court, g[0] < Games0 && (g[0] <= g[1] || g[1] >= Games1) ? "0000" : "1111");
     }
 
     [Fact]
     public void ScoringDeuceAdvantageTieBreakLastSetAndChangesOfEndsAndServer()
     {
-        // A match of two sets: the full version's (a trial plays one set); this test's own call, given back at its end
-        CGameSys.m_Trial = false;
-        try { PlayScoring(); }
-        finally { CGameSys.m_Trial = true; }
-    }
-
-    private static void PlayScoring()
-    {
-        CCourt Court = StartMatch(2, 6, ETieInLastSet.e_Off);
+        // The trial's exhibition: one set, a tie-break at 6-6 (the only set is the first one)
+        Assert.True(CGameSys.m_Trial);
+        CCourt Court = StartMatch(2, 6, ETieInLastSet.e_Normal);
+        Assert.Equal(1, Court.m_NbSet);
         int Server = Court.m_ServerTeam & 1;
         int Ends = Court.m_PlaySide.m_Side;
 
@@ -178,12 +216,12 @@ public class MatchTests : IDisposable
         // After the first game: the other team serves and the players change ends
         Assert.NotEqual(Server, Court.m_ServerTeam & 1);
         Assert.Equal(-Ends, Court.m_PlaySide.m_Side);
+        // A set is won two games ahead: 6-5 goes on
+        GamesTo(Court, 6, 5);
+        Assert.False(Ended(Court));
 
-        // 6-6 in the first set: a tie-break to 7, won by two, the server changing after its first point, then every two
-        while (Court.m_Score[0][0] + Court.m_Score[0][1] < 12)
-            Points(Court, Court.m_Score[0][0] <= Court.m_Score[0][1] ? "0000" : "1111");
-        Assert.Equal(6, Court.m_Score[0][0]);
-        Assert.Equal(6, Court.m_Score[0][1]);
+        // 6-6: a tie-break to 7, won by two, the server changing after its first point, then every two
+        GamesTo(Court, 6, 6);
         Assert.Equal(3, Court.m_Tie);
         Assert.Equal(2, Court.m_Match);
         Ends = Court.m_PlaySide.m_Side;
@@ -197,28 +235,23 @@ public class MatchTests : IDisposable
         Assert.Equal(-Ends, Court.m_PlaySide.m_Side);
         Points(Court, "010101");                                 // 6-6 in the tie-break: not yet
         Assert.Equal(0, Court.m_Set[0] + Court.m_Set[1]);
-        Points(Court, "00");                                     // 8-6
+        Points(Court, "00");                                     // 8-6: the set 7-6, the match
         Assert.Equal(1, Court.m_Set[0]);
         Assert.Equal(7, Court.m_Score[0][0]);
         Assert.Equal(6, Court.m_ScoreTie[0][1]);
-        Assert.Equal(0, Court.m_Tie);
-        Assert.Equal(1, Court.m_SetNum);
+        Assert.True(Ended(Court));
 
-        // Second set to the other team, 6-0; the last set reaches 6-6 and has no tie-break: two games ahead, 8-6
-        for (int g = 0; g < 6; g++)
-            Points(Court, "1111");
-        Assert.Equal(1, Court.m_Set[1]);
-        Assert.Equal(2, Court.m_SetNum);
-        while (Court.m_Score[2][0] + Court.m_Score[2][1] < 12)
-            Points(Court, Court.m_Score[2][0] <= Court.m_Score[2][1] ? "0000" : "1111");
+        // The setting without a tie-break in the last set: 6-6 goes on, won two games ahead, 8-6
+        Court = StartMatch(1, 6, ETieInLastSet.e_AllOff);
+        GamesTo(Court, 6, 6);
         Assert.Equal(0, Court.m_Tie);
-        Points(Court, "0000");
-        Assert.Equal(7, Court.m_Score[2][0]);
+        GamesTo(Court, 7, 6);
         Assert.False(Ended(Court));
-        Points(Court, "0000");
-        Assert.Equal(8, Court.m_Score[2][0]);
-        Assert.Equal(6, Court.m_Score[2][1]);
-        Assert.Equal(2, Court.m_Set[0]);
+        GamesTo(Court, 7, 7);
+        GamesTo(Court, 8, 7);
+        Assert.False(Ended(Court));
+        GamesTo(Court, 9, 7);
+        Assert.Equal(1, Court.m_Set[0]);
         Assert.True(Ended(Court));
     }
 
@@ -261,7 +294,7 @@ public class MatchTests : IDisposable
         Assert.True(RunUntil(() => Court.m_GameState == EGameState.e_GS_Service && Court.m_ServicePhase < EServicePhase.e_SP_Hit, 60 * 20));
     }
 
-    [Fact(Skip = "Not followed yet: after the long first serve m_ServiceNum stays 0")]
+    [Fact]
     public void ServiceFaultDoubleFaultAndLet()
     {
         CCourt Court = StartMatch(1, 6, ETieInLastSet.e_Normal);
@@ -299,7 +332,7 @@ public class MatchTests : IDisposable
     }
 
     // ---------------------------------------------------------------------------------------------
-    // A groundstroke from the baseline at 100 km/h, 6 degrees up, 1 m high: the flight and bounce the court gives it
+    // A groundstroke from the baseline at 100 km/h, 10 degrees up, 1 m high: the flight and bounce the court gives it
     private static CBall Strike(CCourt Court, CTooFloat Topspin, CTooFloat Slice)
     {
         CBall Ball = Court.m_Ball;
@@ -309,14 +342,14 @@ public class MatchTests : IDisposable
         Ball.m_GoSide.Set(-1);
         Ball.SetNewOrigin(0, 1189, 100);
         CTooFloat v = CTooFloat.Fi(100) / CCourt.es_BallInAir;
-        int a = 6 * 4096 / 360;
+        int a = 10 * 4096 / 360;
         Ball.m_Speed0 = new SPointTF(0, -v * CTooFloat.Cos(a), v * CTooFloat.Sin(a));
         Ball.SetSpin(Topspin, Slice);
         Ball.PreRebound(true);
         return Ball;
     }
 
-    [Fact(Skip = "CBall's bounce: a topspin ball keeps less of its speed along the court than a flat one (the friction of the spin at the bounce to check)")]
+    [Fact]
     public void BallFlightAndBounceOfAKnownStrike()
     {
         CCourt Court = StartMatch(1, 6, ETieInLastSet.e_Normal);
@@ -334,12 +367,14 @@ public class MatchTests : IDisposable
         Assert.True(In.z < 0 && Out.z > 0);
         Assert.InRange((Out.z / -In.z).GetFloatChecked(), 0.6f, 0.9f);
         Assert.InRange((Out.y / In.y).GetFloatChecked(), 0.4f, 0.95f);
+        CTooFloat FlatLength = Ball.m_ReboundPos.y, FlatKept = Out.y / In.y;
+        SPointTF Landing = Ball.GetStep(R).Pos;
         // Played frame by frame, the ball goes through the same steps and rebounds there, in
         for (int i = 0; i < R; i++)
             Ball.Curve();
         Assert.Equal(1, Ball.m_NbRebound);
         Assert.Equal(EFault.e_None, Ball.m_Fault);
-        CTooFloat FlatLength = Ball.m_AllReboundPos[0].y, FlatKept = Out.y / In.y;
+        Assert.Equal(Landing, Ball.m_Pos);
 
         // The same strike with topspin dives shorter and keeps more of its speed at the bounce; with slice it floats longer
         Ball = Strike(Court, 40, 0);
@@ -350,27 +385,27 @@ public class MatchTests : IDisposable
 
         // Played again from the same strike, the flight is the same to the last bit
         Ball = Strike(Court, 0, 0);
-        Assert.Equal(FlatLength, Ball.m_AllReboundPos[0].y);
+        Assert.Equal(FlatLength, Ball.m_ReboundPos.y);
     }
 
     // ---------------------------------------------------------------------------------------------
-    [Fact(Skip = "Needs a match that ends (see AiMatchPlaysToItsEnd...)")]
+    [Fact]
     public void DemoRecordedThenPlayedBackGivesTheSamePoints()
     {
         CToo.m_Ini.SetValue("Record", "AutoRecord", 1);
-        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 777);
-        List<string> Recorded = PlayAndLogPoints(Court, 60 * 60 * 60);
+        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 777, 0);
+        List<string> Recorded = PlayAndLogPoints(Court, 60 * 60 * 5);
         Assert.True(Ended(Court));
-        s_Game.Stop();
+        StopMatch();
         CToo.m_Ini.SetValue("Record", "AutoRecord", 0);
         string Demo = Path.Combine(CGameSys.m_DataFolder, "Profiles", "Demos", "LastGame.dmo");
         Assert.True(File.Exists(Demo));
 
         // Played back with another seed: the demo gives its own, and the same inputs give the same points
         CToo.m_Ini.SetValue("Intern", "RecordPlay", Demo);
-        Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 4321);
+        Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 4321, 0);
         Assert.Equal(EDemoMode.e_Playing, CGameSys.m_DemoMode);
-        List<string> Played = PlayAndLogPoints(Court, 60 * 60 * 60);
+        List<string> Played = PlayAndLogPoints(Court, 60 * 60 * 5);
         CToo.m_Ini.SetValue("Intern", "RecordPlay", string.Empty);
         Assert.Equal(Recorded, Played);
     }

@@ -63,7 +63,8 @@ public class ExtrasTests
             Assert.Contains("============ BenchmarkGPU with Prefab 'BenchmarkGPU' made of 12 triangles", Game.Log);
             Match Rates = Regex.Match(Game.Screens, @"  Polygons: ([\d.]+) M/s, (\d+) fps");
             Assert.True(Rates.Success, "no rates shown");
-            Assert.True(float.Parse(Rates.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) > 0 && int.Parse(Rates.Groups[2].Value) > 0);
+            // The rate measured (the screen rounds it to 0.1 M/s: a loaded machine may show 0.0)
+            Assert.True(float.Parse(Regex.Match(Game.Log, @"BenchmarkGPU result: ([\d.]+)k").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) > 0);
         }
     }
 

@@ -184,7 +184,7 @@ internal partial class CCourt {
   internal CObject3D[] m_CrowdAnimated = new CObject3D[8];
   internal CAnimator[] m_LineJudgeAnimator = new CAnimator[10];
   internal CCrowdAnimator[] m_CrowdAnimator = new CCrowdAnimator[8];
-  internal CObject3D[][][][] m_pCrowdType = CArray.New<CObject3D>(2, 2, 2, 8);
+  internal CObject3D[][][][] m_pCrowdType = CArray.New<CObject3D>(2, 2, 2, 8, false);
   internal CAnim3D[] m_NpcAnim = CArray.New<CAnim3D>(13);
   internal CStadium m_Stadium = new CStadium();
   internal SMouseAim m_MouseAim = new SMouseAim();

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement (SceneManager, Scene, LoadSceneMode): scenes are art and are not shipped, so
-// a loaded scene is an empty root object named after it. As in Unity, LoadScene takes effect at the end of the frame:
-// the objects of the scene left are destroyed, save those kept by DontDestroyOnLoad; sceneLoaded then tells the host.
+// a loaded scene is an empty root object named after it, or the root object described in <Resources.folder>/<scene>.json.
+// As in Unity, LoadScene takes effect at the end of the frame: the objects of the scene left are destroyed, save those
+// kept by DontDestroyOnLoad; sceneLoaded then tells the host.
 using System;
 using System.Collections.Generic;
 
@@ -69,7 +70,9 @@ namespace UnityEngine.SceneManagement
             string file = n.Substring(n.LastIndexOf('/') + 1);
             if (file.EndsWith(".unity")) file = file.Substring(0, file.Length - 6);
             m_Active = new SceneData { m_Name = file, m_Path = n.EndsWith(".unity") ? n : n + ".unity" };
-            new GameObject(m_Active.m_Name);
+            GameObject described = ResourceFile.Load(typeof(GameObject), file) as GameObject;     // a scene described in the resources
+            if (described != null) Object.Instantiate(described).name = m_Active.m_Name;
+            else new GameObject(m_Active.m_Name);
             sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
         }
     }

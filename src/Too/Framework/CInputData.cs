@@ -55,7 +55,7 @@ internal class CInputData
 
     internal void Update(float DeadZone)
     {
-        float Impulse = m_Part.Length > 0 ? 1f : 0f;
+        float Impulse = m_Part.Length > 0 ? float.MaxValue : 0f;
         foreach (SPart Part in m_Part)
         {
             float v = ReadPart(Part);

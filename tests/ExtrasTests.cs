@@ -132,4 +132,52 @@ public class ExtrasTests
             Assert.Contains("Achievement unlocked: Modding", Game.Log);
         }
     }
+
+    // From the main menu to an exhibition match of one set of one game (player 1 played by Player1, player 2 the computer)
+    static string[] ToExhibition(string Player1)
+    {
+        return new[] { "wait 30", "Return", "wait 5", "DownArrow", "DownArrow" }.Concat(Enumerable.Repeat("LeftArrow", 5))
+            .Concat(new[] { "DownArrow", "DownArrow" }).Concat(Player1 == "Computer" ? new[] { "RightArrow" } : new string[0])
+            .Concat(new[] { "DownArrow", "DownArrow", "Return", "await Loading Player #3" }).ToArray();
+    }
+
+    // In a match played by the computer on both sides (dev mode): Control+F2 exports the 2D court and logs its camera,
+    // C turns the custom camera on (its angle, kept in the settings); the strikes, bounces, crowd and umpire are heard;
+    // the cheat code "mtall" typed in play gives every point to player 1
+    [Fact]
+    public void MatchKeysCameraCourtExportSoundsAndCheatCode()
+    {
+        using (var Game = new GameProcess())
+        {
+            Directory.CreateDirectory(Path.Combine(Game.Profile, "Profiles"));
+            File.WriteAllText(Path.Combine(Game.Profile, "Profiles", "Default.ini"), "[Game]\nDevMode=1\n");
+            Assert.Equal(0, Game.Play(100000, ToExhibition("Computer").Concat(new[] { "wait 100", "m", "t", "a", "l", "l", "wait 500",
+                "LeftControl F2", "wait 30", "C", "wait 5", "LeftControl F2", "await Match over", "wait 5", "quit" }).ToArray()));
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(Path.Combine(Game.Profile, "TEM2_2dCourt0002.png")).Take(4));
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(Game.Profile, "TEM2_2dCourt0002.jpg")).Take(2));
+            string[] Angle = Regex.Matches(Game.Log, @"\nAngle +=\t(\S+)").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(2, Angle.Length);
+            Assert.NotEqual(Angle[0], Angle[1]);
+            Assert.Matches(@"\[Camera\][^\[]*Custom=1", File.ReadAllText(Path.Combine(Game.Profile, "Profiles", "Default.ini")));
+            foreach (string Sound in new[] { "Hit_", "Service_", "ground", "app", "Score_15_0", "Score_Game1" })
+                Assert.Contains("AudioSource.Play: " + Sound, Game.Log);
+            Assert.Contains("Match over: Alan Exhibit - Boris Sample 2/0 ", Game.Screens);
+        }
+    }
+
+    // Mouse aim (Controller/MouseAim, player 1 on the mouse: Controller/Input_p1 0): the mouse moved right, then left,
+    // sends the human that way (the dev overlay's B0<up/down><R/L> for player 1)
+    [Fact]
+    public void MouseAimMovesTheHuman()
+    {
+        using (var Game = new GameProcess())
+        {
+            Directory.CreateDirectory(Path.Combine(Game.Profile, "Profiles"));
+            File.WriteAllText(Path.Combine(Game.Profile, "Profiles", "Default.ini"), "[Game]\nDevMode=1\n[Controller]\nInput_p1=0\n");
+            Assert.Equal(0, Game.Play(100000, ToExhibition("Human").Concat(new[] { "wait 30", "Return", "wait 200",
+                "mouse 100 300", "wait 60", "mouse 1800 300", "wait 60", "mouse 100 300", "wait 60", "quit" }).ToArray()));
+            Assert.Matches(@"; B0[udc]-R / ", Game.Screens);
+            Assert.Matches(@"; B0[udc]-L / ", Game.Screens);
+        }
+    }
 }

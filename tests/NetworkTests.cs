@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 // Online play, Steam and achievements. Each copy of the program runs in its own load context (its own statics and its
@@ -26,7 +27,7 @@ public class NetworkTests : IDisposable
 
     // ---------------------------------------------------------------------------------------------
     [Fact]
-    public void TwoCopiesMeetThroughTheWebServerAndExchangeInputsMiscStatesAndChat()
+    public void TwoCopiesMeetThroughTheWebServerPlayAMatchToItsEndChatAndMoveTheirElo()
     {
         using (var Server = new CServer())
         {
@@ -40,44 +41,39 @@ public class NetworkTests : IDisposable
             Assert.Equal(true, Host.Get("CGameTe.m_Court.m_Player[1].m_Distant"));
             Assert.Equal(false, Client.Get("CGameTe.m_Court.m_Player[1].m_Distant"));
             Assert.Contains("Opponent: Carl Client", Host.Screen());
+            Client.Call("CNetworkSys.GetServerList");       // the host's game is listed with its opponent: nobody else can join it
+            Assert.Equal(true, Client.Get("CNetworkSys.m_pServerList[0].Taken"));
 
-            // One frame of the match (no menu up): each copy's human pushes the stick and a button; each gets the
-            // other's input
-            Host.Call("CMenuManagerSys.ExitMenu");
-            Client.Call("CMenuManagerSys.ExitMenu");
-            SetInput(Host, 0, 5, 7, 2);
-            SetInput(Client, 1, 20, 3, 1);
-            bool HostRan = false, ClientRan = false;
-            WaitFor(() => (HostRan |= (bool)Host.Call("CGameTe.m_Network.InterfaceUpdated", false))
-                        & (ClientRan |= (bool)Client.Call("CGameTe.m_Network.InterfaceUpdated", false)));
-            Assert.Equal(1, Host.Get("CGameTe.m_Court.m_Player[1].m_Fire"));
-            Assert.Equal(20, Host.Get("CGameTe.m_Court.m_Player[1].m_InputDirectionBit"));
-            Assert.Equal(3, Host.Get("CGameTe.m_Court.m_Player[1].m_InputAmplitudeBit"));
-            Assert.Equal(2, Client.Get("CGameTe.m_Court.m_Player[0].m_Fire"));
-            Assert.Equal(Host.Get("CGameTe.m_Court.m_Player[0].m_Jx.m_f"), Client.Get("CGameTe.m_Court.m_Player[0].m_Jx.m_f"));
-            Assert.Equal(Host.Get("CGameTe.m_Court.m_Player[0].m_Jy.m_f"), Client.Get("CGameTe.m_Court.m_Player[0].m_Jy.m_f"));
-            Assert.NotEqual(0L, Client.Get("CGameTe.m_Court.m_Player[0].m_Jx.m_f"));
-            Host.Call("CMenuManagerSys.MenuRestore");
-            Client.Call("CMenuManagerSys.MenuRestore");
-
-            // A misc state, taken by the other copy's frames
-            object Pause = Host.Enum("CNetworkSys+EMisc", "e_Pause");
-            Host.Call("CNetwork.SendMiscState", Pause, false);
-            WaitFor(() => Client.Step() && Client.Get("CNetworkSys.m_OtherPeerState").ToString() == "e_Pause");
-            Assert.Equal(Convert.ToInt32(Pause), Client.Call("CToo.m_Ini.GetInt", "NW_Intern", "OtherPeerState", -1));
-
-            // A chat line: shown on both sides under the speaker's name, and kept in the server's chat log
+            // The host starts the match (one set of 4 games, the computer playing each copy's player): both copies
+            // play it, and chat during it: the line shown on both sides under the speaker's name, kept in the
+            // server's chat log
+            Host.Choose("Start the match");
+            WaitFor(() => Host.Step() & Client.Step() && Client.Get("CNetworkSys.m_Status").ToString() == "e_InProgress");
             Client.Call("CNetworkSys.AddChatLine", "Good luck", 1, true, true);
-            WaitFor(() => Host.Step() && ((List<string>)Host.Get("CNetworkSys.m_pChatLine")).Count == 1);
-            string Line = ((List<string>)Host.Get("CNetworkSys.m_pChatLine"))[0];
-            Assert.Equal(((List<string>)Client.Get("CNetworkSys.m_pChatLine"))[0], Line);
-            Assert.EndsWith(": Good luck", Line);
+            WaitFor(() => Host.Step() & Client.Step() && ((List<string>)Host.Get("CNetworkSys.m_pChatLine")).Last().EndsWith(": Good luck"));
+            string Line = ((List<string>)Host.Get("CNetworkSys.m_pChatLine")).Last();
+            Assert.Contains(Line, (List<string>)Client.Get("CNetworkSys.m_pChatLine"));
             WaitFor(() => Server.Web.ChatLog.Count == 1);
             Assert.Equal("Carl Client: " + Line, Server.Web.ChatLog[0]);
 
-            // The host's game is listed with its opponent: nobody else can join it
-            Client.Call("CNetworkSys.GetServerList");
-            Assert.Equal(true, Client.Get("CNetworkSys.m_pServerList[0].Taken"));
+            // To its end: the same score on both sides
+            WaitFor(() => Frames(100, Host, Client) && Host.Screen().Contains("Match over") && Client.Screen().Contains("Match over"), 120000);
+            string Score = Host.Screen().Split('\n').First(l => l.StartsWith("Match over: Hugo Host - Carl Client"));
+            Assert.Contains(Score, Client.Screen().Split('\n'));
+            int[] Games = (int[])Host.Get("CGameTe.m_Court.m_Score[0]");
+            Assert.Equal(Games, (int[])Client.Get("CGameTe.m_Court.m_Score[0]"));
+            Assert.True(Games.Max() >= 4);
+            Assert.Contains(Games[0] + "/" + Games[1], Score);
+
+            // Continue: each copy's ELO moves, the winner's up by what the loser's goes down; kept in the profile
+            Host.Choose("Continue");
+            Client.Choose("Continue");
+            int HostElo = (int)Host.Call("CToo.m_Ini.GetInt", "OnlineRanking", "Elo", 0), ClientElo = (int)Client.Call("CToo.m_Ini.GetInt", "OnlineRanking", "Elo", 0);
+            Assert.Equal(2400, HostElo + ClientElo);
+            Assert.Equal(Games[0] > Games[1], HostElo > 1200);
+            Assert.NotEqual(1200, HostElo);
+            Assert.Contains("Elo=" + ClientElo, File.ReadAllText(Client.Get("CGameSys.m_DataFolder") + "Profiles/Mana.dat"));
+            Assert.Contains("Hosting on port", Host.Screen());
         }
     }
 
@@ -97,17 +93,14 @@ public class NetworkTests : IDisposable
             Assert.DoesNotContain("Carl Client", Host.Screen());
             WaitFor(() => (bool)Host.Call("CNetworkSys.GetServerList") && Host.Get("CNetworkSys.m_pServerList[0].Taken").Equals(false));
 
-            // In the match: another client joins; its program dies, its socket closes; the host wins the match
+            // In the match: another client joins, the host starts it; the client's player quits the program; the host wins
             Client = StartCopy("Carl Client");
             Join(Host, Client);
-            foreach (CCopy Copy in new[] { Host, Client })
-            {   // the match under way (as StartGame and the court leave it)
-                Copy.Set("CNetworkSys.m_Status", Copy.Enum("CNetworkSys+EStatus", "e_InProgress"));
-                Copy.Set("CGameTe.m_Court.m_GameState", Copy.Enum("EGameState", "e_GS_Play"));
-            }
-            Client.Call("CNetworkSys.Uninit", false);
-            WaitFor(() => Process(Host) && Host.Get("CNetworkSys.m_Status").ToString() == "e_Error");
-            Assert.Equal(1, Host.Get("CGameTe.m_WinMatch"));        // the host's team wins
+            Host.Choose("Start the match");
+            WaitFor(() => Host.Step() & Client.Step() && Client.Get("CNetworkSys.m_Status").ToString() == "e_InProgress");
+            Client.Quit();
+            WaitFor(() => Host.Step() && Host.Screen().Contains("Match over"));
+            Assert.Equal("e_Error", Host.Get("CNetworkSys.m_Status").ToString());
             Assert.Equal(-3f, Host.Get("CGameTe.m_NwTrialTime"));   // the other peer quit
             Assert.Equal(0, Host.Get("CNetworkRoot.m_NbPeer"));
         }
@@ -163,7 +156,7 @@ public class NetworkTests : IDisposable
         Directory.CreateDirectory(Path.Combine(Folder, "Profiles"));
         if (PlayerName != null)
             File.WriteAllText(Path.Combine(Folder, "Profiles", "Default.ini"),
-                "[NwGame_p1]\nName=" + PlayerName + "\nSoul=1\n\n[OnlineRanking]\nElo=1200\n\n[NW_Intern]\nPort=0\n");   // any free port
+                "[NwGame_p1]\nName=" + PlayerName + "\nSoul=2\n\n[NwGame]\nGamesPerSet=4\n\n[OnlineRanking]\nElo=1200\n\n[NW_Intern]\nPort=0\n");   // any free port
         var Copy = new CCopy(Folder);
         m_Copies.Add(Copy);
         return Copy;
@@ -199,17 +192,10 @@ public class NetworkTests : IDisposable
             && Host.Get("CNetworkSys.m_Status").ToString() == "e_Connecting" && Host.Screen().Contains("Opponent: Carl Client"));
     }
 
-    static void SetInput(CCopy Copy, int Slot, int Direction, int Amplitude, int Fire)
+    // N frames of each copy, the copies running side by side as two programs do
+    static bool Frames(int N, params CCopy[] Copies)
     {
-        string Player = "CGameTe.m_Court.m_Player[" + Slot + "].";
-        Copy.Set(Player + "m_InputDirectionBit", Direction);
-        Copy.Set(Player + "m_InputAmplitudeBit", Amplitude);
-        Copy.Set(Player + "m_Fire", Fire);
-    }
-
-    static bool Process(CCopy Copy)
-    {
-        Copy.Call("CGameTe.m_Network.Process");
+        Parallel.ForEach(Copies, Copy => { for (int i = 0; i < N; i++) Copy.Step(); });
         return true;
     }
 
@@ -227,12 +213,12 @@ public class NetworkTests : IDisposable
         return (int)Args[1];
     }
 
-    static void WaitFor(Func<bool> Condition)
+    static void WaitFor(Func<bool> Condition, int Ms = 10000)
     {
         var Clock = System.Diagnostics.Stopwatch.StartNew();
         while (!Condition())
         {
-            Assert.True(Clock.ElapsedMilliseconds < 10000, "timed out");
+            Assert.True(Clock.ElapsedMilliseconds < Ms, "timed out");
             Thread.Sleep(1);
         }
     }

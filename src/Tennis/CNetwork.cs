@@ -370,8 +370,9 @@ internal class CNetwork
         m_SeedPending = true;
         ResetFrames();
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_InProgress;
-        if (CGameSys.m_pCurrent.StartGame(Section, "NwGame", true))
-            CMenuManagerSys.ExitMenu();     // as the host's menu leaves for the match
+        CMenuManagerSys.ExitMenu();     // as the host's menu leaves for the match (a rematch opens the match's menu at once)
+        if (!CGameSys.m_pCurrent.StartGame(Section, "NwGame", true))
+            CMenuManagerSys.MenuRestore();
     }
 
     // The first NbLagFrame frames are played with no input, on both peers
@@ -647,8 +648,9 @@ internal class CNetwork
             {
                 CToo.m_Ini.SetValue("NW_Intern", "Rematch", 1);
                 m_Rematch = true;
-                if (CGameSys.m_pCurrent.StartGame(CGameTe.m_Court.m_IniSection, "NwGame", true))
-                    CMenuManagerSys.ExitMenu();
+                CMenuManagerSys.ExitMenu();     // before the match's own menu opens: NwHost is the menu to come back to
+                if (!CGameSys.m_pCurrent.StartGame(CGameTe.m_Court.m_IniSection, "NwGame", true))
+                    CMenuManagerSys.MenuRestore();
             }
         }
         else if (ActionTe == CMenuManagerTe.EActionTe.e_Action_CancelEloPenalty)

@@ -62,7 +62,7 @@ namespace UnityEngine
 
         private static Type FindType(string name)
         {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly a in System.Runtime.Loader.AssemblyLoadContext.GetLoadContext(typeof(Component).Assembly).Assemblies)   // the game this stand-in runs (a test may load several)
             {
                 Type t = a.GetType(name, false);
                 if (t != null) return t;

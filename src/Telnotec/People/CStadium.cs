@@ -449,7 +449,7 @@ internal class CStadium {
 
 	//---------------------------------------------------------------------------
 	internal bool IsIndoor() {
-		return m_Mode == EStadiumMode.e_3d && m_Desc != null ? m_Desc.m_Type == CStadiumDesc.EType.e_Indoor : m_Indoor2D;
+		return m_Mode == EStadiumMode.e_3d ? m_Desc.m_Type == CStadiumDesc.EType.e_Indoor : m_Indoor2D;
 	}
 
 	//---------------------------------------------------------------------------

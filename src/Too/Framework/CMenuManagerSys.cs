@@ -298,7 +298,7 @@ internal class CMenuManagerSys
         if (CGameSys.m_OnAnotherThread || m_InProcess) return;
 
         bool Up = false, Down = false, Left = false, Right = false, Choose = false, Back = Escape || Input.GetKeyDown(KeyCode.Backspace);
-        Choose = Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
+        Choose = Input.GetKeyUp(KeyCode.Return) || Input.GetKeyUp(KeyCode.KeypadEnter);
         for (int i = 1; i < CGameSys.m_pAttachedInput.Length; i++)
         {
             CTooInterface In = CGameSys.m_pAttachedInput[i];

@@ -626,7 +626,7 @@ internal partial class CPlayer : CSkinEntity
 	{
 		CTF CurrentTime = m_SpriteState.m_CurrentTime;
 		CBall Ball = m_pCourt.m_Ball;
-		if (m_pCourt.m_ServicePhase > EServicePhase.e_SP_Started)
+		if (m_pCourt.m_ServicePhase >= EServicePhase.e_SP_Started)
 		{
 			if (m_Fire != 0)
 				AimHuman();

@@ -375,7 +375,7 @@ partial class CWorldTour
           }
           else
           {
-            CWorldTour.EMatchPreview preview = CWorldTour.EMatchPreview.e_MP_On;
+            CWorldTour.EMatchPreview preview = CToo.m_Ini.GetBool("Menu", "Human3dMatch", false) ? CWorldTour.EMatchPreview.e_MP_NoneOrRealTime : CWorldTour.EMatchPreview.e_MP_On;   // the human's matches in 3D: asked (WT_ShowMatch)
             if (this.m_HumanMatch == CWorldTour.EHumanMatch.e_CPU)
             {
               preview = (CWorldTour.EMatchPreview) CToo.m_Ini.GetInt("CpuMatch", "Preview", 0, true);

@@ -315,6 +315,8 @@ internal class CPlayerBnk
     {
         if (!Force && ShortName.Length > 0)
             return;
+        if (Force)                              // a new name: its first name too (the court's team names)
+            NbFirstNameChar = (byte)Mathf.Max(0, Name.LastIndexOf(' '));
         ShortName = CGame.m_Tour.SetShortName(Name, 16);
         VeryShortName = CGame.m_Tour.SetShortName(Name, 8);
     }

@@ -247,7 +247,9 @@ internal class CMenuManagerSys
     // Leaves the menus for the game; MenuRestore brings the history back.
     internal static void ExitMenu()
     {
-        if (m_pTopMenu != null && (m_pTopMenu.m_Flag & CMenu.EFlag.InGame) == 0) m_pSavedTop = m_pTopMenu;   // a menu over the match is no menu to come back to
+        CMenu pMenu = m_pTopMenu;
+        while (pMenu != null && (pMenu.m_Flag & CMenu.EFlag.InGame) != 0) pMenu = pMenu.m_Prev;   // a menu over the match (one the game's start opened) is no menu to come back to
+        if (pMenu != null) m_pSavedTop = pMenu;
         m_pTopMenu = null;
         m_InGame = false;
         CGameSys.m_Menu = EMenuState.e_Out;

@@ -579,6 +579,7 @@ internal partial class CPlayer : CSkinEntity
         CToo.m_Ini.SetValue(Section, "ProHeight", CToo.m_Ini.GetDouble(Section, "Height", 185.0));
         CToo.m_Ini.SetValue(Section, "ProWeight", CToo.m_Ini.GetDouble(Section, "Weight", 85.0));
         m_InfoBnk.Load(Section, true);
+        m_InfoBnk.TourNum = (short)CToo.m_Ini.GetInt(Section, "TourNum", -1);     // a World Tour match's player (PrepareHumanMatch)
         m_Info.Load(Section);
         if (m_Info.Soul == ESoul.e_AI)
         {

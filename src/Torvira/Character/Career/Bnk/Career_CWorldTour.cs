@@ -600,6 +600,7 @@ internal partial class CWorldTour
 			SPlayerTour playerTour3 = this.GetPlayerTour(num4);
 			CPlayerBnk playerBnk3 = this.GetPlayerBnk(num4);
 			this.m_PlayerInMenu[num2] = num4;
+			CToo.m_Ini.SetValue(text, "TourNum", (double)num4);	// the court's player is this tour player (CPlayer.Load)
 			this.SetDisplayFlag(true, num4, 0);
 			if (this.IsHuman(num4))
 			{

@@ -23,7 +23,7 @@ public class ExhibitionTests
     }
 
     // The computer against the computer: the match is played to its end, its score and statistics are shown, its
-    // log is written in the profile folder, and Continue goes back to the main menu
+    // log is written in the profile folder, and Continue goes back to the exhibition menu
     [Fact]
     public void ComputerAgainstComputerPlaysToTheEndAndWritesTheMatchLog()
     {
@@ -44,7 +44,7 @@ public class ExhibitionTests
             Assert.StartsWith("<html>", Html);
             Assert.Matches(@"(Alan Exhibit|Boris Sample) \(.*\) def\. (Alan Exhibit|Boris Sample) .* - Training Club", Html);
             Assert.EndsWith("</html>\n", Html);
-            Assert.True(Game.Screens.LastIndexOf("> Exhibition match") > Game.Screens.LastIndexOf("Match over"), "not back to the main menu");
+            Assert.True(Game.Screens.LastIndexOf("> Start the match") > Game.Screens.LastIndexOf("Match over"), "not back to the exhibition menu");
         }
     }
 
@@ -66,7 +66,7 @@ public class ExhibitionTests
     }
 
     // Giving up: Escape opens the pause menu over a human's match, "Give up" ends it, the computer winning the set,
-    // and Continue goes back to the menus
+    // and Continue goes back to the exhibition menu it was started from
     [Fact]
     public void GivingUpEndsTheMatchForTheOtherSide()
     {
@@ -78,7 +78,7 @@ public class ExhibitionTests
             Assert.Equal(1, Regex.Matches(Game.Screens, "\n> Resume\n").Count);     // no pause menu but the one opened
             Assert.Contains("Match over: Alan Exhibit - Boris Sample 0/0 (0:00'0", Game.Screens);
             Assert.Contains("), sets won 0-1\n", Game.Screens);
-            Assert.True(Game.Screens.LastIndexOf("> Exhibition match") > Game.Screens.LastIndexOf("Match over"), "not back to the main menu");
+            Assert.True(Game.Screens.LastIndexOf("> Start the match") > Game.Screens.LastIndexOf("Match over"), "not back to the exhibition menu");
         }
     }
 }

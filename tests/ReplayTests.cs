@@ -19,15 +19,16 @@ public class ReplayTests
 
     // The replay of the point (CReplay): the key R during the match, then Escape → Pause → Replay; the replay runs to
     // its end (speed 0), Return leaves it (back to the match, or to the pause menu, where Resume goes on), and the match
-    // goes on to its end. A point being served has no replay yet: each is tried a few times, between points.
+    // goes on to its end. A point being served has no replay yet: each is tried a few times, between points; a long
+    // point takes as many frames to replay.
     [Fact]
     public void ReplayOfThePointRunsAndTheMatchGoesOn()
     {
         using (var Game = new GameProcess())
         {
             Assert.Equal(0, Game.Play(100000, ComputerMatch.Concat(new[] { "wait 1500" })
-                .Concat(Times(3, "R", "wait 600", "Return", "wait 400"))
-                .Concat(Times(3, "Escape", "wait 5", "DownArrow", "Return", "wait 600", "Return", "wait 5", "UpArrow", "Return", "wait 400"))
+                .Concat(Times(3, "R", "wait 1500", "Return", "wait 400"))
+                .Concat(Times(3, "Escape", "wait 5", "DownArrow", "Return", "wait 1500", "Return", "wait 5", "UpArrow", "Return", "wait 400"))
                 .Concat(new[] { "await   Match log: ", "wait 5", "quit" }).ToArray()));
             int Pause = Game.Screens.IndexOf("\nPause\n");
             Assert.True(Pause > 0, "no pause menu");

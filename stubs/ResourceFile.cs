@@ -4,7 +4,8 @@
 // "children": [ { "name": ..., the same } ] }; it stays a placeholder (parts it lacks are blank). Any other asset:
 // { "field or property": value }. A value is a number, string, bool, array or object (a class instance, or a Unity
 // asset given inline, with its "name"); a string for a Unity asset is the path of another resource; a Vector3 is
-// [x,y,z], a Quaternion its Euler angles. Fields are set by name, public or not, as Unity's serializer does.
+// [x,y,z], a Quaternion its Euler angles. Fields are set by name, public or not, as Unity's serializer does. A file
+// holding only a string is the same asset as the resource of that path (models that share one skeleton).
 using System;
 using System.IO;
 using System.Reflection;
@@ -16,13 +17,14 @@ namespace UnityEngine
     {
         private const BindingFlags es_Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        internal static Object Load(Type type, string path)
+        internal static Object Load(Type type, string path, string name = null)
         {
             if (Resources.folder == null) return null;
             string file = Path.Combine(Resources.folder, path + ".json");
             if (!File.Exists(file)) return null;
+            name = name ?? Path.GetFileNameWithoutExtension(path);
             using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
-                return Build(type, doc.RootElement, Path.GetFileNameWithoutExtension(path));
+                return doc.RootElement.ValueKind == JsonValueKind.String ? Load(type, doc.RootElement.GetString(), name) : Build(type, doc.RootElement, name);
         }
 
         private static Object Build(Type type, JsonElement e, string name)

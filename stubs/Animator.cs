@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Once = 1, Loop = 2 }
 
     public class Avatar : Object
     {

@@ -5,9 +5,9 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3 }
 
-    public enum StackTraceLogType { None = 0, ScriptOnly = 1, Full = 2 }
+    public enum StackTraceLogType { None = 0, ScriptOnly = 1 }
 
     public enum RuntimePlatform { LinuxPlayer = 13, WebGLPlayer = 17 }
 

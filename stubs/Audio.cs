@@ -10,7 +10,6 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
     }
 
     public class AudioSource : Behaviour

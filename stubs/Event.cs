@@ -4,8 +4,7 @@ namespace UnityEngine
 {
     public enum EventType
     {
-        MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
-        Repaint = 7, Layout = 8, Ignore = 11, Used = 12,
+        MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12,
     }
 
     public class Event

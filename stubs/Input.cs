@@ -23,13 +23,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return s_Down.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key) && !s_Prev.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return !s_Down.Contains(key) && s_Prev.Contains(key); }
-        public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
         public static bool anyKey { get { return s_Down.Count > 0; } }
         public static bool anyKeyDown { get { return !s_Prev.IsSupersetOf(s_Down); } }
@@ -39,8 +32,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return s_MousePosition; } }
 
         // The axes of Unity's default input settings; any other axis is a joystick's, and no joystick is attached
-        public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
-
         public static float GetAxisRaw(string axisName)
         {
             switch (axisName)
@@ -54,21 +45,6 @@ namespace UnityEngine
         }
 
         private static float Pressed(KeyCode a, KeyCode b) { return GetKey(a) || GetKey(b) ? 1f : 0f; }
-
-        // Unity's key names: "a", "1", "up", "left shift", "right ctrl", "[1]" (keypad), "f1", "mouse 0"...
-        private static KeyCode KeyFromName(string name)
-        {
-            string n = name.ToLowerInvariant().Replace(" ", "");
-            if (n == "up" || n == "down" || n == "left" || n == "right") n += "arrow";
-            else if (n == "enter") n = "keypadenter";
-            else if (n.Length == 3 && n[0] == '[' && n[2] == ']')
-                n = "keypad" + (char.IsDigit(n[1]) ? n[1].ToString() : n[1] == '.' ? "period" : n[1] == '/' ? "divide" : n[1] == '*' ? "multiply" : n[1] == '-' ? "minus" : "plus");
-            else if (n.Length == 1 && char.IsDigit(n[0])) n = "alpha" + n;
-            n = n.Replace("ctrl", "control").Replace("cmd", "command");
-            if (n.Length == 1 && Enum.IsDefined(typeof(KeyCode), (int)n[0])) return (KeyCode)n[0];
-            if (Enum.TryParse(n, true, out KeyCode k) && Enum.IsDefined(typeof(KeyCode), k)) return k;
-            throw new ArgumentException("Input Key named: " + name + " is unknown");
-        }
 
         // The player loop's start of a frame: releases the keys whose time is up, then takes the next line if no key
         // was down on the frame before, and makes the GUI events of the frame

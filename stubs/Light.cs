@@ -2,11 +2,11 @@
 // ReflectionProbeRefreshMode and ReflectionProbeTimeSlicingMode): their settings, kept as set; nothing is lit or rendered.
 namespace UnityEngine.Rendering
 {
-    public enum ReflectionProbeMode { Baked = 0, Realtime = 1, Custom = 2 }
+    public enum ReflectionProbeMode { Baked = 0, Realtime = 1 }
 
-    public enum ReflectionProbeRefreshMode { OnAwake = 0, EveryFrame = 1, ViaScripting = 2 }
+    public enum ReflectionProbeRefreshMode { OnAwake = 0, ViaScripting = 2 }
 
-    public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce = 0, IndividualFaces = 1, NoTimeSlicing = 2 }
+    public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce = 0, IndividualFaces = 1 }
 }
 
 namespace UnityEngine

@@ -56,7 +56,6 @@ namespace UnityEngine
         public Color GetColor(string name) { return m_Colors.TryGetValue(Shader.PropertyToID(name), out Color c) ? c : Color.white; }
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { m_Floats[nameID] = value; }
-        public float GetFloat(string name) { return m_Floats.TryGetValue(Shader.PropertyToID(name), out float f) ? f : 0f; }
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { m_Textures[nameID] = value; }
         public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }

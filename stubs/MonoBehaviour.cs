@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.MonoBehaviour (a game script, run by the player loop of PlayerLoop.cs), its coroutines
-// (Coroutine) and the yield instructions they wait on: WaitForSeconds, WaitForFixedUpdate, WaitForEndOfFrame.
+// (Coroutine) and the yield instructions they wait on: WaitForFixedUpdate, WaitForEndOfFrame.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,8 +26,6 @@ namespace UnityEngine
             c.Resume();
             return c;
         }
-
-        public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
 
         public void StopAllCoroutines()
         {
@@ -73,13 +71,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-
-        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-    }
-
     public sealed class WaitForFixedUpdate : YieldInstruction
     {
     }
@@ -95,7 +86,6 @@ namespace UnityEngine
         private readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal object m_Wait;
         internal int m_WaitFrame, m_WaitFixedStep;
-        internal double m_WaitUntil;
         internal bool m_Done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -123,7 +113,6 @@ namespace UnityEngine
                 m_Wait = y;
                 m_WaitFrame = Time.frameCount;
                 m_WaitFixedStep = PlayerLoopStandIn.m_FixedSteps;
-                m_WaitUntil = y is WaitForSeconds w ? Time.m_Time + w.m_Seconds : 0;
                 return;
             }
             Stop();

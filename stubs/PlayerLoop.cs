@@ -124,7 +124,7 @@ namespace UnityEngine
         {
             if (c.m_Wait is WaitForFixedUpdate || c.m_Wait is WaitForEndOfFrame) return false;
             if (c.m_Wait is Coroutine nested) return nested.m_Done;
-            return Time.frameCount > c.m_WaitFrame && (!(c.m_Wait is WaitForSeconds) || Time.m_Time >= c.m_WaitUntil);
+            return Time.frameCount > c.m_WaitFrame;
         }
 
         private static void ResumeCoroutines(Predicate<Coroutine> due)
@@ -165,10 +165,9 @@ namespace UnityEngine
             foreach (MonoBehaviour b in running)
             {
                 if (b.m_Destroyed) continue;
-                // Each OnGUI starts with the built-in skin and no transform; GUI.color goes on from the last call
+                // Each OnGUI starts with no transform; GUI.color goes on from the last call
                 Event.current = e;
                 GUI.matrix = Matrix4x4.identity;
-                GUI.skin = null;
                 Send(b, "OnGUI");
             }
         }

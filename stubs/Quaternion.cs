@@ -102,22 +102,6 @@ namespace UnityEngine
             return Slerp(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
         }
 
-        public static Quaternion LookRotation(Vector3 forward, Vector3 up)
-        {
-            forward.Normalize();
-            Vector3 right = Vector3.Cross(up, forward);
-            if (right.sqrMagnitude < 1e-10f) right = Vector3.Cross(Vector3.right, forward);
-            right.Normalize();
-            up = Vector3.Cross(forward, right);
-            Matrix4x4 m = Matrix4x4.identity;
-            m.m00 = right.x; m.m10 = right.y; m.m20 = right.z;
-            m.m01 = up.x; m.m11 = up.y; m.m21 = up.z;
-            m.m02 = forward.x; m.m12 = forward.y; m.m22 = forward.z;
-            return m.rotation;
-        }
-
-        public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-
         // The shortest rotation turning one direction into the other
         internal static Quaternion FromToRotation(Vector3 from, Vector3 to)
         {
@@ -225,36 +209,6 @@ namespace UnityEngine
             m.m23 = 2f * zFar * zNear / (zNear - zFar);
             m.m32 = -1f;
             return m;
-        }
-
-        public Quaternion rotation
-        {
-            get
-            {
-                float tr = m00 + m11 + m22;
-                Quaternion q;
-                if (tr > 0f)
-                {
-                    float s = Mathf.Sqrt(tr + 1f) * 2f;
-                    q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
-                }
-                else if (m00 > m11 && m00 > m22)
-                {
-                    float s = Mathf.Sqrt(1f + m00 - m11 - m22) * 2f;
-                    q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
-                }
-                else if (m11 > m22)
-                {
-                    float s = Mathf.Sqrt(1f + m11 - m00 - m22) * 2f;
-                    q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
-                }
-                else
-                {
-                    float s = Mathf.Sqrt(1f + m22 - m00 - m11) * 2f;
-                    q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
-                }
-                return Quaternion.Normalize(q);
-            }
         }
 
         public Vector3 MultiplyPoint3x4(Vector3 p)

@@ -4,11 +4,11 @@
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum ShadowCastingMode { Off = 0, On = 1 }
 
-    public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 2, CustomProvided = 4 }
+    public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
 
-    public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, BlendProbesAndSkybox = 2, Simple = 3 }
+    public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1, Simple = 3 }
 }
 
 namespace UnityEngine

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     internal sealed class SceneData
     {
@@ -21,14 +21,6 @@ namespace UnityEngine.SceneManagement
         public string name { get { return m_Data.m_Name; } }
         public string path { get { return m_Data.m_Path; } }
 
-        // The root objects of the scene, in creation order
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            foreach (GameObject go in PlayerLoopStandIn.m_Objects)
-                if (go.transform.parent == null && go.m_Scene == m_Data) list.Add(go);
-            return list.ToArray();
-        }
     }
 
     public static class SceneManager

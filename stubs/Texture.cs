@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7 }
+    public enum RenderTextureFormat { ARGB32 = 0 }
 
     public class Texture : Object
     {
@@ -63,7 +63,6 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++) m_Pixels[i] = Stored(colors[i]);
         }
 
-        public Color[] GetPixels() { return Array.ConvertAll(Readable(), c => (Color)c); }
         public void SetPixels(Color[] colors) { SetPixels32(Array.ConvertAll(colors, c => (Color32)c)); }
 
         // Out of the texture, the coordinates repeat, as with Unity's default wrap mode

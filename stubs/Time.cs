@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float time { get { return (float)(m_InFixedStep ? m_FixedTime : m_Time); } }
         public static float deltaTime { get { return m_InFixedStep ? s_FixedDeltaTime : m_DeltaTime; } }
         public static float unscaledDeltaTime { get { return m_UnscaledDeltaTime; } }
-        public static float fixedTime { get { return (float)m_FixedTime; } }
         public static float realtimeSinceStartup { get { return (float)m_UnscaledTime; } }
         public static int frameCount { get; internal set; }
 

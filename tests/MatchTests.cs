@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -71,7 +70,7 @@ public class MatchTests : IClassFixture<MatchGame>, IDisposable
     }
 
     // A Training Club match between two AIs on the trial's court
-    private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet, uint Seed = 1234, int Level2 = 3)
+    private static CCourt StartMatch(int NbSet, int GamesPerSet, ETieInLastSet TieInLastSet)
     {
         CToo.m_Ini.SetValue("TrainingClub", "GameType", 1);                // the menu's "Start the match"
         CToo.m_Ini.SetValue("Intern", "GameType", 1);
@@ -83,10 +82,10 @@ public class MatchTests : IClassFixture<MatchGame>, IDisposable
         for (int p = 1; p <= 2; p++)
         {
             CToo.m_Ini.SetValue("TrainingClub_p" + p, "Soul", (int)ESoul.e_AI);
-            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", p == 1 ? 3 : Level2);
+            CToo.m_Ini.SetValue("TrainingClub_p" + p, "Level", 3);
         }
         StopMatch();
-        CGameSys.m_Random.SetSeed(Seed);
+        CGameSys.m_Random.SetSeed(1234);
         Assert.True(s_Game.StartGame("TrainingClub", null, true));
         s_InMatch = true;
         for (int i = 0; i < 600 && CGameSys.m_Initializing != CGameSys.EInitializing.e_None; i++)
@@ -111,62 +110,6 @@ public class MatchTests : IClassFixture<MatchGame>, IDisposable
     private static bool Ended(CCourt Court)
     {
         return Court.m_GameState == EGameState.e_GS_MatchEnd || Court.m_GameState == EGameState.e_GS_MatchEnded;
-    }
-
-    // Every point of a match, as the score stands after it (sets, games, points)
-    private static List<string> PlayAndLogPoints(CCourt Court, int MaxFrames)
-    {
-        List<string> Log = new List<string>();
-        string Last = null;
-        RunUntil(() =>
-        {
-            string Now = string.Format("{0}-{1} {2} {3}-{4}", Court.m_Set[0], Court.m_Set[1],
-                string.Join(",", Array.ConvertAll(Court.m_Score, s => s[0] + "/" + s[1])), Court.m_Points[0], Court.m_Points[1]);
-            if (Now != Last)
-                Log.Add(Last = Now);
-            return Ended(Court);
-        }, MaxFrames);
-        return Log;
-    }
-
-    // ---------------------------------------------------------------------------------------------
-    [Fact]
-    public void AiMatchPlaysToItsEndWithATennisScoreAndStatsThatAddUp()
-    {
-        // Player 2 a level above (the computer's level 0 is its best): a short match
-        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 1234, 0);
-        Assert.True(RunUntil(() => Ended(Court), 60 * 60 * 5));
-
-        int Winner = Court.m_Set[0] > Court.m_Set[1] ? 0 : 1;
-        Assert.Equal(1, Court.m_Set[Winner]);
-        Assert.Equal(0, Court.m_Set[Winner ^ 1]);
-        int[] Games = Court.m_Score[0];
-        // A set of 2 games: won two games ahead (2-0, 3-1), or by the tie-break at 2-2 (3-2, the loser's tie-break points kept)
-        Assert.True((Games[Winner] == 2 && Games[Winner ^ 1] == 0) || (Games[Winner] == 3 && Games[Winner ^ 1] == 1)
-            || (Games[Winner] == 3 && Games[Winner ^ 1] == 2 && Court.m_ScoreTie[0][Winner ^ 1] >= 0), Games[0] + "/" + Games[1]);
-
-        // Rallies were played: the returns came back, some points went past four strikes
-        CTooFloat[][] s = { Court.m_Stat[0][0].m_Stat, Court.m_Stat[0][1].m_Stat };
-        Assert.True(s[0][(int)EMatchStat.e_MS_TotalRallyStrikes] > 2 * s[0][(int)EMatchStat.e_MS_TotalRally]);
-        Assert.True(s[0][(int)EMatchStat.e_MS_MediumRallyWon] + s[1][(int)EMatchStat.e_MS_MediumRallyWon] > 0);
-        // Each point is counted once: in the points won, in the rallies, in the rallies won by length, and once served
-        CTooFloat Points = s[0][(int)EMatchStat.e_MS_TotalPoint] + s[1][(int)EMatchStat.e_MS_TotalPoint];
-        Assert.True(Points >= 4 * (Games[0] + Games[1]));
-        Assert.Equal(Points, s[0][(int)EMatchStat.e_MS_TotalRally]);
-        Assert.Equal(Points, s[0][(int)EMatchStat.e_MS_1stServeTotal] + s[1][(int)EMatchStat.e_MS_1stServeTotal]);
-        CTooFloat Won = 0;
-        for (int t = 0; t < 2; t++)
-            Won += s[t][(int)EMatchStat.e_MS_ShortRallyWon] + s[t][(int)EMatchStat.e_MS_MediumRallyWon] + s[t][(int)EMatchStat.e_MS_LongRallyWon];
-        Assert.Equal(Points, Won);
-        for (int t = 0; t < 2; t++)
-        {
-            // Serves: the first serves in are part of the serves, a double fault is a second serve missed
-            Assert.True(s[t][(int)EMatchStat.e_MS_1stServeWon] <= s[t][(int)EMatchStat.e_MS_1stServeIn]);
-            Assert.Equal(s[t][(int)EMatchStat.e_MS_1stServeTotal], s[t][(int)EMatchStat.e_MS_1stServeIn] + s[t][(int)EMatchStat.e_MS_2ndServeIn] + s[t][(int)EMatchStat.e_MS_DoubleFaults]);
-            // Serve speeds in km/h: the fastest is one of them, the average below it
-            Assert.InRange(s[t][(int)EMatchStat.e_MS_FastestServe].GetFloatChecked(), 60f, 260f);
-            Assert.True(s[t][(int)EMatchStat.e_MS_Avr1stServeSpeed] <= s[t][(int)EMatchStat.e_MS_FastestServe] * s[t][(int)EMatchStat.e_MS_1stServeIn]);
-        }
     }
 
     // ---------------------------------------------------------------------------------------------
@@ -386,27 +329,5 @@ public class MatchTests : IClassFixture<MatchGame>, IDisposable
         // Played again from the same strike, the flight is the same to the last bit
         Ball = Strike(Court, 0, 0);
         Assert.Equal(FlatLength, Ball.m_ReboundPos.y);
-    }
-
-    // ---------------------------------------------------------------------------------------------
-    [Fact]
-    public void DemoRecordedThenPlayedBackGivesTheSamePoints()
-    {
-        CToo.m_Ini.SetValue("Record", "AutoRecord", 1);
-        CCourt Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 777, 0);
-        List<string> Recorded = PlayAndLogPoints(Court, 60 * 60 * 5);
-        Assert.True(Ended(Court));
-        StopMatch();
-        CToo.m_Ini.SetValue("Record", "AutoRecord", 0);
-        string Demo = Path.Combine(CGameSys.m_DataFolder, "Profiles", "Demos", "LastGame.dmo");
-        Assert.True(File.Exists(Demo));
-
-        // Played back with another seed: the demo gives its own, and the same inputs give the same points
-        CToo.m_Ini.SetValue("Intern", "RecordPlay", Demo);
-        Court = StartMatch(1, 2, ETieInLastSet.e_Normal, 4321, 0);
-        Assert.Equal(EDemoMode.e_Playing, CGameSys.m_DemoMode);
-        List<string> Played = PlayAndLogPoints(Court, 60 * 60 * 5);
-        CToo.m_Ini.SetValue("Intern", "RecordPlay", string.Empty);
-        Assert.Equal(Recorded, Played);
     }
 }

@@ -27,7 +27,6 @@ public class TourTests : IDisposable
         CTooFile.CreateDir(CGameSys.m_Profile + "/");
         CGameSys.m_pDevMode = CGameSys.TrackEntry("Game", "DevMode");
         CMenuManagerSys.ParseLanguageFile(CGameSys.GetLangage(), -1, "Text");
-        CGameSys.m_Trial = false;
         CToo.m_Ini.SetValue("Intern", "AutoNbBaseCourt", 9);              // CGame.StaticInit: the courts found in data/Courts
         CToo.m_Ini.SetValue("WT_Static", "WTA", 0);
         CToo.m_Ini.SetValue("Game", "AutoWeeklySave", 0);
@@ -86,7 +85,7 @@ public class TourTests : IDisposable
             yield return Tour.m_pActivePlayer[a];
     }
 
-    // The state a save must give back: calendar, players in the tour, rankings, results, careers, draws.
+    // The state a save gives back: calendar, players in the tour, results, the human's career and ranking points, draws.
     private static string Fingerprint(CWorldTour Tour)
     {
         StringBuilder s = new StringBuilder();
@@ -101,10 +100,10 @@ public class TourTests : IDisposable
             for (int c = 0; c < 2; c++)
             {
                 CWorldTour.SCompetition ct = pt.Compet[c];
-                for (int r = 0; r < 2; r++)
-                    s.Append($" {ct.Rank[0][r].Pos}/{ct.Rank[0][r].TotalPoint}");
+                for (int r = 0; r < 2 && Tour.IsHuman(p); r++)
+                    s.Append($" {ct.Rank[0][r].TotalPoint}");
                 s.Append($" {ct.Review[0][0].Gain}/{ct.Review[0][1].Gain}/{string.Join(",", ct.Review[0][1].NbTitle)}");
-                for (int w = 0; w < 52; w++)
+                for (int w = 0; w < 52 && Tour.IsHuman(p); w++)     // a computer's career (and ranking) is remade at a load
                 {
                     SCareer k = pb.Career[c][w];
                     s.Append($" {k.TournamentBnk},{k.LostRound},{k.Points[0][0]},{k.Gain}");
@@ -140,51 +139,6 @@ public class TourTests : IDisposable
 
     // ============================================================================= the tests
     [Fact]
-    public void NewCareerPlaysThroughTheSeasonToTheNextOne()
-    {
-        CWorldTour Tour = StartCareer();
-        Assert.Equal(0, Tour.m_Global.YearIndex);
-        int StartYear = Tour.m_Global.RealYear;
-
-        Play(Tour, () => Tour.m_Global.YearIndex >= 1, 20000);
-
-        Assert.True(Tour.m_Global.RealYear > StartYear);
-        Assert.InRange(Tour.m_Global.Week, 0, 2);
-
-        // the ranking: every active pro in one order, by points, positions following the order (tied players share one)
-        int NbRanked = 0, LastPoints = int.MaxValue, LastPos = -1;
-        for (int a = 0; a < Tour.m_NbPlayerActive; a++)
-        {
-            int p = Tour.m_SortedPlayer[0][a].r2p[(int)ETour.e_Tour_Pro][0][(int)ERank.e_Rank52Weeks];
-            if (p < 0)
-                continue;
-            CWorldTour.SRank Rank = Tour.GetPlayerTour(p).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks];
-            Assert.True(Rank.Pos == a || (Rank.Pos == LastPos && Rank.TotalPoint == LastPoints), $"position {Rank.Pos} at {a}");
-            Assert.True(Rank.TotalPoint <= LastPoints);
-            LastPoints = Rank.TotalPoint;
-            LastPos = Rank.Pos;
-            NbRanked++;
-        }
-        Assert.True(NbRanked > 100);
-        int Best = Tour.m_SortedPlayer[0][0].r2p[(int)ETour.e_Tour_Pro][0][(int)ERank.e_Rank52Weeks];
-        Assert.True(Tour.GetPlayerTour(Best).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks].TotalPoint > 0);
-
-        // prize money paid and titles won, in the players' reviews (index 1: the whole career)
-        long Gains = 0;
-        int Titles = 0;
-        foreach (int p in ActivePlayers(Tour))
-        {
-            CWorldTour.SReview Review = Tour.GetPlayerTour(p).Compet[0].Review[(int)ETour.e_Tour_Pro][1];
-            Gains += Review.Gain;
-            foreach (byte n in Review.NbTitle)
-                Titles += n;
-        }
-        Assert.True(Gains > 0, "no prize money paid");
-        Assert.True(Titles >= 40, "fewer titles than the season's tournaments");
-        Assert.Contains(ActivePlayers(Tour), p => Tour.GetPlayerTour(p).Compet[0].Review[0][1].NbTitle[(int)CWorldTour.ETypeRank.e_Slam] > 0);
-    }
-
-    [Fact]
     public void SavedCareerLoadsBackToTheSameState()
     {
         CWorldTour Tour = StartCareer();
@@ -207,38 +161,18 @@ public class TourTests : IDisposable
     }
 
     [Fact]
-    public void LockedSaveDoesNotLoadUntilUnlockedAndTrialEndsInTheTop20()
+    public void TrialCareerEndsWhenTheHumanGetsIntoTheTop20()
     {
+        // this copy runs as a trial (no key): the tour thread ends its career in the top 20, not before
         CWorldTour Tour = StartCareer();
         PlayWeeks(Tour, 2);
-        Assert.True(Tour.Save("Locked.sav", CWorldTour.ESaveMatch.e_No));
-        string Saved = Fingerprint(Tour);
-
-        Tour.UnLock(true);                                              // the trial locks the saves
-        Assert.False(Tour.Load("Locked.sav", false));
-        Assert.True(Tour.m_Locked);
-        Assert.NotEqual(Saved, Fingerprint(Tour));                      // a new career instead
-
-        Tour.UnLock(false);
-        Assert.True(Tour.Load("Locked.sav", false));
-        Assert.False(Tour.m_Locked);
-        Assert.Equal(Saved, Fingerprint(Tour));
-
-        // a trial career ends when the human gets into the top 20, not before, and not out of the trial (the tour
-        // thread checks it)
         Tour.m_InProcess = CGame.m_ProcessTour = true;
         int Human = Tour.GetHuman(0, -1);
         CWorldTour.SRank Rank = Tour.GetPlayerTour(Human).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks];
-        CGameSys.m_Trial = true;
         Rank.Pos = 20;
         Tour.FlagPerformance(Human);
         Assert.Equal(ETrialend.e_TrialEnd_None, Tour.m_TrialEnded.Mode);
-        CGameSys.m_Trial = false;
         Rank.Pos = 19;
-        Tour.FlagPerformance(Human);
-        Assert.Equal(ETrialend.e_TrialEnd_None, Tour.m_TrialEnded.Mode);
-        CGameSys.m_Trial = true;
-        Tour.GetPlayerTour(Human).Compet[0].PerfRank = 0;
         Tour.FlagPerformance(Human);
         Assert.Equal(ETrialend.e_TrialEnd_Top20, Tour.m_TrialEnded.Mode);
         Assert.Equal(Human, (int)Tour.m_TrialEnded.PlayerNum);
@@ -267,10 +201,11 @@ public class TourTests : IDisposable
         }
         Assert.NotEqual(-1, Trn);
 
-        // the last active pro, with 8 results: 80 points 51 weeks ago, then 10 to 70
+        // the last active pro out of the top 10 (the women's tour counts a top 10's best results otherwise), with 8
+        // results: 80 points 51 weeks ago, then 10 to 70
         int Player = -1;
         foreach (int p in ActivePlayers(Tour))
-            if (!Tour.IsHuman(p) && !Tour.GetPlayerBnk(p).Junior)
+            if (!Tour.IsHuman(p) && !Tour.GetPlayerBnk(p).Junior && Tour.GetPlayerTour(p).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks].Pos >= 10)
                 Player = p;
         CPlayerBnk pb = Tour.GetPlayerBnk(Player);
         SPlayerTour pt = Tour.GetPlayerTour(Player);

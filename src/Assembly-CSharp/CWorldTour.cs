@@ -38,7 +38,7 @@ internal partial class CWorldTour
 					string @string = text2.Substring(num2, 3);
 					num2 += 4;
 					int countryNum = this.GetCountryNum(@string, CWorldTour.EFindCountry.e_FC_Code3L, text);
-					CWorldTour.EName ename = (CToo.StartsWith(text2, "First", num2) ? CWorldTour.EName.e_First : CWorldTour.EName.e_Last);
+					CWorldTour.EName ename = (CToo.StartsWith(text2, "First", num2) ? CWorldTour.EName.e_N_First : CWorldTour.EName.e_N_Last);
 					CWorldTour.CCountry ccountry = this.m_Country[countryNum];
 					int num3 = text2.IndexOf(">>", num2);
 					if (num3 < 0)

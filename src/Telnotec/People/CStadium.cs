@@ -494,7 +494,7 @@ internal class CStadium {
 	//---------------------------------------------------------------------------
 	internal void SetMode(EStadiumMode Mode, bool Init = false) {
 		if ((Mode != m_Mode && m_Mode != EStadiumMode.e_Uninitialized) || Init) {
-			if (Mode == EStadiumMode.e_2d) { m_Applauding = false; }
+			if (Mode == EStadiumMode.e_None) { m_Applauding = false; }
 
 			CGameSys.m_pCurrent.StartCoroutine( SetModeCoroutine( Mode, Init ) );
 		}

@@ -43,7 +43,6 @@ internal class CByteBuffer
     internal short GetShort(int Offset = 0, bool Streaming = true)   { return BinaryPrimitives.ReadInt16LittleEndian(new System.ReadOnlySpan<byte>(m_Buffer, Address(Offset, Streaming, 2), 2)); }
     internal short GetShort(int Offset, int Index)                  { return BinaryPrimitives.ReadInt16LittleEndian(new System.ReadOnlySpan<byte>(m_Buffer, Address(Offset, Index, 2), 2)); }
     internal byte GetByte(int Offset = 0, bool Streaming = true)     { return m_Buffer[Address(Offset, Streaming, 1)]; }
-    internal byte GetByte(int Offset, int Index)                    { return m_Buffer[Address(Offset, Index, 1)]; }
     internal sbyte GetSByte(int Offset = 0, bool Streaming = true)   { return (sbyte)m_Buffer[Address(Offset, Streaming, 1)]; }
     internal sbyte GetSByte(int Offset, int Index)                  { return (sbyte)m_Buffer[Address(Offset, Index, 1)]; }
     internal bool GetBool(int Offset = 0, bool Streaming = true)     { return m_Buffer[Address(Offset, Streaming, 1)] != 0; }
@@ -53,7 +52,6 @@ internal class CByteBuffer
     internal void SetByte(int Value, int Offset = 0, bool Streaming = true)   { m_Buffer[Address(Offset, Streaming, 1)] = (byte)Value; }
     internal void SetByte(int Value, int Offset, int Index)                  { m_Buffer[Address(Offset, Index, 1)] = (byte)Value; }
     internal void SetSByte(int Value, int Offset = 0, bool Streaming = true)  { m_Buffer[Address(Offset, Streaming, 1)] = (byte)(sbyte)Value; }
-    internal void SetSByte(int Value, int Offset, int Index)                 { m_Buffer[Address(Offset, Index, 1)] = (byte)(sbyte)Value; }
     internal void SetBool(bool Value, int Offset = 0, bool Streaming = true)  { m_Buffer[Address(Offset, Streaming, 1)] = (byte)(Value ? 1 : 0); }
 
     // A vector as 3 shorts: each coordinate times Scale, rounded (streaming)

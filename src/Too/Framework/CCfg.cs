@@ -45,7 +45,6 @@ internal class CCfg
     }
 
     internal void SetValue(double Value, int Index = -1)    { SetString(CGameSys.FormatValue(Value), Index); }
-    internal void SetValue(bool Value, int Index = -1)      { SetString(Value ? "1" : "0", Index); }
 
     // Makes room for Nb parameters.
     internal void NeedParam(int Nb)

@@ -15,7 +15,6 @@ internal static class CMath
     internal static CTooFloat Sign(CTooFloat a)     { return a.m_f < 0 ? -CTooFloat.m_1 : CTooFloat.m_1; }
     internal static CTooFloat Min(CTooFloat a, CTooFloat b) { return a < b ? a : b; }
     internal static CTooFloat Max(CTooFloat a, CTooFloat b) { return a > b ? a : b; }
-    internal static CSide   Max(CSide a, CSide b)   { return a.m_Side >= b.m_Side ? a : b; }
 
     internal static T Clamp<T>(T Value, T Min, T Max) where T : IComparable<T>
     {

@@ -42,6 +42,8 @@ internal static class CToo
     }
 
     internal static double AsDouble(this short Value) { return Value; }
+    internal static int AsInt(this byte Value) { return Value; }
+    internal static sbyte AsSByte<T>(this T Value) where T : Enum { return Convert.ToSByte(Value); }
 
     internal static uint GetMilliseconds() { return unchecked((uint)Environment.TickCount); }
 

@@ -34,7 +34,6 @@ internal struct CTooFloat : IComparable<CTooFloat>
     internal static CTooFloat Pm(int PerMille)  { return Raw(((long)PerMille << es_Dec) / 1000); }
     internal static CTooFloat Percent(int Hundredths) { return Raw(((long)Hundredths << es_Dec) / 100); }
     internal static CTooFloat NewChecked(float Value) { return FromDouble(Value); }
-    internal static CTooFloat NewChecked(double Value) { return FromDouble(Value); }
 
     private static CTooFloat FromDouble(double Value)
     {
@@ -111,7 +110,6 @@ internal struct CTooFloat : IComparable<CTooFloat>
     public static CTooFloat operator *(int a, CTooFloat b)       { return Raw(a * b.m_f); }
     public static CTooFloat operator /(CTooFloat a, CTooFloat b) { return Raw((long)(((Int128)a.m_f << es_Dec) / b.m_f)); }
     public static CTooFloat operator /(CTooFloat a, int b)       { return Raw(a.m_f / b); }
-    public static CTooFloat operator %(CTooFloat a, CTooFloat b) { return Raw(a.m_f % b.m_f); }
     // on the raw bits: (a ^ b) < 0 when the signs differ
     public static CTooFloat operator ^(CTooFloat a, CTooFloat b) { return Raw(a.m_f ^ b.m_f); }
     public static CTooFloat operator >>(CTooFloat a, int n)      { return Raw(a.m_f >> n); }

@@ -61,7 +61,6 @@ internal class CTooIni
         }
 
         internal void SetValue(double Value)    { SetValue(FormatNumber(Value)); }
-        internal void SetValue(bool Value)      { SetValue(Value ? "1" : "0"); }
     }
 
     // ---------------------------------------------------------------------------------------------

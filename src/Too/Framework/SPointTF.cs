@@ -36,11 +36,8 @@ internal struct SPointTF
     public static SPointTF operator -(SPointTF a, SPointTF b)   { return new SPointTF(a.x - b.x, a.y - b.y, a.z - b.z); }
     public static SPointTF operator -(SPointTF a)               { return new SPointTF(-a.x, -a.y, -a.z); }
     public static SPointTF operator *(SPointTF a, CTooFloat f)  { return new SPointTF(a.x * f, a.y * f, a.z * f); }
-    public static SPointTF operator *(CTooFloat f, SPointTF a)  { return new SPointTF(a.x * f, a.y * f, a.z * f); }
     public static SPointTF operator *(SPointTF a, int f)        { return new SPointTF(a.x * f, a.y * f, a.z * f); }
-    public static SPointTF operator *(int f, SPointTF a)        { return new SPointTF(a.x * f, a.y * f, a.z * f); }
     public static SPointTF operator /(SPointTF a, CTooFloat f)  { return new SPointTF(a.x / f, a.y / f, a.z / f); }
-    public static SPointTF operator /(SPointTF a, int f)        { return new SPointTF(a.x / f, a.y / f, a.z / f); }
     // dot product
     public static CTooFloat operator *(SPointTF a, SPointTF b)  { return a.x * b.x + a.y * b.y + a.z * b.z; }
     // cross product

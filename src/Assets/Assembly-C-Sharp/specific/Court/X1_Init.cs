@@ -381,7 +381,7 @@ internal partial class CCourt
     m_Ball.DrawOnGround() ;
     m_Ball.Draw() ;
 
-    if ( m_MouseAim.Aiming != EMouseAim.e_MA_None && CGameSys.m_DemoMode != EDemoMode.e_Yes )
+    if ( m_MouseAim.Aiming != EMouseAim.e_MA_No && CGameSys.m_DemoMode != EDemoMode.e_Yes )
     {
       Pos.x = ( m_MouseAim.Serving != 0 ) ? ( m_MouseAim.Target.x.GetFloatChecked() + CTF.GetFloatChecked( es_GroundLaneInside ) * m_MouseAim.Serving ) * .5f : m_MouseAim.Target.x.GetFloatChecked() ;
       Pos.y = m_MouseAim.Target.y.GetFloatChecked() ;

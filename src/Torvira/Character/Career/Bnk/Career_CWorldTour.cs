@@ -30,7 +30,6 @@ internal partial class CWorldTour
 					int num5 = (int)playerBnk.GetYearRanking(currentYear - playerBnk.Date[4] - 1, false, true);
 					int num6 = (num5 == 30000 || num5 == -1) ? 0 : (this.m_NbPlayerActive - num5);
 					playerTour.Compet[0].Rank[1][0].TotalPoint = (ushort)num6;
-					playerTour.Compet[0].Rank[1][0].PointBestOther = playerTour.Compet[0].Rank[1][0].NbPlayedTournament = 0;  // the same order at a load as at the start
 					this.SetBaseSort(ETour.e_Tour_Junior, num4++, 0, 0, playerBnk.TourNum);
 				}
 			}
@@ -173,7 +172,7 @@ internal partial class CWorldTour
 						num8 = 40f;
 						index = num7;
 					}
-					num2 = 1;  // not the week before the first one, which a load rebuilds from the results (RebuildPlayersCurrentCareer)
+					num2 = 0;
 					while (num2 < 46)
 					{
 						if (CWorldTour.m_TmpRandom.Get(100) < num8)

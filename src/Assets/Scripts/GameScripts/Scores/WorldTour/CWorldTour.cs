@@ -198,7 +198,7 @@ partial class CWorldTour
 		EGetPlayerRankingInfo	RankSorting			= (Action.pCfg.m_NbParam > 7 ? (EGetPlayerRankingInfo) Action.pCfg.GetInt(7) : EGetPlayerRankingInfo.e_GPRI_ShowDefault);
 		bool					First				= true;
 
-		if (Compet == (int)ECompet.e_Nb) Compet = 0;
+		if (Compet == (int)ECompet.e_Compet_Nb) Compet = 0;
 
 		SortPlayers(Tour, 0, Compet, Type);
 		do

@@ -269,7 +269,7 @@ internal partial class CWorldTour
 		float							FinalMaxRep	= Mathf.Min(Reputation, MaxByRank);
 
 		SetDisplayFlag(false, -1, 0);
-		CToo.m_Ini.SetValue("WT_Intern", "NbWeekSinceLastRecruit", (double)C.m_NbWeekSinceLastRecruit);
+		CToo.m_Ini.SetValue("WT_Intern", "NbWeekSinceLastRecruit", C.m_NbWeekSinceLastRecruit.AsDouble());
 
 		int ForceNum				= CToo.m_Ini.GetInt("Coach", "ForceRecruit", 0, true) - 1;
 		
@@ -384,7 +384,7 @@ internal partial class CWorldTour
 				Potential = P.GetPotential(SkillNum, Mode);
 			}
 
-			if((T.Human && (int)T.HumanNum == 0) || (Potential <= C.m_PotentialDetectionValue) || !m_HavePotential[(int)SkillNum])
+			if((T.Human && T.HumanNum.AsInt() == 0) || (Potential <= C.m_PotentialDetectionValue) || !m_HavePotential[(int)SkillNum])
 			{
 				Potential = -Potential;
 			}
@@ -835,7 +835,7 @@ internal partial class CWorldTour
 			case EEndOfGame.e_EOG_MostTitles:
 			{
 				int NbTournament = 0;
-				for(int i = 0; i < (sbyte)GetMainTournamentTypeRankLimit(ETour.e_Tour_Pro); i++)
+				for(int i = 0; i < GetMainTournamentTypeRankLimit(ETour.e_Tour_Pro).AsSByte(); i++)
 					NbTournament += (int)review.NbTitle[i];
 
 				return NbTournament;

@@ -139,7 +139,7 @@ internal partial class CWorldTour
 			chunkCrc = this.m_Coach[0].Save(Fp);
 			break;
 		case EChunk.e_Chunk_Random:
-			Fp.WriteUInt(CWorldTour.m_Random.m_s1); Fp.WriteUInt(CWorldTour.m_Random.m_s2); Fp.WriteUInt(CWorldTour.m_Random.m_s3);
+			chunkCrc = CWorldTour.m_Random.Save(Fp);
 			break;
 		case EChunk.e_Chunk_ActivePlayer:
 		{
@@ -510,7 +510,7 @@ internal partial class CWorldTour
 					this.m_Coach[0].Load(file, chunkCrc);
 					break;
 				case EChunk.e_Chunk_Random:
-					CWorldTour.m_Random.SetSeed(file.ReadUInt(), file.ReadUInt(), file.ReadUInt());
+					CWorldTour.m_Random.Load(file, chunkCrc);
 					break;
 				case EChunk.e_Chunk_ActivePlayer:
 				{

@@ -271,7 +271,7 @@ internal partial class CWorldTour
     internal float m_PhysioRestScale;
     internal CCoach.SHumanExtra m_CpuExtra = new CCoach.SHumanExtra();
     internal static readonly float[] PayPlaneTicket_ClassToRate = { 1f, 0.75f, 0.5f, 0.35f };
-    internal static readonly string[] m_CoachDiff = { "CareerScoreDiff0", "CareerScoreDiff1", "CareerScoreDiff2", "CareerScoreDiff3", "CareerScoreDiff4" };
+    internal static readonly string[] m_CoachDiff = { "CareerScoreDiff0", "CareerScoreDiff1", "CareerScoreDiff2", "CareerScoreDiff3", "CareerScoreDiff4", "CareerScoreDiff5" };
     internal float[] m_EogScoreCoeff = { 1f, 1f, 1f, 1f, 1f, 1f };   //!< EEndOfGame
     // tournament type (ETypeRank) -> money coefficient, and rank -> the tournament type it plays ({rank, type}, ends with -1)
     internal static readonly float[] m_TrnRankToCoeff = { 4f, 2.5f, 2f, 1.5f, 1.5f, 1.2f, 1f, 0.5f, 0.25f, 0.15f };
@@ -284,8 +284,8 @@ internal partial class CWorldTour
     internal static readonly string[] m_TrainingSlot = new string[4];
     internal static readonly string[] m_TrainingSlotGoal = new string[4];
     internal static readonly string[] m_TrainingSlotSkillGoal = new string[4];
-    internal static readonly string[] m_MulSkillDiff = { "MulSkillDiff0", "MulSkillDiff1", "MulSkillDiff2", "MulSkillDiff3", "MulSkillDiff4" };
-    internal static readonly string[] m_DropDiff = { "DropDiff0", "DropDiff1", "DropDiff2", "DropDiff3", "DropDiff4" };
+    internal static readonly string[] m_MulSkillDiff = { "MulSkillDiff0", "MulSkillDiff1", "MulSkillDiff2", "MulSkillDiff3", "MulSkillDiff4", "MulSkillDiff5" };
+    internal static readonly string[] m_DropDiff = { "DropDiff0", "DropDiff1", "DropDiff2", "DropDiff3", "DropDiff4", "DropDiff5" };
     internal float[] m_DimAll = new float[3];
     // ETrainingType of each skill (1 physical, 2 mental, 3 technic, 0 = doesn't drop)
     internal static readonly int[] m_DropSkill =

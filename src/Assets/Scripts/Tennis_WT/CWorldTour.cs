@@ -106,7 +106,7 @@ internal partial class CWorldTour {
                 }
             }
             if (playerTour.Active) {
-                if (Mode != CWorldTour.ESapMode.e_SAP_PickPlayer && !wasActive) {
+                if (Mode != CWorldTour.ESapMode.e_SAP_PickPlayer && (!wasActive || playerBnk.Evolve.RankPerYear == null)) {
                     this.Evolve(playerBnk, true, -1);
                 }
                 if (newYearReached && Mode == CWorldTour.ESapMode.e_SAP_NewYear) {

@@ -475,7 +475,7 @@ internal partial class CWorldTour
                 if (p.Compet[id].TrnInWeek != -1)
                 {
                     CWorldTour.STournamentWeek trn2 = this.m_TournamentOfWeek[(int)p.Compet[id].TrnInWeek][id];
-                    if (trn.Qualif && (!trn2.Qualif && (trn2.NbRound != trn2.Round || c == 1 && id == 0)))
+                    if (trn.Qualif && !trn2.Qualif)
                     {
                         flag = false;
                     }

@@ -14,6 +14,7 @@ using UnityEngine;
 //     Item <Name> <text>           the lines that follow belong to the item:
 //       <action> <parameters>      run in order when the item is chosen (see CMenuManagerSys.ParseItemAction)
 //       cfg Section/Key            the entry the item shows;  values <text0> <text1>...: the names of its values
+//       cond Section/Key [Value]   the item can be chosen only while the entry is set, not 0 (or equals Value)
 //       list <Name>                the item picks an entry of the list (its index goes to the cfg entry)
 //       flag Drag|MouseWheel|Right;  link back: escape runs the item;  copy <Item>: the actions of another item;
 //       skip <N>                   N blank lines after the item

@@ -61,6 +61,7 @@ internal class CMenuItem
     internal CCfg m_pCfg = GetNewCfg(0);        // the entry the item shows ("cfg Section/Key")
     internal string[] m_pValueText;             // the names of its values ("values Off On")
     internal CMenuManagerSys.CStringList m_pList;
+    internal CCfg[] m_pCond = new CCfg[0];      // "cond Section/Key [Value]" lines: chosen only while each entry is set (or is Value)
     internal EFlag m_Flag;
     internal EType m_ExtendedType;
     internal int m_NbLineAfter;
@@ -73,7 +74,8 @@ internal class CMenuItem
 
     internal bool IsSelectable()
     {
-        return m_pAction.Length > 0 || m_pList != null;
+        return (m_pAction.Length > 0 || m_pList != null)
+            && Array.TrueForAll(m_pCond, c => c.m_NbParam > 0 ? c.GetValue(-1) == c.GetValue(0) : c.GetString(-1).Length > 0 && c.GetString(-1) != "0");
     }
 
     internal SAction AddAction()

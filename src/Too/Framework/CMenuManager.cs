@@ -120,7 +120,16 @@ internal class CMenuManager : CMenuManagerSys
                 Ret = true;
                 return false;
             case EActionTour.e_Action_WT_Load:
-                Ret = CGame.m_Tour.Load(Cfg.m_NbParam > 0 ? Cfg.GetString(0) : "WT_Current.Sav", false);
+                string Name = Cfg.m_NbParam > 0 ? Cfg.GetString(0) : "WT_Current.Sav";
+                bool Wta = CToo.m_Ini.GetBool("WT_Static", "WTA", false);
+                CTooFile File = CGame.m_Tour.CheckSavValidity(CGameSys.AddPathToProfile(Name, Wta ? "WTA" : null), CGame.m_Tour.m_SaveHeader, Wta ? 1 : 0);
+                if (File == null)       // an empty or locked slot: the player is told, the career in memory goes on
+                {
+                    Ret = OpenMenu("WT_LoadFailed", 0, 0, 0, 0, 0, ESetTopMenuFlag.e_Push);
+                    return true;
+                }
+                File.Close();
+                Ret = CGame.m_Tour.Load(Name, false);
                 return !Ret;
             case EActionTour.e_Action_WT_Save:
                 Ret = CGame.m_Tour.Save(Cfg.m_NbParam > 0 ? Cfg.GetString(0) : "WT_Current.Sav", CWorldTour.ESaveMatch.e_No);

@@ -319,6 +319,7 @@ internal class CMenuManagerSys
         if (Up) pMenu.Select(-1);
         if (Down) pMenu.Select(1);
         CMenuItem pItem = pMenu.GetSelected();
+        if (pItem != null && !pItem.IsSelectable()) pItem = null;         // its cond no longer holds
         if (pItem != null && (Left || Right)) RunItem(pItem, Left ? -1 : 1, 0, null);
         if (pItem != null && Choose) RunItem(pItem, 0, 0, null);
         else if (Back && m_pTopMenu == pMenu)
@@ -351,7 +352,10 @@ internal class CMenuManagerSys
         try
         {
             for (int a = FirstAction; a < pItem.m_pAction.Length; a++)
+            {
                 if (Manager.SwitchAction(pItem, ref a, Way, ref Ret, ref Sound, pApplyOnItem)) break;
+                if (pItem.m_pAction[a].Action == EAction.e_Action_SwitchCfg) Way = 0;     // slid: the actions after the switch run as on a choice
+            }
         }
         finally { m_InProcess = false; }
         if (Sound != 0) CGameSys.PlaySound((ESound)Sound);
@@ -457,6 +461,13 @@ internal class CMenuManagerSys
             case "cfg":
                 CCfg.m_ParseOk = true;
                 Offset = Item.m_pCfg.ParseEntry(Buf, Offset);
+                return true;
+            case "cond":
+                CCfg.m_ParseOk = true;
+                CCfg Cond = CMenuItem.GetNewCfg(0);
+                Offset = Cond.ParseParam(Buf, Cond.ParseEntry(Buf, Offset), Item, pMenu, 0, true);
+                Array.Resize(ref Item.m_pCond, Item.m_pCond.Length + 1);
+                Item.m_pCond[Item.m_pCond.Length - 1] = Cond;
                 return true;
             case "values":
                 List<string> Values = new List<string>();

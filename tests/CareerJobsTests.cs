@@ -30,6 +30,10 @@ internal static class Career
     internal static readonly string[] PlanChallenger = Keys("DownArrow", "Return", "DownArrow", Times(4, "Return"), "DownArrow", "DownArrow", "Return", "Escape", "UpArrow");
     // Leaves the tour's thread time to stop, then closes the window (the tour is saved)
     internal static readonly string[] Quit = { "wait 200", "quit" };
+    // In a match on court, its first frames over: the cheat code that wins it at once ("mtkil")
+    internal static readonly string[] WinOnCourt = { "wait 300", "m", "t", "k", "i", "l", "wait 600" };
+    // From a match over on court: Continue, then "Back to the tour" (the result handed to the draw)
+    internal static readonly string[] BackToTheTour = { "DownArrow", "DownArrow", "Return", "DownArrow", "Return" };
 
     internal static string Save(GameProcess Game, string Name)
     {
@@ -39,7 +43,8 @@ internal static class Career
 
     // GameProcess.Play, with each key line sent once the screens have answered the line before (a new screen, or
     // 5 s): the tour's thread may take longer than the second the main thread waits for it (the first week's code
-    // compiled on a loaded machine), and a key line read meanwhile goes to no menu. "wait" lines go at once.
+    // compiled on a loaded machine), and a key line read meanwhile goes to no menu. "wait" lines and letters typed in
+    // a match (a cheat code: no screen answers them) go at once.
     internal static int Play(GameProcess Game, int MaxFrames, string[] Lines)
     {
         var Info = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" " + MaxFrames)
@@ -62,7 +67,7 @@ internal static class Career
                 lock (Out) Before = NbScreen;
                 P.StandardInput.WriteLine(Line);
                 P.StandardInput.Flush();
-                if (Line.StartsWith("wait") || Line == "quit")
+                if (Line.StartsWith("wait") || Line == "quit" || Line.Length == 1)
                     continue;
                 for (var Clock = System.Diagnostics.Stopwatch.StartNew(); Clock.ElapsedMilliseconds < 5000 && !P.HasExited; System.Threading.Thread.Sleep(2))
                     lock (Out)
@@ -222,6 +227,86 @@ public class CareerJobsTests
             Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
         }
     }
+
+    // A new career on the other tour: the Tour slid (LeftArrow/RightArrow runs the item's actions, the player made
+    // again on the tour shown), started there (saved in that tour's folder), played through its first new year (the
+    // other tour's players evolved: NbEvolved is never 0)
+    [Fact]
+    public void NewCareerOnTheSlidTourPassesItsFirstNewYear()
+    {
+        using (var Game = new GameProcess())
+        {
+            Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "Return",   // World Tour, New career
+                "DownArrow", "RightArrow", Times(4, "DownArrow"), "Return", Times(56, "Return"), Quit)));      // the Tour slid, Start
+
+            List<string[]> NewGame = ScreensOf(Game, "^New career");
+            string Shown = NewGame.Last().Single(l => l.StartsWith("> Tour: ") || l.StartsWith("  Tour: ")).Substring(8);
+            Assert.NotEqual(NewGame.First().Single(l => l.Contains(" Tour: ")).Substring(8), Shown);
+            bool Wta = Shown == "Women (WTA)";
+            Assert.True(File.Exists(Game.ProfileFile((Wta ? "WTA/" : "") + "WT_Current.Sav")));
+            Assert.False(File.Exists(Game.ProfileFile((Wta ? "" : "WTA/") + "WT_Current.Sav")));
+            Assert.EndsWith("Female = " + Wta + "; Year = 2017; Rank = 0)", Regex.Matches(Game.Log, @"==> Starting new game .*").Last().Value.TrimEnd('\r'));
+            Assert.Contains("2018, week 1", Weeks(Game));
+            Assert.Contains("NbEvolved = 260", Game.Log);
+            Assert.DoesNotMatch(@"NbEvolved = 0\r?\n", Game.Log);
+            Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
+        }
+    }
+
+    // The sponsor's offer on the player sheet (the whole sum) signed: paid each week over its weeks; loading an empty
+    // slot says so and keeps the career in memory (the signed sponsor, the week)
+    [Fact]
+    public void SponsorIsSignedAndPaidAndAFailedLoadKeepsTheCareer()
+    {
+        using (var Game = new GameProcess())
+        {
+            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "Return", "DownArrow", "DownArrow", "Return",   // a week, the player sheet
+                Times(3, "DownArrow"), "Return", "Escape", "UpArrow", "UpArrow", "Return", "Return",          // signed; two weeks
+                Times(7, "DownArrow"), "Return", Times(3, "DownArrow"), "Return", "Return", "Escape",         // Load a career: slot C (empty)
+                Times(5, "UpArrow"), "Return", Quit)));                                                        // the player sheet
+
+            List<string[]> Sheets = ScreensOf(Game, "^Player \\(");
+            string Offer = Sheets.First().Single(l => l.StartsWith("  Sponsor "));
+            Assert.Matches(@"^  Sponsor \S.*: [\d,]+ \$ \(the whole offer until it is signed, then a week\), weeks left: 0$", Offer);
+            Assert.Contains("  Sign the sponsor's offer", Sheets.First());
+            string Signed = Sheets.First(s => !s.Contains(Offer)).Single(l => l.StartsWith("  Sponsor "));
+            float Sum = Number(Offer, ":"), Wage = Number(Signed, ":"), NbWeek = Number(Signed, "weeks left:");
+            Assert.True(NbWeek > 2 && Wage * NbWeek >= Sum && Wage * (NbWeek - 1) < Sum, Offer + " / " + Signed);
+
+            Assert.Single(ScreensOf(Game, "^No career could be loaded from this slot \\(empty or locked\\): the career goes on"));
+            string[] Sheet = Sheets.Last();
+            Assert.Equal(NbWeek - 2, Number(Sheet.Single(l => l.StartsWith("  Sponsor ")), "weeks left:"));
+            Assert.Equal(2 * Wage, Number(Sheet.Single(l => l.StartsWith("  Cash ")), "sponsors"));
+            Assert.Equal(new[] { "2016, week 52", "2017, week 1", "2017, week 2", "2017, week 3" }, Weeks(Game));
+            Assert.DoesNotContain("Assert failed", Game.Log);
+            Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
+        }
+    }
+
+    // A qualifier plays the main draw of his tournament: the Porment Challenger (week 4) and the next week's Niafour
+    // Challenger planned, the two qualifying matches won on court, the main draw's first match played that week (the
+    // next week's qualifying, entered meanwhile, does not take his place in it)
+    [Fact]
+    public void QualifierPlaysTheMainDraw()
+    {
+        using (var Game = new GameProcess())
+        {
+            string[] ToOnCourt = Keys(Times(9, "DownArrow"), "RightArrow", Times(9, "UpArrow")), ToSimulated = Keys(Times(9, "DownArrow"), "LeftArrow", Times(9, "UpArrow"));
+            Assert.Equal(0, Play(Game, 50000000, Keys(ToHub, "DownArrow", "Return", "DownArrow", Times(4, "Return"),
+                "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return", "DownArrow", "DownArrow", "Return", "Escape", "UpArrow",
+                ToOnCourt, Times(7, "Return"), "Return", "Return", WinOnCourt, BackToTheTour,                   // qualifying 1st round
+                Times(4, "Return"), "UpArrow", "Return", WinOnCourt, BackToTheTour,                            // 2nd round
+                "Return", ToSimulated, Times(10, "Return"), Quit)));
+
+            Assert.Equal(2, Regex.Matches(Game.Screens, @"^Match over:  Player - .* sets won 2-0$", RegexOptions.Multiline).Select(m => m.Value).Distinct().Count());
+            Assert.Contains(ScreensOf(Game, "^Calendar"), s => s.Contains("> Niafour Challenger (Challenger, 100,000$): entry 0, planned 1"));
+            string Screens = Game.Screens.Substring(Game.Screens.IndexOf("Week's result: Porment Challenger"));
+            Assert.Equal("  Reached: Qualified", ScreensOf(Screens, "^Week's result: Porment Challenger").First()[1]);
+            Assert.Contains(ScreensOf(Screens, "^Porment Challenger: Player - "), s => s.Contains("  Round: 1st round"));
+            Assert.DoesNotContain("Wildcard for Porment Challenger", Game.Screens);
+            Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
+        }
+    }
 }
 
 // A career played through two seasons from the start (Challenger planned, then Return after Return): the first
@@ -302,14 +387,14 @@ public class CareerSeasonsTests : IClassFixture<TwoSeasons>
     [Fact]
     public void TrialCareerEndsInTheThirdSeasonAndStaysEnded()
     {
-        Assert.Single(ScreensOf(m_Run.ToTrialEnd, "^The trial is over: the trial career ends here \\(saved in slot V\\)"));
+        Assert.Single(ScreensOf(m_Run.ToTrialEnd, "^The trial is over: the trial career ends here"), s => s[1].StartsWith("  Saved in slot V "));
         List<string> Played = Weeks(m_Run.ToTrialEnd);
         Assert.Contains("2018, week 52", Played);
         Assert.DoesNotContain("2019, week 1", Played);                          // no third season
         Assert.Equal("2016, week 52", Played[Played.IndexOf("2018, week 52") + 1]);   // a new career instead
         Assert.True(File.Exists(Save(m_Run.Game, "Tour21.sav")));
 
-        Assert.Single(ScreensOf(m_Run.Reloaded, "^The trial is over: the trial career ends here"));
+        Assert.Single(ScreensOf(m_Run.Reloaded, "^The trial is over: the trial career ends here"), s => s[1].StartsWith("  Saved in slot -1 "));
         Assert.DoesNotContain("2019, week 1", Weeks(m_Run.Reloaded));
         Assert.DoesNotMatch("Crash(ed|ing) in", m_Run.Log);
     }

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static Career;
 
-// The World Tour's jobs (issue 10, items 2-6) played from the program's start as a player plays them: the example
+// The World Tour's jobs played from the program's start as a player plays them: the example
 // in its own process (GameProcess), fed key lines, its screens and files read back. A trial's first career is a
 // men's or a women's one, drawn at random; the calendar is the same in both. In the menus, Return on a question
 // takes its first answer, which always goes on, so a run of Returns plays week after week.
@@ -41,48 +41,6 @@ internal static class Career
         return File.Exists(Women) ? Women : Men;
     }
 
-    // GameProcess.Play, with each key line sent once the screens have answered the line before (a new screen, or
-    // 5 s): the tour's thread may take longer than the second the main thread waits for it (the first week's code
-    // compiled on a loaded machine), and a key line read meanwhile goes to no menu. "wait" lines and letters typed in
-    // a match (a cheat code: no screen answers them) go at once.
-    internal static int Play(GameProcess Game, int MaxFrames, string[] Lines)
-    {
-        var Info = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Example.dll") + "\" " + MaxFrames)
-        {
-            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
-        };
-        Info.Environment["TEM2_PROFILE"] = Game.Profile;
-        var Out = new System.Text.StringBuilder();
-        var Err = new System.Text.StringBuilder();
-        int NbScreen = 0;
-        using (var P = System.Diagnostics.Process.Start(Info))
-        {
-            P.OutputDataReceived += (o, e) => { if (e.Data != null) lock (Out) { Out.AppendLine(e.Data); if (e.Data.StartsWith("--- screen")) NbScreen++; } };
-            P.ErrorDataReceived += (o, e) => { if (e.Data != null) lock (Err) Err.AppendLine(e.Data); };
-            P.BeginOutputReadLine();
-            P.BeginErrorReadLine();
-            foreach (string Line in Lines)
-            {
-                int Before;
-                lock (Out) Before = NbScreen;
-                P.StandardInput.WriteLine(Line);
-                P.StandardInput.Flush();
-                if (Line.StartsWith("wait") || Line == "quit" || Line.Length == 1)
-                    continue;
-                for (var Clock = System.Diagnostics.Stopwatch.StartNew(); Clock.ElapsedMilliseconds < 5000 && !P.HasExited; System.Threading.Thread.Sleep(2))
-                    lock (Out)
-                        if (NbScreen > Before)
-                            break;
-            }
-            P.StandardInput.Close();
-            if (!P.WaitForExit(600000)) P.Kill(true);
-            P.WaitForExit();
-            lock (Out) Game.Screens = Out.ToString();
-            lock (Err) Game.Log = Err.ToString();
-            return P.ExitCode;
-        }
-    }
-
     // The texts of the screens whose first line matches Title
     internal static List<string[]> ScreensOf(GameProcess Game, string Title) { return ScreensOf(Game.Screens, Title); }
 
@@ -115,17 +73,17 @@ internal static class Career
     }
 }
 
-// Jobs 2, 4 and 6
+// A new career, the coach and staff, the views
 public class CareerJobsTests
 {
-    // 2. A new career: the player made and changed, the calendar, a tournament planned and entered through its
+    // A new career: the player made and changed, the calendar, a tournament planned and entered through its
     //    qualifying (the rules give a player without a ranking the qualifying of a Challenger)
     [Fact]
     public void NewCareerPlansATournamentAndEntersItsQualifying()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
-            Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "Return",   // World Tour, New career
+            Assert.Equal(0, Game.Play(5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "Return",   // World Tour, New career
                 "DownArrow", "DownArrow", "RightArrow", "RightArrow",          // the country
                 "DownArrow", "DownArrow", "DownArrow", "Return",               // Start the career
                 PlanChallenger, Times(8, "Return"), Quit)));
@@ -148,14 +106,14 @@ public class CareerJobsTests
             Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
         }
     }
-    // 4. Coach and staff: a trainer hired (his wage paid every week) and fired; the training hours of a tournament
+    // Coach and staff: a trainer hired (his wage paid every week) and fired; the training hours of a tournament
     //    given to the rally, and the skills it trains up
     [Fact]
     public void TrainerIsHiredAndFiredAndTrainingRaisesTheSkills()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
-            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "DownArrow", "Return",     // Coach and staff
+            Assert.Equal(0, Game.Play(5000000, Keys(ToHub, "DownArrow", "DownArrow", "DownArrow", "Return",     // Coach and staff
                 "DownArrow", "DownArrow", "Return", "Escape", "UpArrow", "UpArrow", "UpArrow",                // hire the first trainer
                 PlanChallenger, Times(6, "Return"), "DownArrow", "Return", Times(6, "Return"), Quit)));      // the training: rally
 
@@ -168,7 +126,7 @@ public class CareerJobsTests
             Assert.NotEmpty(ScreensOf(Game, "^Porment Challenger: Player - "));   // the match after the training
 
             // the program again: the skills trained, the wages paid; the trainer fired
-            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
+            Assert.Equal(0, Game.Play(5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
                 "DownArrow", "Return", "DownArrow", "DownArrow", "Return", "Escape", Quit)));
             string[] Sheet = ScreensOf(Game, "^Player \\(").Last();
             string Skills = Sheet.Single(l => l.StartsWith("  Forehand "));
@@ -180,14 +138,14 @@ public class CareerJobsTests
         }
     }
 
-    // 6. Views and exports: the rankings (singles and doubles), the player sheet, the yearly CSV, the outfit kept
+    // Views and exports: the rankings (singles and doubles), the player sheet, the yearly CSV, the outfit kept
     //    in the career, the head-to-head with the opponent of the human's match, in the records
     [Fact]
     public void RankingsSheetCsvOutfitAndHeadToHeadAreShown()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
-            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, Times(4, "DownArrow"), "Return", "DownArrow", "Return", "Escape",   // rankings
+            Assert.Equal(0, Game.Play(5000000, Keys(ToHub, Times(4, "DownArrow"), "Return", "DownArrow", "Return", "Escape",   // rankings
                 "UpArrow", "UpArrow", "Return", "DownArrow", "DownArrow", "Return",                                          // player sheet, CSV
                 "UpArrow", "Return", "DownArrow", "Return", "DownArrow", "DownArrow", "Return", "Escape",                    // a blue shirt
                 "UpArrow", "UpArrow", PlanChallenger, Times(16, "Return"),                                                     // a match
@@ -222,7 +180,7 @@ public class CareerJobsTests
             Assert.Matches("^  Head-to-head with the last opponent, " + Regex.Escape(Opponent) + @": (1-0|0-1)$", H2h);
 
             // the program again: the outfit is the career's
-            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "DownArrow", "Return", Quit)));
+            Assert.Equal(0, Game.Play(5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "DownArrow", "Return", Quit)));
             Assert.Contains(ScreensOf(Game, "^Outfit of Player"), s => s.Contains("  Shirt: 0 1 255 170 100 100 25 0"));
             Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
         }
@@ -234,9 +192,9 @@ public class CareerJobsTests
     [Fact]
     public void NewCareerOnTheSlidTourPassesItsFirstNewYear()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
-            Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "Return",   // World Tour, New career
+            Assert.Equal(0, Game.Play(5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "Return",   // World Tour, New career
                 "DownArrow", "RightArrow", Times(4, "DownArrow"), "Return", Times(56, "Return"), Quit)));      // the Tour slid, Start
 
             List<string[]> NewGame = ScreensOf(Game, "^New career");
@@ -258,9 +216,9 @@ public class CareerJobsTests
     [Fact]
     public void SponsorIsSignedAndPaidAndAFailedLoadKeepsTheCareer()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
-            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "Return", "DownArrow", "DownArrow", "Return",   // a week, the player sheet
+            Assert.Equal(0, Game.Play(5000000, Keys(ToHub, "Return", "DownArrow", "DownArrow", "Return",   // a week, the player sheet
                 Times(3, "DownArrow"), "Return", "Escape", "UpArrow", "UpArrow", "Return", "Return",          // signed; two weeks
                 Times(7, "DownArrow"), "Return", Times(3, "DownArrow"), "Return", "Return", "Escape",         // Load a career: slot C (empty)
                 Times(5, "UpArrow"), "Return", Quit)));                                                        // the player sheet
@@ -289,10 +247,10 @@ public class CareerJobsTests
     [Fact]
     public void QualifierPlaysTheMainDraw()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
             string[] ToOnCourt = Keys(Times(9, "DownArrow"), "RightArrow", Times(9, "UpArrow")), ToSimulated = Keys(Times(9, "DownArrow"), "LeftArrow", Times(9, "UpArrow"));
-            Assert.Equal(0, Play(Game, 50000000, Keys(ToHub, "DownArrow", "Return", "DownArrow", Times(4, "Return"),
+            Assert.Equal(0, Game.Play(50000000, Keys(ToHub, "DownArrow", "Return", "DownArrow", Times(4, "Return"),
                 "DownArrow", "DownArrow", "Return", "UpArrow", "UpArrow", "Return", "DownArrow", "DownArrow", "Return", "Escape", "UpArrow",
                 ToOnCourt, Times(7, "Return"), "Return", "Return", WinOnCourt, BackToTheTour,                   // qualifying 1st round
                 Times(4, "Return"), "UpArrow", "Return", WinOnCourt, BackToTheTour,                            // 2nd round
@@ -314,26 +272,26 @@ public class CareerJobsTests
 // for the two tests below.
 public sealed class TwoSeasons : IDisposable
 {
-    internal readonly GameProcess Game = new GameProcess();
+    internal readonly GameProcess Game = new GameProcess { KeyByScreen = true };
     internal readonly string Season, Restart, ToTrialEnd, Reloaded, Log;
 
     public TwoSeasons()
     {
-        Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, PlanChallenger, Times(70, "Return"), Quit)));
+        Assert.Equal(0, Game.Play(5000000, Keys(ToHub, PlanChallenger, Times(70, "Return"), Quit)));
         Season = Game.Screens;
         Assert.True(File.Exists(Save(Game, "Tour22.sav")) && File.Exists(Save(Game, "Tour23.sav")) && File.Exists(Save(Game, "Tour24.sav")));
         Log = Game.Log;
         // the program again: the player's sheet, the records of the Masters Cup (tournament 102) and the Team Cup (84)
-        Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
+        Assert.Equal(0, Game.Play(5000000, Keys(ToHub, "DownArrow", "DownArrow", "Return", "Escape",
             "DownArrow", "DownArrow", "DownArrow", "Return", "DownArrow", "LeftArrow", "UpArrow", "Return",
             "DownArrow", Times(18, "LeftArrow"), "UpArrow", "Return", "Escape", Quit)));
         Restart = Game.Screens;
         Log += Game.Log;
-        Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, Times(55, "Return"), Quit)));
+        Assert.Equal(0, Game.Play(5000000, Keys(ToHub, Times(55, "Return"), Quit)));
         ToTrialEnd = Game.Screens;
         Log += Game.Log;
         // the ended career loaded again (Load a career, slot V) and played on
-        Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "DownArrow", "Return",
+        Assert.Equal(0, Game.Play(5000000, Keys("wait 30", "DownArrow", "Return", "DownArrow", "DownArrow", "Return",
             Times(4, "DownArrow"), "Return", Times(3, "Return"), Quit)));
         Reloaded = Game.Screens;
         Log += Game.Log;
@@ -348,7 +306,7 @@ public class CareerSeasonsTests : IClassFixture<TwoSeasons>
 
     public CareerSeasonsTests(TwoSeasons Run) { m_Run = Run; }
 
-    // 3. Weeks played: the draw of the human's tournament, his match simulated, the week's result (round, points,
+    // Weeks played: the draw of the human's tournament, his match simulated, the week's result (round, points,
     //    prize), his expenses, the ranking of every week; the season ends and the next begins, with the weekly
     //    autosaves; the events of the calendar (the Masters Cup, the Team Cup) played, their champions in the records
     [Fact]
@@ -382,7 +340,7 @@ public class CareerSeasonsTests : IClassFixture<TwoSeasons>
         Assert.DoesNotMatch("Crash(ed|ing) in", m_Run.Log);
     }
 
-    // 5. The trial's limit: the career ends in its third season (saved in slot V), a new one starts; loading the
+    // The trial's limit: the career ends in its third season (saved in slot V), a new one starts; loading the
     //    ended career ends it again
     [Fact]
     public void TrialCareerEndsInTheThirdSeasonAndStaysEnded()
@@ -400,17 +358,17 @@ public class CareerSeasonsTests : IClassFixture<TwoSeasons>
     }
 }
 
-// 5. Save, load and continue; a locked save (the tour's own lock, CWorldTour.UnLock) is not loaded: the program
+// Save, load and continue; a locked save (the tour's own lock, CWorldTour.UnLock) is not loaded: the program
 //    says so and starts a new career
 public class CareerSaveTests
 {
     [Fact]
     public void CareerContinuesAfterARestartLoadsASlotAndALockedSaveGivesANewCareer()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
             string[] ToSave = Keys("DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return");
-            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, Times(3, "Return"),
+            Assert.Equal(0, Game.Play(5000000, Keys(ToHub, Times(3, "Return"),
                 ToSave, "DownArrow", "Return",                                   // week 3 saved in slot B
                 Times(6, "UpArrow"), "Return", "Return",         // weeks 4 and 5
                 Times(7, "DownArrow"), "Return", "DownArrow", "DownArrow", "Return",   // slot B loaded
@@ -420,7 +378,7 @@ public class CareerSaveTests
             Assert.True(File.Exists(Save(Game, "Tour01.sav")));
 
             // the program again: the career goes on from WT_Current.Sav (saved on quitting)
-            Assert.Equal(0, Play(Game, 5000000, Keys(ToHub, "Return", Quit)));
+            Assert.Equal(0, Game.Play(5000000, Keys(ToHub, "Return", Quit)));
             Assert.StartsWith("  2017, week 3:", ScreensOf(Game, "^World Tour: Player$").First()[1]);
             Assert.Equal(new[] { "2017, week 3", "2017, week 4" }, Weeks(Game));
 
@@ -429,7 +387,7 @@ public class CareerSaveTests
             CGameSys.m_Profile = Path.Combine(Game.Profile, "Profiles", "Default");
             new CWorldTour().UnLock(true);
             CGameSys.m_Profile = OldProfile;
-            Assert.Equal(0, Play(Game, 5000000, Keys("wait 30", "Return", ToHub,
+            Assert.Equal(0, Game.Play(5000000, Keys("wait 30", "Return", ToHub,
                 "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return",   // Load a career
                 "DownArrow", "DownArrow", "Return", Quit)));                                         // slot B
             Assert.Single(ScreensOf(Game, "^The saved careers are locked \\(this copy runs as a trial\\): a new career starts"));

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Xunit;
 using static Career;
 
-// The World Tour's human match played on court (issue 10, job 3): "Your matches: On court" in the hub, then the
+// The World Tour's human match played on court: "Your matches: On court" in the hub, then the
 // human's match asked (WT_ShowMatch), started on court (WT_StartRealTimeMatch, startgame WorldTour), played to its
 // end by the players' AI (the career's player is coached), and its result handed back to the tour's draw.
 public class CareerMatchTests
@@ -11,9 +11,9 @@ public class CareerMatchTests
     [Fact]
     public void HumansMatchIsPlayedOnCourtAndItsResultCountsInTheDraw()
     {
-        using (var Game = new GameProcess())
+        using (var Game = new GameProcess { KeyByScreen = true })
         {
-            Assert.Equal(0, Play(Game, 50000000, Keys(ToHub, PlanChallenger,
+            Assert.Equal(0, Game.Play(50000000, Keys(ToHub, PlanChallenger,
                 Times(9, "DownArrow"), "RightArrow", Times(9, "UpArrow"),           // Your matches: On court
                 Times(7, "Return"), "Return", "Return",                             // to the match, on court
                 "wait 60000", "F8", "wait 60000", "F8", "wait 60000",                // played to its end (F8 closes a set's statistics)

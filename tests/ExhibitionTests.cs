@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The exhibition match (Training Club, issue 10, job 1) played from the program's start as a player plays it: the
+// The exhibition match (Training Club) played from the program's start as a player plays it: the
 // example in its own process (GameProcess), fed key lines, its screens, log and files read back.
 public class ExhibitionTests
 {

@@ -12,6 +12,10 @@ public sealed class GameProcess : IDisposable
     public readonly string Profile = Path.Combine(Path.GetTempPath(), "tem2-run-" + Guid.NewGuid().ToString("N"));
     public readonly Dictionary<string, string> Environment = new Dictionary<string, string>();   // more variables for the program
     public string Screens = string.Empty, Log = string.Empty;
+    // Each key line sent once the screens have answered the line before (a new screen, or 5 s): the World Tour's
+    // thread may take longer than the second the main thread waits for it, and a key line read meanwhile goes to no
+    // menu. "wait" lines and letters typed in a match (a cheat code: no screen answers them) go at once.
+    public bool KeyByScreen;
 
     public GameProcess() { Directory.CreateDirectory(Profile); }
 
@@ -31,7 +35,8 @@ public sealed class GameProcess : IDisposable
         {
             var Out = new StringBuilder();
             var Err = new StringBuilder();
-            P.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Out) Out.AppendLine(e.Data); };
+            int NbScreen = 0;
+            P.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Out) { Out.AppendLine(e.Data); if (e.Data.StartsWith("--- screen")) NbScreen++; } };
             P.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (Err) Err.AppendLine(e.Data); };
             P.BeginOutputReadLine();
             P.BeginErrorReadLine();
@@ -39,8 +44,12 @@ public sealed class GameProcess : IDisposable
             {
                 if (!Line.StartsWith("await "))
                 {
+                    int Before;
+                    lock (Out) Before = NbScreen;
                     P.StandardInput.WriteLine(Line);
                     P.StandardInput.Flush();
+                    for (var Clock = Stopwatch.StartNew(); KeyByScreen && !Line.StartsWith("wait") && Line != "quit" && Line.Length > 1
+                        && Clock.ElapsedMilliseconds < 5000 && !P.HasExited && NbScreen == Before; Thread.Sleep(2)) { }
                     continue;
                 }
                 for (var Clock = Stopwatch.StartNew(); Clock.ElapsedMilliseconds < 60000 && !P.HasExited; Thread.Sleep(5))

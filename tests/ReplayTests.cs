@@ -18,16 +18,17 @@ public class ReplayTests
     }
 
     // The replay of the point (CReplay): the key R during the match, then Escape → Pause → Replay; the replay runs to
-    // its end (speed 0), Return leaves it (back to the match, or to the pause menu, where Resume goes on), and the match
-    // goes on to its end. A point being served has no replay yet: each is tried a few times, between points; a long
-    // point takes as many frames to replay.
+    // its end (speed 0) with no failed check, Return leaves it (back to the match, or to the pause menu, where Resume
+    // goes on), and the match goes on to its end. A point being served has no replay yet: each is tried a few times
+    // (R again while the replay runs does nothing; a try that fails lets the match run on, so R is tried a short while
+    // apart, lest a short match end before the pause menu is tried); a long point takes as many frames to replay.
     [Fact]
     public void ReplayOfThePointRunsAndTheMatchGoesOn()
     {
         using (var Game = new GameProcess())
         {
-            Assert.Equal(0, Game.Play(100000, ComputerMatch.Concat(new[] { "wait 1500" })
-                .Concat(Times(3, "R", "wait 1500", "Return", "wait 400"))
+            Assert.Equal(0, Game.Play(100000, ComputerMatch.Concat(new[] { "wait 1000" })
+                .Concat(Times(3, "R", "wait 100")).Concat(new[] { "wait 1400", "Return", "wait 400" })
                 .Concat(Times(3, "Escape", "wait 5", "DownArrow", "Return", "wait 1500", "Return", "wait 5", "UpArrow", "Return", "wait 400"))
                 .Concat(new[] { "await   Match log: ", "wait 5", "quit" }).ToArray()));
             int Pause = Game.Screens.IndexOf("\nPause\n");
@@ -38,21 +39,38 @@ public class ReplayTests
             Assert.Contains("\nReplay (speed 1)\n", ByMenu);
             Assert.Contains("\nReplay (speed 0)\n", ByMenu);
             Assert.Contains("\nMatch over: ", ByMenu);
+            Assert.DoesNotContain("Assert failed", Game.Log);        // (the snapshots' size as summed)
         }
     }
 
-    // A match recorded (Options: Record the matches, the last one) and played back from "Recorded matches": the
-    // demo is Profiles/Demos/LastGame.dmo, and its playback ends on the same score and match time
+    // The log from Start to End
+    static string Part(string Log, string Start, string End)
+    {
+        int From = Log.IndexOf(Start);
+        return Log.Substring(From, Log.IndexOf(End, From) - From);
+    }
+
+    // The sounds of a match in its log: strikes, bounces, the umpire's calls (its points one by one)
+    static string[] Sounds(string Log)
+    {
+        return Log.Split('\n').Where(l => l.StartsWith("AudioSource.Play: ") && !l.Contains("Menu")).ToArray();
+    }
+
+    // A human's match (player 1, the keyboard: strikes and aims, the serve held) recorded (Options: Record the matches,
+    // the last one), a few points played, then won by the cheat code "mtkil"; played back from "Recorded matches" in the
+    // same run: the demo is Profiles/Demos/LastGame.dmo, its playback plays the same points (the same sounds, one by one)
+    // with no failed check and ends on the same score and match time
     [Fact]
-    public void RecordedMatchPlaysBackToTheSameScore()
+    public void RecordedHumanMatchPlaysBackTheSamePoints()
     {
         using (var Game = new GameProcess())
         {
             Assert.Equal(0, Game.Play(200000, new[] { "wait 30", "UpArrow", "UpArrow", "Return",      // Options
                     "UpArrow", "UpArrow", "UpArrow", "RightArrow", "DownArrow", "Return",                // Record the matches, Apply
                     "wait 5", "UpArrow", "UpArrow", "UpArrow", "UpArrow" }                               // Exhibition match
-                .Concat(ComputerMatch.Skip(1))
-                .Concat(new[] { "await   Match log: ", "wait 5", "DownArrow", "DownArrow", "Return",          // Continue
+                .Concat(ComputerMatch.Skip(1).Where((Line, i) => i != 6)).Concat(new[] { "wait 60" })   // (player 1 left human)
+                .Concat(Times(20, "LeftAlt*20 RightArrow*30", "wait 25", "LeftAlt*15 UpArrow*25 LeftArrow*10", "wait 20", "LeftControl*12 DownArrow*18", "wait 30"))
+                .Concat(new[] { "m", "t", "k", "i", "l", "await   Match log: ", "wait 5", "DownArrow", "DownArrow", "Return",  // Continue
                     "wait 5", "Escape", "wait 5", "DownArrow", "DownArrow", "DownArrow", "Return",          // Recorded matches
                     "wait 5", "DownArrow", "Return", "await ended ---", "wait 300", "quit" }).ToArray()));  // Play it
             Assert.True(File.Exists(Path.Combine(Game.Profile, "Profiles", "Demos", "LastGame.dmo")));
@@ -60,7 +78,13 @@ public class ReplayTests
             int Demos = Game.Screens.IndexOf("\n  Recorded: 1\n");
             Assert.True(Demos > 0, "the demo is not listed");
             Assert.Contains("\n  LastGame\n", Game.Screens.Substring(Demos));
-            Assert.Contains("Started Demo '" + Game.Profile.Replace('\\', '/'), Game.Log);
+            string Started = "Started Demo '" + Game.Profile.Replace('\\', '/');
+            Assert.Contains(Started, Game.Log);
+            string Playback = Part(Game.Log, Started, "ended ---");
+            string[] Played = Sounds(Part(Game.Log, "Demo Seed = ", Started));
+            Assert.True(Played.Count(l => l.Contains("Score_")) >= 3, "too few points played");
+            Assert.Equal(Played, Sounds(Playback));
+            Assert.DoesNotContain("Assert failed", Playback);
             Assert.Contains("\nMatch over: ", Game.Screens.Substring(Demos));
             Assert.Single(Regex.Matches(Game.Screens, @"Match over: .*").Select(m => m.Value).Distinct());
         }

@@ -727,7 +727,6 @@ internal partial class CPlayer : CSkinEntity
 			CPlayer.m_Dg_ExtraInfo = this.m_Jx.GetFloatChecked();
 			CPlayer.m_Dg_ExtraInfo2 = this.m_Jy.GetFloatChecked();
 		}
-		CNetwork.SInterface.FormatAxis(ref this.m_Jx, ref this.m_Jy, deadZone, out this.m_InputDirectionBit, out this.m_InputAmplitudeBit, ref this.m_InputPreviousAmplitude, ref this.m_InputLastAmplitudeRaiseTime);
 		if (CPlayer.m_pCourt.m_GameState == EGameState.e_GS_Game && CPlayer.m_pCourt.m_ServicePhase < EServicePhase.e_SP_PassTossed && this.m_Num == CPlayer.m_pCourt.m_Server)
 		{
 			if (this.m_Fire == 0)
@@ -779,5 +778,6 @@ internal partial class CPlayer : CSkinEntity
 				}
 			}
 		}
+		CNetwork.SInterface.FormatAxis(ref this.m_Jx, ref this.m_Jy, deadZone, out this.m_InputDirectionBit, out this.m_InputAmplitudeBit, ref this.m_InputPreviousAmplitude, ref this.m_InputLastAmplitudeRaiseTime);
 	}
 }

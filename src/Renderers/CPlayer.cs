@@ -247,6 +247,12 @@ partial class CPlayer : CSkinEntity
     }
 
     //*************************************************************************
+    internal static int GetSize()
+    {
+      return sizeof(short) * 3 * 6 + sizeof(short) * 8 + sizeof(bool) * 3 + sizeof(short) * 2 + sizeof(short) * 4 + sizeof(short);
+    }
+
+    //*************************************************************************
     internal void Save(CByteBuffer Buf, CPlayer p)
     {
       Buf.SetVec3(m_BallPosOnImpact, es_SaveScale);

@@ -651,8 +651,10 @@ internal class CReplay
 				iSize += CReplay.SPlayer.GetSize() +
 					CReplay.SPlayerAnim.GetSize(Player);
 
-				if (m_SkippedPoint)
+				if (m_SkippedPoint || order || Backup)
 					iSize += CReplay.CPlayerAnimStart.GetSize(Player);
+				if (order || Backup)
+					iSize += CReplay.CPlayerInitialAnimState.GetSize();
 			}
 		}
 
@@ -1152,7 +1154,7 @@ internal class CReplay
 
 		internal static Int32 GetSize()
 		{
-			return 1 * sizeof(Byte) + (sizeof(Byte) + sizeof(Int16)) * 2 + sizeof(Int16);
+			return 1 * sizeof(Byte) + (sizeof(Byte) + sizeof(Int16)) * 2 + sizeof(Int16) + CPlayer.SPersistentIK.GetSize();
 		}
 
 		internal static void Save(CByteBuffer Buf, CPlayer p)

@@ -791,6 +791,8 @@ internal partial class CGameTe : CGame
 
 		if ((CGameSys.m_Menu <= EMenuState.e_Hide) || (!CMenuManagerSys.m_FullScreen && CMenuManagerSys.m_InGame))
 		{
+			m_Court.Render2dUnder3d();
+
 			if (m_Court.m_pHudAboveMenu != null)
 			{
 				if (CMenuManagerSys.m_AutoReload)

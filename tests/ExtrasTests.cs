@@ -166,17 +166,39 @@ public class ExtrasTests
         }
     }
 
+    // A human's match in dev mode (the dev overlay's B0<up/down><R/L>: player 1's input) with more settings: the serve
+    // help closed, then these keys
+    static void PlayHumanInDevMode(GameProcess Game, string Settings, params string[] Keys)
+    {
+        Directory.CreateDirectory(Path.Combine(Game.Profile, "Profiles"));
+        File.WriteAllText(Path.Combine(Game.Profile, "Profiles", "Default.ini"), "[Game]\nDevMode=1\n" + Settings);
+        Assert.Equal(0, Game.Play(100000, ToExhibition("Human").Concat(new[] { "wait 30", "Return", "wait 200" }).Concat(Keys)
+            .Concat(new[] { "quit" }).ToArray()));
+    }
+
+    // With one camera (Game/SplitScreen 0): V swaps the camera's ends, the camera going to the other end, where the
+    // arrows follow it: RightArrow, which sent the human right, sends him left; L changes the detail level, shown on the
+    // match's info board
+    [Fact]
+    public void VSwapsTheCameraEndsAndLShowsTheDetailLevel()
+    {
+        using (var Game = new GameProcess())
+        {
+            PlayHumanInDevMode(Game, "SplitScreen=0\n", "RightArrow*60", "wait 20", "V", "wait 30", "RightArrow*60", "wait 20", "L", "wait 30");
+            Match Right = Regex.Match(Game.Screens, @"; B0[udc]-R / "), Left = Regex.Match(Game.Screens, @"; B0[udc]-L / ");
+            Assert.True(Right.Success && Left.Success && Right.Index < Left.Index, "the arrow not turned by the swap");
+            Assert.Contains("\n  Detail level ", Game.Screens);
+        }
+    }
+
     // Mouse aim (Controller/MouseAim, player 1 on the mouse: Controller/Input_p1 0): the mouse moved right, then left,
-    // sends the human that way (the dev overlay's B0<up/down><R/L> for player 1)
+    // sends the human that way
     [Fact]
     public void MouseAimMovesTheHuman()
     {
         using (var Game = new GameProcess())
         {
-            Directory.CreateDirectory(Path.Combine(Game.Profile, "Profiles"));
-            File.WriteAllText(Path.Combine(Game.Profile, "Profiles", "Default.ini"), "[Game]\nDevMode=1\n[Controller]\nInput_p1=0\n");
-            Assert.Equal(0, Game.Play(100000, ToExhibition("Human").Concat(new[] { "wait 30", "Return", "wait 200",
-                "mouse 100 300", "wait 60", "mouse 1800 300", "wait 60", "mouse 100 300", "wait 60", "quit" }).ToArray()));
+            PlayHumanInDevMode(Game, "[Controller]\nInput_p1=0\n", "mouse 100 300", "wait 60", "mouse 1800 300", "wait 60", "mouse 100 300", "wait 60");
             Assert.Matches(@"; B0[udc]-R / ", Game.Screens);
             Assert.Matches(@"; B0[udc]-L / ", Game.Screens);
         }

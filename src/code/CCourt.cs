@@ -903,6 +903,7 @@ partial class CCourt
     {
         m_Cam.RenderSide.Swap();
         m_DefaultCam.RenderSide.Set(m_Cam.RenderSide);
+        m_CamMulSide = -m_CamMulSide;
         CGameTe.UpdateCam3d();
         UpdateLod();
     }

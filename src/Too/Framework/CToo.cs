@@ -295,7 +295,7 @@ internal static class CToo
     // Runs a coroutine for an object that isn't a MonoBehaviour, on the game's one
     internal static void StartCoroutine(IEnumerator Routine)
     {
-        if (m_CoroutineOwner == null) m_CoroutineOwner = UnityEngine.Object.FindObjectOfType<MonoBehaviour>();
+        if (m_CoroutineOwner == null) m_CoroutineOwner = CGameSys.m_pCurrent;
         m_CoroutineOwner.StartCoroutine(Routine);
     }
 

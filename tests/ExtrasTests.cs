@@ -6,7 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The rest that the menus and keys offer (issue 10, item 9), played from the program's start as a player plays
+// The rest that the menus and keys offer, played from the program's start as a player plays
 // them: the example in its own process (GameProcess), fed key lines, its screens, log and files read back.
 public class ExtrasTests
 {

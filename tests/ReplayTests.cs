@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The replay of the last point and the recorded matches (issue 10, job 7), played from the program's start as a
+// The replay of the last point and the recorded matches, played from the program's start as a
 // player plays them: the example in its own process (GameProcess), fed key lines, its screens, log and files read back.
 public class ReplayTests
 {

@@ -57,13 +57,24 @@ public class NetworkTests : IDisposable
             Assert.Equal("Carl Client: " + Line, Server.Web.ChatLog[0]);
 
             // To its end: the same score on both sides
-            WaitFor(() => Frames(100, Host, Client) && Host.Screen().Contains("Match over") && Client.Screen().Contains("Match over"), 120000);
+            WaitFor(() => Frames(100, Host, Client) && Host.Screen().Contains("Match over") && Client.Screen().Contains("Match over"), 600000);
             string Score = Host.Screen().Split('\n').First(l => l.StartsWith("Match over: Hugo Host - Carl Client"));
             Assert.Contains(Score, Client.Screen().Split('\n'));
             int[] Games = (int[])Host.Get("CGameTe.m_Court.m_Score[0]");
             Assert.Equal(Games, (int[])Client.Get("CGameTe.m_Court.m_Score[0]"));
             Assert.True(Games.Max() >= 4);
             Assert.Contains(Games[0] + "/" + Games[1], Score);
+
+            // The same statistics on both sides, where the points won add up to the points played: a stroke is no
+            // point, and no point was played again to bring the copies back together
+            Host.Choose("Match statistics");
+            Client.Choose("Match statistics");
+            string Stats = Host.Screen().Substring(Host.Screen().IndexOf("Match statistics:"));
+            Assert.Equal(Stats, Client.Screen().Substring(Client.Screen().IndexOf("Match statistics:")));
+            string Won = Stats.Split('\n').First(l => l.Contains("Total points won: ")).Split(':')[1];
+            Assert.Equal(Host.Get("CGameTe.m_Court.m_PointNum"), Won.Split('-').Sum(int.Parse));
+            Host.Keys("Escape");
+            Client.Keys("Escape");
 
             // Continue: each copy's ELO moves, the winner's up by what the loser's goes down; kept in the profile
             Host.Choose("Continue");
@@ -339,14 +350,6 @@ public class NetworkTests : IDisposable
             return Value is string ? System.Enum.Parse(t, (string)Value) : System.Enum.ToObject(t, Value);
         }
 
-        internal object New(string Type, params object[] Args) { return Activator.CreateInstance(GetType(Type), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Args, null); }
-
-        internal object AddComponent(object GameObject, string Type)
-        {
-            MethodInfo m = GameObject.GetType().GetMethods().First(x => x.Name == "AddComponent" && x.IsGenericMethod);
-            return m.MakeGenericMethod(GetType(Type)).Invoke(GameObject, null);
-        }
-
         // "Type.Member.Member[Index]...": the longest dotted prefix that names a type, then its static members
         void Split(string Path, out Type Type, out string[] Members)
         {
@@ -384,8 +387,6 @@ public class NetworkTests : IDisposable
             return Target;
         }
 
-        internal object Get(object Target, string Name) { return Member(Target.GetType(), Target, Name); }
-
         internal object Get(string Path)
         {
             Type Type;
@@ -417,8 +418,6 @@ public class NetworkTests : IDisposable
             object Target = Walk(Type, null, Members, Members.Length - 1);
             return Call(Target != null ? Target.GetType() : Type, Target, Members[Members.Length - 1], Args);
         }
-
-        internal object CallOn(object Target, string Method, params object[] Args) { return Call(Target.GetType(), Target, Method, Args); }
 
         object Call(Type Type, object Target, string Method, object[] Args)
         {

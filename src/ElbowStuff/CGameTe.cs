@@ -145,7 +145,7 @@ internal partial class CGameTe : CGame
                     }
                 }
 
-                if (CGameSys.m_Menu == EMenuState.e_Out && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && m_Court.m_GameState != EGameState.e_GS_MatchEnd && m_Court.m_GameState != EGameState.e_GS_MatchEnded)
+                if (!m_Replay.m_Playing && CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && m_Court.m_GameState != EGameState.e_GS_MatchEnd && m_Court.m_GameState != EGameState.e_GS_MatchEnded)
                 {
                     m_RunGame = m_Network.InterfaceUpdated(loopCount > 0);
                     if (m_RunGame)

@@ -500,7 +500,9 @@ internal class CNetwork
         {
             m_Scoring = 0;
             m_ScoringSent = false;
-            Court.NewPoint((HostScore != 0 ? HostScore : ClientScore) - 1, false);
+            int Team = (HostScore != 0 ? HostScore : ClientScore) - 1;
+            if (Team != 2)      // 2: the mark of a stroke (CPlayer.Racket), no point
+                Court.NewPoint(Team, false);
             if (HostScore != ClientScore)
                 Court.Resynch(m_FrameApplied);
         }

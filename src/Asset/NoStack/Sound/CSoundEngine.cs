@@ -10,7 +10,7 @@ internal class SSoundByFrame
 
     internal void Clear()
     {
-        NumAsked    = NumPlayed = 0;
+        NumAsked    = NumPlayed = ESoundTe.es_None;
         SubNum      = 0;
     }
 }

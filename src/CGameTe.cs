@@ -426,7 +426,7 @@ partial class CGameTe : CGame
             {
                 if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_None)
                 {
-                    CNetwork.m_MiscStatus = CNetworkSys.EMisc.e_Pause;
+                    CNetwork.SendMiscState(CNetworkSys.EMisc.e_Pause);     // the peer that paused this one learns it, so that an end from here reaches it
                 }
             }
         }

@@ -90,6 +90,35 @@ public class NetworkTests : IDisposable
 
     // ---------------------------------------------------------------------------------------------
     [Fact]
+    public void APauseStartedOnOneCopyIsEndedFromTheOther()
+    {
+        using (var Server = new CServer())
+        {
+            CCopy Host = StartCopy("Hugo Host"), Client = StartCopy("Carl Client");
+            Meet(Host, Client);
+            Host.Choose("Start the match");
+            WaitFor(() => Host.Step() & Client.Step() && Host.Screen().Contains("Coaching") && Client.Screen().Contains("Coaching"));
+            Host.Keys("Return");
+            Client.Keys("Return");
+
+            // The host's P stops both courts; the client's P starts them again. Then the other way round.
+            foreach (CCopy[] Pair in new[] { new[] { Host, Client }, new[] { Client, Host } })
+            {
+                PauseBetweenPoints(Pair[0], Pair[1]);
+                WaitFor(() => Host.Step() & Client.Step() && (bool)Pair[1].Get("CGameSys.m_Pause"));
+                int HostFrame = (int)Host.Get("CGameTe.m_Court.m_Frame"), ClientFrame = (int)Client.Get("CGameTe.m_Court.m_Frame");
+                Frames(100, Host, Client);
+                Assert.Equal(HostFrame, Host.Get("CGameTe.m_Court.m_Frame"));
+                Assert.Equal(ClientFrame, Client.Get("CGameTe.m_Court.m_Frame"));
+                Pair[1].Keys("P");
+                WaitFor(() => Host.Step() & Client.Step() && !(bool)Host.Get("CGameSys.m_Pause") && !(bool)Client.Get("CGameSys.m_Pause")
+                    && (int)Host.Get("CGameTe.m_Court.m_Frame") > HostFrame + 10 && (int)Client.Get("CGameTe.m_Court.m_Frame") > ClientFrame + 10);
+            }
+        }
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    [Fact]
     public void ACopyThatQuitsIsNoticedAndOneThatDiesDuringTheMatchLosesIt()
     {
         using (var Server = new CServer())
@@ -201,6 +230,18 @@ public class NetworkTests : IDisposable
         WaitFor(() => Host.Step() & Client.Step()
             && (int)Host.Get("CNetworkSys.m_OpponentId") != 0 && (bool)Client.Get("CGameTe.m_Court.m_Player[0].m_Distant")
             && Host.Get("CNetworkSys.m_Status").ToString() == "e_Connecting" && Host.Screen().Contains("Opponent: Carl Client"));
+    }
+
+    // The player of Copy types P between two points (the game refuses it during a rally or a serve, or just after
+    // a menu), until it pauses his copy
+    static void PauseBetweenPoints(CCopy Copy, CCopy Other)
+    {
+        WaitFor(() =>
+        {
+            if (Copy.Step() & Other.Step() && Copy.Get("CGameTe.m_Court.m_GameState").ToString() == "e_GS_WaitRestart")
+                Copy.Keys("P");
+            return (bool)Copy.Get("CGameSys.m_Pause");
+        }, 60000);
     }
 
     // N frames of each copy, the copies running side by side as two programs do

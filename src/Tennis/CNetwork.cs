@@ -207,6 +207,7 @@ internal class CNetwork
         CNetworkBase.Close();
         CNetworkSys.m_OpponentId = 0;
         CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
+        CToo.m_Ini.SetValue("NW_Intern", "OtherELO", string.Empty);
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_WaitingOpponent;
         CNetworkSys.GlobalServerContact(true);
     }
@@ -229,6 +230,7 @@ internal class CNetwork
         else if (CNetworkSys.m_Hosting)
         {   // back to waiting for an opponent, listed again
             CNetworkSys.m_OpponentId = 0;
+            CToo.m_Ini.SetValue("NW_Intern", "OtherELO", string.Empty);
             CNetworkSys.m_Status = CNetworkSys.EStatus.e_WaitingOpponent;
             CNetworkSys.GlobalServerContact(true);
         }
@@ -622,6 +624,11 @@ internal class CNetwork
             CToo.m_Ini.SetValue("NW_Intern", "Port", Port);
             if (Way == 0 && CNetworkSys.Host(Port))
                 CToo.m_Ini.SetValue("NW_Intern", "Port", CNetworkSys.m_Port);     // the port listened on (0: any free one)
+            else if (Way == 0)
+            {   // not hosting: told so, and the item's next actions (the hosting menu) are not run
+                CMenuManagerSys.OpenMenu("NwHostFailed", 0, 0, 0, 0, 0, CMenuManagerSys.ESetTopMenuFlag.e_Push);
+                ActionNum = pItem.m_pAction.Length;
+            }
         }
         else if (Action.Action == EAction.e_Action_SelectServer || Action.Action == EAction.e_Action_Misc)
         {
@@ -630,12 +637,21 @@ internal class CNetwork
             int Nb = CNetworkSys.m_pServerList.Count;
             CToo.m_Ini.SetValue("NW_Intern", "NbServer", Nb);
             if (Nb == 0)
+            {
+                CToo.m_Ini.SetValue("NW_Intern", "Server", string.Empty);
                 return;
+            }
             m_ServerIndex = ((m_ServerIndex + Way) % Nb + Nb) % Nb;
             CNetworkSys.SServer Server = CNetworkSys.m_pServerList[m_ServerIndex];
             CToo.m_Ini.SetValue("NW_Intern", "Server", Server.Name + " (" + Server.Elo + ") " + Server.Score);
             if (Way == 0 && Action.Action == EAction.e_Action_SelectServer && !Server.Taken)
-                Connecting(CNetworkSys.Join(Server.Id));
+            {
+                string Address = CNetworkSys.Join(Server.Id);
+                if (Address != null)
+                    Connecting(Address);
+                else    // gone since the list was read
+                    CMenuManagerSys.OpenMenu("NwGameGone", 0, 0, 0, 0, 0, CMenuManagerSys.ESetTopMenuFlag.e_Push);
+            }
         }
         else if (Action.Action == EAction.e_Action_CaptureTitle)
             CNetworkSys.m_SessionName = Action.pCfg.GetString(0);

@@ -296,6 +296,7 @@ internal static class CNetworkSys
         m_OpponentId = 0;
         m_PingMs = -1;
         CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
+        CToo.m_Ini.SetValue("NW_Intern", "OtherELO", string.Empty);
         m_OtherPeerState = EMisc.e_None;
         if (m_Status != EStatus.e_Disabled && m_Status != EStatus.e_Error)
             m_Status = EStatus.e_NotConnected;

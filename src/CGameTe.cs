@@ -424,7 +424,7 @@ partial class CGameTe : CGame
             }
             else
             {
-                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_None)
+                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_None || CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_Idle)   // e_Idle: playing under the menu the match opened with (Coaching)
                 {
                     CNetwork.SendMiscState(CNetworkSys.EMisc.e_Pause);     // the peer that paused this one learns it, so that an end from here reaches it
                 }

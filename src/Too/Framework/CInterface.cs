@@ -1,5 +1,4 @@
-// A player's input as the network sends it; the World Tour's events name it (using static CInterface) and use none
-// of its members.
+// Named by the World Tour's events (using static CInterface, CWorldTour.MakeEvent.cs), which use none of its members.
 internal class CInterface
 {
 }

@@ -27,7 +27,7 @@ internal partial class CWorldTour
 		CArray.Fill(m_pNextIn[0], -1);
 		CArray.Fill(m_pNextIn[1], -1);
 		CArray.Fill3d(m_NbPlayerIn, -1);
-		CArray.Fill3d(m_Wildcard, 0);
+		CArray.Clear(m_Wildcard);
 
 		m_Global.RetiringTime = (m_Global.Week < 52 && m_Global.Week >= 50);
 	   	for (i = 0; i < m_NbPlayerActive; i++)

@@ -578,7 +578,7 @@ internal partial class CCourt
 				stat.Clear();
 			}
 		}
-		CArray.Fill2d<int>(m_Score, 0);
+		CArray.Clear<int>(m_Score);
 		CArray.Fill2d<int>(m_ScoreTie, -1);
 		CArray.Clear<int>(m_SetTime);
 		CArray.Clear<int>(m_SetAddSimulTime);

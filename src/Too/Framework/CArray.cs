@@ -66,6 +66,10 @@ internal static class CArray
         System.Array.Clear(Array, 0, Array.Length);
     }
 
+    // Jagged arrays: the values cleared, the rows kept
+    internal static void Clear<T>(T[][] Array) { foreach (T[] Row in Array) Clear(Row); }
+    internal static void Clear<T>(T[][][] Array) { foreach (T[][] Plane in Array) Clear(Plane); }
+
     // Multi-dimensional arrays (tables of the tour and the coach)
     internal static void Clear<T>(T[,] Array) { System.Array.Clear(Array, 0, Array.Length); }
     internal static void Clear<T>(T[,,,] Array) { System.Array.Clear(Array, 0, Array.Length); }

@@ -1,10 +1,10 @@
 // Stand-in for UnityEngine.Event, EventType and GUIUtility (IMGUI's events and clipboard): the player loop sends each
-// OnGUI pass with Event.current set to the key, mouse, Layout or Repaint event of that pass.
+// OnGUI pass with Event.current set to the key, Layout or Repaint event of that pass.
 namespace UnityEngine
 {
     public enum EventType
     {
-        MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12,
+        KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12,
     }
 
     public class Event
@@ -14,10 +14,6 @@ namespace UnityEngine
         public EventType type { get; set; }
         public KeyCode keyCode { get; set; }
         public char character { get; set; }
-        public int button { get; set; }
-
-        // In GUI pixels, from the top left corner of the screen
-        public Vector2 mousePosition { get; set; }
 
         // Marks the event as handled, so that the following OnGUI code leaves it
         public void Use()
@@ -27,18 +23,11 @@ namespace UnityEngine
 
         internal static Event Of(EventType type)
         {
-            Vector3 m = Input.mousePosition;
-            return new Event { type = type, mousePosition = new Vector2(m.x, Screen.height - m.y) };
+            return new Event { type = type };
         }
 
         internal static Event ForKey(KeyCode key, bool down)
         {
-            if (key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6)
-            {
-                Event m = Of(down ? EventType.MouseDown : EventType.MouseUp);
-                m.button = key - KeyCode.Mouse0;
-                return m;
-            }
             Event e = Of(down ? EventType.KeyDown : EventType.KeyUp);
             e.keyCode = key;
             return e;

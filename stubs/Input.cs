@@ -28,9 +28,6 @@ namespace UnityEngine
         public static bool anyKeyDown { get { return !s_Prev.IsSupersetOf(s_Down); } }
         public static string inputString { get { return s_InputString; } }
 
-        // Pixels from the bottom left corner of the screen, as in Unity
-        public static Vector3 mousePosition { get { return s_MousePosition; } }
-
         // The axes of Unity's default input settings; any other axis is a joystick's, and no joystick is attached
         public static float GetAxisRaw(string axisName)
         {

@@ -21,8 +21,8 @@ namespace UnityEngine
         private static List<string> s_Shown = new List<string>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
 
-        // Simulated length of a frame in seconds (60 frames a second unless set)
-        public static float frameTime { get; set; } = 1f / 60f;
+        // Simulated length of a frame in seconds (60 frames a second)
+        public static float frameTime { get; } = 1f / 60f;
 
         // Set once the application has quit (Application.Quit, not cancelled): Step then does nothing
         public static bool hasQuit { get; private set; }

@@ -35,8 +35,6 @@ public class WebServer
     int m_NextUid = 1, m_NextGameId = 1;
 
     public readonly List<string> ChatLog = new List<string>();
-    public readonly List<string> Reputations = new List<string>();
-    public readonly Dictionary<string, string> EloStates = new Dictionary<string, string>();
     public readonly List<CUpload> Uploads = new List<CUpload>();
 
     public TextWriter Log;                 // when set, each call and the first line of its answer are written there
@@ -158,14 +156,11 @@ public class WebServer
         return Session;
     }
 
-    // ?open=1&name=&elo=  -> sid=, uid= ; ?sid= keeps it alive ; ?sid=&close=1 ends it ; ?kc=&State=... stores an ELO state
+    // ?open=1&name=&elo=  -> sid=, uid= ; ?sid= keeps it alive ; ?sid=&close=1 ends it ; ?kc=&State=... (an ELO state) -> OK
     string SessionAlive(NameValueCollection Q)
     {
         if (Q["kc"] != null)
-        {
-            EloStates[Q["kc"]] = Q.ToString();
             return "OK";
-        }
         if (Q["open"] == "1")
         {
             var Session = new CSession { Uid = m_NextUid++, Name = Clean(Q["name"]), Elo = Int(Q, "elo", 1000), LastSeen = DateTime.UtcNow };
@@ -192,7 +187,7 @@ public class WebServer
         return Answer.ToString();
     }
 
-    // ?sid=&join=id -> addr=, name=, elo= ; ?sid=&rep=&opp=&t=&lost= stores a reputation ;
+    // ?sid=&join=id -> addr=, name=, elo= ; ?sid=&rep=&opp=&t=&lost= (a reputation) -> OK ;
     // ?sid=&open=1&port=&name=&elo=&st=&sc=&opp=[&pt=] lists or updates the game hosted by this session -> id= ; open=0 unlists it
     string Server(NameValueCollection Q, string Ip)
     {
@@ -208,10 +203,7 @@ public class WebServer
             return "OK\naddr=" + Game.Addr + "\nname=" + Game.Name + "\nelo=" + Game.Elo;
         }
         if (Q["rep"] != null)
-        {
-            Reputations.Add(Session.Uid + "->" + Int(Q, "opp") + ":" + Int(Q, "rep") + " t=" + Int(Q, "t") + " lost=" + Int(Q, "lost"));
             return "OK";
-        }
         CGame Hosted = null;
         foreach (var Game in m_Games.Values)
             if (Game.Sid == Session.Sid) Hosted = Game;

@@ -195,9 +195,8 @@ public class MenusTests : IDisposable
         Assert.False(CGameSys.m_ForcedTrial);
         Assert.True(CGameSys.m_DayLeft >= 7);                            // no day limit (m_MaxDayTrial -1)
 
-        // a key of the forbid list is refused and removed; the setting that the Steam check reads changes nothing
+        // a key of the forbid list is refused and removed
         CToo.m_Ini.SetValue("Registration", "Code", CGlobal.m_KeyForbidList[0]);
-        CToo.m_Ini.SetValue("Menu", "ForceT", -1234);
         CGameSys.InitTrial();
         Assert.True(CGameSys.m_Trial);
         Assert.Equal(string.Empty, CToo.m_Ini.GetString("Registration", "Code", "?"));

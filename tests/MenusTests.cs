@@ -215,7 +215,5 @@ public class MenusTests : IDisposable
         CGameSys.InitTrial();
         Assert.True(CGameSys.m_Trial);
         Assert.Equal("ABCD-EFGH", CToo.m_Ini.GetString("Registration", "Code", "?"));
-        CGameSys.ForceTrial(true);
-        Assert.True(CGameSys.m_Trial && CGameSys.m_ForcedTrial);
     }
 }

@@ -65,6 +65,20 @@ public class ExhibitionTests
         }
     }
 
+    // Doubles with a human (player 1, the keyboard, his partner and the other team the computer): each team serves and
+    // receives in turn and the match is played to its end
+    [Fact]
+    public void DoublesWithAHumanPlaysToTheEnd()
+    {
+        using (var Game = new GameProcess())
+        {
+            var Strikes = Enumerable.Range(0, 500).SelectMany(i => new[] { "LeftAlt*20", "wait 25" });
+            Assert.Equal(0, Game.Play(40000, ToPlayer1.Take(2).Concat(new[] { "RightArrow" }).Concat(ToPlayer1.Skip(2)).Concat(Start)
+                .Concat(Strikes).Concat(new[] { "await Match over", "quit" }).ToArray()));    // (Players: Doubles)
+            Assert.Contains("Match over: A.Exhibit / C.Partner - B.Sample / D.Double ", Game.Screens);
+        }
+    }
+
     // Giving up: Escape opens the pause menu over a human's match, "Give up" ends it, the computer winning the set,
     // and Continue goes back to the exhibition menu it was started from
     [Fact]

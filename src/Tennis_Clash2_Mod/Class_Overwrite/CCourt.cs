@@ -1023,7 +1023,6 @@ internal partial class CCourt
 		m_LastCheatCode = ECheat.e_None;
 		m_Scoring = 0;
 		m_GruntTime = (m_CrowdWahaTime = (m_ApplauseEndTime = 0));
-		m_WaitTime = 0;
 		CNetworkSys.m_NbDesync = 0;
 		m_DemoSaveForm = false;
 		m_PointTime = 0.0;

@@ -11,7 +11,7 @@ internal enum EServicePhase
 
     // Names other pieces give to the same phases
     e_SP_None = e_SP_WaitDoubleSwapReturnSide,
-    e_SP_Idle = e_SP_Position,
+    e_SP_Idle = e_SP_WaitDoubleSwapReturnSide,
     e_SP_Waiting = e_SP_Position,
     e_SP_InProgress = e_SP_Started,
     e_SP_BallLaunched = e_SP_BallThrown,

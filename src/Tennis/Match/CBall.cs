@@ -255,12 +255,13 @@ internal class CBall : CObject3D
 	}
 
 	// ---------------------------------------------------------------------------------------------
-	// The ball leaves from there (hand, toss); Smooth: the rendering glides to it instead of jumping
+	// The ball leaves from there (hand, toss); Smooth: the rendering glides to it instead of jumping (a jump puts its last
+	// steps there too: a ball put in hand has not come from anywhere, for the strike that follows, PhysicalPrecision)
 	internal void SetNewOrigin(CTooFloat X, CTooFloat Y, CTooFloat Z, bool Smooth = false)
 	{
 		m_Origin = new SPointTF(X, Y, Z);
 		for (int i = es_NbPrevious - 1; i >= 0; i--)
-			m_Previous[i].Pos = i == 0 ? m_Pos : m_Previous[i - 1].Pos;
+			m_Previous[i].Pos = !Smooth ? m_Origin : i == 0 ? m_Pos : m_Previous[i - 1].Pos;
 		m_Pos = m_Origin;
 		m_Time = CTF.m_0;
 		m_CurrentStep = 0;

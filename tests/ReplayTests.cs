@@ -89,4 +89,24 @@ public class ReplayTests
             Assert.Single(Regex.Matches(Game.Screens, @"Match over: .*").Select(m => m.Value).Distinct());
         }
     }
+
+    // "Play it" with no demo recorded (the demo named is "OutOfRange") starts a plain match, given up; the demo asked is
+    // dropped with it, so the next match started from the exhibition menu is recorded (Options: the last one)
+    [Fact]
+    public void NextMatchIsRecordedAfterPlayItWithNoDemo()
+    {
+        using (var Game = new GameProcess())
+        {
+            string[] GiveUp = { "wait 60", "Escape", "DownArrow", "DownArrow", "DownArrow", "Return", "await Match over" };
+            Assert.Equal(0, Game.Play(20000, new[] { "wait 30", "UpArrow", "UpArrow", "Return",       // Options
+                    "UpArrow", "UpArrow", "UpArrow", "RightArrow", "DownArrow", "Return",                // Record the matches, Apply
+                    "wait 5", "UpArrow", "Return", "wait 5", "DownArrow", "Return" }                      // Recorded matches, Play it
+                .Concat(GiveUp).Concat(new[] { "DownArrow", "DownArrow", "Return", "wait 5", "Escape",  // Continue, main menu
+                    "wait 5", "UpArrow", "UpArrow", "UpArrow", "Return" }).Concat(Times(6, "DownArrow"))  // Exhibition match
+                .Concat(new[] { "Return" }).Concat(GiveUp).Concat(new[] { "wait 10", "quit" }).ToArray()));   // Start the match
+            Assert.Single(Regex.Matches(Game.Log, "can't find Demo file .*OutOfRange"));
+            Assert.Contains("Demo Seed = ", Game.Log.Substring(Game.Log.IndexOf("can't find Demo file")));
+            Assert.True(File.Exists(Path.Combine(Game.Profile, "Profiles", "Demos", "LastGame.dmo")));
+        }
+    }
 }

@@ -313,6 +313,7 @@ internal static bool DemoOpen(out int StadiumNum, out int GroundNum, bool CheckO
   if(CheckOnly == false)
    Debug.LogWarningFormat("Warning: can't find Demo file '{0}'\n", m_DemoName);
   m_DemoMode = EDemoMode.e_NoDemo;
+  m_Ini.SetValue("Intern", "RecordPlay", "");	// nor asked again: the next matches are plain ones, recorded
   return false;
  }
 

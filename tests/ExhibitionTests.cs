@@ -74,7 +74,7 @@ public class ExhibitionTests
         {
             var Strikes = Enumerable.Range(0, 500).SelectMany(i => new[] { "LeftAlt*20", "wait 25" });
             Assert.Equal(0, Game.Play(40000, ToPlayer1.Take(2).Concat(new[] { "RightArrow" }).Concat(ToPlayer1.Skip(2)).Concat(Start)
-                .Concat(Strikes).Concat(new[] { "await Match over", "quit" }).ToArray()));    // (Players: Doubles)
+                .Concat(Strikes).Concat(new[] { "await Match over", "await Match over", "quit" }).ToArray()));    // (Players: Doubles)
             Assert.Contains("Match over: A.Exhibit / C.Partner - B.Sample / D.Double ", Game.Screens);
         }
     }

@@ -477,6 +477,7 @@ internal partial class CGameTe : CGame
 							m_Court.m_GiveUp = -1;
 						}
 						CToo.m_Ini.SetValue("StatTeam1Set0", "GiveUp", m_Court.m_GiveUp);
+						m_Court.UpdateStat(false);      // the match's end shows the sets given back
 					}
 
 					if (m_Court.m_Set[0] == m_Court.m_Set[1])
@@ -730,6 +731,9 @@ internal partial class CGameTe : CGame
 		{
 			m_Court.ExportMatchStats(DemoMode);
 		}
+
+		if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Error)
+			CToo.m_Ini.SetValue("NW_Intern", "OtherELO", string.Empty);     // the opponent lost: his ELO goes with his name, once the match's log has it
 
 		for (int PNum = 0; PNum < 4; PNum++)
 			m_Court.m_Player[PNum].m_LoadedLevel = 0;

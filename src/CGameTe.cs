@@ -424,9 +424,9 @@ partial class CGameTe : CGame
             }
             else
             {
-                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_None || CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_Idle)   // e_Idle: playing under the menu the match opened with (Coaching)
+                if (CNetwork.m_MiscStatus == CNetworkSys.EMisc.e_None)
                 {
-                    CNetwork.SendMiscState(CNetworkSys.EMisc.e_Pause);     // the peer that paused this one learns it, so that an end from here reaches it
+                    CNetwork.m_MiscStatus = CNetworkSys.EMisc.e_Pause;
                 }
             }
         }

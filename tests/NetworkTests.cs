@@ -76,13 +76,14 @@ public class NetworkTests : IDisposable
             Host.Keys("Escape");
             Client.Keys("Escape");
 
-            // Continue: each copy's ELO moves, the winner's up by what the loser's goes down; kept in the profile
+            // Continue: each copy's ELO moves, the winner's up by what the loser's goes down (a match the trial's 10'35
+            // stopped, no set won, counts its games); kept in the profile
             Host.Choose("Continue");
             Client.Choose("Continue");
             int HostElo = (int)Host.Call("CToo.m_Ini.GetInt", "OnlineRanking", "Elo", 0), ClientElo = (int)Client.Call("CToo.m_Ini.GetInt", "OnlineRanking", "Elo", 0);
+            int[] Sets = (int[])Host.Get("CGameTe.m_Court.m_Set");
             Assert.Equal(2400, HostElo + ClientElo);
-            Assert.Equal(Games[0] > Games[1], HostElo > 1200);
-            Assert.NotEqual(1200, HostElo);
+            Assert.True(Sets[0] == Sets[1] || Math.Sign(HostElo - 1200) == Math.Sign(Sets[0] - Sets[1]));
             Assert.Contains("Elo=" + ClientElo, File.ReadAllText(Client.Get("CGameSys.m_DataFolder") + "Profiles/Mana.dat"));
             Assert.Contains("Hosting on port", Host.Screen());
         }
@@ -106,14 +107,38 @@ public class NetworkTests : IDisposable
             {
                 PauseBetweenPoints(Pair[0], Pair[1]);
                 WaitFor(() => Host.Step() & Client.Step() && (bool)Pair[1].Get("CGameSys.m_Pause"));
-                int HostFrame = (int)Host.Get("CGameTe.m_Court.m_Frame"), ClientFrame = (int)Client.Get("CGameTe.m_Court.m_Frame");
+                int HostFrame = (int)Host.Get("CNetwork.m_FrameApplied"), ClientFrame = (int)Client.Get("CNetwork.m_FrameApplied");
                 Frames(100, Host, Client);
-                Assert.Equal(HostFrame, Host.Get("CGameTe.m_Court.m_Frame"));
-                Assert.Equal(ClientFrame, Client.Get("CGameTe.m_Court.m_Frame"));
+                Assert.Equal(HostFrame, Host.Get("CNetwork.m_FrameApplied"));
+                Assert.Equal(ClientFrame, Client.Get("CNetwork.m_FrameApplied"));
                 Pair[1].Keys("P");
                 WaitFor(() => Host.Step() & Client.Step() && !(bool)Host.Get("CGameSys.m_Pause") && !(bool)Client.Get("CGameSys.m_Pause")
-                    && (int)Host.Get("CGameTe.m_Court.m_Frame") > HostFrame + 10 && (int)Client.Get("CGameTe.m_Court.m_Frame") > ClientFrame + 10);
+                    && (int)Host.Get("CNetwork.m_FrameApplied") > HostFrame + 10 && (int)Client.Get("CNetwork.m_FrameApplied") > ClientFrame + 10);
             }
+        }
+    }
+
+    // ---------------------------------------------------------------------------------------------
+    [Fact]
+    public void TheTrialsTimeLimitEndsAMatchBetweenTwoTrialCopiesAlikeOnBoth()
+    {
+        using (var Server = new CServer())
+        {
+            CCopy Host = StartCopy("Hugo Host"), Client = StartCopy("Carl Client");
+            Host.Call("CToo.m_Ini.SetValue", "NwGame", "GamesPerSet", "12");      // a set longer than the trial's 10'35
+            Meet(Host, Client);
+
+            // Both trial copies: the trial's time runs out on both at the same frame; both show the same end, no set won
+            // (the set the limit gave the other is given back), and come back to their online menus
+            Host.Choose("Start the match");
+            WaitFor(() => Frames(100, Host, Client) && Host.Screen().Contains("Match over") && Client.Screen().Contains("Match over"), 600000);
+            string End = Host.Screen().Split('\n').First(l => l.StartsWith("Match over: Hugo Host - Carl Client"));
+            Assert.Contains("(0:10'35), sets won 0-0", End);
+            Assert.Contains(End, Client.Screen().Split('\n'));
+            Host.Choose("Continue");
+            Client.Choose("Continue");
+            Assert.Contains("Hosting on port", Host.Screen());
+            Assert.Contains("Join a game", Client.Screen());
         }
     }
 

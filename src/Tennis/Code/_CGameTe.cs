@@ -134,7 +134,7 @@ partial class CGameTe : CGame
 
 				if(m_WinMatch != 0)
 				{
-					m_Court.WinMatch(m_WinMatch-1);
+					m_Court.WinMatch(m_WinMatch-1, true);
 					m_WinMatch = 0;
 				}
 
@@ -146,6 +146,7 @@ partial class CGameTe : CGame
 						CToo.m_Ini.SetValue("NW_Intern", "CloseSession", 0);
 						CNetworkSys.CloseSession();
 						CMenuManagerSys.MenuBack(true);
+						CMenuManagerSys.OpenMenu("NwRejected", 0, 0, 0, 0, 0, CMenuManagerSys.ESetTopMenuFlag.e_Push);
 					}
 					else
 						SetPause(m_NewPause != 0, -1);
@@ -644,7 +645,7 @@ partial class CGameTe : CGame
 
 			if(CGameSys.m_Menu <= 0 || (!CMenuManagerSys.m_FullScreen && CMenuManagerSys.m_BgGameAvailable))
 			{
-				if(!CGameSys.m_Quitted)
+				if(!CGameSys.m_Quitted && CGameSys.m_Initializing == CGameSys.EInitializing.e_NotRunning)	// not the court of a match start waiting for its scene: online, its players are loaded, not built
 					RenderMyObject3D();
 
 				m_Cam3D.m_UnityCam.cullingMask = m_BaseCullingMask;

@@ -175,7 +175,7 @@ public class CareerJobsTests
             Assert.Equal("Year; Rank; Titles; Prize money; Cash; Coach score", Csv[3]);
             Assert.Equal("2017; 261; 0; 0; 3000; 0", Csv[4]);
             Assert.Contains(ScreensOf(Game, "^Outfit of Player"), s => s.Contains("  Shirt: 0 1 255 170 100 100 25 0"));
-            string Opponent = ScreensOf(Game, "^Porment Challenger: Player - ").First()[0].Split(" - ")[1];
+            string Opponent = ScreensOf(Game, "^Porment Challenger: Player - ").Last()[0].Split(" - ")[1];
             string H2h = ScreensOf(Game, "^Records").Last().Single(l => l.StartsWith("  Head-to-head with the last opponent"));
             Assert.Matches("^  Head-to-head with the last opponent, " + Regex.Escape(Opponent) + @": (1-0|0-1)$", H2h);
 

@@ -409,6 +409,8 @@ internal partial class CGameTe : CGame
 		else
 		{
 			SetLastRunningTime();
+			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_Error && CNetworkSys.m_Hosting)
+				CNetworkSys.Host(CNetworkSys.m_Port);	// the opponent was lost during the match: waiting for another, listed again
 			return true;
 		}
 	}

@@ -79,15 +79,15 @@ public class ExhibitionTests
         }
     }
 
-    // Giving up: Escape opens the pause menu over a human's match, "Give up" ends it, the computer winning the set,
-    // and Continue goes back to the exhibition menu it was started from
+    // Giving up: the serve help closed, Escape opens the pause menu over a human's match, "Give up" ends it, the
+    // computer winning the set, and Continue goes back to the exhibition menu it was started from
     [Fact]
     public void GivingUpEndsTheMatchForTheOtherSide()
     {
         using (var Game = new GameProcess())
         {
             Assert.Equal(0, Game.Play(3000, ToPlayer1.Concat(Start).Concat(new[] {
-                "wait 60", "Escape", "DownArrow", "DownArrow", "DownArrow", "Return",   // Pause, Give up
+                "wait 60", "Return", "wait 30", "Escape", "DownArrow", "DownArrow", "DownArrow", "Return",   // the help's OK, Pause, Give up
                 "await Match over", "DownArrow", "DownArrow", "Return", "wait 10", "quit" }).ToArray()));   // Continue
             Assert.Equal(1, Regex.Matches(Game.Screens, "\n> Resume\n").Count);     // no pause menu but the one opened
             Assert.Contains("Match over: Alan Exhibit - Boris Sample 0/0 (0:00'0", Game.Screens);

@@ -192,14 +192,15 @@ public class ExtrasTests
     }
 
     // Mouse aim (Controller/MouseAim, player 1 on the mouse: Controller/Input_p1 0): the mouse moved right, then left,
-    // sends the human that way
+    // sends the human that way; Mouse1 gives fire 2
     [Fact]
     public void MouseAimMovesTheHuman()
     {
         using (var Game = new GameProcess())
         {
-            PlayHumanInDevMode(Game, "[Controller]\nInput_p1=0\n", "mouse 100 300", "wait 60", "mouse 1800 300", "wait 60", "mouse 100 300", "wait 60");
+            PlayHumanInDevMode(Game, "[Controller]\nInput_p1=0\n", "mouse 100 300", "wait 60", "mouse 1800 300", "wait 60", "mouse 100 300", "wait 60", "Mouse1*30");
             Assert.Matches(@"; B0[udc]-R / ", Game.Screens);
+            Assert.Matches(@"; B2", Game.Screens);
             Assert.Matches(@"; B0[udc]-L / ", Game.Screens);
         }
     }

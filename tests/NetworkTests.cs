@@ -168,6 +168,10 @@ public class NetworkTests : IDisposable
             Assert.Equal("e_Error", Host.Get("CNetworkSys.m_Status").ToString());
             Assert.Equal(-3f, Host.Get("CGameTe.m_NwTrialTime"));   // the other peer quit
             Assert.Equal(0, Host.Get("CNetworkRoot.m_NbPeer"));
+
+            // After the match: the host's Continue hosts again, under its own name, and a new client joins
+            Host.Choose("Continue");
+            Join(Host, StartCopy("Carl Client"));
         }
     }
 

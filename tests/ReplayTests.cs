@@ -97,7 +97,7 @@ public class ReplayTests
     {
         using (var Game = new GameProcess())
         {
-            string[] GiveUp = { "wait 60", "Escape", "DownArrow", "DownArrow", "DownArrow", "Return", "await Match over" };
+            string[] GiveUp = { "wait 60", "Return", "wait 30", "Escape", "DownArrow", "DownArrow", "DownArrow", "Return", "await Match over" };
             Assert.Equal(0, Game.Play(20000, new[] { "wait 30", "UpArrow", "UpArrow", "Return",       // Options
                     "UpArrow", "UpArrow", "UpArrow", "RightArrow", "DownArrow", "Return",                // Record the matches, Apply
                     "wait 5", "UpArrow", "Return", "wait 5", "DownArrow", "Return" }                      // Recorded matches, Play it

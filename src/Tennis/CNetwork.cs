@@ -148,11 +148,17 @@ internal class CNetwork
                 break;
             case CNetworkSys.EId.e_Misc:
                 var State = (CNetworkSys.EMisc)Packet.GetByte();
-                if (State == CNetworkSys.EMisc.e_Pause || (State == CNetworkSys.EMisc.e_None && (CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.e_Pause || CGameSys.m_Pause)))
-                    CGameTe.m_NewPause = State == CNetworkSys.EMisc.e_Pause ? 1 : 0;   // the other peer's pause pauses this one, its end ends it; so does its e_None while paused here (a peer paused by this one says nothing; a point started here before pausing clears its e_Pause)
+                // the other peer's pause pauses this one, its end ends it; so does its e_None while paused here (a peer
+                // paused by this one says nothing; a point started here before pausing clears its e_Pause)
+                if (State == CNetworkSys.EMisc.e_Pause
+                    || (State == CNetworkSys.EMisc.e_None && (CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.e_Pause || CGameSys.m_Pause)))
+                    CGameTe.m_NewPause = State == CNetworkSys.EMisc.e_Pause ? 1 : 0;
                 SetOtherPeerState(State);
-                if (State == CNetworkSys.EMisc.e_GiveUp && CGameTe.m_WinMatch == 0 && (CGameTe.m_NwTrialTime <= 0 || CGameTe.m_NwTrialTime > (CNetworkSys.m_NbLagFrame + 1) * CGameSys.m_SecondByFrame))
-                    CGameTe.m_WinMatch = CNetworkSys.m_Hosting ? 1 : 2;     // the other peer gave up: this one wins (not when the trial's time runs out: on both at the same frame, it ends the match here too)
+                // the other peer gave up: this one wins (not when the trial's time runs out: on both at the same
+                // frame, it ends the match here too)
+                if (State == CNetworkSys.EMisc.e_GiveUp && CGameTe.m_WinMatch == 0
+                    && (CGameTe.m_NwTrialTime <= 0 || CGameTe.m_NwTrialTime > (CNetworkSys.m_NbLagFrame + 1) * CGameSys.m_SecondByFrame))
+                    CGameTe.m_WinMatch = CNetworkSys.m_Hosting ? 1 : 2;
                 else if (State == CNetworkSys.EMisc.e_DisconnectAll)
                     ConnectionLost(CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress);
                 break;

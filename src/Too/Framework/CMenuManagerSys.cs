@@ -535,8 +535,9 @@ internal class CMenuManagerSys
                 Ret = true;
                 return false;
             case EAction.e_Action_StartGame:
+                ExitMenu();                                         // before the start, so that a menu it opens (the help) stays
                 Ret = Game != null && Game.StartGame(Cfg.m_NbParam > 0 ? Cfg.GetString(0) : null, Cfg.m_NbParam > 1 ? Cfg.GetString(1) : null, true);
-                if (Ret) ExitMenu();
+                if (!Ret) MenuRestore();
                 return true;
             case EAction.e_Action_Stop:
             case EAction.e_Action_GiveUp:

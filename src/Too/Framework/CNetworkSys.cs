@@ -246,6 +246,7 @@ internal static class CNetworkSys
             return false;
         m_Hosting = true;
         m_OpponentId = 0;
+        m_SessionName = m_Score = string.Empty;     // set by the last match (UpdateInternetScore)
         m_Status = EStatus.e_WaitingOpponent;
         GlobalServerContact(true);
         return true;

@@ -11,9 +11,8 @@ internal class CTooInterface
         "Up", "MouseAxePos 2", "Down", "MouseAxeNeg 2", "Left", "MouseAxeNeg 1", "Right", "MouseAxePos 1",
         "MenuAction", "Mouse0", "MenuBack", "Mouse1", "MenuLower", "Mouse3", "MenuRaise", "Mouse4", "MenuOpen", "Mouse2",
         "Gesture1", "", "Gesture2", "", "Gesture3", "", "Gesture4", "",
-        "Strike1", "Mouse0", "Strike2", "Mouse0+MouseAxePos 2", "Strike3", "Mouse0+MouseAxeNeg 2",
-        "Strike4", "Mouse1", "Strike5", "Mouse1+MouseAxePos 2", "Strike6", "Mouse1+MouseAxeNeg 2",
-        "Strike7", "Mouse0+Mouse1", "Strike8", "Mouse0+Mouse1+MouseAxePos 2", "Strike9", "Mouse0+Mouse1+MouseAxeNeg 2",
+        "Strike1", "Mouse0", "Strike2", "Mouse1", "Strike3", "Mouse0+Mouse1",
+        "Strike4", "", "Strike5", "", "Strike6", "", "Strike7", "", "Strike8", "", "Strike9", "",
         "ServeSlice", "MouseAxePos 2", "ServeTopspin", "MouseAxeNeg 2", "ServeNormal", "Mouse0", "ServeSafe", "Mouse1", "ServeStrong", "Mouse0+Mouse1",
     };
     static readonly string[] m_MouseAxis = { "Mouse X", "Mouse Y" };

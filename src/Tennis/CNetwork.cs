@@ -633,7 +633,7 @@ internal class CNetwork
             else if (Way == 0)
             {   // not hosting: told so, and the item's next actions (the hosting menu) are not run
                 CMenuManagerSys.OpenMenu("NwHostFailed", 0, 0, 0, 0, 0, CMenuManagerSys.ESetTopMenuFlag.e_Push);
-                ActionNum = pItem.m_pAction.Length;
+                ActionNum = pItem.m_pAction.Length - 1;
             }
         }
         else if (Action.Action == EAction.e_Action_SelectServer || Action.Action == EAction.e_Action_Misc)

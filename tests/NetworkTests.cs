@@ -99,8 +99,8 @@ public class NetworkTests : IDisposable
             Meet(Host, Client);
             Host.Choose("Start the match");
             WaitFor(() => Host.Step() & Client.Step() && Host.Screen().Contains("Coaching") && Client.Screen().Contains("Coaching"));
-            Host.Keys("Return");
-            Client.Keys("Return");
+            Host.Keys("UpArrow", "Return");                 // Coaching: "Back to the match"
+            Client.Keys("UpArrow", "Return");
 
             // The host's P stops both courts; the client's P starts them again. Then the other way round.
             foreach (CCopy[] Pair in new[] { new[] { Host, Client }, new[] { Client, Host } })
@@ -169,9 +169,15 @@ public class NetworkTests : IDisposable
             Assert.Equal(-3f, Host.Get("CGameTe.m_NwTrialTime"));   // the other peer quit
             Assert.Equal(0, Host.Get("CNetworkRoot.m_NbPeer"));
 
-            // After the match: the host's Continue hosts again, under its own name, and a new client joins
+            // After the match: the host's Continue hosts again, under its own name, where "Start the match" waits for an
+            // opponent; a new client joins, and his chat line shows under his own name
             Host.Choose("Continue");
-            Join(Host, StartCopy("Carl Client"));
+            Host.Keys("Return");                            // on "Start the match", where the cursor rests
+            Assert.Equal("e_WaitingOpponent", Host.Get("CNetworkSys.m_Status").ToString());
+            Client = StartCopy("Nina Newcomer");
+            Join(Host, Client, "Nina Newcomer");
+            Client.Call("CNetworkSys.AddChatLine", "Hello", 1, true, true);
+            WaitFor(() => Host.Step() & Client.Step() && ((List<string>)Host.Get("CNetworkSys.m_pChatLine")).LastOrDefault() == "N.Newcomer: Hello");
         }
     }
 
@@ -249,7 +255,7 @@ public class NetworkTests : IDisposable
         Join(Host, Client);
     }
 
-    static void Join(CCopy Host, CCopy Client)
+    static void Join(CCopy Host, CCopy Client, string Name = "Carl Client")
     {
         Client.Choose("Online play");
         Client.Choose("Join a game");
@@ -258,7 +264,7 @@ public class NetworkTests : IDisposable
         Assert.Equal("e_Connecting", Client.Get("CNetworkSys.m_Status").ToString());
         WaitFor(() => Host.Step() & Client.Step()
             && (int)Host.Get("CNetworkSys.m_OpponentId") != 0 && (bool)Client.Get("CGameTe.m_Court.m_Player[0].m_Distant")
-            && Host.Get("CNetworkSys.m_Status").ToString() == "e_Connecting" && Host.Screen().Contains("Opponent: Carl Client"));
+            && Host.Get("CNetworkSys.m_Status").ToString() == "e_Connecting" && Host.Screen().Contains("Opponent: " + Name));
     }
 
     // The player of Copy types P between two points (the game refuses it during a rally or a serve, or just after

@@ -669,6 +669,8 @@ internal class CPlayerBnk
     internal void Load(string Section, bool Init)
     {
         CTooIni Ini = CToo.m_Ini;
+        if (Ini.GetString(Section, "Name", Name) != Name)   // another player (a new online opponent): SetShortNames makes his short names
+            ShortName = string.Empty;
         Name = Ini.GetString(Section, "Name", Name);
         if (Init)
         {

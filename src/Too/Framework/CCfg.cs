@@ -53,11 +53,11 @@ internal class CCfg
         if (m_NbParam < Nb) m_NbParam = Nb;
     }
 
-    // Reads the ini entry to work on, "Section/Key", from a script line.
+    // Reads the ini entry to work on, "Section/Key", from a script line (the key after the last slash).
     internal int ParseEntry(string Buf, int Offset)
     {
         string Token = CInterpreter.GetToken(Buf, ref Offset);
-        int Slash = Token.IndexOf('/');
+        int Slash = Token.LastIndexOf('/');
         if (Slash > 0) m_pIniEntry = new CGameSys.CIniEntry(Token.Substring(0, Slash), Token.Substring(Slash + 1), string.Empty);
         else m_ParseOk = false;
         return Offset;

@@ -45,7 +45,8 @@ internal class CGameSys : MonoBehaviour
     }
 
     //-------------------------------------------------------------------
-    // A live binding of an ini key: reads and writes go to the entry of the current CToo.m_Ini.
+    // A live binding of an ini key: reads and writes go to the entry of the current CToo.m_Ini. A section named
+    // with %Section/Key% (InGame_p%Intern/CoachedPlayer%) follows that entry's value.
     internal class CIniEntry
     {
         internal string m_pSectionName;
@@ -53,6 +54,7 @@ internal class CGameSys : MonoBehaviour
         private string m_Default;
         private CTooIni m_pIni;
         private CTooIni.CEntry m_pBound;
+        private string m_pBoundSection;
 
         internal CIniEntry(string Section, string Entry, string Default)
         {
@@ -65,10 +67,12 @@ internal class CGameSys : MonoBehaviour
         {
             get
             {
-                if (m_pBound == null || m_pIni != CToo.m_Ini)
+                string Section = CInterpreter.Expand(m_pSectionName);
+                if (m_pBound == null || m_pIni != CToo.m_Ini || Section != m_pBoundSection)
                 {
                     m_pIni = CToo.m_Ini;
-                    CTooIni.CSection pSection = m_pIni.FindSection(m_pSectionName, true);
+                    m_pBoundSection = Section;
+                    CTooIni.CSection pSection = m_pIni.FindSection(Section, true);
                     m_pBound = pSection.FindEntry(m_pEntryName);
                     if (m_pBound == null)
                     {

@@ -53,7 +53,7 @@ internal class CInterpreter
             return new CTreeLeafParam { m_Num = Token[1] - '0' };
         if (!Quoted && Token.IndexOf('/') > 0 && !double.TryParse(Token, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
         {
-            int Slash = Token.IndexOf('/');
+            int Slash = Token.LastIndexOf('/');
             return new CTreeLeafIni { m_Cfg = CCfg.Bind(Token.Substring(0, Slash), Token.Substring(Slash + 1)) };
         }
         return new CTreeLeafConst { m_Value = Token };

@@ -115,6 +115,14 @@ public class NetworkTests : IDisposable
                 WaitFor(() => Host.Step() & Client.Step() && !(bool)Host.Get("CGameSys.m_Pause") && !(bool)Client.Get("CGameSys.m_Pause")
                     && (int)Host.Get("CNetwork.m_FrameApplied") > HostFrame + 10 && (int)Client.Get("CNetwork.m_FrameApplied") > ClientFrame + 10);
             }
+
+            // Then the host, ahead since it ended the last pause, gives up from its pause menu (Escape between points,
+            // which pauses the client): the client wins, and both show the match's end, whatever input either awaited
+            PauseBetweenPoints(Host, Client, "Escape");
+            WaitFor(() => Host.Step() & Client.Step() && (bool)Client.Get("CGameSys.m_Pause"));
+            Host.Choose("Give up");
+            WaitFor(() => Frames(10, Host, Client) && Host.Screen().Contains("Match over") && Client.Screen().Contains("Match over"), 60000);
+            Assert.All(new[] { Host, Client }, Copy => Assert.Contains("sets won 0-1", Copy.Screen()));
         }
     }
 
@@ -262,14 +270,14 @@ public class NetworkTests : IDisposable
     }
 
     // The player of Copy types P between two points (the game refuses it during a rally or a serve, or just after
-    // a menu), until it pauses his copy
-    static void PauseBetweenPoints(CCopy Copy, CCopy Other)
+    // a menu), until it pauses his copy; or Escape, until it opens his pause menu
+    static void PauseBetweenPoints(CCopy Copy, CCopy Other, string Key = "P")
     {
         WaitFor(() =>
         {
             if (Copy.Step() & Other.Step() && Copy.Get("CGameTe.m_Court.m_GameState").ToString() == "e_GS_WaitRestart")
-                Copy.Keys("P");
-            return (bool)Copy.Get("CGameSys.m_Pause");
+                Copy.Keys(Key);
+            return (bool)Copy.Get("CGameSys.m_Pause") || Copy.Screen().Contains("> Resume");
         }, 60000);
     }
 

@@ -480,10 +480,13 @@ internal class CNetwork
         return true;
     }
 
+    // The other peer's input for the frame played now has come; none is awaited once the match is over: from
+    // e_GS_MatchEnd on, neither peer sends a frame (a give-up ends the match wherever the other peer's frames were)
     internal static bool IsNeededPacketArrived()
     {
         SHeader Header = m_Input[m_FrameApplied & (es_NbFrameBuffer - 1)].Header;
-        return Header.Id == CNetworkSys.EId.e_Interface && Header.Frame == m_FrameApplied;
+        return Header.Id == CNetworkSys.EId.e_Interface && Header.Frame == m_FrameApplied
+            || CGameTe.m_Court.m_GameState >= EGameState.e_GS_MatchEnd;
     }
 
     private static void ApplyFrame(CCourt Court)

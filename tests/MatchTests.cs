@@ -342,25 +342,18 @@ public class MatchTests : IClassFixture<MatchGame>, IDisposable
         for (int p = 1; p <= 2; p++)
             CToo.m_Ini.SetValue("TrainingClub_p" + p, "Soul", (int)ESoul.e_AI);     // the menu's "Computer"
         foreach (string Key in new[] { "Return", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "DownArrow", "Return" })
-            Press(Key);                                                                 // Exhibition match, Start the match
+            MenusTests.Press(Key);                                                      // Exhibition match, Start the match
         s_InMatch = true;
         Assert.True(RunUntil(() => System.Linq.Enumerable.Contains(PlayerLoopStandIn.shownTexts, "> Player: A.Exhibit"), 600), "no Coaching menu");
         CPlayer[] Player = CGameTe.m_Court.m_Player;
         float[] Dist = { Player[0].m_BaseRallyDist.GetFloatChecked(), Player[1].m_BaseRallyDist.GetFloatChecked() };
 
-        Press("DownArrow");
-        Press("DownArrow");
-        Press("RightArrow");                                                            // Baseline distance: 10
+        foreach (string Key in new[] { "DownArrow", "DownArrow", "RightArrow" })
+            MenusTests.Press(Key);                                                      // Baseline distance: 10
         Assert.Contains("> Baseline distance: 10", PlayerLoopStandIn.shownTexts);
         Assert.Equal(10, Player[0].GetCoaching(ECoachingValue.e_Baseline));
         Assert.True(Player[0].m_BaseRallyDist.GetFloatChecked() > Dist[0]);             // further back
         Assert.Equal(0, Player[1].GetCoaching(ECoachingValue.e_Baseline));
         Assert.Equal(Dist[1], Player[1].m_BaseRallyDist.GetFloatChecked());
-    }
-
-    private static void Press(string Key)
-    {
-        PlayerLoopStandIn.QueueInput(Key);
-        PlayerLoopStandIn.Run(3);
     }
 }

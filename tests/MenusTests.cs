@@ -55,7 +55,7 @@ public class MenusTests : IDisposable
         return Game;
     }
 
-    private static void Press(string Key)
+    internal static void Press(string Key)
     {
         PlayerLoopStandIn.QueueInput(Key);
         PlayerLoopStandIn.Run(3);

@@ -117,12 +117,13 @@ internal partial class CWorldTour
 				for (j = 0; j < 3; j++)
 					PlayForce += m_NormedForce[j] * CPlayerBnk.m_NormWeight[j];
 				PlayForce /= 300;
-				m_Mp[i].m_XpBoostBonus = (float)((1.0f - PlayForce) * 100 + 0.5f);
+				m_Mp[i].m_XpBoostBonus = (int)((1.0f - PlayForce) * 100 + 0.5f);
 			}
 			
 			CToo.m_Ini.SetValue("WT_Intern", "Server", m_Mi.ServerTeam ^ (m_Mi.SwapExportTeam ? 1 : 0));
 			CToo.m_Ini.SetValue(pSection, "Retired", 0);
 			CToo.m_Ini.SetValue(pSectionOpp, "Retired", 0);
+			CToo.m_Ini.SetValue("Intern", "NbPlayer", m_Mi.NbPlayer);
 			if ((pMenu = SetMenu("Match", false)) != null)
 			{	bool bInit = true;
 				ExportMatchInfo(Match, true);

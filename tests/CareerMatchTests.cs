@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -32,6 +33,26 @@ public class CareerMatchTests
             else        // out in the first round of the qualifying
                 Assert.Equal("  Reached: Qualifying 1st round", ScreensOf(Game, "^Week's result: Porment Challenger").Single()[1]);
             Assert.DoesNotMatch("Crash(ed|ing) in", Game.Log);
+        }
+    }
+
+    // The manager's orders for a simulated match ("Match of the week": Simulate it), chosen in the "Match" menu: a
+    // tactic other than his own style costs him efficiency; an energy saving keeps a share of his form (the energy shown)
+    [Fact]
+    public void OrdersChosenInTheMatchMenuAreThoseTheSimulatedMatchIsPlayedWith()
+    {
+        using (var Game = new GameProcess { KeyByScreen = true })
+        {
+            Assert.Equal(0, Game.Play(50000000, Keys(ToHub, PlanChallenger, Times(6, "Return"), "DownArrow", "Return",  // Simulate it
+                Times(3, "DownArrow"), "RightArrow", "DownArrow", "RightArrow",       // Tactic: the next style; Energy saving: Strong
+                Times(3, "UpArrow"), "Return", "wait 600", Quit)));                   // Play it to the result
+
+            List<string[]> Menu = ScreensOf(Game, "^Porment Challenger: Player - ");
+            string[] First = Menu.First(s => s[8].StartsWith("> ")), Chosen = Menu.First(s => s.Contains("> Energy saving: Strong"));
+            Assert.Matches(@"^> Tactic \(0 % less efficient\): ", First[8]);                 // his own style
+            Assert.Matches(@"^  Tactic \([1-9]\d* % less efficient\): ", Chosen[8]);         // another, at a cost
+            Assert.True(Number(Chosen[4], "energy") < Number(First[4], "energy"), "the form kept the same");
+            Assert.Matches(@"^  Final score: \d", Menu.Last()[11]);
         }
     }
 }

@@ -355,5 +355,12 @@ public class MatchTests : IClassFixture<MatchGame>, IDisposable
         Assert.True(Player[0].m_BaseRallyDist.GetFloatChecked() > Dist[0]);             // further back
         Assert.Equal(0, Player[1].GetCoaching(ECoachingValue.e_Baseline));
         Assert.Equal(Dist[1], Player[1].m_BaseRallyDist.GetFloatChecked());
+
+        // The XP boost, paid from his experience a point for a point, once: then the item is not offered again
+        float Xp = Player[0].m_Skill[35].GetFloatChecked();
+        foreach (string Key in new[] { "UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "RightArrow" })
+            MenusTests.Press(Key);                                                      // XP boost: 10, then again
+        Assert.True(Player[0].m_XpBoost.GetFloatChecked() > 0);
+        Assert.Equal(Xp - 10, Player[0].m_Skill[35].GetFloatChecked());
     }
 }

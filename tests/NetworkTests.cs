@@ -116,13 +116,20 @@ public class NetworkTests : IDisposable
                     && (int)Host.Get("CNetwork.m_FrameApplied") > HostFrame + 10 && (int)Client.Get("CNetwork.m_FrameApplied") > ClientFrame + 10);
             }
 
-            // Then the host, ahead since it ended the last pause, gives up from its pause menu (Escape between points,
-            // which pauses the client): the client wins, and both show the match's end, whatever input either awaited
+            // Then the host, ahead since it ended the last pause, gives up from its pause menu, its keys typed in one go
+            // (Escape between points, DownArrow to "Give up", Return): the client reads the pause, the give-up and the
+            // menu's end at once; it wins, and both show the match's end, whatever input either awaited
             PauseBetweenPoints(Host, Client, "Escape");
-            WaitFor(() => Host.Step() & Client.Step() && (bool)Client.Get("CGameSys.m_Pause"));
             Host.Choose("Give up");
             WaitFor(() => Frames(10, Host, Client) && Host.Screen().Contains("Match over") && Client.Screen().Contains("Match over"), 60000);
             Assert.All(new[] { Host, Client }, Copy => Assert.Contains("sets won 0-1", Copy.Screen()));
+
+            // The client's player quits: the host waits for another opponent, listed as a fresh host, under its own
+            // name with no score (not under the match's title and score)
+            Client.Quit();
+            WaitFor(() => Host.Step() && (bool)Host.Call("CNetworkSys.GetServerList") && Host.Get("CNetworkSys.m_pServerList[0].Taken").Equals(false));
+            Assert.Equal("Hugo Host", Host.Get("CNetworkSys.m_pServerList[0].Name"));
+            Assert.Equal("", Host.Get("CNetworkSys.m_pServerList[0].Score"));
         }
     }
 
@@ -275,13 +282,15 @@ public class NetworkTests : IDisposable
             && Host.Get("CNetworkSys.m_Status").ToString() == "e_Connecting" && Host.Screen().Contains("Opponent: " + Name));
     }
 
-    // The player of Copy types P between two points (the game refuses it during a rally or a serve, or just after
-    // a menu), until it pauses his copy; or Escape, until it opens his pause menu
+    // The player of Copy types P between two points, 1.5 s after a menu at least (the game refuses it during a rally
+    // or a serve, or just after a menu: an Escape then waits to open the menu later), until it pauses his copy; or
+    // Escape, until it opens his pause menu
     static void PauseBetweenPoints(CCopy Copy, CCopy Other, string Key = "P")
     {
         WaitFor(() =>
         {
-            if (Copy.Step() & Other.Step() && Copy.Get("CGameTe.m_Court.m_GameState").ToString() == "e_GS_WaitRestart")
+            if (Copy.Step() & Other.Step() && Copy.Get("CGameTe.m_Court.m_GameState").ToString() == "e_GS_WaitRestart"
+                && (double)Copy.Get("CToo.m_SystemTime") - (double)Copy.Get("CGameTe.m_LastExitMenuTime") >= 1.5)
                 Copy.Keys(Key);
             return (bool)Copy.Get("CGameSys.m_Pause") || Copy.Screen().Contains("> Resume");
         }, 60000);

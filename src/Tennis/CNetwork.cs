@@ -149,9 +149,11 @@ internal class CNetwork
             case CNetworkSys.EId.e_Misc:
                 var State = (CNetworkSys.EMisc)Packet.GetByte();
                 // the other peer's pause pauses this one, its end ends it; so does its e_None while paused here (a peer
-                // paused by this one says nothing; a point started here before pausing clears its e_Pause)
+                // paused by this one says nothing; a point started here before pausing clears its e_Pause); its e_None
+                // or give-up drops a pause still pending here (read in the same pass: e_GiveUp overwrote its e_Pause)
                 if (State == CNetworkSys.EMisc.e_Pause
-                    || (State == CNetworkSys.EMisc.e_None && (CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.e_Pause || CGameSys.m_Pause)))
+                    || (State == CNetworkSys.EMisc.e_None && (CNetworkSys.m_OtherPeerState == CNetworkSys.EMisc.e_Pause || CGameSys.m_Pause))
+                    || ((State == CNetworkSys.EMisc.e_None || State == CNetworkSys.EMisc.e_GiveUp) && CGameTe.m_NewPause == 1))
                     CGameTe.m_NewPause = State == CNetworkSys.EMisc.e_Pause ? 1 : 0;
                 SetOtherPeerState(State);
                 // the other peer gave up: this one wins (not when the trial's time runs out: on both at the same
@@ -212,6 +214,7 @@ internal class CNetwork
         CNetworkSys.Send(new CSendingPacket(CNetworkSys.EId.e_Reject));
         CNetworkBase.Close();
         CNetworkSys.m_OpponentId = 0;
+        CNetworkSys.m_SessionName = CNetworkSys.m_Score = string.Empty;     // listed as a fresh host (as Host lists it)
         CToo.m_Ini.SetValue("NW_Intern", "Opponent", string.Empty);
         CToo.m_Ini.SetValue("NW_Intern", "OtherELO", string.Empty);
         CNetworkSys.m_Status = CNetworkSys.EStatus.e_WaitingOpponent;
@@ -236,6 +239,7 @@ internal class CNetwork
         else if (CNetworkSys.m_Hosting)
         {   // back to waiting for an opponent, listed again
             CNetworkSys.m_OpponentId = 0;
+            CNetworkSys.m_SessionName = CNetworkSys.m_Score = string.Empty;     // under its own name, no score
             CToo.m_Ini.SetValue("NW_Intern", "OtherELO", string.Empty);
             CNetworkSys.m_Status = CNetworkSys.EStatus.e_WaitingOpponent;
             CNetworkSys.GlobalServerContact(true);

@@ -56,10 +56,11 @@ public class ReplayTests
         return Log.Split('\n').Where(l => l.StartsWith("AudioSource.Play: ") && !l.Contains("Menu")).ToArray();
     }
 
-    // A human's match (player 1, the keyboard: strikes and aims, the serve held) recorded (Options: Record the matches,
-    // the last one), a few points played, then won by the cheat code "mtkil"; played back from "Recorded matches" in the
-    // same run: the demo is Profiles/Demos/LastGame.dmo, its playback plays the same points (the same sounds, one by one)
-    // with no failed check and ends on the same score and match time
+    // A human's match (player 1, the keyboard: safe strikes and aims, held over the computer's strokes) recorded
+    // (Options: Record the matches, the last one), a few points played, then won by the cheat code "mtkil"; played back
+    // from "Recorded matches" in the same run: the demo is Profiles/Demos/LastGame.dmo, its playback plays the same points
+    // (the same sounds, one by one) with no failed check and ends on the same score and match time; so too as the first
+    // match of a later run
     [Fact]
     public void RecordedHumanMatchPlaysBackTheSamePoints()
     {
@@ -69,7 +70,7 @@ public class ReplayTests
                     "UpArrow", "UpArrow", "UpArrow", "RightArrow", "DownArrow", "Return",                // Record the matches, Apply
                     "wait 5", "UpArrow", "UpArrow", "UpArrow", "UpArrow" }                               // Exhibition match
                 .Concat(ComputerMatch.Skip(1).Where((Line, i) => i != 6)).Concat(new[] { "wait 60" })   // (player 1 left human)
-                .Concat(Times(20, "LeftAlt*20 RightArrow*30", "wait 25", "LeftAlt*15 UpArrow*25 LeftArrow*10", "wait 20", "LeftControl*12 DownArrow*18", "wait 30"))
+                .Concat(Times(20, "LeftControl*45 RightArrow*30", "wait 5", "LeftControl*40 UpArrow*25 LeftArrow*10", "wait 5", "LeftControl*40 DownArrow*18", "wait 5"))
                 .Concat(new[] { "m", "t", "k", "i", "l", "await   Match log: ", "wait 5", "DownArrow", "DownArrow", "Return",  // Continue
                     "wait 5", "Escape", "wait 5", "DownArrow", "DownArrow", "DownArrow", "Return",          // Recorded matches
                     "wait 5", "DownArrow", "Return", "await ended ---", "wait 300", "quit" }).ToArray()));  // Play it
@@ -87,7 +88,26 @@ public class ReplayTests
             Assert.DoesNotContain("Assert failed", Playback);
             Assert.Contains("\nMatch over: ", Game.Screens.Substring(Demos));
             Assert.Single(Regex.Matches(Game.Screens, @"Match over: .*").Select(m => m.Value).Distinct());
+            int PlayedThrough = FirstPointFrames(Game.Screens.Substring(Demos));
+
+            // Played back as the first match of a new run (the same profile), "Next point" (Return) 10 frames into its
+            // first point: the points after it the same, with no failed check; the next point served well before it is
+            // when played through: once the rest of the point has run at once and the pause between points (3.5 s at most)
+            Assert.Equal(0, Game.Play(200000, "wait 30", "DownArrow", "DownArrow", "DownArrow", "Return", "wait 5",
+                "DownArrow", "Return", "wait 10", "Return", "await ended ---", "wait 5", "quit"));
+            Playback = Part(Game.Log, "Started Demo", "ended ---");
+            Assert.Equal(Played.SkipWhile(l => !l.Contains("Score_")), Sounds(Playback).SkipWhile(l => !l.Contains("Score_")));
+            Assert.DoesNotContain("Assert failed", Playback);
+            int Skipped = FirstPointFrames(Game.Screens);
+            Assert.True(Skipped < PlayedThrough - 50 && Skipped <= 10 + 360, Skipped + " frames to the next serve, " + PlayedThrough + " played through");
         }
+    }
+
+    // The frames from the first point's serve to the next point's (the HUD's "First serve") in these screens
+    static int FirstPointFrames(string Screens)
+    {
+        int[] Serves = Regex.Matches(Screens, @"frame (\d+) ---\n  First serve\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+        return Serves[1] - Serves[0];
     }
 
     // "Play it" with no demo recorded (the demo named is "OutOfRange") starts a plain match, given up; the demo asked is

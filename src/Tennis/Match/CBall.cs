@@ -188,11 +188,11 @@ internal class CBall : CObject3D
 	internal void Init(CTooIni Ini, bool FromDemo)
 	{
 		m_StepTime = CGameTe.m_SecondByFrame;
+		m_SpinLoss	= new CTooFloat(Ini.GetString("Physics", "SpinLoss", "0.04"));
 		if (!FromDemo)
 		{
 			m_AirDrag	= Ini.GetInt("Physics", "AirDrag", 6);
 			m_k			= m_AirDrag * CCourt.es_BallInAir / es_DragRefSpeed;
-			m_SpinLoss	= new CTooFloat(Ini.GetString("Physics", "SpinLoss", "0.04"));
 			m_CoF		= new CTooFloat(Ini.GetString("Physics", "CoF", "0.6"));
 			m_NormalReactionDistanceFromCenterOfMass = new CTooFloat(Ini.GetString("Physics", "NormalReactionDistance", "0.3"));
 			m_DeltaE	= new CTooFloat(Ini.GetString("Physics", "DeltaE", "0"));

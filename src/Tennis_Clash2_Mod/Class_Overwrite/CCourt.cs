@@ -715,7 +715,7 @@ internal partial class CCourt
 			m_Player[3].m_Info.Soul = ESoul.e_None;
 			m_DoubleTeam[1] = false;
 		}
-		if (CGameSys.m_DemoMode != EDemoMode.e_DM_Record)
+		// in a playback too (the demo does not carry m_AllowAutoPosWhenPressingBeforeOpponentStrike; its skills are kept)
 		{
 			for (i = 0; i < CGameSys.m_MaxPlayers; i++)
 			{

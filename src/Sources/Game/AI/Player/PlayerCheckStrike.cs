@@ -27,7 +27,7 @@ m_pInGameSection.SetValue("CoachingMalusStart",(m_CoachingMalusStart).GetFloatCh
 internal void InitBasedOnOtherPlayers(
 )
 {CPlayer adv;
-if(!(m_pCourt.m_DoubleTeam[(m_Num&1)^1]))
+if(!(m_pCourt.m_DoubleTeam[(m_Num&1)^1])&&CGameSys.m_DemoMode!=EDemoMode.e_DM_Record)
 {adv=m_pCourt.m_Player[(m_Num&1)^1];
 if(adv.m_Talent[es_SafeStrikeHeight]<0){m_Skill[31]-=es_AimRunGoodDist;m_OriginalSkill[31]-=es_AimRunGoodDist;}
 }

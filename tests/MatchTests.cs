@@ -356,11 +356,14 @@ public class MatchTests : IClassFixture<MatchGame>, IDisposable
         Assert.Equal(0, Player[1].GetCoaching(ECoachingValue.e_Baseline));
         Assert.Equal(Dist[1], Player[1].m_BaseRallyDist.GetFloatChecked());
 
-        // The XP boost, paid from his experience a point for a point, once: then the item is not offered again
+        // The XP boost: slid to its amount, then used, paid from his experience a point for a point, once a match
         float Xp = Player[0].m_Skill[35].GetFloatChecked();
-        foreach (string Key in new[] { "UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "RightArrow" })
-            MenusTests.Press(Key);                                                      // XP boost: 10, then again
+        foreach (string Key in new[] { "UpArrow", "UpArrow", "UpArrow", "UpArrow", "UpArrow", "RightArrow", "RightArrow" })
+            MenusTests.Press(Key);                                                      // XP boost: 20
+        Assert.Equal(0, Player[0].m_XpBoost.GetFloatChecked());
+        foreach (string Key in new[] { "DownArrow", "Return", "Return" })
+            MenusTests.Press(Key);                                                      // Use the XP boost; not again
         Assert.True(Player[0].m_XpBoost.GetFloatChecked() > 0);
-        Assert.Equal(Xp - 10, Player[0].m_Skill[35].GetFloatChecked());
+        Assert.Equal(Xp - 20, Player[0].m_Skill[35].GetFloatChecked());
     }
 }

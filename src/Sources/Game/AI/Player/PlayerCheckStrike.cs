@@ -22,6 +22,7 @@ m_CoachingGiveMalusForChange=(false);
 m_CoachingTemporaryMalus=(CTooFloat)0;
 m_CoachingMalus=m_CoachingMalusStart;
 m_pInGameSection.SetValue("XpBoostBonus",(m_MaxXpBoost).GetFloatChecked(),CToo.m_Ini);
+m_pInGameSection.SetValue("XpBoostAmount",0,CToo.m_Ini);
 m_pInGameSection.SetValue("CoachingMalusStart",(m_CoachingMalusStart).GetFloatChecked(),CToo.m_Ini);
 }//======================================================================================================================
 internal void InitBasedOnOtherPlayers(

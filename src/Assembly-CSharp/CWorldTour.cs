@@ -505,7 +505,9 @@ internal partial class CWorldTour
 
 	internal ulong CalculateDbOffset(int RealYear, int StartYear, bool SaveOffset = true, int Wta = -1)
 	{
-		this.CalculateDbOffset(RealYear, StartYear, 1, CWorldTour.m_SingleCrc, SaveOffset, Wta);
+		ulong[] crc = new ulong[RealYear - StartYear + 1];
+		this.CalculateDbOffset(RealYear, StartYear, 1, crc, SaveOffset, Wta);
+		CWorldTour.m_SingleCrc[0] = crc[RealYear - StartYear];
 		return CWorldTour.m_SingleCrc[0];
 	}
 

@@ -41,8 +41,8 @@ internal partial class CWorldTour
             {
                 num4 *= this.m_JuniorTravelTirednessScale;
             }
-            playerBnk.Skill[24] = player.PrevShortTermForm;
-            playerBnk.Skill[25] = player.PrevLongTermForm;
+            player.PrevShortTermForm = playerBnk.Skill[24];
+            player.PrevLongTermForm = playerBnk.Skill[25];
             playerBnk.Skill[24] = Mathf.Max(playerBnk.Skill[24] - num4, 0.0f);
             playerBnk.Skill[25] = Mathf.Max(playerBnk.Skill[25] - num4 * 2f * 0.2f, 0.0f);
             if ((double)num3 >= 8.0)

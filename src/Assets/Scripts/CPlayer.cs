@@ -490,7 +490,7 @@ internal partial class CPlayer : CSkinEntity
         {
             Quaternion rotationFix = this.GetBone(CPlayer.EBoneOnImpact.e_Pelvis).localRotation;
             this.GetBone(CPlayer.EBoneOnImpact.e_Pelvis).localRotation = this.m_IK.m_PelvisBaseRot;
-            legLr = this.m_pBonePelvis.m_Transform.rotation * this.GetBone(CPlayer.EBoneOnImpact.e_Pelvis).rotation * legLr;
+            legLr = this.m_pBonePelvis.m_Transform.rotation * Quaternion.Inverse(this.GetBone(CPlayer.EBoneOnImpact.e_Pelvis).rotation) * legLr;
             this.GetBone(CPlayer.EBoneOnImpact.e_Pelvis).localRotation = rotationFix;
         }
         else

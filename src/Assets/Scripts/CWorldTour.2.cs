@@ -29,7 +29,11 @@ internal partial class CWorldTour
       {
         int CatNum = (CToo.ParseInt(pSection.m_Name, "Category".Length) - 1);
         if ((CatNum < 0) || (CatNum >= 100))
+        {
           Debug.LogWarningFormat("Warning: section name '{0}' in file '{1}' is incorrect (Max Category = {2:D})\n", pSection.m_Name, Name, 100);
+          pSection = pSection.m_Next as CTooIni.CSection;
+          continue;
+        }
         SCategory C = m_Category[CatNum];
         if (C.pName != null) Debug.LogWarningFormat("Warning: more than 1 section named '{0}' in file '{1}'\n", pSection.m_Name, Name);
         C.Type = pSection.GetString("Type", "None", true);

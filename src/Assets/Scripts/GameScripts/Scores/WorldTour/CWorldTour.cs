@@ -339,7 +339,7 @@ partial class CWorldTour
 										int		Num1 = m_SortedPlayer[0][i].r2p[(int)Tour][Compet][0];
 
 										if (GetPlayerBnk(Num1).Junior) {
-											BestPos = i;
+											BestPos = Num1;
 											break;
 										}
 									}
@@ -373,7 +373,7 @@ partial class CWorldTour
 									int		Num1 = m_SortedPlayer[0][i].r2p[(int)Tour][Compet][0];
 
 									if (GetPlayerBnk(Num1).Junior) {
-										BestPos = i;
+										BestPos = Num1;
 										break;
 									}
 								}

@@ -216,7 +216,7 @@ internal partial class CCourt
 		{
 			pDemoFile.WriteSByte((sbyte)(CNetwork.GetLastLagRatio() * 255.99f));
 		}
-		if ((m_DemoSpecialEvent & EDemoSpecialEvent.Resynched) == 0 && m_Scoring != 0)
+		if ((eDemoSpecialEvent & EDemoSpecialEvent.Resynched) == 0 && m_Scoring != 0)
 		{
 			for (int num6 = 0; num6 < 7; num6++)
 			{

@@ -422,7 +422,7 @@ internal partial class CCourt {
         Cam.m_Pos.y = m_Cam.Height;
         Cam.m_Ang.x = -m_Cam.Angle;
         Cam.m_Pos.z = ((i != 0) != SplitScreenSwap) ? m_Cam.Dist : -m_Cam.Dist;
-        Cam.m_Ang.y = ((i != 0) != SplitScreenSwap) ? Mathf.PI : 0;
+        Cam.m_Ang.y = 0;
         if (Cam.m_Pos.z > 0) {
           Cam.m_Ang.y += Mathf.PI;
         }

@@ -378,6 +378,7 @@ partial class CGameTe : CGame
             return;
         }
 
+        bool PrevPause = CGameSys.m_Pause;
         if (CGameSys.m_Menu != EMenuState.Match || CMenuManagerSys.m_pTopMenu != null && (CMenuManagerSys.m_pTopMenu.m_Flag & CMenu.EFlag.DontSendPauseOnEscape) != 0)
         {
             base.SetPause(Pause, SendState);
@@ -388,7 +389,7 @@ partial class CGameTe : CGame
         }
         CToo.m_Ini.SetValue("Intern", "IG_Message", (double)(Pause ? 0 : -1));
 
-        if (Pause != CGameSys.m_Pause)
+        if (Pause != PrevPause)
         {
             if (SendState != -1)
             {

@@ -144,7 +144,7 @@ internal partial class CPlayer : CSkinEntity
 	internal int GetMulJoyY()
 	{
 		int result = 1;
-		if (m_pCourt.m_SplitScreen == CCourt.ESplitScreen.e_Yes)
+		if (m_pCourt.m_SplitScreen == CCourt.ESplitScreen.e_Yes || m_pCourt.m_SplitScreen == CCourt.ESplitScreen.e_OppSide)
 		{
 			if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress && m_pCourt.m_SplitScreen == CCourt.ESplitScreen.e_OppSide)
 			{

@@ -22,7 +22,7 @@ internal partial class CWorldTour
 		ETour eTour;
 		if (pBnkTrn == null)
 		{	bool bAllJunior = true;
-			for (i = 0; i < c * 2; i++)
+			for (i = 0; i < (c + 1) * 2; i++)
 				if (!GetPlayerBnk(m_Index[i]).IsJunior())
 				{	bAllJunior = false;
 					break;

@@ -346,7 +346,7 @@ static int GetNextNum (string Str, ref int Offset)
 
 		if (Search.Equals(m_PlayerFilterSearch, System.StringComparison.OrdinalIgnoreCase) && (m_pFilteredPlayer != null || Search.Length == 0))
 		{ // same search
-			if (Compet == m_FilterCompet && Rank == m_FilterRanking && Mode == m_FilterMode && Sort == m_FilterSort && Tour == m_FilterTour)
+			if (Compet == m_FilterCompet && Rank == m_FilterRanking && Mode == m_FilterMode && Sort == m_FilterSort && Tour == m_FilterTour && Country == m_FilterCountry)
 			{ // same parameter
 				if (m_NbFilteredPlayer >= 0)
 					Action.pCfg.SetValue(m_NbFilteredPlayer);
@@ -359,6 +359,7 @@ static int GetNextNum (string Str, ref int Offset)
 		m_FilterMode = Mode;
 		m_FilterSort = Sort;
 		m_FilterTour = Tour;
+		m_FilterCountry = Country;
 
 		if (m_PlayerFilterSearch.Length == 0)
 		{

@@ -144,6 +144,7 @@ internal partial class CWorldTour
     internal EGetPlayerRankingInfo m_FilterMode;
     internal int m_FilterSort = -1;
     internal ETour m_FilterTour = ETour.e_Tour_All;
+    internal int m_FilterCountry = -2;
     internal short[] m_pRetiredPlayer;
     internal int m_NbRetiredPlayer;
     internal int m_NbRetiredPlayerLastQueriedYear = -1;

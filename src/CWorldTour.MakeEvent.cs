@@ -107,7 +107,7 @@ internal partial class CWorldTour
 			{
 				var pLastEvt = m_TournamentOfWeek[pEvent.PrevWeek][c];
 
-				if (m_NbPlayerIn[c][0][pEvent.PrevWeek] >= pLastEvt.Draw)
+				if (m_NbPlayerIn[c][0][pEvent.PrevWeek] < pLastEvt.Draw)
 				{
 					Pos = m_NbPlayerIn[c][0][pEvent.PrevWeek]++;
 					pLastEvt.PutPlayer(Pos, TourNum);

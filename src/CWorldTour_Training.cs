@@ -623,7 +623,7 @@ internal partial class CWorldTour
 
         if( pSection == null )
         {
-            string SectionName = "WorldTour_p" + (char)( p.HumanNum + 1 );
+            string SectionName = "WorldTour_p" + ( p.HumanNum + 1 );
             pSection = CToo.m_Ini.FindSection( SectionName, true, true );
         }
 

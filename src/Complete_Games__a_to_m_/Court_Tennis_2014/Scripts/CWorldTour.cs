@@ -687,8 +687,8 @@ internal partial class CWorldTour
                     }
                     else if (!NextWeek)
                     {
-                        compet.Wildcard = Wildcard;
-                        compet.Seed = (sbyte)bestSeed;
+                        this.GetPlayerTour(PlayerNum).Compet[c].Wildcard = Wildcard;
+                        this.GetPlayerTour(PlayerNum).Compet[c].Seed = (sbyte)bestSeed;
                         this.FlagPlayerInDraw(trnInWeek, c, bestSlotInDraw, PlayerNum);
                     }
                     break;

@@ -361,7 +361,6 @@ internal partial class CPlayer : CSkinEntity {
 									break;
 								}
 							}
-							i++;
 							pPrevSection = pPrevSection.m_Prev as CTooIni.CSection;
 						}
 						if(!ModInMem)

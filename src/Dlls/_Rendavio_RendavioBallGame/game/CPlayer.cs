@@ -84,7 +84,7 @@ internal partial class CPlayer : CSkinEntity
 					temp = CMath.Sqrt(temp / (1 - es_WantedSuccessRatio)) * 80;
 				else
 					temp = -CMath.Sqrt(-temp / es_WantedSuccessRatio) * 80;
-				Threshold += temp * CMath.Max(CTF.m_1, (CTooFloat)Stat[(int)EAiStatValue.e_AI_CV_NumCV] / 2);
+				Threshold += temp * CMath.Min(CTF.m_1, (CTooFloat)Stat[(int)EAiStatValue.e_AI_CV_NumCV] / 2);
 			}
 			Threshold *= m_StyleToNetWillScale[(int)m_InfoBnk.Style];
 			Threshold -= m_StyleToNetAversionBase[(int)m_InfoBnk.Style] + m_StyleToNetAversionRand[(int)m_InfoBnk.Style] * CGameTe.RandomF();
@@ -312,7 +312,7 @@ internal partial class CPlayer : CSkinEntity
 						CTooFloat p;
 						CTooFloat forTargetY = (0 - Ball.y) / (-(1189 + 640) * CTF.Pc(50) * m_Side - Ball.y);
 						p = (Sc.AimX - Ball.x) * forTargetY + Ball.x;
-						if (p < 50)
+						if (CMath.Abs(p) < 50)
 							p = (CTooFloat)0;
 						int j = (m_Num ^ 1) & 1;
 						for (; j < 4; j += 2)

@@ -352,7 +352,7 @@ internal partial class CGameTe : CGame
         {
             Vector3 CurPos = From.transform.position + From.transform.forward * DistFrom - From.transform.right * SideDist * (xLine - 1) * 0.5f + From.transform.up * SideDist * 0.2f * (yLine - 3);
 
-            for (int x = 0; (x < xLine) && (Done < NbSpawn); ++x, ++Done)
+            for (int x = 0; (x < xLine) && (Done < NbSpawn); ++x)
             {
                 Vector3 APos = From.WorldToViewportPoint(CurPos);
                 if (APos.x >= 0 && APos.x <= 1)

@@ -246,7 +246,7 @@ internal partial class CWorldTour
 								}
 								else
 								{
-									int directDraw = (int)qualifBnk.DirectDraw[c];
+									int directDraw = (int)qualifBnk.DirectDraw[i];
 									directPossible = (this.m_NbPlayerIn[i][1][mainDrawIndex] < directDraw);
 									if (!directPossible && mainDrawWeek.LastDirectAcceptance != -1)
 									{

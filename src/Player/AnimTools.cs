@@ -140,7 +140,7 @@ internal class CAnim3D
 					m_Author = animInfo.m_Author;
 				}
 			}
-			Name = animInfo.m_Strike.name;
+			Name = ((animationClip != null) ? animationClip.name : Name);
 		}
 		return result;
 	}

@@ -105,9 +105,9 @@ partial class CPlayer : CSkinEntity
       {
         if (AccStart == CTF.m_0)
         {
-          return d/Speed0;
+          return -d/(100*Speed0);
         }
-        CTooFloat Delta = CMath.Squared(Speed0) + 2*AccStart*d;
+        CTooFloat Delta = CMath.Squared(Speed0) - 2*AccStart*d/100;
         if (Delta >= CTF.m_0)
         {
           Delta = CMath.Sqrt(Delta);

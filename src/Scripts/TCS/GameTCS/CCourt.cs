@@ -141,7 +141,7 @@ internal partial class CCourt
             m_NbAiGame = Mathf.Min(m_NbAiGame + 1, 8);
             for (int g = 0; g < 7; g++)
                 for (int t = 0; t < 2; t++)
-                    m_LastGameStat[8 - g - 1][t] = m_LastGameStat[8 - g - 2][t];
+                    m_LastGameStat[8 - g - 1][t].CopyFrom(m_LastGameStat[8 - g - 2][t]);
             for (int t = 0; t < 2; t++)
             {
                 CTooFloat Sum = (CTooFloat)0;

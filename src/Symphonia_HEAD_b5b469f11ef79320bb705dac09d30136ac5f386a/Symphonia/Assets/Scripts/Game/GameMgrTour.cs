@@ -326,7 +326,7 @@ internal partial class CWorldTour
                     {
                         STournamentWeek w = m_TournamentOfNextWeek[t][c ^ 1];
                         if (w.BnkNum == -1 || w.Qualif) continue;
-                        int Slot1 = GetSlotIndex(WeekTrn, p.TourNum, true);
+                        int Slot1 = GetSlotIndex(w, p.TourNum, true);
                         if (Slot1 == -1 && c == 0 && p.Partner[1] != -1)
                             Slot1 = GetSlotIndex(w, p.Partner[1], true);
                         if (Slot1 != -1)

@@ -140,7 +140,7 @@ internal partial class CWorldTour
 			{
 				Header.Load(File,Version);
 
-				if (m_SaveHeader.Label != es_HeaderLabel || !File.GetChunkInfo(out ChunkID,out ChunkSize,out Version) || ChunkID != (ushort)EChunk.e_Chunk_TrnCrc)
+				if (Header.Label != es_HeaderLabel || !File.GetChunkInfo(out ChunkID,out ChunkSize,out Version) || ChunkID != (ushort)EChunk.e_Chunk_TrnCrc)
 				{
 					File.Close();
 					Debug.LogWarningFormat("Warning: file '{0}' is not a correct Savefile for WorldTour !!\n",SaveFile);

@@ -1,4 +1,4 @@
-// Stand-in for the attributes UnityEngine gives to scripts' fields and methods (editor hints, no effect at run time),
+// Stand-in for the attributes UnityEngine gives to scripts' fields and methods (editor hints and the scene's serialization, no effect at run time),
 // and for the EditorButton attribute of the editor extension of the same name (global namespace, as it ships).
 namespace UnityEngine
 {
@@ -16,6 +16,11 @@ namespace UnityEngine
         public readonly string menuItem;
 
         public ContextMenuAttribute(string itemName) { menuItem = itemName; }
+    }
+
+    [System.AttributeUsage(System.AttributeTargets.Field)]
+    public class SerializeField : System.Attribute
+    {
     }
 }
 

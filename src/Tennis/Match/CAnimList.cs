@@ -7,15 +7,15 @@ internal class CAnimList : MonoBehaviour
 	[System.Serializable]
 	internal class CAnimInfo
 	{
-		internal AnimationClip	m_Strike;
-		internal string			m_Name			= string.Empty;		// empty: the clip's name less the animation's
-		internal string			m_Acceleration	= string.Empty;		// name of the accelerated version
-		internal string			m_Speed			= string.Empty;		// playing speed, empty: the clip's
-		internal string			m_Info			= string.Empty;		// impact and other times (CAnim3D.m_InfoSup)
-		internal string			m_Author		= string.Empty;
-		internal bool			m_Hidden;							// not offered in the character sheet
+		[SerializeField] internal AnimationClip	m_Strike;
+		[SerializeField] internal string			m_Name			= string.Empty;		// empty: the clip's name less the animation's
+		[SerializeField] internal string			m_Acceleration	= string.Empty;		// name of the accelerated version
+		[SerializeField] internal string			m_Speed			= string.Empty;		// playing speed, empty: the clip's
+		[SerializeField] internal string			m_Info			= string.Empty;		// impact and other times (CAnim3D.m_InfoSup)
+		[SerializeField] internal string			m_Author		= string.Empty;
+		[SerializeField] internal bool			m_Hidden;							// not offered in the character sheet
 	}
 
-	internal CAnimInfo[]	m_List;
+	[SerializeField] internal CAnimInfo[]	m_List;
 	internal AssetBundle	m_AssetBundle;		// the mod's bundle it came from, null for the game's own
 }

@@ -352,7 +352,7 @@ internal class CBall : CObject3D
 		bool Store = !Simulation && !ToServiceLine;
 		SPointTF p = Pos, v = Speed, w = Spin;
 		CTooFloat dt = m_StepTime, r = CCourt.es_BallRadius, Clearance = es_NoNet;
-		bool NetDone = false, Rolling = false, Ended = false;
+		bool NetDone = false, Rolling = p.z <= r && v.z == 0, Ended = false;
 		int NbRebound = 0, i = FirstStep;
 		Rebound = p;
 		Rebound.z = es_NoNet;

@@ -173,7 +173,7 @@ internal class CMenuManagerSys
         {
             if ((Flag & ESetTopMenuFlag.ENSURE_SINGLE_HISTORY) != 0)
                 while (m_pTopMenu != pMenu) Unlink(m_pTopMenu);
-            else Unlink(pMenu);
+            Unlink(pMenu);
         }
         if (pMenu == Main)
             while (m_pTopMenu != null && m_pTopMenu != Main) Unlink(m_pTopMenu);

@@ -417,7 +417,7 @@ internal partial class CWorldTour
 							num5--;
 						}
 					}
-					num5 = Mathf.Clamp(num5, 0, this.m_NbPlayerActive);
+					num5 = Mathf.Clamp(num5, 0, this.m_NbPlayerActive - 1);
 					for (int j = 0; j < 2; j++)
 					{
 						num3 = this.m_SortedPlayer[0][num5].r2p[0][j][0];

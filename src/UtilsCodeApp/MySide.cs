@@ -102,7 +102,7 @@ internal class CSide
 
 	public override bool Equals(object obj)
 	{
-		return this == obj as CSide;
+		return obj is CSide && this == (CSide)obj;
 	}
 
 	public override int GetHashCode()

@@ -689,6 +689,8 @@ partial class CWorldTour
 			CAssert.Check((m_GroundToSurfaceType[Ground] >= 0 && m_GroundToSurfaceType[Ground] <= 4) || CGameSys.m_Modded);
 			m_GroundToSurfaceType[Ground] = (sbyte)Mathf.Clamp(m_GroundToSurfaceType[Ground], 0, 4);
 		}
+		else if (Mathf.Abs(TrnSurfaceSpeed) <= 1f) // tournament really forces the surface
+			SurfaceSpeed = TrnSurfaceSpeed;
 		else
 			SurfaceSpeed = m_GroundToSpeed[Ground];
 		if (pBonusGround != null)

@@ -661,8 +661,9 @@ partial class CWorldTour
       CWorldTour.EBusy partnerBusy = flag ? this.IsBusyInAnotherTournament((int) playerTour.Partner[0], (int) stournamentWeek.BnkNum, c) : CWorldTour.EBusy.e_Busy_Not;
       if (playerBusy != CWorldTour.EBusy.e_Busy_Not || partnerBusy != CWorldTour.EBusy.e_Busy_Not)
       {
-        CWorldTour.SCategory currentCategory = this.m_Category[(int) this.m_TourBnk[(int) playerTour.TournamentBnk].Category];
-        if (playerBusy != CWorldTour.EBusy.e_Busy_OtherCompet && partnerBusy != CWorldTour.EBusy.e_Busy_OtherCompet && ((int) sCategory.Tour == (int) currentCategory.Tour && (sbyte) sCategory.TypeRank >= (sbyte) ((sbyte) currentCategory.TypeRank - 1)))
+        int currentBnk = (int) playerTour.TournamentBnk != -1 || !flag ? (int) playerTour.TournamentBnk : (int) partnerTour.TournamentBnk;
+        CWorldTour.SCategory currentCategory = currentBnk != -1 ? this.m_Category[(int) this.m_TourBnk[currentBnk].Category] : sCategory;
+        if (playerBusy != CWorldTour.EBusy.e_Busy_OtherCompet && partnerBusy != CWorldTour.EBusy.e_Busy_OtherCompet && currentBnk != -1 && ((int) sCategory.Tour == (int) currentCategory.Tour && (sbyte) sCategory.TypeRank >= (sbyte) ((sbyte) currentCategory.TypeRank - 1)))
         {
           if (playerTour.Human || flag && partnerTour.Human)
             this.WaitForMenu(CWorldTour.EMenu.e_Menu_GotWildcard, TrnOfWeek, c, PlayerNum, 0f, 0f, false);

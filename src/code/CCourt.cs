@@ -155,6 +155,8 @@ partial class CCourt
                 if (m_ChairUmpireHead == null)
                     Debug.LogWarningFormat("Warning: can't find Chair Umpire Head in '{0}'\n",
                         m_ChairUmpire.m_Obj.name);
+                else
+                    m_ChairUmpireHeadBaseRotation = m_ChairUmpireHead.rotation;
             }
 
             if (m_LineJudgeChair[0] != null)

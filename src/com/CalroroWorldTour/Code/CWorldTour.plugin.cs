@@ -228,8 +228,8 @@ internal partial class CWorldTour
 			TB.SurfaceSpeed = TourSection.GetFloat("SurfaceSpeed", 2f);
 
 			TB.TopPresence = UnityEngine.Mathf.Clamp(TourSection.GetFloat("TopPresence", Category.TopPresence), 0.05f, 1f);
-			TB.TopTopPresence = UnityEngine.Mathf.Clamp(TourSection.GetFloat("TopPresence", Category.TopTopPresence), 0.05f, 1f);
-			TB.TopTopRanking = TourSection.GetInt("TopPresence", Category.TopTopRanking);
+			TB.TopTopPresence = UnityEngine.Mathf.Clamp(TourSection.GetFloat("TopTopPresence", Category.TopTopPresence), 0.05f, 1f);
+			TB.TopTopRanking = TourSection.GetInt("TopTopRanking", Category.TopTopRanking);
 			TB.WhiteOutfit = TourSection.GetBool("WhiteOutfit", false);
 			TB.VictoryCup = Mathf.Max(1, TourSection.GetInt("VictoryCup", 0));
 			TB.BestPlayer = (short)TourSection.GetInt("BestPlayer", -1);

@@ -477,7 +477,7 @@ internal class CMenuManagerTe : CMenuManager
 			{
 				string SectionName = Action.pCfg.GetString(-1);
 
-				m_CharSheetNum = Action.pCfg.GetInt(0) % 4;
+				m_CharSheetNum = Mathf.Max(0,Action.pCfg.GetInt(0)) % 4;
 
 				CPlayer CharSheetPlayer = CGameTe.m_Court.m_Player[Mathf.Max(0,m_CharSheetNum)];
 

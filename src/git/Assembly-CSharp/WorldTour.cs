@@ -757,6 +757,7 @@ internal partial class CWorldTour
             CTooFile.Delete(path);
             CToo.m_Ini.SetValue("WT_Intern", "SavEnoughSpace", 0.0);
             CLoop.Exit(ELoop.e_Loop_Save);
+            return false;
         }
         if (FileName == "WT_Current.Sav")
         {

@@ -60,4 +60,23 @@ public class NumbersTests
         for (int i = 0; i < 4; i++)
             Assert.Equal(v[i][0], f.GetCoR(p[i].Angle, p[i].Vy).GetFloatChecked(), 2);
     }
+
+    [Fact]
+    public void RunTimeToADistanceInvertsTheRunInEachOfItsForms()
+    {
+        // a player's run (CPlayer.SRun, set up as CPlayer.LastReset does it): SolveCubic is given the cubic's constant
+        // term, the distance negated, as its callers give it; at constant speed, at constant acceleration, and accelerating more
+        foreach (float[] r in new[] { new[] { 0f, 0f, 1000f }, new[] { 2f, 2f, 1400f }, new[] { 2f, 4f, 1533.3f } })
+        {
+            CPlayer.SRun Run = new CPlayer.SRun();
+            Run.Speed0 = 5;
+            Run.AccStart = r[0];
+            Run.Time = 2;
+            Run.Dist = r[2];
+            Run.ComputeDeltaAcc(r[1], r[1]);
+            CTooFloat Time = Run.SolveCubic(-r[2] / 2);
+            Assert.InRange(Time.GetFloatChecked(), 0f, 2f);
+            Assert.InRange(Run.GetDist(Time).GetFloatChecked(), r[2] / 2 - 1, r[2] / 2 + 1);
+        }
+    }
 }

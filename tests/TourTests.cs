@@ -274,6 +274,24 @@ public class TourTests : IDisposable
         Assert.True(NbChecked >= 3);
     }
 
+    [Fact]
+    public void ATournamentsForcedSurfaceSpeedWinsOverItsCourts()
+    {
+        CWorldTour Tour = StartCareer();
+        CWorldTour.STournamentBnk Bnk = null;
+        for (int i = 0; i < Tour.m_NbTournament && Bnk == null; i++)
+        {
+            CWorldTour.STournamentBnk b = Tour.GetTourBnk(i);
+            if (Math.Abs(b.SurfaceSpeed) <= 1 && b.SurfaceSpeed != Tour.m_GroundToSpeed[b.Ground])
+                Bnk = b;
+        }
+        Assert.NotNull(Bnk);
+        float[] Bonus = new float[(int)ESkill.e_BG_Max];                    // as a round of the tournament gets it
+        Assert.Equal(Bnk.SurfaceSpeed, Tour.GetBonusGround(Bnk.Ground, Bonus, Bnk.SurfaceSpeed));
+        Assert.Equal(Bnk.SurfaceSpeed, Bonus[(int)ESkill.e_BG_SurfaceSpeed]);
+        Assert.Equal(Tour.m_GroundToSpeed[Bnk.Ground], Tour.GetBonusGround(Bnk.Ground, Bonus));     // not forced: its court's
+    }
+
     // Each seed once, and for every power of two k up to the number of seeds, the seeds below k each in
     // their own block of Size/k slots
     private static void AssertSeedsApart(int Size, int NbSeed, Func<int, int> SeedAt)

@@ -43,7 +43,7 @@ internal partial class CWorldTour
 		{
 			Filename = string.Format("\r\n{0:D}; ", m_Global.StartYear+i);
 
-			if (i > m_Global.YearIndex || (i < m_Global.YearIndex && pExtra.YearlyStat[i][CompetNum][1] == 0 && pExtra.YearlyStat[i][CompetNum][0] == 0))
+			if (i > m_Global.YearIndex || (i < m_Global.YearIndex && pExtra.YearlyStat[i][CompetNum][(int)EYearlyStat.e_Prize] == 0 && pExtra.YearlyStat[i][CompetNum][(int)EYearlyStat.e_Ranking] == 0))
 			{
 				Filename += "---";
 			}
@@ -62,17 +62,17 @@ internal partial class CWorldTour
 			}
 			else
 			{
-				int Nb = pExtra.YearlyStat[i][CompetNum][1], Gain = pExtra.YearlyStat[i][CompetNum][3];
+				int Gain = pExtra.YearlyStat[i][CompetNum][(int)EYearlyStat.e_Prize], NbTitle = pExtra.YearlyStat[i][CompetNum][(int)EYearlyStat.e_MainTitle];
 
 
 				if (i != 0)
 				{
-					Nb -= pExtra.YearlyStat[i-1][CompetNum][1];
-					Gain -= pExtra.YearlyStat[i-1][CompetNum][3];
+					Gain -= pExtra.YearlyStat[i-1][CompetNum][(int)EYearlyStat.e_Prize];
+					NbTitle -= pExtra.YearlyStat[i-1][CompetNum][(int)EYearlyStat.e_MainTitle];
 				}
 
 				Filename += string.Format("{0:D}; {1:D}; {2:D}; {3:D}; {4:D}",
-				pExtra.YearlyStat[i][CompetNum][0]+1, Gain, Nb, pExtra.YearlyStat[i][CompetNum][2], pCoach.m_YearlyStat[i][0]);
+				pExtra.YearlyStat[i][CompetNum][(int)EYearlyStat.e_Ranking]+1, NbTitle, Gain, pExtra.YearlyStat[i][CompetNum][(int)EYearlyStat.e_Cash], pCoach.m_YearlyStat[i][(int)EYearlyStat.e_Coach_CareerScore]);
 			}
 			File.WriteString(Filename);
 		}

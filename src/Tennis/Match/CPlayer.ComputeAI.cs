@@ -215,240 +215,240 @@ internal partial class CPlayer : CSkinEntity {
 		out CTooFloat EndSpeed, ETimeLeftMode Mode = ETimeLeftMode.e_TLM_Normal) {
 		int n;
 
-		SPointTF wv = InertiaPos - m_Pos;
-		SPointTF ij = Target - m_Pos;
-		ij.z = (CTooFloat)0;
+		SPointTF InertiaDelta = InertiaPos - m_Pos;
+		SPointTF Dir = Target - m_Pos;
+		Dir.z = (CTooFloat)0;
 		EndSpeed = (CTooFloat)0;
-		CTooFloat f_ = ij.Normalize();
-		CTooFloat f = wv * ij;
-		CTooFloat f3 = (CTooFloat)0;
-		CTooFloat f4 = (CTooFloat)1;
-		SPointTF wv2 = ij * f;
+		CTooFloat Dist = Dir.Normalize();
+		CTooFloat InertiaAlong = InertiaDelta * Dir;
+		CTooFloat TimeNeeded = (CTooFloat)0;
+		CTooFloat TimeScale = (CTooFloat)1;
+		SPointTF InertiaAlongDir = Dir * InertiaAlong;
 
-		CTooFloat f5, f6;
-		GetAcceleration(out f5, out f6);
+		CTooFloat AccCoeff, Acceleration;
+		GetAcceleration(out AccCoeff, out Acceleration);
 
-		CTooFloat f7 = GetLowSpeed(f5);
+		CTooFloat LowSpeed = GetLowSpeed(AccCoeff);
 		if (m_Info.Fatiguable) {
-			f4 += CTF.Pc(es_AimRunGoodDist) * (m_Tiredness - m_InitialTiredness);
+			TimeScale += CTF.Pc(es_AimRunGoodDist) * (m_Tiredness - m_InitialTiredness);
 		}
 
-		if (f <= 0) {
-			ij = Target - InertiaPos;
-			ij.z = (CTooFloat)0;
-			CTooFloat f8 = wv2.Norme();
-			f3 = CMath.Sqrt(2 * f8 / (100 * m_DecelerationHard.Acc)) * f4;
-			f_ = ij.Normalize();
+		if (InertiaAlong <= 0) {
+			Dir = Target - InertiaPos;
+			Dir.z = (CTooFloat)0;
+			CTooFloat InertiaDist = InertiaAlongDir.Norme();
+			TimeNeeded = CMath.Sqrt(2 * InertiaDist / (100 * m_DecelerationHard.Acc)) * TimeScale;
+			Dist = Dir.Normalize();
 		} else {
-			CTooFloat f8 = (ij * (m_Inertia * ij)).Norme();
-			SPointTF wv_ = wv - wv2;
-			ij = Target - (m_Pos + wv_);
-			ij.z = (CTooFloat)0;
-			f_ = ij.Normalize();
+			CTooFloat SpeedToReach = (Dir * (m_Inertia * Dir)).Norme();
+			SPointTF InertiaAcross = InertiaDelta - InertiaAlongDir;
+			Dir = Target - (m_Pos + InertiaAcross);
+			Dir.z = (CTooFloat)0;
+			Dist = Dir.Normalize();
 
-			CTooFloat f9 = (CTooFloat)0;
+			CTooFloat AccelTime = (CTooFloat)0;
 			n = 0;
 			for (; n < 7; ++n) {
-				SRun cAcceleration = m_Acceleration[n];
-				if (cAcceleration.SpeedGain > f8) {
+				SRun Run = m_Acceleration[n];
+				if (Run.SpeedGain > SpeedToReach) {
 					break;
 				}
-				f8 -= cAcceleration.SpeedGain;
-				f9 += cAcceleration.Time;
-				f_ += cAcceleration.Dist;
+				SpeedToReach -= Run.SpeedGain;
+				AccelTime += Run.Time;
+				Dist += Run.Dist;
 			}
 			if (n < 7) {
-				SRun cAcceleration = m_Acceleration[n];
-				CTooFloat f10 = CMath.Squared(cAcceleration.AccStart)
-					+ 2 * cAcceleration.AccGain * f8;
-				CAssert.Check(f10 > 0 || n == 6);
-				CTooFloat f11 = (-cAcceleration.AccStart + CMath.Sqrt(CMath.Max((CTooFloat)0, f10)))
-					/ cAcceleration.AccGain;
-				CAssert.Check(f11 >= 0 && f11 <= cAcceleration.Time || n == 6);
-				f9 += f11;
-				f_ += cAcceleration.GetDist(f11);
+				SRun Run = m_Acceleration[n];
+				CTooFloat Delta = CMath.Squared(Run.AccStart)
+					+ 2 * Run.AccGain * SpeedToReach;
+				CAssert.Check(Delta > 0 || n == 6);
+				CTooFloat RunTime = (-Run.AccStart + CMath.Sqrt(CMath.Max((CTooFloat)0, Delta)))
+					/ Run.AccGain;
+				CAssert.Check(RunTime >= 0 && RunTime <= Run.Time || n == 6);
+				AccelTime += RunTime;
+				Dist += Run.GetDist(RunTime);
 			}
-			f3 -= f9 * f4;
+			TimeNeeded -= AccelTime * TimeScale;
 		}
 
-		CTooFloat f14, f15;
-		GetHiAcceleration(f6, out f14, out f15);
+		CTooFloat HiAcc, HiDecel;
+		GetHiAcceleration(Acceleration, out HiAcc, out HiDecel);
 
-		SPointTF wv3 = ij * (m_Inertia * ij);
-		CTooFloat f12 = f7 * 2;
-		CTooFloat f13 = wv3.Norme();
-		CTooFloat f16 = (CTooFloat)0;
-		CTooFloat f17 = (CTooFloat)0;
-		if (f13 < f12) {
+		SPointTF SpeedAlongDir = Dir * (m_Inertia * Dir);
+		CTooFloat TurnSpeedLimit = LowSpeed * 2;
+		CTooFloat SpeedAlong = SpeedAlongDir.Norme();
+		CTooFloat TurnSpeedLoss = (CTooFloat)0;
+		CTooFloat TurnTime = (CTooFloat)0;
+		if (SpeedAlong < TurnSpeedLimit) {
 			int d = 1024 * (1 + m_Side.m_Side) + (int)m_Rotation;
-			CTooFloat f18 = -CTF.Sin(d);
-			CTooFloat f19 = CTF.Cos(d);
-			CTooFloat f20 = 1 - (f18 * ij.x + f19 * ij.y);
-			CTooFloat f21 = CMath.Min(1 - f13 / f12, f_ / es_MinPassWidth);
-			CTooFloat f22 = CMath.Squared(f20) * f20;
-			f16 = f22 * f21 * f7;
-			f22 *= f20;
-			f22 = (f22 - 1) / es_CV_MaxMalus;
-			f17 = CTF.Pc(es_CV_MaxMalus) * f22 * f21;
-			f3 += f17;
+			CTooFloat FaceX = -CTF.Sin(d);
+			CTooFloat FaceY = CTF.Cos(d);
+			CTooFloat TurnAmount = 1 - (FaceX * Dir.x + FaceY * Dir.y);
+			CTooFloat TurnWeight = CMath.Min(1 - SpeedAlong / TurnSpeedLimit, Dist / es_MinPassWidth);
+			CTooFloat TurnCube = CMath.Squared(TurnAmount) * TurnAmount;
+			TurnSpeedLoss = TurnCube * TurnWeight * LowSpeed;
+			TurnCube *= TurnAmount;
+			TurnCube = (TurnCube - 1) / es_CV_MaxMalus;
+			TurnTime = CTF.Pc(es_CV_MaxMalus) * TurnCube * TurnWeight;
+			TimeNeeded += TurnTime;
 		}
 
 		// Find the earliest time left at which the player with a
 		// limited max speed can reach the destination.
 
-		bool nh = false;
+		bool Reached = false;
 		n = 0;
 		for (; n < 7; ++n) {
-			SRun cAcceleration = m_Acceleration[n];
-			CTooFloat f23;
-			CTooFloat f26 = f_;
-			if (f_ <= cAcceleration.Dist) {
-				f23 = cAcceleration.SolveCubic(-f_);
-				nh = true;
-				EndSpeed = cAcceleration.GetSpeed(f23);
-				f_ = (CTooFloat)0;
+			SRun Run = m_Acceleration[n];
+			CTooFloat StepTime;
+			CTooFloat DistAtStepStart = Dist;
+			if (Dist <= Run.Dist) {
+				StepTime = Run.SolveCubic(-Dist);
+				Reached = true;
+				EndSpeed = Run.GetSpeed(StepTime);
+				Dist = (CTooFloat)0;
 			} else {
-				f23 = cAcceleration.Time;
-				f_ -= cAcceleration.Dist;
-				EndSpeed = cAcceleration.Speed0 + cAcceleration.SpeedGain;
+				StepTime = Run.Time;
+				Dist -= Run.Dist;
+				EndSpeed = Run.Speed0 + Run.SpeedGain;
 			}
 
 			if (Mode == ETimeLeftMode.e_TLM_DecelerateCool) {
-				CTooFloat f27 = 100 * CMath.Squared(EndSpeed) / 14;
-				CTooFloat f28 = Time - (f3 + f23 * f4);
+				CTooFloat BrakeDist = 100 * CMath.Squared(EndSpeed) / 14;
+				CTooFloat SpareTime = Time - (TimeNeeded + StepTime * TimeScale);
 
-				if (f27 >= f_ - 5 && f28 > 0) {
-					CTooFloat f29 = f_, t = f23;
-					if (f27 >= f_ + 5) {
+				if (BrakeDist >= Dist - 5 && SpareTime > 0) {
+					CTooFloat DistAfterStep = Dist, StepTimeFull = StepTime;
+					if (BrakeDist >= Dist + 5) {
 						// Let's be more precise.
-						CTooFloat t_new = (CTooFloat)0, tMax = f23;
+						CTooFloat TimeMin = (CTooFloat)0, TimeMax = StepTime;
 						const int iterMax = 6;
-						int x = 0;
-						for (; x < iterMax; ++x) {
-							f23 = (t_new + tMax) / 2;
-							f_ = f26 - cAcceleration.GetDist(f23);
-							EndSpeed = cAcceleration.GetSpeed(f23);
+						int Iter = 0;
+						for (; Iter < iterMax; ++Iter) {
+							StepTime = (TimeMin + TimeMax) / 2;
+							Dist = DistAtStepStart - Run.GetDist(StepTime);
+							EndSpeed = Run.GetSpeed(StepTime);
 
-							CTooFloat f30 = 100 * CMath.Squared(EndSpeed) / 14 - f_;
-							if (f30 > 5) {
-								tMax = f23;
-							} else if (f30 < -5) {
-								t_new = f23;
+							CTooFloat BrakeError = 100 * CMath.Squared(EndSpeed) / 14 - Dist;
+							if (BrakeError > 5) {
+								TimeMax = StepTime;
+							} else if (BrakeError < -5) {
+								TimeMin = StepTime;
 							} else {
 								break;
 							}
 						}
 
-						CAssert.Check(x < iterMax);
+						CAssert.Check(Iter < iterMax);
 					}
 
-					nh = true;
-					CTooFloat f31 = (EndSpeed - 1) / 7;
-					CTooFloat f32 = Time - (f3 + (f23 + f31) * f4);
-					if (f32 < 0) {
+					Reached = true;
+					CTooFloat BrakeTime = (EndSpeed - 1) / 7;
+					CTooFloat SpareTimeAfterBrake = Time - (TimeNeeded + (StepTime + BrakeTime) * TimeScale);
+					if (SpareTimeAfterBrake < 0) {
 						// Find extra time to decelerate by subtracting the
 						// distance.
-						CTooFloat f33 = f23;
-						CTooFloat creb2 = Time - f3;
+						CTooFloat TimeMin = StepTime;
+						CTooFloat TimeMax = Time - TimeNeeded;
 						CTooFloat offset = (CTooFloat)0;
-						SRun cAcceleration2 = null;
+						SRun NextRun = null;
 						if (n < 6) {
-							cAcceleration2 = m_Acceleration[n + 1];
+							NextRun = m_Acceleration[n + 1];
 						}
 
-						bool yi = true;
-						if (creb2 > cAcceleration.Time && cAcceleration2 != null) {
-							CTooFloat f34 = cAcceleration2.SolveCubic(-f29);
-							if (f34 + cAcceleration.Time >= creb2) {
-								f23 = f34 + cAcceleration.Time;
-								EndSpeed = cAcceleration2.GetSpeed(f34);
-								f_ = (CTooFloat)0;
-								yi = false;
+						bool Search = true;
+						if (TimeMax > Run.Time && NextRun != null) {
+							CTooFloat NextRunTime = NextRun.SolveCubic(-DistAfterStep);
+							if (NextRunTime + Run.Time >= TimeMax) {
+								StepTime = NextRunTime + Run.Time;
+								EndSpeed = NextRun.GetSpeed(NextRunTime);
+								Dist = (CTooFloat)0;
+								Search = false;
 							}
 						}
 
-						if (yi) {
-							int n2;
-							for (n2 = 0; n2 < 6; ++n2) {
-								f23 = (f33 + creb2) / 2;
-								if (f23 > cAcceleration.Time && cAcceleration2 != null) {
-									CTooFloat f34 = f23 - cAcceleration.Time;
-									f_ = f26 - (cAcceleration.Dist + cAcceleration2.GetDist(f34));
-									EndSpeed = cAcceleration2.GetSpeed(f34);
+						if (Search) {
+							int Iter;
+							for (Iter = 0; Iter < 6; ++Iter) {
+								StepTime = (TimeMin + TimeMax) / 2;
+								if (StepTime > Run.Time && NextRun != null) {
+									CTooFloat NextRunTime = StepTime - Run.Time;
+									Dist = DistAtStepStart - (Run.Dist + NextRun.GetDist(NextRunTime));
+									EndSpeed = NextRun.GetSpeed(NextRunTime);
 								} else {
-									f_ = f26 - cAcceleration.GetDist(f23);
-									EndSpeed = cAcceleration.GetSpeed(f23);
+									Dist = DistAtStepStart - Run.GetDist(StepTime);
+									EndSpeed = Run.GetSpeed(StepTime);
 								}
-								CTooFloat f35 = CMath.Max((CTooFloat)0, Time - (f3 + f23 * f4));
-								offset = f_ - (100 * (EndSpeed * f35
-									- 7 * CMath.Squared(f35) / 2));
+								CTooFloat BrakeTimeLeft = CMath.Max((CTooFloat)0, Time - (TimeNeeded + StepTime * TimeScale));
+								offset = Dist - (100 * (EndSpeed * BrakeTimeLeft
+									- 7 * CMath.Squared(BrakeTimeLeft) / 2));
 
-								EndSpeed = EndSpeed - 7 * f35;
+								EndSpeed = EndSpeed - 7 * BrakeTimeLeft;
 
 								if (offset < -5) {
-									creb2 = f23;
+									TimeMax = StepTime;
 								} else if (offset > 5) {
-									f33 = f23;
+									TimeMin = StepTime;
 								} else {
 									break;
 								}
 							}
 
-							if (n2 == 6 && f29 > 0 && offset > es_AimRunGoodDist && EndSpeed > 0) {
-								f23 += offset / EndSpeed;
+							if (Iter == 6 && DistAfterStep > 0 && offset > es_AimRunGoodDist && EndSpeed > 0) {
+								StepTime += offset / EndSpeed;
 							}
-							CAssert.Check(n2 < 6 || offset < es_AimRunGoodDist || f29 > 0);
+							CAssert.Check(Iter < 6 || offset < es_AimRunGoodDist || DistAfterStep > 0);
 						}
 					} else {
-						CTooFloat delta = f3 - f17;
+						CTooFloat delta = TimeNeeded - TurnTime;
 						// We don't have extra time to use, substract more speed
 						// to loose energy.
-						delta += f23 * f4;
+						delta += StepTime * TimeScale;
 						if (delta < 0 && delta * EndSpeed < -10) {
-							CTooFloat f33 = f23;
-							CTooFloat c_ = t;
-							int n2;
-							for (n2 = 0; n2 < 4; ++n2) {
-								f23 = (f33 + c_) / 2;
-								f_ = f26 + es_AimRunGoodDist - cAcceleration.GetDist(f23);
-								EndSpeed = cAcceleration.GetSpeed(f23);
-								CTooFloat ax = 100 * CMath.Squared(CMath.Max((CTooFloat)0, EndSpeed - 1))
-									/ (2 * f15) - f_;
-								if (ax > 5) {
-									c_ = f23;
-								} else if (ax < -5) {
-									f33 = f23;
+							CTooFloat TimeMin = StepTime;
+							CTooFloat TimeMax = StepTimeFull;
+							int Iter;
+							for (Iter = 0; Iter < 4; ++Iter) {
+								StepTime = (TimeMin + TimeMax) / 2;
+								Dist = DistAtStepStart + es_AimRunGoodDist - Run.GetDist(StepTime);
+								EndSpeed = Run.GetSpeed(StepTime);
+								CTooFloat BrakeError = 100 * CMath.Squared(CMath.Max((CTooFloat)0, EndSpeed - 1))
+									/ (2 * HiDecel) - Dist;
+								if (BrakeError > 5) {
+									TimeMax = StepTime;
+								} else if (BrakeError < -5) {
+									TimeMin = StepTime;
 								} else {
 									break;
 								}
 							}
 
-							CAssert.Check(n2 < 4);
+							CAssert.Check(Iter < 4);
 
-							CTooFloat delta2 = f3 - f17 + f23 * f4;
+							CTooFloat delta2 = TimeNeeded - TurnTime + StepTime * TimeScale;
 
 							// Ok, time to break.
-							CTooFloat f36 = (EndSpeed - 1) / f15;
+							CTooFloat HardBrakeTime = (EndSpeed - 1) / HiDecel;
 							if (delta2 < 0) {
-								EndSpeed = cAcceleration.GetSpeed(f23 + delta2);
+								EndSpeed = Run.GetSpeed(StepTime + delta2);
 
 								// What should we do? Break slowly or quickly?
-								if (EndSpeed > 1 && f3 < CTF.Pc(-4)) {
+								if (EndSpeed > 1 && TimeNeeded < CTF.Pc(-4)) {
 									// Quickly! But we delay this: another
 									// shot might be done before
-									f23 += f36;
-									f23 += (f36 - f3) * CTF.Pc(es_BodyRotationSpeed);
+									StepTime += HardBrakeTime;
+									StepTime += (HardBrakeTime - TimeNeeded) * CTF.Pc(es_BodyRotationSpeed);
 								} else {
 									// Slowly! but that slows us down
-									f23 += -2 * f3;
+									StepTime += -2 * TimeNeeded;
 								}
 							} else {
 								EndSpeed = (CTooFloat)0;
-								f23 -= f36 * delta / (delta2 - delta);
+								StepTime -= HardBrakeTime * delta / (delta2 - delta);
 							}
 
-							if (EndSpeed < f7) {
-								f23 -= CMath.Min(Time / 2, CTF.Pc(es_AimRunGoodDist)) * (1 - CMath.Abs(EndSpeed - f7 / 2) / (f7 / 2));
+							if (EndSpeed < LowSpeed) {
+								StepTime -= CMath.Min(Time / 2, CTF.Pc(es_AimRunGoodDist)) * (1 - CMath.Abs(EndSpeed - LowSpeed / 2) / (LowSpeed / 2));
 							}
 						} else {
 							EndSpeed = (CTooFloat)0;
@@ -459,15 +459,15 @@ internal partial class CPlayer : CSkinEntity {
 				}
 			}
 
-			f3 += f23 * f4;
-			if (Mode == ETimeLeftMode.e_TLM_GetReachedPosInTime && f3 > Time) {
-				CTooFloat f32 = f23 - (f3 - Time);
-				CTooFloat f37 = cAcceleration.GetDist(f23) - cAcceleration.GetDist(f32);
-				Target = Target - ij * f37;
+			TimeNeeded += StepTime * TimeScale;
+			if (Mode == ETimeLeftMode.e_TLM_GetReachedPosInTime && TimeNeeded > Time) {
+				CTooFloat TimeAtLimit = StepTime - (TimeNeeded - Time);
+				CTooFloat DistBack = Run.GetDist(StepTime) - Run.GetDist(TimeAtLimit);
+				Target = Target - Dir * DistBack;
 				Mode = ETimeLeftMode.e_TLM_GotReachedPos;
 			}
 
-			if (nh)
+			if (Reached)
 				break;
 		}
 
@@ -475,51 +475,51 @@ internal partial class CPlayer : CSkinEntity {
 			EndSpeed = GetMaxSpeed();
 
 			if (Mode == ETimeLeftMode.e_TLM_DecelerateCool) {
-				CTooFloat f20 = 100 * CMath.Squared(EndSpeed) / 14;
-				f_ = f_ - f20;
-				CTooFloat f19 = f_ / (EndSpeed * 100);
+				CTooFloat BrakeDist = 100 * CMath.Squared(EndSpeed) / 14;
+				Dist = Dist - BrakeDist;
+				CTooFloat MaxSpeedTime = Dist / (EndSpeed * 100);
 
 				// Add extra time to decelerate when needed, or else make the sub
 				// in the accel func
-				CTooFloat f32 = (EndSpeed - 1) / 7;
-				CTooFloat f38 = Time - (f3 + f19 + f32 * f4);
-				if (f38 < 0) {
-					f3 -= f38;
-					EndSpeed = -7 * f38;
+				CTooFloat BrakeTime = (EndSpeed - 1) / 7;
+				CTooFloat SpareTime = Time - (TimeNeeded + MaxSpeedTime + BrakeTime * TimeScale);
+				if (SpareTime < 0) {
+					TimeNeeded -= SpareTime;
+					EndSpeed = -7 * SpareTime;
 				} else {
 					if (EndSpeed > 1) {
-						f3 -= f4 * (CTF.Pc(es_AimRunGoodDist) / 1);
+						TimeNeeded -= TimeScale * (CTF.Pc(es_AimRunGoodDist) / 1);
 					}
 
 					EndSpeed = (CTooFloat)0;
 				}
-				f3 += f19;
+				TimeNeeded += MaxSpeedTime;
 			} else {
-				CTooFloat f19 = f_ / (EndSpeed * 100);
-				f3 += f19;
-				if (Mode == ETimeLeftMode.e_TLM_GetReachedPosInTime && f3 > Time) {
-					SRun cAcceleration = m_Acceleration[6];
-					CTooFloat f3_ = (CTooFloat)0;
-					CTooFloat f23 = f3 - f19;
-					if (Time >= f23) {
-						f3_ = m_MaxSpeed * 100 * (f3 - Time);
+				CTooFloat MaxSpeedTime = Dist / (EndSpeed * 100);
+				TimeNeeded += MaxSpeedTime;
+				if (Mode == ETimeLeftMode.e_TLM_GetReachedPosInTime && TimeNeeded > Time) {
+					SRun Run = m_Acceleration[6];
+					CTooFloat DistBack = (CTooFloat)0;
+					CTooFloat AccelTime = TimeNeeded - MaxSpeedTime;
+					if (Time >= AccelTime) {
+						DistBack = m_MaxSpeed * 100 * (TimeNeeded - Time);
 					} else {
-						CTooFloat f34 = cAcceleration.Time - (f23 - Time);
-						f3_ = m_MaxSpeed * 100 * f19;
-						f3_ += cAcceleration.Dist - cAcceleration.GetDist(f34);
+						CTooFloat TimeInRun = Run.Time - (AccelTime - Time);
+						DistBack = m_MaxSpeed * 100 * MaxSpeedTime;
+						DistBack += Run.Dist - Run.GetDist(TimeInRun);
 					}
-					Target = Target - ij * f3_;
+					Target = Target - Dir * DistBack;
 				}
 			}
 		}
 
-		CTooFloat f25 = (m_Inertia - wv3).Norme();
-		CTooFloat f39 = CMath.Max((CTooFloat)0, (f25 - 1) / (2 * f15));
-		f3 = CMath.Max(f3, f39 * 3);
+		CTooFloat SpeedAcross = (m_Inertia - SpeedAlongDir).Norme();
+		CTooFloat StopTime = CMath.Max((CTooFloat)0, (SpeedAcross - 1) / (2 * HiDecel));
+		TimeNeeded = CMath.Max(TimeNeeded, StopTime * 3);
 
-		EndSpeed = CMath.Max((CTooFloat)0, EndSpeed - f16);
+		EndSpeed = CMath.Max((CTooFloat)0, EndSpeed - TurnSpeedLoss);
 
-		return Time - f3;
+		return Time - TimeNeeded;
 	}
 
 	internal int GetSafeHeight1stStep(bool ForAi = false, int FirstStep = -1) {

@@ -721,99 +721,99 @@ partial class CWorldTour
 
 		GenerateMatchStat(m_MR_MatchStat, BonusGround, m_MR_PointWon, Server);
 
-		CStat	ms2	= m_MR_MatchStat[Server & 1];
-		CStat	f2	= m_MR_MatchStat[Server & 1 ^ 1];
+		CStat	msServer	= m_MR_MatchStat[Server & 1];
+		CStat	msReceiver	= m_MR_MatchStat[Server & 1 ^ 1];
 
 		float[]	MR	= m_Mi.Rate;
 		CArray.Clear<float>(MR);
 
 		// #1. Rate First Serve
-		if ( ms2.m_WinningOn1stServe[0] != 0 )
+		if ( msServer.m_WinningOn1stServe[0] != 0 )
 		{
-			MR[0]	= ms2.m_WinningOn1stServe[0] / (float) (ms2.m_WinningOn1stServe[0] + ms2.m_WinningOn2ndServe[0]);
+			MR[(int)EMatchRate.e_MR_WinOn1stServe]	= msServer.m_WinningOn1stServe[0] / (float) (msServer.m_WinningOn1stServe[0] + msServer.m_WinningOn2ndServe[0]);
 		}
 
 		// #2. Rate Return fail First Serve
-		int		Dpls	= ms2.m_WinningOn1stServe[1] - ms2.m_WinningOn1stServe[0];
-		int		Dpls2	= ms2.m_WinningOn2ndServe[1] - ms2.m_WinningOn2ndServe[0];
-		if ( Dpls != 0 )
+		int		LostOn1stServe	= msServer.m_WinningOn1stServe[1] - msServer.m_WinningOn1stServe[0];
+		int		LostOn2ndServe	= msServer.m_WinningOn2ndServe[1] - msServer.m_WinningOn2ndServe[0];
+		if ( LostOn1stServe != 0 )
 		{
-			MR[1]	= Dpls / (float) (Dpls + Dpls2);
+			MR[(int)EMatchRate.e_MR_LossOn1stServe]	= LostOn1stServe / (float) (LostOn1stServe + LostOn2ndServe);
 		}
 
 		// #3. Rate Ace, DoubleDefaut
 		// Rate Ace
-		if ( ms2.m_WinningOn1stServe[0] != 0 )
+		if ( msServer.m_WinningOn1stServe[0] != 0 )
 		{
-			MR[2]	= (ms2.m_Ace - ms2.m_AceOn2nd) / (float) ms2.m_WinningOn1stServe[0];
+			MR[(int)EMatchRate.e_MR_AceOn1stServe]	= (msServer.m_Ace - msServer.m_AceOn2nd) / (float) msServer.m_WinningOn1stServe[0];
 		}
-		if ( ms2.m_WinningOn2ndServe[0] != 0 )
+		if ( msServer.m_WinningOn2ndServe[0] != 0 )
 		{
-			MR[3]	= ms2.m_AceOn2nd / (float) ms2.m_WinningOn2ndServe[0];
+			MR[(int)EMatchRate.e_MR_AceOn2ndServe]	= msServer.m_AceOn2nd / (float) msServer.m_WinningOn2ndServe[0];
 		}
 		// Rate DoubleDefaut
-		if ( ms2.m_WinningOn2ndServe[1] != 0 )
+		if ( msServer.m_WinningOn2ndServe[1] != 0 )
 		{
-			MR[4]	= ms2.m_DoubleFault / (float) ms2.m_WinningOn2ndServe[1];
+			MR[(int)EMatchRate.e_MR_DoubleFault]	= msServer.m_DoubleFault / (float) msServer.m_WinningOn2ndServe[1];
 		}
 
 		// #4. Rate Volley
-		float	MrfPoint	= m_MR_PointWon[Server & 1] == 0
+		float	NetShare	= m_MR_PointWon[Server & 1] == 0
 							  ? 0f
-							  : ms2.m_NetApproach[0]
+							  : msServer.m_NetApproach[0]
 							  / (float) m_MR_PointWon[Server & 1];
-		MR[5]	= 1f - MrfPoint;
-		MR[6]	= 1f - MrfPoint;
+		MR[(int)EMatchRate.e_MR_WinOnRallyOn1stServe]	= 1f - NetShare;
+		MR[(int)EMatchRate.e_MR_WinOnRallyOn2ndServe]	= 1f - NetShare;
 
-		float	MrfPoint2	= m_MR_PointWon[(Server & 1) ^ 1] == 0
+		float	ReturnNetShare	= m_MR_PointWon[(Server & 1) ^ 1] == 0
 							  ? 0f
-							  : (ms2.m_NetApproach[1] - ms2.m_NetApproach[0])
+							  : (msServer.m_NetApproach[1] - msServer.m_NetApproach[0])
 							  / (float) m_MR_PointWon[(Server & 1) ^ 1];
-		MR[7]	= 1f - MrfPoint2;
-		MR[8]	= 1f - MrfPoint2;
+		MR[(int)EMatchRate.e_MR_LossOnRallyOn1stServe]	= 1f - ReturnNetShare;
+		MR[(int)EMatchRate.e_MR_LossOnRallyOn2ndServe]	= 1f - ReturnNetShare;
 
 		// Rate Winning. ...
-		float	Sqjug		= Mathf.Min(ms2.m_NetApproach[0] * 0.33f, f2.m_UnforcedError * 0.66f);
-		float	Nmhdsq		= Mathf.Min(ms2.m_NetApproach[0] - Sqjug, ms2.m_Winner * 0.95f);
-		float	Ahn			= ms2.m_Winner - Nmhdsq;
-		float	Ahn2		= f2.m_UnforcedError - Sqjug;
-		MR[9]	= Ahn / Mathf.Max(0.1f, Ahn + Ahn2);
-		MR[10]	= Nmhdsq / Mathf.Max(0.1f, Nmhdsq + Sqjug);
+		float	Sqjug		= Mathf.Min(msServer.m_NetApproach[0] * 0.33f, msReceiver.m_UnforcedError * 0.66f);
+		float	Nmhdsq		= Mathf.Min(msServer.m_NetApproach[0] - Sqjug, msServer.m_Winner * 0.95f);
+		float	Ahn			= msServer.m_Winner - Nmhdsq;
+		float	Ahn2		= msReceiver.m_UnforcedError - Sqjug;
+		MR[(int)EMatchRate.e_MR_WinnerOnRally]	= Ahn / Mathf.Max(0.1f, Ahn + Ahn2);
+		MR[(int)EMatchRate.e_MR_WinnerOnNet]	= Nmhdsq / Mathf.Max(0.1f, Nmhdsq + Sqjug);
 
 		// Rate Winning. ...
-		float	Sqjug1		= Mathf.Min((ms2.m_NetApproach[1] - ms2.m_NetApproach[0]) * 0.66f, f2.m_Winner * 0.95f);
-		float	Sqjug2		=	Mathf.Min(ms2.m_NetApproach[1] - ms2.m_NetApproach[0] - Sqjug1,
-									ms2.m_UnforcedError * 0.66f);
-		float	Nmhdsq2		= ms2.m_UnforcedError - Sqjug2;
-		float	Ahn2b		= f2.m_Winner - Sqjug1;
-		MR[11]	= Nmhdsq2 / Mathf.Max(0.1f, Nmhdsq2 + Ahn2b);
-		MR[12]	= Sqjug2 / Mathf.Max(0.1f, Sqjug2 + Sqjug1);
+		float	Sqjug1		= Mathf.Min((msServer.m_NetApproach[1] - msServer.m_NetApproach[0]) * 0.66f, msReceiver.m_Winner * 0.95f);
+		float	Sqjug2		=	Mathf.Min(msServer.m_NetApproach[1] - msServer.m_NetApproach[0] - Sqjug1,
+									msServer.m_UnforcedError * 0.66f);
+		float	Nmhdsq2		= msServer.m_UnforcedError - Sqjug2;
+		float	Ahn2b		= msReceiver.m_Winner - Sqjug1;
+		MR[(int)EMatchRate.e_MR_FaultOnRally]	= Nmhdsq2 / Mathf.Max(0.1f, Nmhdsq2 + Ahn2b);
+		MR[(int)EMatchRate.e_MR_FaultOnNet]	= Sqjug2 / Mathf.Max(0.1f, Sqjug2 + Sqjug1);
 
 		// Rate Winning. ...
-		float	Sqjug3	= Mathf.Min(f2.m_NetApproach[0] * 0.33f, ms2.m_UnforcedError * 0.66f);
-		float	Sqjug4	= Mathf.Min(f2.m_NetApproach[0] - Sqjug3, f2.m_Winner * 0.95f);
-		float	Sqjug2b	= f2.m_NetApproach[1] - f2.m_NetApproach[0] - Sqjug3;
-		float	Sqjug2r	= Sqjug2b * Nmhdsq / ms2.m_FirstServe[1];
-		float	Sqjug5	= f2.m_NetApproach[0] - Sqjug4;
-		float	Sqjug2c	= Mathf.Min(f2.m_NetApproach[1] - f2.m_NetApproach[0] - Sqjug2b,
-							f2.m_UnforcedError * 0.66f);
+		float	Sqjug3	= Mathf.Min(msReceiver.m_NetApproach[0] * 0.33f, msServer.m_UnforcedError * 0.66f);
+		float	Sqjug4	= Mathf.Min(msReceiver.m_NetApproach[0] - Sqjug3, msReceiver.m_Winner * 0.95f);
+		float	Sqjug2b	= msReceiver.m_NetApproach[1] - msReceiver.m_NetApproach[0] - Sqjug3;
+		float	Sqjug2r	= Sqjug2b * Nmhdsq / msServer.m_FirstServe[1];
+		float	Sqjug5	= msReceiver.m_NetApproach[0] - Sqjug4;
+		float	Sqjug2c	= Mathf.Min(msReceiver.m_NetApproach[1] - msReceiver.m_NetApproach[0] - Sqjug2b,
+							msReceiver.m_UnforcedError * 0.66f);
 		float	Hgun	= Mathf.Min(
-							f2.m_NetApproach[0] * 0.33f,
-							Mathf.Min(ms2.m_UnforcedError * 0.66f, Sqjug5 * 0.98f));
-		MR[13]	= (Sqjug2b - Sqjug2r) / Mathf.Max(0.1f, Ahn);
-		MR[14]	= Hgun / Mathf.Max(0.1f, (float) ms2.m_UnforcedError);
-		MR[15]	= Sqjug2r / Mathf.Max(0.1f, Ahn);
-		MR[16]	= (Sqjug5 - Hgun) / Mathf.Max(0.1f, Sqjug2);
+							msReceiver.m_NetApproach[0] * 0.33f,
+							Mathf.Min(msServer.m_UnforcedError * 0.66f, Sqjug5 * 0.98f));
+		MR[(int)EMatchRate.e_MR_RallyWinnerAgainstNet]	= (Sqjug2b - Sqjug2r) / Mathf.Max(0.1f, Ahn);
+		MR[(int)EMatchRate.e_MR_RallyFaultAgainstNet]	= Hgun / Mathf.Max(0.1f, (float) msServer.m_UnforcedError);
+		MR[(int)EMatchRate.e_MR_NetWinnerAgainstNet]	= Sqjug2r / Mathf.Max(0.1f, Ahn);
+		MR[(int)EMatchRate.e_MR_NetFaultAgainstNet]	= (Sqjug5 - Hgun) / Mathf.Max(0.1f, Sqjug2);
 
 		// Rate Winning. ...
 		float	Sqjug6		= Sqjug2c * 0.8f;
-		MR[17]	= Sqjug6 / Mathf.Max(1, f2.m_UnforcedError);
-		MR[18]	= Sqjug2c * 0.2f / Mathf.Max(1, f2.m_UnforcedError);
+		MR[(int)EMatchRate.e_MR_RallyWonAgainstNetFault]	= Sqjug6 / Mathf.Max(1, msReceiver.m_UnforcedError);
+		MR[(int)EMatchRate.e_MR_NetWonAgainstNetFault]	= Sqjug2c * 0.2f / Mathf.Max(1, msReceiver.m_UnforcedError);
 
 		// Rate Winning. ...
-		float	Sqjug7		= f2.m_NetApproach[0] * 0.8f;
-		MR[19]	= Sqjug7 / Mathf.Max(1, f2.m_TotalPoint);
-		MR[20]	= f2.m_NetApproach[0] * 0.2f / Mathf.Max(1, f2.m_TotalPoint);
+		float	Sqjug7		= msReceiver.m_NetApproach[0] * 0.8f;
+		MR[(int)EMatchRate.e_MR_RallyLossAgainstNet]	= Sqjug7 / Mathf.Max(1, msReceiver.m_TotalPoint);
+		MR[(int)EMatchRate.e_MR_NetLossAgainstNet]	= msReceiver.m_NetApproach[0] * 0.2f / Mathf.Max(1, msReceiver.m_TotalPoint);
 
 		// #6. Force of Player on Service
 		for ( int I = 0; I < m_Mi.NbPlayer; I++ )
@@ -822,11 +822,11 @@ partial class CWorldTour
 							  ? 21
 							  : 22;
 
-			float	CSqld	= m_Mi.NbPlayer > 2 ? 0.5f : 1f;
+			float	DoublesScale	= m_Mi.NbPlayer > 2 ? 0.5f : 1f;
 
 			CPlayerBnk	pb	= m_Mp[I].m_Pb;
 
-			MR[J] += CSqld * (pb.Skill[((int) ESkill.e_Accuracy)] + 25f)
+			MR[J] += DoublesScale * (pb.Skill[((int) ESkill.e_Accuracy)] + 25f)
 							 / (pb.Skill[((int) ESkill.e_Accuracy)] + pb.Skill[((int) ESkill.e_Speed)] * 3f + 100f);
 		}
 	}

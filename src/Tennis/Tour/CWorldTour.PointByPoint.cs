@@ -100,7 +100,7 @@ internal partial class CWorldTour
 			if (ServWin)
 			{
 				int Type = 0;
-				if (TemRandom() < m_Mi.Rate[0])
+				if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_WinOn1stServe])
 				{
 					StatSv.m_FirstServe[0]++;
 					StatSv.m_WinningOn1stServe[0]++;
@@ -114,7 +114,7 @@ internal partial class CWorldTour
 				}
 
 				#region AceServ
-				if (TemRandom() < m_Mi.Rate[2 + Type])
+				if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_AceOn1stServe + Type])
 				{
 					#region Ace
 					StatSv.m_Ace++;
@@ -139,15 +139,15 @@ internal partial class CWorldTour
 				}
 				#endregion
 				#region WinningSev
-				else if (TemRandom() < m_Mi.Rate[5 + Type])
+				else if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_WinOnRallyOn1stServe + Type])
 				{
-					if (TemRandom() < m_Mi.Rate[9])
+					if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_WinnerOnRally])
 					{
 						StatSv.m_Winner++;
-						if (TemRandom() < m_Mi.Rate[es_NbWeekLookingForCoach])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_WinnerOnNet])
 						{
 							StatRc.m_NetApproach[1]++;
-							if (TemRandom() < m_Mi.Rate[21])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_LobRate])
 							{
 								SetMatchEvent(Server, EMatchEvent.e_ME_Lob);
 							}
@@ -164,7 +164,7 @@ internal partial class CWorldTour
 					else
 					{
 						StatRc.m_UnforcedError++;
-						if (TemRandom() < m_Mi.Rate[es_NbResultForRankingWTA])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_NetFaultAgainstNet])
 						{
 							StatRc.m_NetApproach[1]++;
 							SetMatchEvent(Receiv, EMatchEvent.e_ME_FaultOnNet);
@@ -181,13 +181,13 @@ internal partial class CWorldTour
 				{
 					StatSv.m_NetApproach[0]++;
 					StatSv.m_NetApproach[1]++;
-					if (TemRandom() < m_Mi.Rate[10])
+					if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_WinnerOnNet])
 					{
 						StatSv.m_Winner++;
-						if (TemRandom() < m_Mi.Rate[15])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_NetWinnerAgainstNet])
 						{
 							StatRc.m_NetApproach[1]++;
-							if (TemRandom() < m_Mi.Rate[21])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_LobRate])
 							{
 								SetMatchEvent(Server, EMatchEvent.e_ME_LobFromNet);
 							}
@@ -205,17 +205,17 @@ internal partial class CWorldTour
 					{
 						StatRc.m_UnforcedError++;
 
-						if (TemRandom() < m_Mi.Rate[18])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_NetWonAgainstNetFault])
 						{
 							StatRc.m_NetApproach[1]++;
-							if (TemRandom() < m_Mi.Rate[es_AutoSaveSlot])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_RetLobRate])
 								SetMatchEvent(Receiv, EMatchEvent.e_ME_LobFaultFromNet);
 							else
 								SetMatchEvent(Receiv, EMatchEvent.e_ME_PassingFaultFromNet);
 						}
 						else
 						{
-							if (TemRandom() < m_Mi.Rate[es_AutoSaveSlot])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_RetLobRate])
 								SetMatchEvent(Receiv, EMatchEvent.e_ME_LobFault);
 							else
 								SetMatchEvent(Receiv, EMatchEvent.e_ME_PassingFault);
@@ -228,7 +228,7 @@ internal partial class CWorldTour
 			{
                 #region Double serve
                 int Type = 0;
-                if (TemRandom() < m_Mi.Rate[1])
+                if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_LossOn1stServe])
 				{
 					StatSv.m_FirstServe[0]++;
                     StatSv.m_WinningOn1stServe[1] += 1;
@@ -238,23 +238,23 @@ internal partial class CWorldTour
 					Type = 1;
                     StatSv.m_WinningOn2ndServe[1] += 1;
 				}
-				if (Type != 0 && TemRandom() < m_Mi.Rate[4])
+				if (Type != 0 && TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_DoubleFault])
 				{
 					StatSv.m_DoubleFault ++;
 					SetMatchEvent(Server, EMatchEvent.e_ME_DoubleFault);
 				} 
 				#endregion
-				else if (TemRandom() < m_Mi.Rate[7 + Type])
+				else if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_LossOnRallyOn1stServe + Type])
 				{
 					// From Rally
-					if (TemRandom() < m_Mi.Rate[11])
+					if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_FaultOnRally])
 					{
 						StatSv.m_UnforcedError++;
-						if (TemRandom() < m_Mi.Rate[19])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_RallyLossAgainstNet])
 						{
 							StatRc.m_NetApproach[0]++;
 							StatRc.m_NetApproach[1]++;
-							if (TemRandom() < m_Mi.Rate[21])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_LobRate])
 							{
 								SetMatchEvent(Server, EMatchEvent.e_ME_LobFault);
 							}
@@ -272,7 +272,7 @@ internal partial class CWorldTour
 					else
 					{
 						StatRc.m_Winner++;
-						if (TemRandom() < m_Mi.Rate[19])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_RallyLossAgainstNet])
 						{
 							StatRc.m_NetApproach[0]++;
 							StatRc.m_NetApproach[1]++;
@@ -289,15 +289,15 @@ internal partial class CWorldTour
 				{
 					// From Net
 					StatSv.m_NetApproach[1]++;
-					if (TemRandom() < m_Mi.Rate[12])
+					if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_FaultOnNet])
 					{
 						StatSv.m_UnforcedError++;
-						if (TemRandom() < m_Mi.Rate[20])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_NetLossAgainstNet])
 						{
 							StatRc.m_NetApproach[0]++;
 							StatRc.m_NetApproach[1]++;
 
-							if (TemRandom() < m_Mi.Rate[21])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_LobRate])
 								SetMatchEvent(Server, EMatchEvent.e_ME_LobFaultFromNet);
 							else
 								SetMatchEvent(Server, EMatchEvent.e_ME_PassingFaultFromNet);
@@ -310,18 +310,18 @@ internal partial class CWorldTour
 					else
 					{
 						StatRc.m_Winner++;
-						if (TemRandom() < m_Mi.Rate[20])
+						if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_NetLossAgainstNet])
 						{
 							StatRc.m_NetApproach[0]++;
 							StatRc.m_NetApproach[1]++;
-							if (TemRandom() < m_Mi.Rate[es_AutoSaveSlot])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_RetLobRate])
 								SetMatchEvent(Receiv, EMatchEvent.e_ME_LobFromNet);
 							else
 								SetMatchEvent(Receiv, EMatchEvent.e_ME_PassingFromNet);
 						}
 						else
 						{
-							if (TemRandom() < m_Mi.Rate[es_AutoSaveSlot])
+							if (TemRandom() < m_Mi.Rate[(int)EMatchRate.e_MR_RetLobRate])
 							{
 								SetMatchEvent(Receiv, EMatchEvent.e_ME_Lob);
 							}

@@ -404,7 +404,7 @@ partial class CPlayer: CSkinEntity
 			if(CMath.Abs(m_Inertia.y) * ForwardScale < CMath.Abs(m_Inertia.x) + Hysteresis || (BackhandStrike || ForehandStrike) && m_Inertia.y * m_Side > ForwardThreshold)
 			{
 				CTooFloat RunThreshold = lAnim.m_Anim == EAnimation.e_MoveForward? es_StopToRunThreshold: CTF.Pc(425);
-				CTooFloat SideSpeed = m_Inertia.x * m_Side * m_Talent[es_SafeStrikeHeight];
+				CTooFloat SideSpeed = m_Inertia.x * m_Side * m_Talent[(int)ETalent.e_Hand];
 				if(CMath.Abs(y) < 790)
 				{
 				}
@@ -437,7 +437,7 @@ partial class CPlayer: CSkinEntity
 
 				if((BackhandStrike || ForehandStrike) && m_Inertia.y * m_Side > ForwardThreshold)
 				{
-					SideSpeed = -m_Inertia.y * m_Side * m_Talent[es_SafeStrikeHeight];
+					SideSpeed = -m_Inertia.y * m_Side * m_Talent[(int)ETalent.e_Hand];
 					if(ForehandStrike)
 					{
 						SideSpeed *= -1;
@@ -459,8 +459,8 @@ partial class CPlayer: CSkinEntity
 
 				if(m_Inertia.Norme() > RunThreshold * m_ScaleFromBaseHeight &&
 				   (m_Inertia.x * (m_Good.x - x) >= 0 || (m_Info.Soul == ESoul.e_Human && m_pCourt.m_Ball.m_GoSide * m_Side < 0 || m_pCourt.m_GameState == EGameState.e_GS_WaitRestart)) &&
-				   (!ForehandStrike || (m_Good.x - x) * m_Side * m_Talent[es_SafeStrikeHeight] < -5) &&
-				   (!BackhandStrike || (x - m_Good.x) * m_Side * m_Talent[es_SafeStrikeHeight] < -5))
+				   (!ForehandStrike || (m_Good.x - x) * m_Side * m_Talent[(int)ETalent.e_Hand] < -5) &&
+				   (!BackhandStrike || (x - m_Good.x) * m_Side * m_Talent[(int)ETalent.e_Hand] < -5))
 				{
 					NewAnim = EAnimation.e_MoveForward;
 					RotationMode = 1;
@@ -477,7 +477,7 @@ partial class CPlayer: CSkinEntity
 			}
 			else
 			{
-				if(m_SpriteState.m_Anim == EAnimation.e_MoveForward && (!ForehandStrike || (m_Good.x - x) * m_Side * m_Talent[es_SafeStrikeHeight] < -5) && (!BackhandStrike || (x - m_Good.x) * m_Side * m_Talent[es_SafeStrikeHeight] < -5)
+				if(m_SpriteState.m_Anim == EAnimation.e_MoveForward && (!ForehandStrike || (m_Good.x - x) * m_Side * m_Talent[(int)ETalent.e_Hand] < -5) && (!BackhandStrike || (x - m_Good.x) * m_Side * m_Talent[(int)ETalent.e_Hand] < -5)
 				   && CMath.Abs(m_Good.x - x) > 35 && CMath.Abs(m_Good.y - y) > 35 && (CMath.Abs(m_Inertia.x) > 5 || CMath.Abs(m_Inertia.y) > 5))
 				{
 					NewAnim = EAnimation.e_MoveForward;
@@ -488,8 +488,8 @@ partial class CPlayer: CSkinEntity
 					if((int) m_SpriteState.m_Anim >= (int) EAnimation.e_ForehandWaiting)
 						if(CMath.Abs(y) < 1189 || (m_pCourt.m_Ball.y - y) * m_Side > 100)
 							if(m_pCourt.m_Ball.m_NbStrike > 1 && m_pCourt.m_Ball.m_TopStep[0] != -1 && m_pCourt.m_Ball.GetStep(m_pCourt.m_Ball.m_TopStep[0], false).Pos.z > m_OverHeadHeight)
-								if(!ForehandStrike || (m_Good.x - x) * m_Side * m_Talent[es_SafeStrikeHeight] < -5)
-									if(!BackhandStrike || (x - m_Good.x) * m_Side * m_Talent[es_SafeStrikeHeight] < -5)
+								if(!ForehandStrike || (m_Good.x - x) * m_Side * m_Talent[(int)ETalent.e_Hand] < -5)
+									if(!BackhandStrike || (x - m_Good.x) * m_Side * m_Talent[(int)ETalent.e_Hand] < -5)
 									{
 										NewAnim = EAnimation.e_MoveForward;
 										RotationMode = -3;
@@ -521,15 +521,15 @@ partial class CPlayer: CSkinEntity
 						m_Rotation = CMath.Atan2(m_Side * m_Inertia.x, -m_Inertia.y * m_Side) * 2048 / CTF.m_Pi;
 						if(RotationMode == -1)
 						{
-							m_Rotation -= 1024 * m_Talent[es_SafeStrikeHeight];
-							if(m_Inertia.x * m_Side * m_Talent[es_SafeStrikeHeight] <= 0)
-								m_Rotation += 4096 * m_Talent[es_SafeStrikeHeight];
+							m_Rotation -= 1024 * m_Talent[(int)ETalent.e_Hand];
+							if(m_Inertia.x * m_Side * m_Talent[(int)ETalent.e_Hand] <= 0)
+								m_Rotation += 4096 * m_Talent[(int)ETalent.e_Hand];
 						}
 						else if(RotationMode == -2)
 						{
-							m_Rotation += 1024 * m_Talent[es_SafeStrikeHeight];
-							if(m_Inertia.x * m_Side * m_Talent[es_SafeStrikeHeight] >= 0)
-								m_Rotation -= 4096 * m_Talent[es_SafeStrikeHeight];
+							m_Rotation += 1024 * m_Talent[(int)ETalent.e_Hand];
+							if(m_Inertia.x * m_Side * m_Talent[(int)ETalent.e_Hand] >= 0)
+								m_Rotation -= 4096 * m_Talent[(int)ETalent.e_Hand];
 						}
 						else if(RotationMode == -3)
 						{
@@ -540,7 +540,7 @@ partial class CPlayer: CSkinEntity
 								TargetX = m_pCourt.m_Ball.GetStep(m_pCourt.m_Ball.m_TopStep[0], false).Pos.x;
 
 							CTooFloat Margin = 40 + CMath.Abs(y - m_pCourt.m_Ball.y) / 8;
-							if((TargetX - x) * m_Side < Margin * m_Talent[es_SafeStrikeHeight])
+							if((TargetX - x) * m_Side < Margin * m_Talent[(int)ETalent.e_Hand])
 							{
 								if(m_Rotation >= 2047 + OldRotation / 16)
 									m_Rotation -= 4096;
@@ -595,8 +595,8 @@ partial class CPlayer: CSkinEntity
 	internal bool NeedSmashBH(CTooFloat BallX, CTooFloat BallY, CTooFloat PlayerX)
 	{
 		CTooFloat Margin = 40 + CMath.Abs(y - BallY) / 8;
-		return (BallX - PlayerX) * m_Side * m_Talent[es_SafeStrikeHeight] > Margin * m_ScaleFromBaseHeight && m_Rotation * m_Talent[es_SafeStrikeHeight] > -1024 ||
-		m_Rotation * m_Talent[es_SafeStrikeHeight] > 1024;
+		return (BallX - PlayerX) * m_Side * m_Talent[(int)ETalent.e_Hand] > Margin * m_ScaleFromBaseHeight && m_Rotation * m_Talent[(int)ETalent.e_Hand] > -1024 ||
+		m_Rotation * m_Talent[(int)ETalent.e_Hand] > 1024;
 	}
 
 	internal static CTooFloat GetMinSpeedForRotation(CTooFloat CurrentRotation)

@@ -39,7 +39,7 @@ internal partial class CPlayer : CSkinEntity {
 				}
 				hitDir.Normalize();
 				m_StrikeSweetSpot[anim] = hitBase * animScale + hitDir * m_RacketCenter.y * m_RacketScale;
-				m_StrikeSweetSpot[anim].x *= m_Talent[es_SafeStrikeHeight];
+				m_StrikeSweetSpot[anim].x *= m_Talent[(int)ETalent.e_Hand];
 				SPointTF maxBase;
 				maxBase.x = new CTooFloat(m_RacketMaxBase[anim][0]);
 				maxBase.y = new CTooFloat(m_RacketMaxBase[anim][1]);
@@ -50,9 +50,9 @@ internal partial class CPlayer : CSkinEntity {
 				maxDir.z = new CTooFloat(m_RacketMaxDir[anim][2]);
 				maxDir.Normalize();
 				m_StrikeRacketStart[anim] = maxBase * animScale;
-				m_StrikeRacketStart[anim].x *= m_Talent[es_SafeStrikeHeight];
+				m_StrikeRacketStart[anim].x *= m_Talent[(int)ETalent.e_Hand];
 				m_StrikeRacketEnd[anim] = maxBase * animScale + maxDir * GetRacketEnd((EAnimation) anim).y * m_RacketScale;
-				m_StrikeRacketEnd[anim].x *= m_Talent[es_SafeStrikeHeight];
+				m_StrikeRacketEnd[anim].x *= m_Talent[(int)ETalent.e_Hand];
 			}
 		}
 		if (m_pBoneRacket == null) {
@@ -102,10 +102,10 @@ internal partial class CPlayer : CSkinEntity {
 						m_InfoBnk.CustomAnim[0]
 					});
 					UnityEngine.Debug.LogFormat("SweetSpot: {0:f1} {1:f1} {2:f1} {3:f3} {4:f3} {5:f3}\n", new object[]{
-						boneOrigin.x * m_Talent[es_SafeStrikeHeight].GetFloatChecked(),
+						boneOrigin.x * m_Talent[(int)ETalent.e_Hand].GetFloatChecked(),
 						boneOrigin.y,
 						boneOrigin.z,
-						boneUp.x * m_Talent[es_SafeStrikeHeight].GetFloatChecked(),
+						boneUp.x * m_Talent[(int)ETalent.e_Hand].GetFloatChecked(),
 						boneUp.y,
 						boneUp.z
 					});
@@ -158,9 +158,9 @@ internal partial class CPlayer : CSkinEntity {
 					GetPointInBone(offHandBone, ballInHand * animScale, out m_HandThrowBallBase);
 					m_HandThrowBallUp -= handOrigin;
 					m_HandThrowBallUp.Normalize();
-					m_HandThrowBallUp.x *= m_Talent[es_SafeStrikeHeight];
+					m_HandThrowBallUp.x *= m_Talent[(int)ETalent.e_Hand];
 					m_HandThrowBallBase /= animScale;
-					m_HandThrowBallBase.x *= m_Talent[es_SafeStrikeHeight];
+					m_HandThrowBallBase.x *= m_Talent[(int)ETalent.e_Hand];
 					if (tableMode == 0) {
 						UnityEngine.Debug.LogFormat("===> Service HandThrow : copy the line below to 'Service/Service{0}.txt' <==\n", new object[]{
 							m_InfoBnk.CustomAnim[0]
@@ -184,9 +184,9 @@ internal partial class CPlayer : CSkinEntity {
 					GetPointInBone(offHandBone, ballInHand * animScale, out m_HandBounceBallBase);
 					m_HandBounceBallUp -= handOrigin;
 					m_HandBounceBallUp.Normalize();
-					m_HandBounceBallUp.x *= m_Talent[es_SafeStrikeHeight];
+					m_HandBounceBallUp.x *= m_Talent[(int)ETalent.e_Hand];
 					m_HandBounceBallBase /= animScale;
-					m_HandBounceBallBase.x *= m_Talent[es_SafeStrikeHeight];
+					m_HandBounceBallBase.x *= m_Talent[(int)ETalent.e_Hand];
 					UnityEngine.Debug.LogFormat("===> Service HandBounce : copy the line below to 'ServiceWaiting/ServiceWaiting{0}.txt' <==\n", new object[]{
 						m_InfoBnk.CustomAnim[0]
 					});
@@ -203,14 +203,14 @@ internal partial class CPlayer : CSkinEntity {
 		}
 		SPointTF throwUp = m_HandThrowBallUp;
 		SPointTF bounceUp = m_HandBounceBallUp;
-		throwUp.x *= m_Talent[es_SafeStrikeHeight];
-		bounceUp.x *= m_Talent[es_SafeStrikeHeight];
+		throwUp.x *= m_Talent[(int)ETalent.e_Hand];
+		bounceUp.x *= m_Talent[(int)ETalent.e_Hand];
 		m_HandThrowBall = m_HandThrowBallBase * animScale;
-		m_HandThrowBall.x *= m_Talent[es_SafeStrikeHeight];
+		m_HandThrowBall.x *= m_Talent[(int)ETalent.e_Hand];
 		m_HandThrowBall += throwUp * animScale * m_BallLocalPosInHandCenter[m_HandUpAxis];
 		m_HandThrowBall.z += 5;
 		m_HandBounceBall = m_HandBounceBallBase * animScale;
-		m_HandBounceBall.x *= m_Talent[es_SafeStrikeHeight];
+		m_HandBounceBall.x *= m_Talent[(int)ETalent.e_Hand];
 		m_HandBounceBall += bounceUp * animScale * m_BallLocalPosInHandCenter[m_HandUpAxis];
 		x = savedX;
 		y = savedY;
@@ -221,9 +221,9 @@ internal partial class CPlayer : CSkinEntity {
 		m_LegState.CopyFrom(m_LegAnimStateBak);
 		SetAnimPose(- 1, false);
 		m_RacketReachDiff = CMath.Abs(m_StrikeRacketEnd[(int) m_Talent[32]].x) - CMath.Abs(m_StrikeRacketEnd[3 + (int) m_Talent[31]].x);
-		m_RacketReachDiff *= CTF.Pc(es_BodyRotationSpeed) * m_Talent[es_SafeStrikeHeight];
+		m_RacketReachDiff *= CTF.Pc(es_BodyRotationSpeed) * m_Talent[(int)ETalent.e_Hand];
 		m_RacketVolleyReachDiff = CMath.Abs(m_StrikeRacketEnd[9].x) - CMath.Abs(m_StrikeRacketEnd[es_AimRunGoodDist].x);
-		m_RacketVolleyReachDiff *= CTF.Pc(es_BodyRotationSpeed) * m_Talent[es_SafeStrikeHeight];
+		m_RacketVolleyReachDiff *= CTF.Pc(es_BodyRotationSpeed) * m_Talent[(int)ETalent.e_Hand];
 	}
 
 	internal SPointTF GetStrikeSweetSpot (EAnimation Anim)

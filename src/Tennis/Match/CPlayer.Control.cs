@@ -438,7 +438,7 @@ internal partial class CPlayer : CSkinEntity
 	internal CTooFloat GetOpponentWingRatio(CPlayer Opp)
 	{
 		CTooFloat num = GetCoaching(ECoachingValue.e_AimFhBh) * CTF.m_1percent;
-		return CMath.DoubleLerp(Opp.m_WingSideRatio, Opp.m_Talent[CPlayer.es_SafeStrikeHeight] * 5, -Opp.m_Talent[CPlayer.es_SafeStrikeHeight] * 5, num * CMath.Abs(num));
+		return CMath.DoubleLerp(Opp.m_WingSideRatio, Opp.m_Talent[(int)ETalent.e_Hand] * 5, -Opp.m_Talent[(int)ETalent.e_Hand] * 5, num * CMath.Abs(num));
 	}
 
 	internal bool CanAimWeakWing()

@@ -30,7 +30,7 @@ internal void InitBasedOnOtherPlayers(
 {CPlayer adv;
 if(!(m_pCourt.m_DoubleTeam[(m_Num&1)^1])&&CGameSys.m_DemoMode!=EDemoMode.e_DM_Record)
 {adv=m_pCourt.m_Player[(m_Num&1)^1];
-if(adv.m_Talent[es_SafeStrikeHeight]<0){m_Skill[31]-=es_AimRunGoodDist;m_OriginalSkill[31]-=es_AimRunGoodDist;}
+if(adv.m_Talent[(int)ETalent.e_Hand]<0){m_Skill[31]-=es_AimRunGoodDist;m_OriginalSkill[31]-=es_AimRunGoodDist;}
 }
 m_AllowAutoPosWhenPressingBeforeOpponentStrike=(false);
 for(int i=(m_Num&1)^1;i<4;i+=2)
@@ -315,12 +315,12 @@ for(i=0;i<3;i++)
 {m_WingSideRatio+=(m_OriginalSkill[i]-m_OriginalSkill[3+i])*CTF.m_1percent/CTF.Pc(45);
 }
 m_WingSideRatio=CMath.Sign(m_WingSideRatio)*CMath.Sqrt(CMath.Abs(m_WingSideRatio));
-m_WingSideRatio*=m_Talent[es_SafeStrikeHeight];
+m_WingSideRatio*=m_Talent[(int)ETalent.e_Hand];
 if(m_Info.Level>=5&&m_Info.Soul==ESoul.e_AI)
 {m_NbAcceleration=m_AccelerationHalfLife=(CTooFloat)0;
 }else
 {int bo=m_StyleToAccelerationBonus[((int)(m_InfoBnk.Style))];
-m_NbAcceleration=(m_Skill[es_RacketLenghtAfterSweetSpot]+CTF.Pc(es_BodyRotationSpeed))/es_RacketExtraReachWhenRunningToTheSide+1+bo;
+m_NbAcceleration=(m_Skill[(int)ESkill.e_Stamina]+CTF.Pc(es_BodyRotationSpeed))/es_RacketExtraReachWhenRunningToTheSide+1+bo;
 m_AccelerationHalfLife=1+CTF.Pc(es_RacketSize)*GetSkillRate(ESkill.e_Stamina);
 }
 CTooFloat sk=GetSkillRate(ESkill.e_Speed);
@@ -477,7 +477,7 @@ forceERT=forceERF=CMath.Min(forceERF,forceERT);
 }
 }
 bool GRTBetter=forceGRF+forceGRT<forceERT+forceERF;
-bool nerveFor=m_Skill[es_CV_MaxMalus]<m_Skill[14];
+bool nerveFor=m_Skill[(int)ESkill.e_BackhandVolley]<m_Skill[(int)ESkill.e_ForehandVolley];
 CTooFloat f=GRTBetter?forceERT+forceERF:forceGRF+forceGRT;
 for(int i=es_AimRunGoodDist;i<(Mental?(42):(27));i++)
 {CTooFloat sk;
@@ -488,7 +488,7 @@ if(nerveFor)
 }else sk=m_Skill[i];
 f+=GetSkillForce(sk,i,(int)style,pBonusGround);
 }
-if(c>-1&&pAdv!=null && pAdv.m_Talent[es_SafeStrikeHeight]==-1)
+if(c>-1&&pAdv!=null && pAdv.m_Talent[(int)ETalent.e_Hand]==-1)
 {f*=CTF.Pc(96);//4% less power
 }
 f/=4;

@@ -17,10 +17,10 @@ internal partial class CPlayer : CSkinEntity
             m_Talent[34] = CTooFloat.NewChecked(Mathf.Clamp(CToo.m_Ini.GetFloat(m_IniSection, "Weight", 85f), 10f, 1000f));
             m_Talent[29] = CTooFloat.NewChecked(Mathf.Clamp(CToo.m_Ini.GetFloat(m_IniSection, "MuscleMass"), 0f, es_Outfit_Precision));
             m_Skill[23] = CTooFloat.NewChecked(Mathf.Clamp(CToo.m_Ini.GetFloat(m_IniSection, CPlayerBnk.m_SkillName[23]), 0f, es_Outfit_Precision));
-            m_Talent[es_SafeStrikeHeight] = CToo.m_Ini.GetInt(m_IniSection, "Hand", 1);
-            if (m_Talent[es_SafeStrikeHeight] != -1)
+            m_Talent[(int)ETalent.e_Hand] = CToo.m_Ini.GetInt(m_IniSection, "Hand", 1);
+            if (m_Talent[(int)ETalent.e_Hand] != -1)
             {
-                m_Talent[es_SafeStrikeHeight] = 1;
+                m_Talent[(int)ETalent.e_Hand] = 1;
             }
         }
         if (CNetworkSys.m_Status == CNetworkSys.EStatus.e_InProgress)
@@ -52,7 +52,7 @@ internal partial class CPlayer : CSkinEntity
             m_SkinMeshLayer.Clear();
         }
         bool newMesh = false;
-        if (m_Obj == null || !m_Obj.name.Equals(modelName, StringComparison.OrdinalIgnoreCase) || m_Talent[es_SafeStrikeHeight].GetInt() != (int)m_PreviousHand)
+        if (m_Obj == null || !m_Obj.name.Equals(modelName, StringComparison.OrdinalIgnoreCase) || m_Talent[(int)ETalent.e_Hand].GetInt() != (int)m_PreviousHand)
         {
             UnloadShaders();
             if (m_Obj != null)
@@ -179,7 +179,7 @@ internal partial class CPlayer : CSkinEntity
         }
         float handSide = ((!IsLeftHanded()) ? 1 : (-1));
         m_Transform.localScale = new Vector3(handSide, 1f, 1f) * m_Scaling;
-        if ((newMesh && handSide < 0f) || m_Talent[es_SafeStrikeHeight].GetInt() != (int)m_PreviousHand)
+        if ((newMesh && handSide < 0f) || m_Talent[(int)ETalent.e_Hand].GetInt() != (int)m_PreviousHand)
         {
             if (m_FullBodyIK != null)
             {
@@ -252,13 +252,13 @@ internal partial class CPlayer : CSkinEntity
             }
         }
         m_Animator.m_Animator.updateMode = ((!UpdateForMenu) ? AnimatorUpdateMode.AnimatePhysics : AnimatorUpdateMode.UnscaledTime);
-        m_NewMeshForCalculateSweetSpot |= m_Talent[es_SafeStrikeHeight].GetInt() != (int)m_PreviousHand || newMesh || heightChanged;
+        m_NewMeshForCalculateSweetSpot |= m_Talent[(int)ETalent.e_Hand].GetInt() != (int)m_PreviousHand || newMesh || heightChanged;
         if (!UpdateForMenu)
         {
             SetupAnimationMirroring(m_NewMeshForCalculateSweetSpot);
             m_NewMeshForCalculateSweetSpot = false;
         }
-        if (m_FullBodyIK != null && (newMesh || m_Talent[es_SafeStrikeHeight].GetInt() != (int)m_PreviousHand))
+        if (m_FullBodyIK != null && (newMesh || m_Talent[(int)ETalent.e_Hand].GetInt() != (int)m_PreviousHand))
         {
             RootMotion.FinalIK.FBIKChain mainHandChain = GetMainHandChain();
             RootMotion.FinalIK.FBIKChain offHandChain = GetOffHandChain();
@@ -271,7 +271,7 @@ internal partial class CPlayer : CSkinEntity
         {
             CToo.m_StopWatch.Stop();
         }
-        m_PreviousHand = (EHand)m_Talent[es_SafeStrikeHeight].GetInt();
+        m_PreviousHand = (EHand)m_Talent[(int)ETalent.e_Hand].GetInt();
         return newMesh;
     }
 
@@ -297,7 +297,7 @@ internal partial class CPlayer : CSkinEntity
 
     internal bool IsLeftHanded()
     {
-        return m_Talent[es_SafeStrikeHeight] == -1;
+        return m_Talent[(int)ETalent.e_Hand] == -1;
     }
 
     internal void FindBones()

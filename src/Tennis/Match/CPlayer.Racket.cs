@@ -279,7 +279,7 @@ internal partial class CPlayer {
 			var Spin = Sc.Wz;
 			var Spin2 = Sc.Wx;
 			BoundSpin(ref Spin2, ref Spin, Sc.SkillNum);
-			Ball.SetSpin(0, -Spin2 * m_Talent[es_SafeStrikeHeight], true, ESpinMode.e_Spin_DropShot);
+			Ball.SetSpin(0, -Spin2 * m_Talent[(int)ETalent.e_Hand], true, ESpinMode.e_Spin_DropShot);
 		}
 		if (!DisableFire) {
 			int Sw;

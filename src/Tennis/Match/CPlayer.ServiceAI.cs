@@ -287,7 +287,7 @@ internal partial class CPlayer : CSkinEntity {
 					AccelDownTime = (CTooFloat)2 / ServiceNum - CCourt.es_BallRadius;
 				}
 
-				if (SliceOn && m_Vjx*m_Side*m_Talent[es_SafeStrikeHeight] < 0 && CGameTe.RandomF() < CTF.Pc(80)) {
+				if (SliceOn && m_Vjx*m_Side*m_Talent[(int)ETalent.e_Hand] < 0 && CGameTe.RandomF() < CTF.Pc(80)) {
 					SliceOn = false;
 					m_Wjx = (CTooFloat)0;
 				}
@@ -548,7 +548,7 @@ internal partial class CPlayer : CSkinEntity {
 				)) {
 
 				if ((m_pBoneHead != null) && (m_pBoneNeck != null)) {
-					float SweepCoeff = m_Talent[es_SafeStrikeHeight].GetFloatChecked();
+					float SweepCoeff = m_Talent[(int)ETalent.e_Hand].GetFloatChecked();
 					Vector3 NeckHeadFrontDir = GetNeckHeadFrontDir();
 
 					// head pos+tangents in local space

@@ -593,7 +593,7 @@ partial class CPlayer : CSkinEntity
             Sc.Anim = m_SpriteState.m_Anim;
             if (Sc.Anim >= EAnimation.e_Overhead)
             {
-                int Orientation = m_Side * m_Talent[es_SafeStrikeHeight].GetInt();
+                int Orientation = m_Side * m_Talent[(int)ETalent.e_Hand].GetInt();
                 if (Sc.BallPos.z > m_OverHeadHeight)
                 {
                     Sc.Anim = NeedSmashBH(Sc.BallPos.x, Sc.BallPos.y, Sc.Pos.x) ? EAnimation.e_SmashBH : EAnimation.e_Smash;

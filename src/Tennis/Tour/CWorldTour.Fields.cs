@@ -7,10 +7,10 @@ using UnityEngine;
 internal partial class CWorldTour
 {
     // ----- Constants (the values the pieces use them with)
-    internal const int es_ATP_FallingAge = 30;          //!< age where an ATP player starts falling; also the hand talent and the coach's own team slot
+    internal const int es_ATP_FallingAge = 30;          //!< age where an ATP player starts falling; also the coach's own team slot
     internal const int es_WTA_PoorRank = 50;
     internal const int es_MaxInjury = 32;               //!< max injuries in Ini/Injury.Ini; also the two-handed forehand talent
-    internal const int es_OldAgeWTA = 26;               //!< the injury risk skill (ESkill.e_InjuryRisk)
+    internal const int es_OldAgeWTA = 26;               //!< also the size of the active outfit entries (LoadPlayerIni)
     internal const int es_MaxTravelZone = 250;          //!< travel zones of Ini/Money.Ini [Plane]
     internal const int es_OffTime = 2;
     internal const int es_MaxCountry = 250;

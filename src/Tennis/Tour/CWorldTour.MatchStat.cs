@@ -22,7 +22,7 @@ partial class CWorldTour
 				return false;
 
 			// Progressive evolution
-			pb.Skill[es_OldAgeWTA]	= (100f - pb.Skill[25]) * 0.2f;
+			pb.Skill[(int)ESkill.e_InjuryRisk]	= (100f - pb.Skill[25]) * 0.2f;
 		}
 		else if ( CGame.m_TE )
 			return false;
@@ -44,10 +44,10 @@ partial class CWorldTour
 
 			IncapPoint	*= 1f - pb.Talent[3] * 0.33f * 0.01f;
 
-			pb.Skill[es_OldAgeWTA]	= Mathf.Min(pb.Skill[es_OldAgeWTA] + IncapPoint, 100f);
+			pb.Skill[(int)ESkill.e_InjuryRisk]	= Mathf.Min(pb.Skill[(int)ESkill.e_InjuryRisk] + IncapPoint, 100f);
 		}
 
-		float	RiskInjury	= Mathf.Pow(pb.Skill[es_OldAgeWTA] * 0.01f, 2.5f) * 0.35f + 0.025f;
+		float	RiskInjury	= Mathf.Pow(pb.Skill[(int)ESkill.e_InjuryRisk] * 0.01f, 2.5f) * 0.35f + 0.025f;
 		RiskInjury	*= 0.01f;
 		RiskInjury	*= Tiredness;
 
@@ -59,7 +59,7 @@ partial class CWorldTour
 		if ( InMatch )
 		{
 			if (	m_CanInjury == ECAnInjury.e_CI_No
-				||	(m_CanInjury == ECAnInjury.e_CI_OnlyCritical && pb.Skill[es_OldAgeWTA] < 50f)
+				||	(m_CanInjury == ECAnInjury.e_CI_OnlyCritical && pb.Skill[(int)ESkill.e_InjuryRisk] < 50f)
 			)
 				IsInjured	= false;
 		}
@@ -73,7 +73,7 @@ partial class CWorldTour
 			m_CpuExtra.Clear();
 			CCoach.SHumanExtra	CoachXtra	= pt.Human ? GetHumanExtra(pt) : m_CpuExtra;
 
-			float	IR	= pb.Skill[es_OldAgeWTA];
+			float	IR	= pb.Skill[(int)ESkill.e_InjuryRisk];
 			if ( IsInjured )
 			{
 				// Limit injury to this CoachXtra.InjuryNum
@@ -114,7 +114,7 @@ partial class CWorldTour
 								continue;
 
 							if (	(WeekS >= ci.NbWeekMin && WeekS <= ci.NbWeekMax + 0.99f)
-								&&	pb.Skill[es_OldAgeWTA] >= ci.IrMin && pb.Skill[es_OldAgeWTA] <= ci.IrMax		)
+								&&	pb.Skill[(int)ESkill.e_InjuryRisk] >= ci.IrMin && pb.Skill[(int)ESkill.e_InjuryRisk] <= ci.IrMax		)
 							{
 								if ( Pass == 0 )
 								{
@@ -230,7 +230,7 @@ partial class CWorldTour
 
 						// if user want to continue, add 5 to the injury risk
 						if ( !ContinueTraining )
-							pb.Skill[es_OldAgeWTA]	= Mathf.Min(100f, pb.Skill[es_OldAgeWTA] + 5f);
+							pb.Skill[(int)ESkill.e_InjuryRisk]	= Mathf.Min(100f, pb.Skill[(int)ESkill.e_InjuryRisk] + 5f);
 					}
 				}
 			}

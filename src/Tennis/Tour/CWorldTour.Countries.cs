@@ -8,26 +8,26 @@ internal partial class CWorldTour
     {
         this.m_NbCountry = 0;
         this.m_UsaCountry = -1;
-        string str = string.Concat("Text/Countries_", CGameSys.GetLangage(), ".txt");
-        string str1 = CTooFile.ReadAllFile(str, true);
-        if (str1.Length == 0)
+        string FileName = string.Concat("Text/Countries_", CGameSys.GetLangage(), ".txt");
+        string FileText = CTooFile.ReadAllFile(FileName, true);
+        if (FileText.Length == 0)
         {
-            Debug.LogFormat("Info: can't find Country List file '{0}' (or it's empty)\n", new object[] { str });
-            str1 = CTooFile.ReadAllFile("Text/Countries_English.txt", false);
-            if (str1 == null)
+            Debug.LogFormat("Info: can't find Country List file '{0}' (or it's empty)\n", new object[] { FileName });
+            FileText = CTooFile.ReadAllFile("Text/Countries_English.txt", false);
+            if (FileText == null)
             {
                 Debug.LogError("Error: cannot find 'Text/Countries_English.txt'");
                 return;
             }
         }
-        str1 = CToo.RemoveComment(str1, true, true, true, false);
-        if (str1.Length <= 0)
+        FileText = CToo.RemoveComment(FileText, true, true, true, false);
+        if (FileText.Length <= 0)
         {
             this.m_NbCountry = 0;
         }
         else
         {
-            string[] allLine = CToo.GetAllLine(str1);
+            string[] allLine = CToo.GetAllLine(FileText);
             for (int i = 0; i < (int)allLine.Length; i++)
             {
                 string[] token = CToo.GetToken(allLine[i], ';');
@@ -108,30 +108,30 @@ internal partial class CWorldTour
         {
             Debug.Log("Warning: file 'Ini/Money.ini' not found (or the format of this file is wrong)\n");
         }
-        int num = 0;
+        int NbTravelZone = 0;
         for (int j = 0; j < 250; j++)
         {
-            string str2 = string.Concat("Zone", (j + 1).ToString("D3"));
-            string @string = cTooIni.GetString("Plane", str2, string.Empty);
-            if (@string.Length == 0)
+            string ZoneKey = string.Concat("Zone", (j + 1).ToString("D3"));
+            string PriceLine = cTooIni.GetString("Plane", ZoneKey, string.Empty);
+            if (PriceLine.Length == 0)
             {
                 break;
             }
-            string[] strArrays = CToo.GetToken(@string, '\t');
-            int length = (int)strArrays.Length;
+            string[] Prices = CToo.GetToken(PriceLine, '\t');
+            int length = (int)Prices.Length;
             if (length > 250)
             {
                 length = 250;
-                Debug.LogWarningFormat("Warning: too many prices for {0} in {1} (Max = {2}", new object[] { str2, cTooIni.m_FileName, 250 });
+                Debug.LogWarningFormat("Warning: too many prices for {0} in {1} (Max = {2}", new object[] { ZoneKey, cTooIni.m_FileName, 250 });
             }
             for (int m = 0; m < length; m++)
             {
-                if (!short.TryParse(strArrays[m], out this.m_TravelPrice[j, m]))
+                if (!short.TryParse(Prices[m], out this.m_TravelPrice[j, m]))
                 {
-                    Debug.LogWarningFormat("Warning: wrong price format '{0}' in {1} (Max = {2}", new object[] { strArrays[m], str2, cTooIni.m_FileName });
+                    Debug.LogWarningFormat("Warning: wrong price format '{0}' in {1} (Max = {2}", new object[] { Prices[m], ZoneKey, cTooIni.m_FileName });
                 }
             }
-            num++;
+            NbTravelZone++;
         }
         this.m_BaseHotelPrice = (short)cTooIni.GetInt("Hotel", "BasePrice", 50, true);
         this.m_StartCash = cTooIni.GetInt("Money", "StartCash", 3000, true);
@@ -155,70 +155,70 @@ internal partial class CWorldTour
         }
         this.m_InjuryMinWeek = 250;
         this.m_InjuryMaxWeek = 0;
-        int num1 = 0;
+        int NbInjury = 0;
         for (CTooIni.CSection lastSection = cTooIni.GetLastSection(); lastSection != null; lastSection = lastSection.m_Prev as CTooIni.CSection)
         {
             if (lastSection.m_Name.StartsWith("Injury"))
             {
-                if (num1 >= 32)
+                if (NbInjury >= 32)
                 {
                     Debug.LogWarningFormat("Warning: too many Injuries in 'Ini/Injury.ini' (Max = {0:D})\n", new object[] { 32 });
                     break;
                 }
-                SInjury item = this.m_Injury[num1];
-                if (!byte.TryParse(lastSection.m_Name.Substring("Injury".Length), out item.Num))
+                SInjury pInjury = this.m_Injury[NbInjury];
+                if (!byte.TryParse(lastSection.m_Name.Substring("Injury".Length), out pInjury.Num))
                 {
                     Debug.LogWarningFormat("Warning: '{0}' doesn't end with a number in {1}", new object[] { lastSection.m_Name, cTooIni.m_FileName });
                 }
-                item.Weight = (byte)Mathf.Clamp(lastSection.GetInt("Weight", 1, true), 1, 250);
-                item.IrMin = (byte)lastSection.GetInt("IrMin", 0, true);
-                item.IrMax = (byte)lastSection.GetInt("IrMax", 100, true);
-                item.NbWeekMin = (byte)Mathf.Max(lastSection.GetInt("NbWeekMin", 1, true), 0);
-                item.NbWeekMax = (byte)Mathf.Max(lastSection.GetInt("NbWeekMax", 2, true), 0);
-                if (item.NbWeekMin > item.NbWeekMax)
+                pInjury.Weight = (byte)Mathf.Clamp(lastSection.GetInt("Weight", 1, true), 1, 250);
+                pInjury.IrMin = (byte)lastSection.GetInt("IrMin", 0, true);
+                pInjury.IrMax = (byte)lastSection.GetInt("IrMax", 100, true);
+                pInjury.NbWeekMin = (byte)Mathf.Max(lastSection.GetInt("NbWeekMin", 1, true), 0);
+                pInjury.NbWeekMax = (byte)Mathf.Max(lastSection.GetInt("NbWeekMax", 2, true), 0);
+                if (pInjury.NbWeekMin > pInjury.NbWeekMax)
                 {
-                    CToo.Swap<byte>(ref item.NbWeekMin, ref item.NbWeekMax);
+                    CToo.Swap<byte>(ref pInjury.NbWeekMin, ref pInjury.NbWeekMax);
                 }
-                if (item.NbWeekMin < this.m_InjuryMinWeek)
+                if (pInjury.NbWeekMin < this.m_InjuryMinWeek)
                 {
-                    this.m_InjuryMinWeek = item.NbWeekMin;
+                    this.m_InjuryMinWeek = pInjury.NbWeekMin;
                 }
-                if (item.NbWeekMax > this.m_InjuryMaxWeek)
+                if (pInjury.NbWeekMax > this.m_InjuryMaxWeek)
                 {
-                    this.m_InjuryMaxWeek = item.NbWeekMax;
+                    this.m_InjuryMaxWeek = pInjury.NbWeekMax;
                 }
-                item.PlayEfficiency = lastSection.GetFloat("PlayEfficiency", 0f, true) * 0.01f;
-                string str3 = lastSection.GetString("Skill", null, true);
-                if (str3 != null)
+                pInjury.PlayEfficiency = lastSection.GetFloat("PlayEfficiency", 0f, true) * 0.01f;
+                string SkillList = lastSection.GetString("Skill", null, true);
+                if (SkillList != null)
                 {
-                    string[] token1 = CToo.GetToken(str3, ',');
-                    item.AffectedSkill = new SInjury.SAffectedSkill[(int)token1.Length];
-                    for (int n = 0; n < (int)token1.Length; n++)
+                    string[] SkillTokens = CToo.GetToken(SkillList, ',');
+                    pInjury.AffectedSkill = new SInjury.SAffectedSkill[(int)SkillTokens.Length];
+                    for (int n = 0; n < (int)SkillTokens.Length; n++)
                     {
                         SInjury.SAffectedSkill sAffectedSkill = new SInjury.SAffectedSkill();
-                        string[] strArrays1 = CToo.GetToken(token1[n], ' ');
-                        if ((int)strArrays1.Length != 2)
+                        string[] SkillAndLevel = CToo.GetToken(SkillTokens[n], ' ');
+                        if ((int)SkillAndLevel.Length != 2)
                         {
-                            Debug.LogWarningFormat("Warning: '{0}' has wrong format for {1} in {2}", new object[] { token1[n], lastSection.m_Name, cTooIni.m_FileName });
+                            Debug.LogWarningFormat("Warning: '{0}' has wrong format for {1} in {2}", new object[] { SkillTokens[n], lastSection.m_Name, cTooIni.m_FileName });
                         }
                         else
                         {
-                            sAffectedSkill.Num = (sbyte)CPlayerBnk.SkillNumFromName(strArrays1[0]);
-                            if (!sbyte.TryParse(strArrays1[1], out sAffectedSkill.Level))
+                            sAffectedSkill.Num = (sbyte)CPlayerBnk.SkillNumFromName(SkillAndLevel[0]);
+                            if (!sbyte.TryParse(SkillAndLevel[1], out sAffectedSkill.Level))
                             {
-                                Debug.LogWarningFormat("Warning: '{0}' isn't a number for {1} in {2}", new object[] { strArrays1[1], lastSection.m_Name, cTooIni.m_FileName });
+                                Debug.LogWarningFormat("Warning: '{0}' isn't a number for {1} in {2}", new object[] { SkillAndLevel[1], lastSection.m_Name, cTooIni.m_FileName });
                             }
                         }
-                        item.AffectedSkill[n] = sAffectedSkill;
+                        pInjury.AffectedSkill[n] = sAffectedSkill;
                     }
                 }
-                num1++;
+                NbInjury++;
             }
         }
         cTooIni = null;
         cTooIni = new CTooIni("Ini/Sponsor.Ini", true, false);
-        int num2 = 0;
-        int num3 = 0;
+        int NbSponsor = 0;
+        int NbObjective = 0;
         if (cTooIni.m_Section.Count == 0)
         {
             Debug.Log("Warning: file 'Ini/Sponsor.ini' not found (or the format of this file is wrong)\n");
@@ -228,53 +228,53 @@ internal partial class CWorldTour
         {
             if (cSection.m_Name.StartsWith("Sponsor"))
             {
-                if (num2 >= 25)
+                if (NbSponsor >= 25)
                 {
                     Debug.LogWarningFormat("Warning: too many Sponsors in 'Ini/Sponsor.ini' (Max = {0:D})\n", new object[] { 25 });
                 }
                 else
                 {
-                    SSponsor item1 = this.m_Sponsor[num2];
-                    string str4 = cSection.GetString("Name", "-no name entered-", true);
-                    item1.pName = CMenuSys.GetText(str4, false, 0);
-                    if (item1.pName == null)
+                    SSponsor pSponsor = this.m_Sponsor[NbSponsor];
+                    string NameKey = cSection.GetString("Name", "-no name entered-", true);
+                    pSponsor.pName = CMenuSys.GetText(NameKey, false, 0);
+                    if (pSponsor.pName == null)
                     {
-                        item1.pName = CMenuManagerSys.GetIniText(str4);
+                        pSponsor.pName = CMenuManagerSys.GetIniText(NameKey);
                     }
-                    item1.Weight = (byte)Mathf.Clamp(cSection.GetInt("Weight", 1, true), 1, 250);
-                    item1.NbWeekMin = (short)Mathf.Max(cSection.GetInt("NbWeekMin", 1, true), 1);
-                    item1.NbWeekMax = (short)Mathf.Max(cSection.GetInt("NbWeekMax", 2, true), 1);
-                    item1.WeekDelta = (short)Mathf.Max(cSection.GetInt("WeekDelta", 1, true), 1);
-                    item1.LenghtBonus = cSection.GetFloat("LenghtBonus", 1f, true);
-                    item1.WageScale = cSection.GetFloat("WageScale", 1f, true);
-                    item1.ObjectivePercent = cSection.GetFloat("ObjectivePercent", 10f, true) / 100f;
-                    item1.ReputationMin = (ushort)cSection.GetInt("ReputationMin", 0, true);
-                    item1.ReputationMax = (ushort)cSection.GetInt("ReputationMax", 10000, true);
-                    item1.Advantage = (SSponsor.EAdvantage)((byte)cSection.GetInt("Advantage", 0, true));
-                    if (item1.NbWeekMin > item1.NbWeekMax)
+                    pSponsor.Weight = (byte)Mathf.Clamp(cSection.GetInt("Weight", 1, true), 1, 250);
+                    pSponsor.NbWeekMin = (short)Mathf.Max(cSection.GetInt("NbWeekMin", 1, true), 1);
+                    pSponsor.NbWeekMax = (short)Mathf.Max(cSection.GetInt("NbWeekMax", 2, true), 1);
+                    pSponsor.WeekDelta = (short)Mathf.Max(cSection.GetInt("WeekDelta", 1, true), 1);
+                    pSponsor.LenghtBonus = cSection.GetFloat("LenghtBonus", 1f, true);
+                    pSponsor.WageScale = cSection.GetFloat("WageScale", 1f, true);
+                    pSponsor.ObjectivePercent = cSection.GetFloat("ObjectivePercent", 10f, true) / 100f;
+                    pSponsor.ReputationMin = (ushort)cSection.GetInt("ReputationMin", 0, true);
+                    pSponsor.ReputationMax = (ushort)cSection.GetInt("ReputationMax", 10000, true);
+                    pSponsor.Advantage = (SSponsor.EAdvantage)((byte)cSection.GetInt("Advantage", 0, true));
+                    if (pSponsor.NbWeekMin > pSponsor.NbWeekMax)
                     {
-                        CToo.Swap<short>(ref item1.NbWeekMin, ref item1.NbWeekMax);
+                        CToo.Swap<short>(ref pSponsor.NbWeekMin, ref pSponsor.NbWeekMax);
                     }
-                    if (item1.ReputationMax == 0)
+                    if (pSponsor.ReputationMax == 0)
                     {
-                        item1.ReputationMax = 65000;
+                        pSponsor.ReputationMax = 65000;
                     }
-                    if (item1.ReputationMin > item1.ReputationMax)
+                    if (pSponsor.ReputationMin > pSponsor.ReputationMax)
                     {
-                        CToo.Swap<ushort>(ref item1.ReputationMin, ref item1.ReputationMax);
+                        CToo.Swap<ushort>(ref pSponsor.ReputationMin, ref pSponsor.ReputationMax);
                     }
-                    num2++;
+                    NbSponsor++;
                 }
             }
             else if (cSection.m_Name.StartsWith("Objective"))
             {
-                if (num3 >= 25)
+                if (NbObjective >= 25)
                 {
                     Debug.LogWarningFormat("Warning: too many Objectives in 'Ini/Sponsor.ini' (Max = {0:D})\n", new object[] { 25 });
                 }
                 else
                 {
-                    SObjective sObjective = this.m_Objective[num3];
+                    SObjective sObjective = this.m_Objective[NbObjective];
                     sObjective.Junior = cSection.GetBool("Junior", false);
                     sObjective.TournamentType = (CWorldTour.ETypeRank)((sbyte)cSection.GetInt("TournamentType", 0, true));
                     sObjective.Round = (byte)cSection.GetInt("Round", 0, true);
@@ -291,7 +291,7 @@ internal partial class CWorldTour
                     {
                         CToo.Swap<ushort>(ref sObjective.ReputationMin, ref sObjective.ReputationMax);
                     }
-                    num3++;
+                    NbObjective++;
                 }
             }
             cSection = cSection.m_Next as CTooIni.CSection;
@@ -315,7 +315,7 @@ internal partial class CWorldTour
         {
             Debug.Log("Warning: file 'Ini/Team.ini' not found (or the format of this file is wrong)\n");
         }
-        float single = cTooIni.GetFloat("Team", "BonusScale", 1f);
+        float BonusScale = cTooIni.GetFloat("Team", "BonusScale", 1f);
         this.m_PhysioRestScale = cTooIni.GetFloat("Team", "PhysioRestScale", 3f);
         this.m_NbTrainer = 0;
         for (CTooIni.CSection section = cTooIni.GetLastSection(); section != null; section = section.m_Prev as CTooIni.CSection)
@@ -327,39 +327,39 @@ internal partial class CWorldTour
                     Debug.LogWarningFormat("Warning: too many Injuries in 'Ini/Team.ini' (Max = {0:D})\n", new object[] { 80 });
                     break;
                 }
-                STrainer item2 = this.m_Trainer[this.m_NbTrainer];
-                item2.Name = section.GetString("Name", "Toto", true);
-                item2.ShortName = SetShortName(item2.Name, 16, -1);
-                item2.VeryShortName = SetShortName(item2.Name, 8, -1);
-                item2.MajorSkill = (ETrainerSkill)section.GetInt("SkillMajor", 0, true);
-                item2.MinorSkill = (ETrainerSkill)section.GetInt("SkillMinor", 0, true);
-                item2.SkillLevel[0] = section.GetFloat("SkillMajorBonus", 10f, true) * single;
-                item2.SkillLevel[1] = section.GetFloat("SkillMinorBonus", 5f, true) * single;
-                item2.SkillLevel[2] = section.GetFloat("SkillOtherBonus", 1f, true) * single;
-                item2.WeeklyWage = (ushort)section.GetInt("WeeklyWage", 500, true);
-                item2.Plane = (byte)Mathf.Clamp(section.GetInt("Plane", 500, true), 1, 4);
-                if (item2.Plane == 3)
+                STrainer pTrainer = this.m_Trainer[this.m_NbTrainer];
+                pTrainer.Name = section.GetString("Name", "Toto", true);
+                pTrainer.ShortName = SetShortName(pTrainer.Name, 16, -1);
+                pTrainer.VeryShortName = SetShortName(pTrainer.Name, 8, -1);
+                pTrainer.MajorSkill = (ETrainerSkill)section.GetInt("SkillMajor", 0, true);
+                pTrainer.MinorSkill = (ETrainerSkill)section.GetInt("SkillMinor", 0, true);
+                pTrainer.SkillLevel[0] = section.GetFloat("SkillMajorBonus", 10f, true) * BonusScale;
+                pTrainer.SkillLevel[1] = section.GetFloat("SkillMinorBonus", 5f, true) * BonusScale;
+                pTrainer.SkillLevel[2] = section.GetFloat("SkillOtherBonus", 1f, true) * BonusScale;
+                pTrainer.WeeklyWage = (ushort)section.GetInt("WeeklyWage", 500, true);
+                pTrainer.Plane = (byte)Mathf.Clamp(section.GetInt("Plane", 500, true), 1, 4);
+                if (pTrainer.Plane == 3)
                 {
-                    item2.Plane = 4;
+                    pTrainer.Plane = 4;
                 }
-                item2.Hotel = (byte)Mathf.Clamp(section.GetInt("Hotel", 500, true), 1, 4);
-                if (item2.Hotel == 3)
+                pTrainer.Hotel = (byte)Mathf.Clamp(section.GetInt("Hotel", 500, true), 1, 4);
+                if (pTrainer.Hotel == 3)
                 {
-                    item2.Hotel = 4;
+                    pTrainer.Hotel = 4;
                 }
-                item2.FromYear = section.GetInt("FromYear", -1, true);
+                pTrainer.FromYear = section.GetInt("FromYear", -1, true);
                 this.m_NbTrainer++;
             }
         }
         cTooIni = null;
         this.m_pCoachCenter = CMenuSys.GetCodeText("CoachCenter", true);
         InitTalentInfo();
-        Debug.LogFormat("\tGot: {0:D} Countries; {1:D} Travel Zones; {2:D} Injuries; {3:D} Sponsors; {4:D} Objectives; {5:D} Trainers\n", new object[] { this.m_NbCountry, num, num1, num2, num3, this.m_NbTrainer });
+        Debug.LogFormat("\tGot: {0:D} Countries; {1:D} Travel Zones; {2:D} Injuries; {3:D} Sponsors; {4:D} Objectives; {5:D} Trainers\n", new object[] { this.m_NbCountry, NbTravelZone, NbInjury, NbSponsor, NbObjective, this.m_NbTrainer });
     }
 
     internal int GetCountryNum(string Code, CWorldTour.EFindCountry FindCode = CWorldTour.EFindCountry.e_FC_Code2L, string For = "unknown")
     {
-        int num;
+        int CountryNum;
         if (this.m_NbCountry == 0)
         {
             return -1;
@@ -368,9 +368,9 @@ internal partial class CWorldTour
         {
             FindCode = CWorldTour.EFindCountry.e_FC_Code3L;
         }
-        if (this.m_CountryToIndex[(int)FindCode].TryGetValue(Code.ToLowerInvariant(), out num))
+        if (this.m_CountryToIndex[(int)FindCode].TryGetValue(Code.ToLowerInvariant(), out CountryNum))
         {
-            return num;
+            return CountryNum;
         }
         if (!CGameSys.m_Trial)
         {
@@ -386,7 +386,7 @@ internal partial class CWorldTour
             this.m_NbPlayerPerCountry = new int[this.m_NbCountry];
             this.m_NbPlayerSortCountry = new int[this.m_NbCountry];
         }
-        bool flag = false;
+        bool Below2Shown = false;
         for (int i = 0; i < this.m_NbCountry; i++)
         {
             this.m_NbPlayerPerCountry[i] = NbPlayerFromCountry(i, true, false);
@@ -407,9 +407,9 @@ internal partial class CWorldTour
             Debug.Log("\n=====> Nb Players per Country\n");
             for (int l = 0; l < this.m_NbCountry; l++)
             {
-                if (!flag && this.m_NbPlayerPerCountry[this.m_NbPlayerSortCountry[l]] <= 1)
+                if (!Below2Shown && this.m_NbPlayerPerCountry[this.m_NbPlayerSortCountry[l]] <= 1)
                 {
-                    flag = true;
+                    Below2Shown = true;
                     Debug.LogFormat("==> NbCountries with 2 or more players = {0:D}\n", new object[] { l });
                 }
                 Debug.LogFormat("\t{0,3:D} - {1} ({2}): {3,2:D}\n", new object[] { l + 1, this.m_Country[this.m_NbPlayerSortCountry[l]].pCode3L, this.m_Country[this.m_NbPlayerSortCountry[l]].pCode, this.m_NbPlayerPerCountry[this.m_NbPlayerSortCountry[l]] });
@@ -421,29 +421,29 @@ internal partial class CWorldTour
     internal void ParseTalent(CPlayerBnk pb, string Talent)
     {
         string[] token = CToo.GetToken(Talent, ' ');
-        int num = (int)token.Length - 1;
-        for (int i = 0; i < num; i += 2)
+        int LastTokenIndex = (int)token.Length - 1;
+        for (int i = 0; i < LastTokenIndex; i += 2)
         {
-            string str = token[i];
-            int num1 = 0;
-            while (num1 < 18)
+            string TalentName = token[i];
+            int TalentIndex = 0;
+            while (TalentIndex < 18)
             {
-                if (!CWorldTour.m_TalentEntry[num1].Equals(str, StringComparison.InvariantCultureIgnoreCase))
+                if (!CWorldTour.m_TalentEntry[TalentIndex].Equals(TalentName, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    num1++;
+                    TalentIndex++;
                 }
                 else
                 {
-                    if (!CMath.ParseFloat(token[i + 1], ref pb.Talent[num1]))
+                    if (!CMath.ParseFloat(token[i + 1], ref pb.Talent[TalentIndex]))
                     {
                         Debug.LogWarningFormat("Warning: wrong format for number '{0}' in Talent list '{1}'", new object[] { token[i + 1], Talent });
                     }
                     break;
                 }
             }
-            if (num1 == 18)
+            if (TalentIndex == 18)
             {
-                Debug.LogWarningFormat("Warning: '{0}' isn't a Talent in Talent list '{1}'", new object[] { str, Talent });
+                Debug.LogWarningFormat("Warning: '{0}' isn't a Talent in Talent list '{1}'", new object[] { TalentName, Talent });
             }
         }
     }
@@ -459,40 +459,40 @@ internal partial class CWorldTour
         {
             for (int j = 0; j < 2; j++)
             {
-                SOutfitBnk item = CPlayerBnk.m_OutfitBnk[i];
-                CTooIni.CSection cSection = (j != 0 ? null : CToo.m_Ini.FindSection(item.Name, false, false));
-                bool flag = true;
+                SOutfitBnk pOutfit = CPlayerBnk.m_OutfitBnk[i];
+                CTooIni.CSection cSection = (j != 0 ? null : CToo.m_Ini.FindSection(pOutfit.Name, false, false));
+                bool SharedSection = true;
                 if (cSection == null)
                 {
-                    cSection = CToo.m_Ini.FindSection(string.Format("{0}_{1}", (j != 0 ? "Female" : "Male"), item.Name), false, false);
-                    flag = false;
+                    cSection = CToo.m_Ini.FindSection(string.Format("{0}_{1}", (j != 0 ? "Female" : "Male"), pOutfit.Name), false, false);
+                    SharedSection = false;
                 }
                 CAssert.Check(cSection != null, string.Empty);
                 if (cSection != null)
                 {
-                    item.NbPreset = cSection.GetInt("NbPreset", 0, true);
-                    item.NbNum[j] = cSection.GetInt("NbTypeFull", -1, true);
-                    if (item.NbNum[j] < 0)
+                    pOutfit.NbPreset = cSection.GetInt("NbPreset", 0, true);
+                    pOutfit.NbNum[j] = cSection.GetInt("NbTypeFull", -1, true);
+                    if (pOutfit.NbNum[j] < 0)
                     {
-                        item.NbNum[j] = cSection.GetInt("NbType", 0, true);
+                        pOutfit.NbNum[j] = cSection.GetInt("NbType", 0, true);
                     }
-                    item.NbModel[j] = cSection.GetInt("NbModel", 0, true);
-                    if (item.NbModel[j] < 0)
+                    pOutfit.NbModel[j] = cSection.GetInt("NbModel", 0, true);
+                    if (pOutfit.NbModel[j] < 0)
                     {
-                        item.NbNumPerModel[j] = new int[item.NbNum[j]];
-                        for (int k = 0; k < item.NbNum[j]; k++)
+                        pOutfit.NbNumPerModel[j] = new int[pOutfit.NbNum[j]];
+                        for (int k = 0; k < pOutfit.NbNum[j]; k++)
                         {
-                            item.NbNumPerModel[j][k] = cSection.GetInt(string.Concat("NbModel", (k + 1).ToString()), 0, true);
+                            pOutfit.NbNumPerModel[j][k] = cSection.GetInt(string.Concat("NbModel", (k + 1).ToString()), 0, true);
                         }
                     }
-                    item.CanNone = cSection.GetInt("FirstType", 0, true) == 0;
-                    if (item.CanNone)
+                    pOutfit.CanNone = cSection.GetInt("FirstType", 0, true) == 0;
+                    if (pOutfit.CanNone)
                     {
-                        item.NbNum[j]++;
+                        pOutfit.NbNum[j]++;
                     }
-                    if (flag)
+                    if (SharedSection)
                     {
-                        item.NbNum[1 - j] = item.NbNum[j];
+                        pOutfit.NbNum[1 - j] = pOutfit.NbNum[j];
                         break;
                     }
                 }
@@ -509,9 +509,9 @@ internal partial class CWorldTour
         CWorldTour.g_NbGruntFemale = CToo.m_Ini.GetInt("Female_Grunt", "NbType", 0, true);
         for (int l = 0; l < (int)CPlayerBnk.m_OutfitBnk.Length; l++)
         {
-            SOutfitBnk item1 = CPlayerBnk.m_OutfitBnk[l];
-            item1.m_Type = (EOutfitBnk)l;
-            CPlayerBnk.m_OutfitDic.Add(item1.Name.ToLowerInvariant(), item1);
+            SOutfitBnk pOutfit = CPlayerBnk.m_OutfitBnk[l];
+            pOutfit.m_Type = (EOutfitBnk)l;
+            CPlayerBnk.m_OutfitDic.Add(pOutfit.Name.ToLowerInvariant(), pOutfit);
         }
     }
 }

@@ -22,13 +22,13 @@ internal partial class CWorldTour
 		if (NbParam < nb_Human)
 		{
 			CAssert.Check(Action.pCfg.m_NbParam > 7, string.Empty);
-			int num = Action.pCfg.GetInt(7);
-			CAssert.Check(num < this.m_NbPlayerHuman, string.Empty);
-			if (num >= this.m_NbPlayerHuman)
+			int HumanNum = Action.pCfg.GetInt(7);
+			CAssert.Check(HumanNum < this.m_NbPlayerHuman, string.Empty);
+			if (HumanNum >= this.m_NbPlayerHuman)
 			{
 				return;
 			}
-			SPlayerTour humanTour = this.GetHumanTour(num, -1);
+			SPlayerTour humanTour = this.GetHumanTour(HumanNum, -1);
 			CCoach.SHumanExtra humanExtra = this.GetHumanExtra(humanTour);
 			CCoach coach = this.m_Coach[(int)humanTour.CoachNum];
 			for (int i = 0; i < 31; i++)
@@ -41,10 +41,10 @@ internal partial class CWorldTour
 					{
 						if (NbParam == 0 || team.Num == -(NbParam + 2))
 						{
-							int index = (sTrainer.MajorSkill == ETrainerSkill.e_TS_SparringPartner) ? 0 : 1;
+							int SkillIndex = (sTrainer.MajorSkill == ETrainerSkill.e_TS_SparringPartner) ? 0 : 1;
 							section.SetValue("SparringPartner", true, CToo.m_Ini);
 							section.SetValue("Num", (double)(-(team.Num + 2) + 40000), CToo.m_Ini);
-							section.SetValue("Rank", (double)sTrainer.SkillLevel[index], CToo.m_Ini);
+							section.SetValue("Rank", (double)sTrainer.SkillLevel[SkillIndex], CToo.m_Ini);
 							section.SetValue(CWorldTour.m_RankInfoEntry[0][0], sTrainer.Name, CToo.m_Ini);
 							section.SetValue(CWorldTour.m_RankInfoEntry[0][5], -1.0, CToo.m_Ini);
 							section.SetValue(CWorldTour.m_RankInfoEntry[0][6], 0.0, CToo.m_Ini);
@@ -66,76 +66,76 @@ internal partial class CWorldTour
 
 	internal void GetRankPerYear(CMenuItem.SAction Action)
 	{
-		int i = Mathf.Clamp(Action.pCfg.GetInt(1), 0, this.m_NbPlayerTotal - 1);
+		int PlayerNum = Mathf.Clamp(Action.pCfg.GetInt(1), 0, this.m_NbPlayerTotal - 1);
 		int year = Action.pCfg.GetInt(2);
-		CParam param = Action.pCfg.GetParam(3);
-		CParam param2 = Action.pCfg.GetParam(4);
-		CParam param3 = Action.pCfg.GetParam(5);
+		CParam PrevRankParam = Action.pCfg.GetParam(3);
+		CParam YearRankParam = Action.pCfg.GetParam(4);
+		CParam BonusParam = Action.pCfg.GetParam(5);
 		bool junior = Action.pCfg.GetBool(6);
-		CPlayerBnk playerBnk = this.GetPlayerBnk(i);
+		CPlayerBnk playerBnk = this.GetPlayerBnk(PlayerNum);
 		year -= (int)playerBnk.Date[4];
-		int num;
-		int num2;
-		float value;
+		int PrevRank;
+		int YearRank;
+		float RankBonus;
 		if (year < (int)playerBnk.Date[5])
 		{
-			bool junior2 = playerBnk.Junior;
+			bool SavedJunior = playerBnk.Junior;
 			playerBnk.Junior = junior;
 			if (year == 0 && !junior)
 			{
-				num = ((playerBnk.StartRank != 30000) ? ((int)playerBnk.StartRank) : 1000);
+				PrevRank = ((playerBnk.StartRank != 30000) ? ((int)playerBnk.StartRank) : 1000);
 			}
 			else
 			{
-				num = (int)playerBnk.GetYearRanking(year - 1, false, true);
+				PrevRank = (int)playerBnk.GetYearRanking(year - 1, false, true);
 			}
-			if (junior && num == 30000)
+			if (junior && PrevRank == 30000)
 			{
-				num = 1500;
+				PrevRank = 1500;
 			}
-			float num3 = playerBnk.GetYearRanking(year, true, true);
-			num2 = Mathf.FloorToInt(num3);
-			value = (num3 - (float)num2) * 100f;
-			playerBnk.Junior = junior2;
+			float RankWithBonus = playerBnk.GetYearRanking(year, true, true);
+			YearRank = Mathf.FloorToInt(RankWithBonus);
+			RankBonus = (RankWithBonus - (float)YearRank) * 100f;
+			playerBnk.Junior = SavedJunior;
 		}
 		else
 		{
-			num = (num2 = -1);
-			value = 0f;
+			PrevRank = (YearRank = -1);
+			RankBonus = 0f;
 		}
-		param.SetValue((float)num);
-		param2.SetValue((float)num2);
-		param3.SetValue(value);
+		PrevRankParam.SetValue((float)PrevRank);
+		YearRankParam.SetValue((float)YearRank);
+		BonusParam.SetValue(RankBonus);
 	}
 
 	internal void GetSeasonEndInfo(CMenuItem.SAction Action)
 	{
 		string p_SectName = Action.pCfg.GetString(0);
-		int index = Mathf.Clamp(Action.pCfg.GetInt(1), 0, this.m_NbPlayerHuman - 1);
+		int HumanIndex = Mathf.Clamp(Action.pCfg.GetInt(1), 0, this.m_NbPlayerHuman - 1);
 		bool p_CurrentActive = Action.pCfg.GetBool(2);
 		ETour pr_Tour = (ETour)((sbyte)Action.pCfg.GetInt(3));
-		SPlayerTour humanTour = this.GetHumanTour(index, -1);
+		SPlayerTour humanTour = this.GetHumanTour(HumanIndex, -1);
 		CCoach.SHumanExtra humanExtra = this.GetHumanExtra(humanTour);
 		CPlayerBnk playerBnk = this.GetPlayerBnk((int)humanTour.TourNum);
 		CTooIni.CSection pSection = CToo.m_Ini.FindSection(p_SectName, true, false);
-		int num = Mathf.FloorToInt(humanExtra.SeasonStrength);
+		int SeasonRank = Mathf.FloorToInt(humanExtra.SeasonStrength);
 		pSection.SetValue("Name", playerBnk.Name, CToo.m_Ini);
-		pSection.SetValue("Rank", (double)num, CToo.m_Ini);
-		pSection.SetValue("Bonus", (double)((humanExtra.SeasonStrength - (float)num) * 100f), CToo.m_Ini);
+		pSection.SetValue("Rank", (double)SeasonRank, CToo.m_Ini);
+		pSection.SetValue("Bonus", (double)((humanExtra.SeasonStrength - (float)SeasonRank) * 100f), CToo.m_Ini);
 		float num2;
-		int num3;
+		int NextRank;
 		if (p_CurrentActive)
 		{
 			num2 = playerBnk.GetNewSeasonRanking(humanExtra.RankPerYearDeltaForSeasons);
-			num3 = Mathf.FloorToInt(num2);
-			num2 -= (float)num3;
+			NextRank = Mathf.FloorToInt(num2);
+			num2 -= (float)NextRank;
 		}
 		else
 		{
 			num2 = 0f;
-			num3 = -1;
+			NextRank = -1;
 		}
-		pSection.SetValue("NextRank", (double)num3, CToo.m_Ini);
+		pSection.SetValue("NextRank", (double)NextRank, CToo.m_Ini);
 		pSection.SetValue("NextBonus", (double)(num2 * 100f), CToo.m_Ini);
 		pSection.SetValue("RankS", (double)((int)humanTour.Compet[0].Rank[(int)((sbyte)pr_Tour)][0].Pos), CToo.m_Ini);
 		pSection.SetValue("RankD", (double)((int)humanTour.Compet[1].Rank[(int)((sbyte)pr_Tour)][0].Pos), CToo.m_Ini);
@@ -160,65 +160,65 @@ internal partial class CWorldTour
 			return Sort;
 		}
 		int nbActivePlayer = this.GetNbActivePlayer(Tour);
-		CWorldTour.CRank2Player[] array = this.m_SortedPlayer[Sort];
+		CWorldTour.CRank2Player[] Sorted = this.m_SortedPlayer[Sort];
 		for (int i = 0; i < nbActivePlayer; i++)
 		{
 			for (int j = i + 1; j < nbActivePlayer; j++)
 			{
-				SPlayerTour playerTour = this.GetPlayerTour(array[i].r2p[(int)((sbyte)Tour)][c][r]);
-				CPlayerBnk playerBnk = this.GetPlayerBnk(array[i].r2p[(int)((sbyte)Tour)][c][r]);
-				SPlayerTour playerTour2 = this.GetPlayerTour(array[j].r2p[(int)((sbyte)Tour)][c][r]);
-				CPlayerBnk playerBnk2 = this.GetPlayerBnk(array[j].r2p[(int)((sbyte)Tour)][c][r]);
+				SPlayerTour playerTour = this.GetPlayerTour(Sorted[i].r2p[(int)((sbyte)Tour)][c][r]);
+				CPlayerBnk playerBnk = this.GetPlayerBnk(Sorted[i].r2p[(int)((sbyte)Tour)][c][r]);
+				SPlayerTour playerTour2 = this.GetPlayerTour(Sorted[j].r2p[(int)((sbyte)Tour)][c][r]);
+				CPlayerBnk playerBnk2 = this.GetPlayerBnk(Sorted[j].r2p[(int)((sbyte)Tour)][c][r]);
 				CWorldTour.SRank rank = playerTour.Compet[c].Rank[(int)((sbyte)Tour)][r];
 				CWorldTour.SRank rank2 = playerTour2.Compet[c].Rank[(int)((sbyte)Tour)][r];
-				int num = 0;
+				int Diff = 0;
 				switch ((CWorldTour.ERankingSort)Sort)
 				{
 				case CWorldTour.ERankingSort.e_RS_Name:
-					num = string.Compare(playerBnk.Name, playerBnk2.Name, true);
+					Diff = string.Compare(playerBnk.Name, playerBnk2.Name, true);
 					break;
 				case CWorldTour.ERankingSort.e_RS_Country:
-					num = string.Compare(this.m_Country[(int)playerBnk.Country].pName, this.m_Country[(int)playerBnk2.Country].pName);
+					Diff = string.Compare(this.m_Country[(int)playerBnk.Country].pName, this.m_Country[(int)playerBnk2.Country].pName);
 					break;
 				case CWorldTour.ERankingSort.e_RS_HeadToHead:
 				case CWorldTour.ERankingSort.e_RS_HeadToHeadLoss:
 				{
 					CWorldTour.SHeadToHead sHeadToHead = this.m_pHeadToHeadCache[CacheH2H][(int)playerTour.TourNum];
 					CWorldTour.SHeadToHead sHeadToHead2 = this.m_pHeadToHeadCache[CacheH2H][(int)playerTour2.TourNum];
-					num = ((Sort != 3) ? (sHeadToHead2.Loss - sHeadToHead.Loss) : (sHeadToHead2.Win - sHeadToHead.Win));
-					if (num == 0)
+					Diff = ((Sort != 3) ? (sHeadToHead2.Loss - sHeadToHead.Loss) : (sHeadToHead2.Win - sHeadToHead.Win));
+					if (Diff == 0)
 					{
-						int num2 = sHeadToHead.Win + sHeadToHead.Loss;
-						int num3 = sHeadToHead2.Win + sHeadToHead2.Loss;
-						num = ((num3 == 0) ? 0 : 1) - ((num2 == 0) ? 0 : 1);
-						if (num == 0)
+						int NbH2HMatch = sHeadToHead.Win + sHeadToHead.Loss;
+						int NbH2HMatch2 = sHeadToHead2.Win + sHeadToHead2.Loss;
+						Diff = ((NbH2HMatch2 == 0) ? 0 : 1) - ((NbH2HMatch == 0) ? 0 : 1);
+						if (Diff == 0)
 						{
-							num = ((Sort != 3) ? (sHeadToHead.Win - sHeadToHead2.Win) : (sHeadToHead.Loss - sHeadToHead2.Loss));
+							Diff = ((Sort != 3) ? (sHeadToHead.Win - sHeadToHead2.Win) : (sHeadToHead.Loss - sHeadToHead2.Loss));
 						}
 					}
 					break;
 				}
 				case CWorldTour.ERankingSort.e_RS_Age:
-					num = playerBnk2.GetCurrentAge(true) - playerBnk.GetCurrentAge(true);
+					Diff = playerBnk2.GetCurrentAge(true) - playerBnk.GetCurrentAge(true);
 					break;
 				case CWorldTour.ERankingSort.e_RS_Move:
-					num = rank2.DeltaPos - rank.DeltaPos;
+					Diff = rank2.DeltaPos - rank.DeltaPos;
 					break;
 				case CWorldTour.ERankingSort.e_RS_Tournament:
-					num = rank2.NbPlayedTournament - rank.NbPlayedTournament;
+					Diff = rank2.NbPlayedTournament - rank.NbPlayedTournament;
 					break;
 				}
-				if (num == 0)
+				if (Diff == 0)
 				{
-					num = rank.Index - rank2.Index;
-					if (num == 0 && num == 0 && Sort != 1)
+					Diff = rank.Index - rank2.Index;
+					if (Diff == 0 && Diff == 0 && Sort != 1)
 					{
-						num = string.Compare(playerBnk.Name, playerBnk2.Name, true);
+						Diff = string.Compare(playerBnk.Name, playerBnk2.Name, true);
 					}
 				}
-				if (num > 0)
+				if (Diff > 0)
 				{
-					CToo.Swap<int>(ref array[i].r2p[(int)((sbyte)Tour)][c][r], ref array[j].r2p[(int)((sbyte)Tour)][c][r]);
+					CToo.Swap<int>(ref Sorted[i].r2p[(int)((sbyte)Tour)][c][r], ref Sorted[j].r2p[(int)((sbyte)Tour)][c][r]);
 				}
 			}
 		}
@@ -256,7 +256,7 @@ internal partial class CWorldTour
 		{
 			Sort = this.SortPlayers(Tour, Sort, c, r, CacheH2H);
 		}
-		CWorldTour.CRank2Player[] array = this.m_SortedPlayer[Sort];
+		CWorldTour.CRank2Player[] Sorted = this.m_SortedPlayer[Sort];
 		int num2;
 		if (Mode == CWorldTour.EGetPlayerRankingInfo.e_GPRI_DoublePartner || (Mode == CWorldTour.EGetPlayerRankingInfo.e_GPRI_RecruitPlayer && n < 40000))
 		{
@@ -272,26 +272,26 @@ internal partial class CWorldTour
 			num2 = 0;
 			while (num2 < nbFilteredPlayer)
 			{
-				int num3;
+				int PlayerNum;
 				if (this.m_NbFilteredPlayer >= 0)
 				{
-					num3 = (int)this.m_pFilteredPlayer[num2];
+					PlayerNum = (int)this.m_pFilteredPlayer[num2];
 				}
 				else
 				{
-					num3 = ((n >= 40000) ? num2 : ((int)array[num2].r2p[(int)((sbyte)Tour)][c][r]));
+					PlayerNum = ((n >= 40000) ? num2 : ((int)Sorted[num2].r2p[(int)((sbyte)Tour)][c][r]));
 				}
-				if (num3 == -1)
+				if (PlayerNum == -1)
 				{
 					n = -1;
 					break;
 				}
-				SPlayerTour playerTour = this.GetPlayerTour(num3);
+				SPlayerTour playerTour = this.GetPlayerTour(PlayerNum);
 				if (playerTour.Compet[0].DisplayFlag)
 				{
 					if (num == 0)
 					{
-						n = (num = num3);
+						n = (num = PlayerNum);
 						break;
 					}
 					num--;
@@ -341,32 +341,32 @@ internal partial class CWorldTour
 		}
 		else
 		{
-			n = ((this.m_NbFilteredPlayer < 0) ? ((int)array[Mathf.Clamp(n, 0, this.m_NbPlayerActive - 1)].r2p[(int)((sbyte)Tour)][c][r]) : ((int)this.m_pFilteredPlayer[Mathf.Clamp(n, 0, this.m_NbPlayerActive - 1)]));
+			n = ((this.m_NbFilteredPlayer < 0) ? ((int)Sorted[Mathf.Clamp(n, 0, this.m_NbPlayerActive - 1)].r2p[(int)((sbyte)Tour)][c][r]) : ((int)this.m_pFilteredPlayer[Mathf.Clamp(n, 0, this.m_NbPlayerActive - 1)]));
 		}
-		int num4 = -1;
+		int PartnerNum = -1;
 		CWorldTour.SRaceTeam sRaceTeam = this.m_TeamRace[(int)((sbyte)Tour)][Mathf.Clamp(n, 0, this.m_TeamRace[(int)((sbyte)Tour)].Length - 1)];
-		int num5 = 0;
+		int PosMoved = 0;
 		if (c == 1 && r == 1 && Mode != CWorldTour.EGetPlayerRankingInfo.e_GPRI_CurrentPartner)
 		{
 			if (n != -1 && sRaceTeam.p0 != -1)
 			{
 				n = sRaceTeam.p0;
-				num4 = sRaceTeam.p1;
+				PartnerNum = sRaceTeam.p1;
 			}
 		}
 		else if (Partner != -1)
 		{
-			num4 = Partner;
+			PartnerNum = Partner;
 		}
 		SPlayerTour playerTour2 = this.GetPlayerTour(Mathf.Max(0, n));
 		pSection.SetValue("SparringPartner", 0.0, CToo.m_Ini);
-		if (num4 != -1)
+		if (PartnerNum != -1)
 		{
-			pSection.SetValue("PartnerNum", (double)num4, CToo.m_Ini);
+			pSection.SetValue("PartnerNum", (double)PartnerNum, CToo.m_Ini);
 			pSection.SetValue("Rank", (double)((int)(sRaceTeam.Pos + 1)), CToo.m_Ini);
 			pSection.SetValue("Points", (double)sRaceTeam.TotalPoint, CToo.m_Ini);
 			pSection.SetValue("TrnPlayed", (double)sRaceTeam.NbPlayedTournament, CToo.m_Ini);
-			num5 = (int)sRaceTeam.DeltaPos;
+			PosMoved = (int)sRaceTeam.DeltaPos;
 		}
 		else if (n == -1)
 		{
@@ -399,7 +399,7 @@ internal partial class CWorldTour
 					pSection.SetValue("Rank", (double)(sRank.Pos + 1), CToo.m_Ini);
 					pSection.SetValue("Points", (double)sRank.TotalPoint, CToo.m_Ini);
 					pSection.SetValue("TrnPlayed", (double)sRank.NbPlayedTournament, CToo.m_Ini);
-					num5 = (int)sRank.DeltaPos;
+					PosMoved = (int)sRank.DeltaPos;
 				}
 				else
 				{
@@ -431,7 +431,7 @@ internal partial class CWorldTour
 			}
 		}
 		pSection.SetValue("Num", (double)n, CToo.m_Ini);
-		pSection.SetValue("PosMoved", (double)num5, CToo.m_Ini);
+		pSection.SetValue("PosMoved", (double)PosMoved, CToo.m_Ini);
 		for (int i = 0; i < 2; i++)
 		{
 			if (n == -1 || (long)(uint)n >= (long)this.m_NbPlayerTotal)
@@ -470,18 +470,18 @@ internal partial class CWorldTour
 				{
 					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][7], (double)playerTour3.CoachGoal, CToo.m_Ini);
 					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][8], (double)playerTour3.CoachCommission, CToo.m_Ini);
-					int num3;
-					int num7;
-					int num8;
-					bool b;
-					this.GetCoachGoal(playerBnk2, out num3, out num7, out num8, out b);
-					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][9], (double)num3, CToo.m_Ini);
-					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][10], (double)num7, CToo.m_Ini);
-					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][11], (double)num8, CToo.m_Ini);
-					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][12], b, CToo.m_Ini);
-					if (num8 != 0 || b)
+					int GoalRank;
+					int DropRank;
+					int CoachC;
+					bool JuniorGoal;
+					this.GetCoachGoal(playerBnk2, out GoalRank, out DropRank, out CoachC, out JuniorGoal);
+					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][9], (double)GoalRank, CToo.m_Ini);
+					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][10], (double)DropRank, CToo.m_Ini);
+					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][11], (double)CoachC, CToo.m_Ini);
+					pSection.SetValue(CWorldTour.m_RankInfoEntry[i][12], JuniorGoal, CToo.m_Ini);
+					if (CoachC != 0 || JuniorGoal)
 					{
-						CWorldTour.SRank sRank2 = playerTour3.Compet[num8].Rank[b ? 1 : 0][r];
+						CWorldTour.SRank sRank2 = playerTour3.Compet[CoachC].Rank[JuniorGoal ? 1 : 0][r];
 						if (sRank2.Pos != -1)
 						{
 							pSection.SetValue("Rank", (double)(sRank2.Pos + 1), CToo.m_Ini);
@@ -495,7 +495,7 @@ internal partial class CWorldTour
 				pSection.SetValue(CWorldTour.m_RankInfoEntry[1][6], 0.0, CToo.m_Ini);
 				break;
 			}
-			n = num4;
+			n = PartnerNum;
 		}
 	}
 
@@ -508,22 +508,22 @@ internal partial class CWorldTour
 	{
 		SPlayerTour playerTour = this.GetPlayerTour(pb.TourNum);
 		int currentAge = pb.GetCurrentAge(true);
-		float num2 = (float)((currentAge < this.m_OldAge) ? 1.3 : 1.4);
-		float num3 = (float)((currentAge < this.m_OldAge) ? 3.0 : 5.0);
+		float RankMul = (float)((currentAge < this.m_OldAge) ? 1.3 : 1.4);
+		float RankAdd = (float)((currentAge < this.m_OldAge) ? 3.0 : 5.0);
 		ETour currentTour = pb.GetCurrentTour();
 		JuniorGoal = (currentTour == ETour.e_Tour_Junior);
 		CoachC = (int)this.GetCoachGoalCompet(pb);
 		GoalRank = 0;
-		int index = (int)playerTour.Compet[CoachC].Rank[(int)((sbyte)currentTour)][0].Index;
+		int RankIndex = (int)playerTour.Compet[CoachC].Rank[(int)((sbyte)currentTour)][0].Index;
 		if (JuniorGoal)
 		{
 			switch ((ECoachGoal)playerTour.CoachGoal)
 			{
 			case ECoachGoal.e_CoachGoal_Stand:
-				GoalRank = Mathf.Min((int)(((float)index * (1f + num2) + num3) * 0.5f), this.m_NbPlayerActive - 100);
+				GoalRank = Mathf.Min((int)(((float)RankIndex * (1f + RankMul) + RankAdd) * 0.5f), this.m_NbPlayerActive - 100);
 				break;
 			case ECoachGoal.e_CoachGoal_Tourney:
-				if (index >= 6)
+				if (RankIndex >= 6)
 				{
 					GoalRank = 8;
 				}
@@ -533,13 +533,13 @@ internal partial class CWorldTour
 				}
 				break;
 			case ECoachGoal.e_CoachGoal_Up:
-				if (pb.BestRank <= (double)((float)index * 0.75f))
+				if (pb.BestRank <= (double)((float)RankIndex * 0.75f))
 				{
-					GoalRank = (int)(((double)index + pb.BestRank) * 0.70000000298023224);
+					GoalRank = (int)(((double)RankIndex + pb.BestRank) * 0.70000000298023224);
 				}
 				else
 				{
-					GoalRank = (int)((float)index * 0.9f);
+					GoalRank = (int)((float)RankIndex * 0.9f);
 				}
 				break;
 			}
@@ -549,14 +549,14 @@ internal partial class CWorldTour
 			switch ((ECoachGoal)playerTour.CoachGoal)
 			{
 			case ECoachGoal.e_CoachGoal_Stand:
-				GoalRank = Mathf.Min((int)(((float)index * (1f + num2) + num3) * 0.5f), this.m_NbPlayerActive - 100);
+				GoalRank = Mathf.Min((int)(((float)RankIndex * (1f + RankMul) + RankAdd) * 0.5f), this.m_NbPlayerActive - 100);
 				break;
 			case ECoachGoal.e_CoachGoal_Tourney:
-				if (index >= 25)
+				if (RankIndex >= 25)
 				{
-					if (index >= 100)
+					if (RankIndex >= 100)
 					{
-						if (index < 250)
+						if (RankIndex < 250)
 						{
 							GoalRank = 7;
 						}
@@ -570,11 +570,11 @@ internal partial class CWorldTour
 						GoalRank = 6;
 					}
 				}
-				else if (index >= 15)
+				else if (RankIndex >= 15)
 				{
 					GoalRank = 5;
 				}
-				else if (index >= 5)
+				else if (RankIndex >= 5)
 				{
 					GoalRank = 4;
 				}
@@ -584,13 +584,13 @@ internal partial class CWorldTour
 				}
 				break;
 			case ECoachGoal.e_CoachGoal_Up:
-				if (pb.BestRank <= (double)((float)index * 0.75f))
+				if (pb.BestRank <= (double)((float)RankIndex * 0.75f))
 				{
-					GoalRank = (int)(((double)index + pb.BestRank) * (double)((currentAge < this.m_OldAge) ? 0.5f : 0.75f));
+					GoalRank = (int)(((double)RankIndex + pb.BestRank) * (double)((currentAge < this.m_OldAge) ? 0.5f : 0.75f));
 				}
 				else
 				{
-					GoalRank = (int)((float)index * 0.75f);
+					GoalRank = (int)((float)RankIndex * 0.75f);
 				}
 				break;
 			}
@@ -610,7 +610,7 @@ internal partial class CWorldTour
 				GoalRank = BeautifulNumber(GoalRank, 2, 5) - 1;
 			}
 		}
-		DropRank = Mathf.Min((int)((float)index * num2 + num3), this.m_NbPlayerActive - 50);
+		DropRank = Mathf.Min((int)((float)RankIndex * RankMul + RankAdd), this.m_NbPlayerActive - 50);
 		if (DropRank > 200)
 		{
 			DropRank = BeautifulNumber(DropRank, 2, 1) - 1;
@@ -629,37 +629,37 @@ internal partial class CWorldTour
 
 	internal void GetCareerYears(CMenuItem.SAction Action)
 	{
-		int num = Mathf.Clamp(Action.pCfg.GetInt(0), 0, this.m_NbPlayerTotal - 1);
-		CPlayerBnk playerBnk = this.GetPlayerBnk(num);
-		int val = (int)playerBnk.Date[2] + 14;
-		int num2 = Mathf.Max(Mathf.Min(val, (int)playerBnk.Date[4]), (int)this.m_Global.StartYear);
-		int num3 = Mathf.Min((int)playerBnk.Date[4] + (int)playerBnk.Date[5], (int)this.m_Global.RealYear);
-		CParam param = Action.pCfg.GetParam(1);
-		CParam param2 = Action.pCfg.GetParam(2);
-		param.SetValue((float)num2);
-		param2.SetValue((float)num3);
+		int PlayerNum = Mathf.Clamp(Action.pCfg.GetInt(0), 0, this.m_NbPlayerTotal - 1);
+		CPlayerBnk playerBnk = this.GetPlayerBnk(PlayerNum);
+		int Age14Year = (int)playerBnk.Date[2] + 14;
+		int CareerFirstYear = Mathf.Max(Mathf.Min(Age14Year, (int)playerBnk.Date[4]), (int)this.m_Global.StartYear);
+		int CareerLastYear = Mathf.Min((int)playerBnk.Date[4] + (int)playerBnk.Date[5], (int)this.m_Global.RealYear);
+		CParam FirstYearParam = Action.pCfg.GetParam(1);
+		CParam LastYearParam = Action.pCfg.GetParam(2);
+		FirstYearParam.SetValue((float)CareerFirstYear);
+		LastYearParam.SetValue((float)CareerLastYear);
 	}
 
 	internal void GetPlayerActivity(CMenuItem.SAction Action)
 	{
-		int num = Mathf.Clamp(Action.pCfg.GetInt(0), 0, this.m_NbPlayerTotal - 1);
+		int PlayerNum = Mathf.Clamp(Action.pCfg.GetInt(0), 0, this.m_NbPlayerTotal - 1);
 		int num2 = Mathf.Clamp(Action.pCfg.GetInt(1), 0, 51);
-		int num3 = Mathf.Clamp(Action.pCfg.GetInt(2), 0, 1);
+		int c = Mathf.Clamp(Action.pCfg.GetInt(2), 0, 1);
 		int rank = Mathf.Clamp(Action.pCfg.GetInt(3), 0, 1);
 		int year = Mathf.Clamp(Action.pCfg.GetInt(5) - (int)this.m_Global.StartYear, 0, (int)this.m_Global.YearIndex);
 		string p_SectName = Action.pCfg.GetString(6);
 		CTooIni.CSection section = CToo.m_Ini.FindSection(p_SectName, true, false);
 		ETour tour = (ETour)((sbyte)Mathf.Clamp(Action.pCfg.GetInt(4), 0, 1));
-		SPlayerTour playerTour = this.GetPlayerTour(num);
-		bool flag = year == (int)this.m_Global.YearIndex && playerTour.Active;
-		if (!flag)
+		SPlayerTour playerTour = this.GetPlayerTour(PlayerNum);
+		bool LiveCareer = year == (int)this.m_Global.YearIndex && playerTour.Active;
+		if (!LiveCareer)
 		{
-			this.RebuildPlayerCareer(num, year, num3);
+			this.RebuildPlayerCareer(PlayerNum, year, c);
 		}
-		int num4 = CMath.Modulo((int)(flag ? this.m_Global.Week : 53) + num2 - 1, 52) + 1;
-		section.SetValue("Week", (double)num4, CToo.m_Ini);
+		int WeekShown = CMath.Modulo((int)(LiveCareer ? this.m_Global.Week : 53) + num2 - 1, 52) + 1;
+		section.SetValue("Week", (double)WeekShown, CToo.m_Ini);
 		num2 = 51 - num2;
-		if (flag && playerTour.Compet[num3].CareerArchived)
+		if (LiveCareer && playerTour.Compet[c].CareerArchived)
 		{
 			num2++;
 			if (num2 >= 52)
@@ -669,9 +669,9 @@ internal partial class CWorldTour
 				return;
 			}
 		}
-		SCareer sCareer = (!flag) ? this.m_MenuCareer[num2] : this.GetPlayerBnk(num).Career[num3][num2];
-		int num5 = (int)((!flag) ? 51 : (this.m_Global.Week - 1));
-		if (num2 >= num5)
+		SCareer sCareer = (!LiveCareer) ? this.m_MenuCareer[num2] : this.GetPlayerBnk(PlayerNum).Career[c][num2];
+		int LastYearStart = (int)((!LiveCareer) ? 51 : (this.m_Global.Week - 1));
+		if (num2 >= LastYearStart)
 		{
 			section.SetValue("LastYear", 1.0, CToo.m_Ini);
 			if (sCareer.Is(SCareer.EFlag.e_WildCard) && sCareer.TournamentBnk != -1 && this.m_TourBnk[(int)sCareer.TournamentBnk].Week == 1)
@@ -690,16 +690,16 @@ internal partial class CWorldTour
 		}
 		section.SetValue("EntryPos", (double)((int)sCareer.Pos[(int)((sbyte)tour)][0] + 1), CToo.m_Ini);
 		section.SetValue("RacePos", (double)((int)sCareer.Pos[(int)((sbyte)tour)][1] + 1), CToo.m_Ini);
-		if (sCareer.TournamentBnk == -1 || (num3 == 1 && sCareer.Partner < 0))
+		if (sCareer.TournamentBnk == -1 || (c == 1 && sCareer.Partner < 0))
 		{
 			section.SetValue("Tournament", -1.0, CToo.m_Ini);
 			return;
 		}
 		CWorldTour.STournamentBnk tourBnk = this.GetTourBnk(sCareer.TournamentBnk);
 		CWorldTour.SCategory sCategory = this.m_Category[(int)tourBnk.Category];
-		int num6 = sCareer.LostRound;
-		num6 = this.GetDisplayRound(num6, sCareer.Is(SCareer.EFlag.e_WildCard), num3, tourBnk, false, 0, sCareer.Is(SCareer.EFlag.e_UTS));
-		section.SetValue("LostRound", (double)num6, CToo.m_Ini);
+		int RoundLost = sCareer.LostRound;
+		RoundLost = this.GetDisplayRound(RoundLost, sCareer.Is(SCareer.EFlag.e_WildCard), c, tourBnk, false, 0, sCareer.Is(SCareer.EFlag.e_UTS));
+		section.SetValue("LostRound", (double)RoundLost, CToo.m_Ini);
 		section.SetValue("TrnBnkNum", (double)sCareer.TournamentBnk, CToo.m_Ini);
 		section.SetValue("TrnQualif", (double)((!sCareer.Is(SCareer.EFlag.e_WildCard)) ? 0 : 1), CToo.m_Ini);
 		if (sCategory.TypeNum == CWorldTour.ECatType.e_Davis)
@@ -712,13 +712,13 @@ internal partial class CWorldTour
 		}
 		section.SetValue("EntryPoints", (double)sCareer.Points[(int)((sbyte)tour)][0], CToo.m_Ini);
 		section.SetValue("RacePoints", (double)sCareer.Points[(int)((sbyte)tour)][1], CToo.m_Ini);
-		bool b = sCareer.Is((tour == ETour.e_Tour_Pro) ? SCareer.EFlag.e_CountedEntry : SCareer.EFlag.e_JuniorCountedEntry, (ERank)rank);
-		section.SetValue("Counted", (double)((!b) ? -1 : 0), CToo.m_Ini);
+		bool Counted = sCareer.Is((tour == ETour.e_Tour_Pro) ? SCareer.EFlag.e_CountedEntry : SCareer.EFlag.e_JuniorCountedEntry, (ERank)rank);
+		section.SetValue("Counted", (double)((!Counted) ? -1 : 0), CToo.m_Ini);
 		section.SetValue("Prize", (double)sCareer.Gain, CToo.m_Ini);
 		section.SetValue("PrizeF", CToo.FormatNumber(sCareer.Gain, " $"), CToo.m_Ini);
 		section.SetValue("Forced", (double)((!sCareer.Is(SCareer.EFlag.e_WildCard) && sCategory.ForcedRank) ? 1 : -1), CToo.m_Ini);
 		section.SetValue("Junior", sCategory.Tour == ETour.e_Tour_Junior, CToo.m_Ini);
-		if (num3 == 1)
+		if (c == 1)
 		{
 			if (sCareer.Partner != -1)
 			{

@@ -10,13 +10,13 @@ internal partial class CWorldTour
 		int num;
 		int num2;
 		int index;
-		int num3 = 52;
-		float @float = CToo.m_Ini.GetFloat(this.m_RankingEntry[this.m_Wind], "InitPointCoeff", 0.222f);
-		float float2 = CToo.m_Ini.GetFloat(this.m_RankingEntry[this.m_Wind], "InitPointDivAdd", 5f);
-		float float3 = CToo.m_Ini.GetFloat(this.m_RankingEntry[this.m_Wind], "InitPointJuniorX", 0.25f);
+		int FirstMastersWeek = 52;
+		float InitPointCoeff = CToo.m_Ini.GetFloat(this.m_RankingEntry[this.m_Wind], "InitPointCoeff", 0.222f);
+		float InitPointDivAdd = CToo.m_Ini.GetFloat(this.m_RankingEntry[this.m_Wind], "InitPointDivAdd", 5f);
+		float InitPointJuniorX = CToo.m_Ini.GetFloat(this.m_RankingEntry[this.m_Wind], "InitPointJuniorX", 0.25f);
 		int currentYear = this.m_Global.GetCurrentYear();
 		CWorldTour.m_TmpRandom.SetSeed(this.m_Global.GameSID, 613566701u, 858993401u);
-		int num4 = 0;
+		int NbJunior = 0;
 		if (!ForHuman)
 		{
 			num = 0;
@@ -27,16 +27,16 @@ internal partial class CWorldTour
 				if (playerBnk.Junior)
 				{
 					SPlayerTour playerTour = this.GetPlayerTour(playerBnk.TourNum);
-					int num5 = (int)playerBnk.GetYearRanking(currentYear - playerBnk.Date[4] - 1, false, true);
-					int num6 = (num5 == 30000 || num5 == -1) ? 0 : (this.m_NbPlayerActive - num5);
-					playerTour.Compet[0].Rank[1][0].TotalPoint = (ushort)num6;
-					this.SetBaseSort(ETour.e_Tour_Junior, num4++, 0, 0, playerBnk.TourNum);
+					int LastYearRank = (int)playerBnk.GetYearRanking(currentYear - playerBnk.Date[4] - 1, false, true);
+					int JuniorPoint = (LastYearRank == 30000 || LastYearRank == -1) ? 0 : (this.m_NbPlayerActive - LastYearRank);
+					playerTour.Compet[0].Rank[1][0].TotalPoint = (ushort)JuniorPoint;
+					this.SetBaseSort(ETour.e_Tour_Junior, NbJunior++, 0, 0, playerBnk.TourNum);
 				}
 			}
-			CAssert.Check(num4 == this.m_NbActiveJunior, string.Empty);
+			CAssert.Check(NbJunior == this.m_NbActiveJunior, string.Empty);
 			this.BubbleSortRank(ETour.e_Tour_Junior, 0, 0, null);
 		}
-		SCareer[] array = CArrayTe.NewSCareer(this.m_NbPlayerActive);
+		SCareer[] Week52Career = CArrayTe.NewSCareer(this.m_NbPlayerActive);
 		for (num2 = 0; num2 < 100; num2++)
 		{
 			CWorldTour.SCategory sCategory = this.m_Category[num2];
@@ -45,14 +45,14 @@ internal partial class CWorldTour
 				CWorldTour.STournamentBnk sTournamentBnk = sCategory.m_Next as CWorldTour.STournamentBnk;
 				while (sTournamentBnk != null)
 				{
-					num3 = Mathf.Min(sTournamentBnk.Week - 1, num3);
+					FirstMastersWeek = Mathf.Min(sTournamentBnk.Week - 1, FirstMastersWeek);
 					sTournamentBnk = (sTournamentBnk.m_Next as CWorldTour.STournamentBnk);
 				}
 			}
 		}
 		if (!ForHuman)
 		{
-			num4 = 0;
+			NbJunior = 0;
 			num = 0;
 			for (; num < this.m_NbPlayerActive; num++)
 			{
@@ -60,14 +60,14 @@ internal partial class CWorldTour
 				CAssert.Check(index != -1, string.Empty);
 				if (this.GetPlayerBnk(index).Junior)
 				{
-					index = this.m_SortedPlayer[0][num4++].r2p[1][0][0];
+					index = this.m_SortedPlayer[0][NbJunior++].r2p[1][0][0];
 					CAssert.Check(this.GetPlayerBnk(index).Junior, string.Empty);
 				}
 				CPlayerBnk playerBnk2 = this.GetPlayerBnk(index);
 				if (!this.IsHuman(index))
 				{
-					index = (int)(20000f * @float);
-					float v2;
+					index = (int)(20000f * InitPointCoeff);
+					float PlayerRank;
 					ETour tour;
 					if (playerBnk2.Junior)
 					{
@@ -75,8 +75,8 @@ internal partial class CWorldTour
 						{
 							continue;
 						}
-						v2 = (float)num4;
-						index = Mathf.RoundToInt((float)index * float3);
+						PlayerRank = (float)NbJunior;
+						index = Mathf.RoundToInt((float)index * InitPointJuniorX);
 						tour = (playerBnk2.Junior ? ETour.e_Tour_Junior : ETour.e_Tour_Pro);
 					}
 					else
@@ -85,26 +85,26 @@ internal partial class CWorldTour
 						{
 							continue;
 						}
-						v2 = playerBnk2.GetYearRanking(currentYear - playerBnk2.Date[4] - 1, false, true);
-						if (v2 == 30000f || v2 == -1f)
+						PlayerRank = playerBnk2.GetYearRanking(currentYear - playerBnk2.Date[4] - 1, false, true);
+						if (PlayerRank == 30000f || PlayerRank == -1f)
 						{
 							continue;
 						}
 						tour = (playerBnk2.Junior ? ETour.e_Tour_Junior : ETour.e_Tour_Pro);
 					}
-					int num7 = (int)((float)index / (Mathf.Floor(v2) + float2) * CMath.Squared(1f + v2 - Mathf.Floor(v2)));
-					float num8 = 40f;
+					int MaxPoint = (int)((float)index / (Mathf.Floor(PlayerRank) + InitPointDivAdd) * CMath.Squared(1f + PlayerRank - Mathf.Floor(PlayerRank)));
+					float PlayChance = 40f;
 					float singleDouble = playerBnk2.GetSingleDouble(currentYear - 1);
 					if (singleDouble > 0f)
 					{
-						num8 *= 1f - singleDouble;
-						index = (int)((float)num7 * (1f - singleDouble * 0.75f) + 0.5f);
+						PlayChance *= 1f - singleDouble;
+						index = (int)((float)MaxPoint * (1f - singleDouble * 0.75f) + 0.5f);
 					}
 					else
 					{
-						index = num7;
+						index = MaxPoint;
 					}
-					int num9 = (v2 < 150f) ? num3 : 48;
+					int NbPointWeek = (PlayerRank < 150f) ? FirstMastersWeek : 48;
 					num2 = CurrentWeek;
 					for (; num2 < 52; num2++)
 					{
@@ -113,30 +113,30 @@ internal partial class CWorldTour
 							playerBnk2.Career[k][num2].Clear();
 						}
 					}
-					num2 = 52 - num9;
+					num2 = 52 - NbPointWeek;
 					while (num2 < 52)
 					{
-						if (CWorldTour.m_TmpRandom.Get(100) < num8)
+						if (CWorldTour.m_TmpRandom.Get(100) < PlayChance)
 						{
-							SCareer sCareer = num2 + CurrentWeek == 52 ? array[num] : ((num2 + CurrentWeek < 52) ? playerBnk2.Career[0][num2 + CurrentWeek] : CWorldTour.m_TmpCareer);
-							sCareer.TournamentBnk = 0;
-							sCareer.LostRound = 0;
-							sCareer.Points[(int)tour][1] = (short)CWorldTour.m_TmpRandom.Get(index);
-							if (v2 >= 150f && sCareer.Points[(int)tour][1] <= 2)
+							SCareer SingleCareer = num2 + CurrentWeek == 52 ? Week52Career[num] : ((num2 + CurrentWeek < 52) ? playerBnk2.Career[0][num2 + CurrentWeek] : CWorldTour.m_TmpCareer);
+							SingleCareer.TournamentBnk = 0;
+							SingleCareer.LostRound = 0;
+							SingleCareer.Points[(int)tour][1] = (short)CWorldTour.m_TmpRandom.Get(index);
+							if (PlayerRank >= 150f && SingleCareer.Points[(int)tour][1] <= 2)
 							{
-								if (sCareer.Points[(int)tour][1] != 0)
+								if (SingleCareer.Points[(int)tour][1] != 0)
 								{
-									sCareer.Points[(int)tour][0] = (short)(CWorldTour.m_TmpRandom.Get((int)(sCareer.Points[(int)tour][1] - 1)) + 1);
-									sCareer.Points[(int)tour][1] = 0;
+									SingleCareer.Points[(int)tour][0] = (short)(CWorldTour.m_TmpRandom.Get((int)(SingleCareer.Points[(int)tour][1] - 1)) + 1);
+									SingleCareer.Points[(int)tour][1] = 0;
 								}
 								else
 								{
-									sCareer.Points[(int)tour][1] = (sCareer.Points[(int)tour][0] = 0);
+									SingleCareer.Points[(int)tour][1] = (SingleCareer.Points[(int)tour][0] = 0);
 								}
 							}
 							else
 							{
-								sCareer.Points[(int)tour][0] = sCareer.Points[(int)tour][1];
+								SingleCareer.Points[(int)tour][0] = SingleCareer.Points[(int)tour][1];
 							}
 						}
 						num2++;
@@ -146,42 +146,42 @@ internal partial class CWorldTour
 						switch (playerBnk2.Style)
 						{
 						case EPlayStyle.e_Defender:
-							num8 = 5f;
+							PlayChance = 5f;
 							break;
 						case EPlayStyle.e_PowerBaseliner:
-							num8 = 10f;
+							PlayChance = 10f;
 							break;
 						default:
-							num8 = 15f;
+							PlayChance = 15f;
 							break;
 						case EPlayStyle.e_Varied:
-							num8 = 30f;
+							PlayChance = 30f;
 							break;
 						case EPlayStyle.e_Volleyer:
-							num8 = 35f;
+							PlayChance = 35f;
 							break;
 						case EPlayStyle.e_Counter:
-							num8 = 20f;
+							PlayChance = 20f;
 							break;
 						}
-						num8 *= 1f + singleDouble;
-						index = (int)((float)num7 * (1f + singleDouble * 0.75f) + 0.5f);
+						PlayChance *= 1f + singleDouble;
+						index = (int)((float)MaxPoint * (1f + singleDouble * 0.75f) + 0.5f);
 					}
 					else
 					{
-						num8 = 40f;
-						index = num7;
+						PlayChance = 40f;
+						index = MaxPoint;
 					}
 					num2 = 0;
 					while (num2 < 46)
 					{
-						if (CWorldTour.m_TmpRandom.Get(100) < num8)
+						if (CWorldTour.m_TmpRandom.Get(100) < PlayChance)
 						{
-							SCareer ptr = num2 + CurrentWeek == 52 ? array[num] : ((num2 + CurrentWeek < 52) ? playerBnk2.Career[1][num2 + CurrentWeek] : CWorldTour.m_TmpCareer);
-							ptr.TournamentBnk = 0;
-							ptr.LostRound = 0;
-							ptr.Points[(int)tour][1] = (short)CWorldTour.m_TmpRandom.Get(index);
-							ptr.Points[(int)tour][0] = ptr.Points[(int)tour][1];
+							SCareer DoubleCareer = num2 + CurrentWeek == 52 ? Week52Career[num] : ((num2 + CurrentWeek < 52) ? playerBnk2.Career[1][num2 + CurrentWeek] : CWorldTour.m_TmpCareer);
+							DoubleCareer.TournamentBnk = 0;
+							DoubleCareer.LostRound = 0;
+							DoubleCareer.Points[(int)tour][1] = (short)CWorldTour.m_TmpRandom.Get(index);
+							DoubleCareer.Points[(int)tour][0] = DoubleCareer.Points[(int)tour][1];
 						}
 						num2++;
 					}
@@ -198,10 +198,10 @@ internal partial class CWorldTour
 					CWorldTour.STournamentBnk sTournamentBnk2 = sCategory2.m_Next as CWorldTour.STournamentBnk;
 					while (sTournamentBnk2 != null)
 					{
-						int num10 = CMath.Modulo(52 - sTournamentBnk2.Week - 1, 52);
+						int CareerWeek = CMath.Modulo(52 - sTournamentBnk2.Week - 1, 52);
 						if (sCategory2.TypeNum == CWorldTour.ECatType.e_Masters)
 						{
-							int num11 = sCategory2.Point[(int)sCategory2.Tour][0][0][0];
+							int WinnerPoint = sCategory2.Point[(int)sCategory2.Tour][0][0][0];
 							int bestPlayer = sTournamentBnk2.GetBestPlayer();
 							num = 0;
 							while (num < 8)
@@ -217,11 +217,11 @@ internal partial class CWorldTour
 											int yearRanking = (int)playerBnk3.GetYearRanking(currentYear - playerBnk3.Date[4] - 1, false, true);
 											if (yearRanking + (int)Mathf.Floor(Mathf.Max(0f, playerBnk3.GetSingleDouble(currentYear - 1) * 16f)) == num + 1 + bestPlayer && !this.GetPlayerTour(index).Human)
 											{
-												int num12 = 0;
-												if (num10 + CurrentWeek <= 52)
+												int c = 0;
+												if (CareerWeek + CurrentWeek <= 52)
 												{
-													SCareer sCareer2 = (num10 + CurrentWeek == 52) ? array[i] : playerBnk3.Career[num12][num10 + CurrentWeek];
-													sCareer2.Points[(int)sCategory2.Tour][1] = (short)(num11 * 5 / (4 * num + 3));
+													SCareer sCareer2 = (CareerWeek + CurrentWeek == 52) ? Week52Career[i] : playerBnk3.Career[c][CareerWeek + CurrentWeek];
+													sCareer2.Points[(int)sCategory2.Tour][1] = (short)(WinnerPoint * 5 / (4 * num + 3));
 													sCareer2.Points[(int)sCategory2.Tour][0] = sCareer2.Points[(int)sCategory2.Tour][1];
 													sCareer2.TournamentBnk = (short)sTournamentBnk2.Num;
 												}
@@ -232,17 +232,17 @@ internal partial class CWorldTour
 								num++;
 							}
 						}
-						else if (num10 != 0)
+						else if (CareerWeek != 0)
 						{
-							int num13 = sCategory2.Point[(int)sCategory2.Tour][0][0][0];
-							num4 = 0;
+							int WinnerPoint = sCategory2.Point[(int)sCategory2.Tour][0][0][0];
+							NbJunior = 0;
 							for (num = 0; num < this.m_NbPlayerActive; num++)
 							{
 								index = this.m_pActivePlayer[num];
 								CAssert.Check(index != -1, string.Empty);
 								if (!ForHuman && this.GetPlayerBnk(index).Junior)
 								{
-									index = this.m_SortedPlayer[0][num4++].r2p[1][0][0];
+									index = this.m_SortedPlayer[0][NbJunior++].r2p[1][0][0];
 									CAssert.Check(this.GetPlayerBnk(index).Junior, string.Empty);
 								}
 								CPlayerBnk playerBnk4 = this.GetPlayerBnk(index);
@@ -250,65 +250,65 @@ internal partial class CWorldTour
 								{
 									if (!(this.GetPlayerTour(index).Human ^ ForHuman))
 									{
-										int num14;
+										int PlayerRank;
 										if (playerBnk4.Junior)
 										{
 											if (playerBnk4.GetCurrentAge(false) == 14)
 											{
 												continue;
 											}
-											num14 = num4 + 8;
+											PlayerRank = NbJunior + 8;
 										}
 										else
 										{
-											num14 = (int)playerBnk4.GetYearRanking(currentYear - playerBnk4.Date[4] - 1, false, true);
-											if (num14 == 30000 || num14 == -1)
+											PlayerRank = (int)playerBnk4.GetYearRanking(currentYear - playerBnk4.Date[4] - 1, false, true);
+											if (PlayerRank == 30000 || PlayerRank == -1)
 											{
 												continue;
 											}
 										}
 										for (int j = 0; j < 2; j++)
 										{
-											SCareer sCareer3 = num10 + CurrentWeek == 52 ? array[num] : ((num10 + CurrentWeek < 52) ? playerBnk4.Career[j][num10 + CurrentWeek] : CWorldTour.m_TmpCareer);
-											SCareer sCareer4 = (sTournamentBnk2.NbWeek[0] == 1) ? sCareer3 : ((num10 - 1 + CurrentWeek == 52) ? array[num] : ((num10 - 1 + CurrentWeek < 52) ? playerBnk4.Career[j][num10 - 1 + CurrentWeek] : CWorldTour.m_TmpCareer));
-											int num15 = (int)Mathf.Max((int)sCareer3.Points[(int)sCategory2.Tour][1], (int)sCareer4.Points[(int)sCategory2.Tour][1]);
-											int num16 = num14;
-											float num17 = 40f;
+											SCareer sCareer3 = CareerWeek + CurrentWeek == 52 ? Week52Career[num] : ((CareerWeek + CurrentWeek < 52) ? playerBnk4.Career[j][CareerWeek + CurrentWeek] : CWorldTour.m_TmpCareer);
+											SCareer sCareer4 = (sTournamentBnk2.NbWeek[0] == 1) ? sCareer3 : ((CareerWeek - 1 + CurrentWeek == 52) ? Week52Career[num] : ((CareerWeek - 1 + CurrentWeek < 52) ? playerBnk4.Career[j][CareerWeek - 1 + CurrentWeek] : CWorldTour.m_TmpCareer));
+											int TrnPoint = (int)Mathf.Max((int)sCareer3.Points[(int)sCategory2.Tour][1], (int)sCareer4.Points[(int)sCategory2.Tour][1]);
+											int CompetRank = PlayerRank;
+											float PlayChance = 40f;
 											float singleDouble2 = playerBnk4.GetSingleDouble(currentYear - 1);
 											if (j == 0)
 											{
 												if (singleDouble2 > 0f)
 												{
-													num17 *= 1f - singleDouble2;
-													num16 += (int)(singleDouble2 * 100f);
+													PlayChance *= 1f - singleDouble2;
+													CompetRank += (int)(singleDouble2 * 100f);
 												}
 											}
 											else
 											{
 												if (singleDouble2 < 0f)
 												{
-													num17 *= 1f + singleDouble2;
-													num16 -= (int)(singleDouble2 * 100f);
+													PlayChance *= 1f + singleDouble2;
+													CompetRank -= (int)(singleDouble2 * 100f);
 												}
 											}
-											int num18 = (int)(CMath.Squared(CWorldTour.m_TmpRandom.Get()) * (float)num13 * 9f / (float)(num16 + 5) + 1f);
-											if (num15 <= num18 / 2)
+											int RandomPoint = (int)(CMath.Squared(CWorldTour.m_TmpRandom.Get()) * (float)WinnerPoint * 9f / (float)(CompetRank + 5) + 1f);
+											if (TrnPoint <= RandomPoint / 2)
 											{
-												num15 = num18;
+												TrnPoint = RandomPoint;
 											}
 											if (sTournamentBnk2.NbWeek[0] == 2)
 											{
 												sCareer4.Points[(int)sCategory2.Tour][1] = 0;
-												if (num16 < sTournamentBnk2.DirectDraw[j] * (j + 1))
+												if (CompetRank < sTournamentBnk2.DirectDraw[j] * (j + 1))
 												{
 													if (CWorldTour.m_TmpRandom.Get(100) < sTournamentBnk2.TopPresence * 100f)
 													{
-														sCareer4.Points[(int)sCategory2.Tour][1] = (short)num15;
+														sCareer4.Points[(int)sCategory2.Tour][1] = (short)TrnPoint;
 													}
 												}
-												else if (CWorldTour.m_TmpRandom.Get(100) < num17)
+												else if (CWorldTour.m_TmpRandom.Get(100) < PlayChance)
 												{
-													sCareer4.Points[(int)sCategory2.Tour][1] = (short)num15;
+													sCareer4.Points[(int)sCategory2.Tour][1] = (short)TrnPoint;
 												}
 												sCareer3.TournamentBnk = -1;
 												sCareer3.LostRound = 0;
@@ -356,22 +356,22 @@ internal partial class CWorldTour
 		this.ClearActivePlayerDb();
 		this.SetActivePlayers(CWorldTour.ESapMode.e_SAP_Loading, -1);
 		this.GiveRankingPointsForFakeYear(0, false);
-		foreach (CWorldTour.STournamentWeek[] array in this.m_TournamentOfWeek)
+		foreach (CWorldTour.STournamentWeek[] TrnOfWeek in this.m_TournamentOfWeek)
 		{
-			foreach (CWorldTour.STournamentWeek sTournamentWeek in array)
+			foreach (CWorldTour.STournamentWeek sTournamentWeek in TrnOfWeek)
 			{
 				sTournamentWeek.Clear();
 			}
 		}
-		foreach (CWorldTour.STournamentWeek[] array3 in this.m_TournamentOfNextWeek)
+		foreach (CWorldTour.STournamentWeek[] TrnOfNextWeek in this.m_TournamentOfNextWeek)
 		{
-			foreach (CWorldTour.STournamentWeek sTournamentWeek2 in array3)
+			foreach (CWorldTour.STournamentWeek sTournamentWeek2 in TrnOfNextWeek)
 			{
 				sTournamentWeek2.Clear();
 			}
 		}
 		int num2;
-		int num3;
+		int PlayerNum;
 		for (num2 = 0; num2 < CWorldTour.m_MaxYear; num2++)
 		{
 			if (this.m_pTournamentResultDb[num2] != null)
@@ -401,40 +401,40 @@ internal partial class CWorldTour
 			this.m_CanSave = false;
 			this.MakeTour(-1);
 			this.m_CanSave = true;
-			bool flag = false;
-			int num4 = 0;
-			for (; num4 < this.m_NbPlayerHuman; num4++)
+			bool AnyStartRank = false;
+			int HumanNum = 0;
+			for (; HumanNum < this.m_NbPlayerHuman; HumanNum++)
 			{
-				CPlayerBnk humanBnk = this.GetHumanBnk(num4, -1);
+				CPlayerBnk humanBnk = this.GetHumanBnk(HumanNum, -1);
 				if (humanBnk.StartRank != 30000)
 				{
-					flag = true;
-					int num5 = humanBnk.StartRank - 1;
-					for (int i = 0; i < num4; i++)
+					AnyStartRank = true;
+					int StartPos = humanBnk.StartRank - 1;
+					for (int i = 0; i < HumanNum; i++)
 					{
 						if (this.GetHumanBnk(i, -1).StartRank < humanBnk.StartRank)
 						{
-							num5--;
+							StartPos--;
 						}
 					}
-					num5 = Mathf.Clamp(num5, 0, this.m_NbPlayerActive - 1);
+					StartPos = Mathf.Clamp(StartPos, 0, this.m_NbPlayerActive - 1);
 					for (int j = 0; j < 2; j++)
 					{
-						num3 = this.m_SortedPlayer[0][num5].r2p[0][j][0];
-						int totalPoint = (int)this.GetPlayerTour(num3).Compet[j].Rank[0][0].TotalPoint;
-						int num6;
-						if (num5 != 0)
+						PlayerNum = this.m_SortedPlayer[0][StartPos].r2p[0][j][0];
+						int totalPoint = (int)this.GetPlayerTour(PlayerNum).Compet[j].Rank[0][0].TotalPoint;
+						int StartPoint;
+						if (StartPos != 0)
 						{
-							num3 = this.m_SortedPlayer[0][num5 - 1].r2p[0][j][0];
-							int totalPoint2 = (int)this.GetPlayerTour(num3).Compet[j].Rank[0][0].TotalPoint;
-							num6 = (totalPoint2 + totalPoint + 1 >> 1);
+							PlayerNum = this.m_SortedPlayer[0][StartPos - 1].r2p[0][j][0];
+							int totalPoint2 = (int)this.GetPlayerTour(PlayerNum).Compet[j].Rank[0][0].TotalPoint;
+							StartPoint = (totalPoint2 + totalPoint + 1 >> 1);
 						}
 						else
 						{
-							num6 = totalPoint;
+							StartPoint = totalPoint;
 							if (humanBnk.StartRank == 1)
 							{
-								num6 = (int)((float)num6 * 1.15f);
+								StartPoint = (int)((float)StartPoint * 1.15f);
 							}
 						}
 						if (this.m_GameMode == CWorldTour.EGameMode.e_Season)
@@ -442,11 +442,11 @@ internal partial class CWorldTour
 							float singleDouble = humanBnk.GetSingleDouble((int)(this.m_Global.StartYear + this.m_Global.YearIndex) - 1);
 							if (j == 0 && singleDouble > 0f)
 							{
-								num6 = (int)((float)num6 * (1f - singleDouble * 0.75f) * (1f - singleDouble));
+								StartPoint = (int)((float)StartPoint * (1f - singleDouble * 0.75f) * (1f - singleDouble));
 							}
 							else if (j == 1 && singleDouble < 0f)
 							{
-								num6 = (int)((float)num6 * (1f + singleDouble * 0.75f) * (1f + singleDouble));
+								StartPoint = (int)((float)StartPoint * (1f + singleDouble * 0.75f) * (1f + singleDouble));
 							}
 						}
 						int k = 0;
@@ -457,13 +457,13 @@ internal partial class CWorldTour
 							sCareer.LostRound = 0;
 							if (k == 14)
 							{
-								sCareer.Points[0][0] = (short)(num6 - num6 / 15 * 14);
+								sCareer.Points[0][0] = (short)(StartPoint - StartPoint / 15 * 14);
 							}
 							else
 							{
-								sCareer.Points[0][0] = (short)(num6 / 15);
+								sCareer.Points[0][0] = (short)(StartPoint / 15);
 							}
-							if (num5 <= 150)
+							if (StartPos <= 150)
 							{
 								sCareer.Points[0][1] = (short)((int)sCareer.Points[0][0] / 5);
 							}
@@ -471,28 +471,28 @@ internal partial class CWorldTour
 						}
 						SPlayerTour playerTour = this.GetPlayerTour(humanBnk.TourNum);
 						CWorldTour.SRank sRank = playerTour.Compet[j].Rank[0][0];
-						sRank.Pos = (short)num5;
+						sRank.Pos = (short)StartPos;
 					}
 				}
 			}
 			this.GiveRankingPointsForFakeYear(0, true);
-			if (flag)
+			if (AnyStartRank)
 			{
 				this.MakeRanking(CWorldTour.EUpdateDeltaPos.e_No);
 			}
 			for (num2 = 0; num2 < this.m_NbPlayerActive; num2++)
 			{
-				num3 = this.m_pActivePlayer[num2];
-				CAssert.Check(num3 != -1, string.Empty);
-				this.FlagPerformance(num3, true);
+				PlayerNum = this.m_pActivePlayer[num2];
+				CAssert.Check(PlayerNum != -1, string.Empty);
+				this.FlagPerformance(PlayerNum, true);
 				for (int k = 0; k < 2; k++)
 				{
-					CWorldTour.SCompetition ptr = this.GetPlayerTour(num3).Compet[k];
-					ptr.Reputation = this.m_Reputation[1] / (((float)ptr.Rank[0][0].Pos + this.m_Reputation[2]) * (1f - this.m_Reputation[0]));
-					ptr.BestRank = ptr.Rank[0][0].Pos;
+					CWorldTour.SCompetition pCompet = this.GetPlayerTour(PlayerNum).Compet[k];
+					pCompet.Reputation = this.m_Reputation[1] / (((float)pCompet.Rank[0][0].Pos + this.m_Reputation[2]) * (1f - this.m_Reputation[0]));
+					pCompet.BestRank = pCompet.Rank[0][0].Pos;
 					if (k == 1)
 					{
-						ptr.Reputation *= this.m_Reputation[4];
+						pCompet.Reputation *= this.m_Reputation[4];
 					}
 				}
 			}
@@ -509,14 +509,14 @@ internal partial class CWorldTour
 
 	internal void PrepareHumanMatch(int TrnOfWeek, CWorldTour.SMatch Match, int MatchIndexInRound, int c, bool SwapPlayer, int RealNbSet, int Ground, CWorldTour.EMatchPreview Preview, string Entry, bool Bronze)
 	{
-		int num = -1;
-		int[] array = new int[]
+		int HumanPlayer = -1;
+		int[] Players = new int[]
 		{
 			Match.Player[SwapPlayer ? 1 : 0],
 			Match.Player[SwapPlayer ? 0 : 1]
 		};
-		SPlayerTour playerTour = this.GetPlayerTour(array[0]);
-		SPlayerTour playerTour2 = this.GetPlayerTour(array[1]);
+		SPlayerTour playerTour = this.GetPlayerTour(Players[0]);
+		SPlayerTour playerTour2 = this.GetPlayerTour(Players[1]);
 		CWorldTour.STournamentWeek sTournamentWeek = this.m_TournamentOfWeek[TrnOfWeek][c];
 		CWorldTour.STournamentBnk tourBnk = this.GetTourBnk(sTournamentWeek.BnkNum);
 		CWorldTour.SCategory sCategory = this.m_Category[(int)tourBnk.Category];
@@ -541,8 +541,8 @@ internal partial class CWorldTour
 		if (sCategory.TypeNum == CWorldTour.ECatType.e_Davis)
 		{
 			CWorldTour.SDavisCup sDavisCup = this.m_Davis[CToo.Index(sTournamentWeek.Qualif)];
-			CPlayerBnk playerBnk = this.GetPlayerBnk(array[0]);
-			CPlayerBnk playerBnk2 = this.GetPlayerBnk(array[1]);
+			CPlayerBnk playerBnk = this.GetPlayerBnk(Players[0]);
+			CPlayerBnk playerBnk2 = this.GetPlayerBnk(Players[1]);
 			for (num2 = 0; num2 < 128; num2++)
 			{
 				ref CWorldTour.SDavisCup.STeam ptr = ref sDavisCup.Team[num2];
@@ -570,38 +570,38 @@ internal partial class CWorldTour
 			CToo.m_Ini.SetValue(this.m_pSection, "NbSet", (double)RealNbSet);
 		}
 		this.SetDisplayFlag(false, -1, 0);
-		int[] array2 = new int[2];
+		int[] SideRank = new int[2];
 		CArray.Fill<int>(this.m_PlayerInMenu, -1, -1);
 		for (num2 = 0; num2 < 2 + c * 2; num2++)
 		{
-			string text = this.m_pSection + "_p" + (char)(49 + num2);
-			int num4;
+			string PlayerSection = this.m_pSection + "_p" + (char)(49 + num2);
+			int PlayerNum;
 			if (c == 1)
 			{
-				int[] array3 = new int[]
+				int[] TeamPlayer = new int[]
 				{
-					array[num2 & 1],
+					Players[num2 & 1],
 					((num2 & 1) != 0) ? playerTour2.Partner[0] : playerTour.Partner[0]
 				};
-				if (this.IsHuman(array3[1]))
+				if (this.IsHuman(TeamPlayer[1]))
 				{
-					if (!this.IsHuman(array3[0]) || array3[0] > array3[1])
+					if (!this.IsHuman(TeamPlayer[0]) || TeamPlayer[0] > TeamPlayer[1])
 					{
-						CToo.Swap<int>(ref array3[0], ref array3[1]);
+						CToo.Swap<int>(ref TeamPlayer[0], ref TeamPlayer[1]);
 					}
 				}
-				num4 = array3[num2 >> 1];
+				PlayerNum = TeamPlayer[num2 >> 1];
 			}
 			else
 			{
-				num4 = array[num2];
+				PlayerNum = Players[num2];
 			}
-			SPlayerTour playerTour3 = this.GetPlayerTour(num4);
-			CPlayerBnk playerBnk3 = this.GetPlayerBnk(num4);
-			this.m_PlayerInMenu[num2] = num4;
-			CToo.m_Ini.SetValue(text, "TourNum", (double)num4);	// the court's player is this tour player (CPlayer.Load)
-			this.SetDisplayFlag(true, num4, 0);
-			if (this.IsHuman(num4))
+			SPlayerTour playerTour3 = this.GetPlayerTour(PlayerNum);
+			CPlayerBnk playerBnk3 = this.GetPlayerBnk(PlayerNum);
+			this.m_PlayerInMenu[num2] = PlayerNum;
+			CToo.m_Ini.SetValue(PlayerSection, "TourNum", (double)PlayerNum);	// the court's player is this tour player (CPlayer.Load)
+			this.SetDisplayFlag(true, PlayerNum, 0);
+			if (this.IsHuman(PlayerNum))
 			{
 				CCoach.SHumanExtra humanExtra = this.GetHumanExtra(playerTour3);
 				humanExtra.EnergyMode = 0;
@@ -611,42 +611,42 @@ internal partial class CWorldTour
 				}
 				if (c == 0)
 				{
-					this.GetHeadToHead(text, array[num2 ^ 1], playerTour3.HumanNum, sCategory.Tour, CWorldTour.EH2HMode.e_ForHumanMatch, null);
+					this.GetHeadToHead(PlayerSection, Players[num2 ^ 1], playerTour3.HumanNum, sCategory.Tour, CWorldTour.EH2HMode.e_ForHumanMatch, null);
 				}
 				else
 				{
-					CToo.m_Ini.SetValue(text, "H2H_NameS", -1.0);
+					CToo.m_Ini.SetValue(PlayerSection, "H2H_NameS", -1.0);
 				}
-				if (num == -1)
+				if (HumanPlayer == -1)
 				{
-					num = num4;
+					HumanPlayer = PlayerNum;
 				}
 			}
 			else if (c == 0)
 			{
 				if (this.m_HumanMatch == CWorldTour.EHumanMatch.e_CPU)
 				{
-					this.GetHeadToHead(text, num4, array[num2 ^ 1], sCategory.Tour, CWorldTour.EH2HMode.e_ForCpuMatch, null);
+					this.GetHeadToHead(PlayerSection, PlayerNum, Players[num2 ^ 1], sCategory.Tour, CWorldTour.EH2HMode.e_ForCpuMatch, null);
 				}
 				else
 				{
-					this.GetHeadToHead(text, num4, this.GetPlayerTour(array[num2 ^ 1]).HumanNum, sCategory.Tour, CWorldTour.EH2HMode.e_Normal, null);
+					this.GetHeadToHead(PlayerSection, PlayerNum, this.GetPlayerTour(Players[num2 ^ 1]).HumanNum, sCategory.Tour, CWorldTour.EH2HMode.e_Normal, null);
 				}
 			}
 			else
 			{
-				CToo.m_Ini.SetValue(text, "H2H_NameS", -1.0);
+				CToo.m_Ini.SetValue(PlayerSection, "H2H_NameS", -1.0);
 			}
 			playerBnk3.Rank = (short)(playerTour3.Compet[c].Rank[(int)sCategory.Tour][0].Pos + 1);
-			CToo.m_Ini.SetValue(text, "Seed", (double)playerTour3.Compet[c].Seed);
-			CToo.m_Ini.SetValue(text, "FormOfDay", (double)GetFormOfDay(playerBnk3, this.m_GoodDayRate, 0f));
+			CToo.m_Ini.SetValue(PlayerSection, "Seed", (double)playerTour3.Compet[c].Seed);
+			CToo.m_Ini.SetValue(PlayerSection, "FormOfDay", (double)GetFormOfDay(playerBnk3, this.m_GoodDayRate, 0f));
 			if (num2 >= 2)
 			{
-				array2[num2 & 1] = (array2[num2 & 1] + (int)playerBnk3.Rank) / 2;
+				SideRank[num2 & 1] = (SideRank[num2 & 1] + (int)playerBnk3.Rank) / 2;
 			}
 			else
 			{
-				array2[num2 & 1] = (int)playerBnk3.Rank;
+				SideRank[num2 & 1] = (int)playerBnk3.Rank;
 			}
 		}
 		if (sCategory.TypeNum == CWorldTour.ECatType.e_Davis)
@@ -672,30 +672,30 @@ internal partial class CWorldTour
 			{
 				if (c == 1)
 				{
-					array2[num2] -= ((int)(sTournamentWeek.Rank[0][0] + sTournamentWeek.Rank[0][1]) / 2 + bestPlayer) / 2;
+					SideRank[num2] -= ((int)(sTournamentWeek.Rank[0][0] + sTournamentWeek.Rank[0][1]) / 2 + bestPlayer) / 2;
 				}
 				else
 				{
-					array2[num2] -= (int)(sTournamentWeek.Rank[0][0] + bestPlayer) / 2;
+					SideRank[num2] -= (int)(sTournamentWeek.Rank[0][0] + bestPlayer) / 2;
 				}
-				int num5 = array[num2];
-				int seed = this.GetPlayerTour(num5).Compet[c].Seed;
+				int PlayerNum = Players[num2];
+				int seed = this.GetPlayerTour(PlayerNum).Compet[c].Seed;
 				if (seed >= 0)
 				{
-					array2[num2] = (array2[num2] + seed) / 2;
+					SideRank[num2] = (SideRank[num2] + seed) / 2;
 				}
 				num2++;
 			}
-			if (array2[0] < array2[1])
+			if (SideRank[0] < SideRank[1])
 			{
-				array2[1] = Mathf.Min(array2[1], array2[0] + 50);
+				SideRank[1] = Mathf.Min(SideRank[1], SideRank[0] + 50);
 			}
 			else
 			{
-				array2[0] = Mathf.Min(array2[0], array2[1] + 50);
+				SideRank[0] = Mathf.Min(SideRank[0], SideRank[1] + 50);
 			}
 			this.m_CrowdDensity = 0.4f + 3.6f / (float)(sTournamentWeek.Round + 5);
-			this.m_CrowdDensity *= Mathf.Lerp(0.9f + CToo.Random() * 0.1f, 0.4f + 30.6f / (float)Mathf.Max(51, array2[0] + array2[1] + 50), ((float)sTournamentWeek.Round - 1f) / ((float)sTournamentWeek.NbRound - 1f));
+			this.m_CrowdDensity *= Mathf.Lerp(0.9f + CToo.Random() * 0.1f, 0.4f + 30.6f / (float)Mathf.Max(51, SideRank[0] + SideRank[1] + 50), ((float)sTournamentWeek.Round - 1f) / ((float)sTournamentWeek.NbRound - 1f));
 			if (c == 1)
 			{
 				this.m_CrowdDensity *= 0.7f;
@@ -703,11 +703,11 @@ internal partial class CWorldTour
 		}
 		if (sCategory.TypeNum == CWorldTour.ECatType.e_Davis)
 		{
-			this.WaitForMenu(CWorldTour.EMenu.e_Menu_BoardDraw, TrnOfWeek, c, num, 1f, 0f, false);
+			this.WaitForMenu(CWorldTour.EMenu.e_Menu_BoardDraw, TrnOfWeek, c, HumanPlayer, 1f, 0f, false);
 		}
 		if (Preview == CWorldTour.EMatchPreview.e_MP_NoneOrRealTime)
 		{
-			this.WaitForMenu(CWorldTour.EMenu.e_Menu_ShowMatch, TrnOfWeek, c, num, 0f, 0f, false);
+			this.WaitForMenu(CWorldTour.EMenu.e_Menu_ShowMatch, TrnOfWeek, c, HumanPlayer, 0f, 0f, false);
 		}
 		else
 		{

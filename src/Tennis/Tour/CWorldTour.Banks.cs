@@ -20,66 +20,66 @@ internal partial class CWorldTour
 		this.m_NbModdedBase[(int)this.m_Wind] = 0;
 		if (this.m_Country[0].m_Name[(int)this.m_Wind] == null)
 		{
-			string text = TourTypeName("Ini/PlayerNames.ATP.txt");
-			string text2 = CTooFile.ReadAllFile(text, false);
+			string NamesFile = TourTypeName("Ini/PlayerNames.ATP.txt");
+			string NamesText = CTooFile.ReadAllFile(NamesFile, false);
 			for (int i = 0; i < this.m_NbCountry; i++)
 			{
 				this.m_Country[i].m_Name[(int)this.m_Wind] = new CWorldTour.SName[2][];
 			}
-			if (text2 != null)
+			if (NamesText != null)
 			{
-				int num = 0;
-				while (num >= 0 && num < text2.Length)
+				int LinePos = 0;
+				while (LinePos >= 0 && LinePos < NamesText.Length)
 				{
-					int num2 = num;
-					num = CToo.GoToNextLine(text2, num);
-					CAssert.Check(CToo.StartsWith(text2, ">>", num2), string.Empty);
-					num2 += 2;
-					string @string = text2.Substring(num2, 3);
-					num2 += 4;
-					int countryNum = this.GetCountryNum(@string, CWorldTour.EFindCountry.e_FC_Code3L, text);
-					CWorldTour.EName ename = (CToo.StartsWith(text2, "First", num2) ? CWorldTour.EName.e_N_First : CWorldTour.EName.e_N_Last);
+					int ReadPos = LinePos;
+					LinePos = CToo.GoToNextLine(NamesText, LinePos);
+					CAssert.Check(CToo.StartsWith(NamesText, ">>", ReadPos), string.Empty);
+					ReadPos += 2;
+					string CountryCode = NamesText.Substring(ReadPos, 3);
+					ReadPos += 4;
+					int countryNum = this.GetCountryNum(CountryCode, CWorldTour.EFindCountry.e_FC_Code3L, NamesFile);
+					CWorldTour.EName ename = (CToo.StartsWith(NamesText, "First", ReadPos) ? CWorldTour.EName.e_N_First : CWorldTour.EName.e_N_Last);
 					CWorldTour.CCountry ccountry = this.m_Country[countryNum];
-					int num3 = text2.IndexOf(">>", num2);
-					if (num3 < 0)
+					int BlockEnd = NamesText.IndexOf(">>", ReadPos);
+					if (BlockEnd < 0)
 					{
-						num3 = text2.Length;
+						BlockEnd = NamesText.Length;
 					}
 					if (ccountry.m_Name[(int)this.m_Wind][(int)ename] != null)
 					{
 						UnityEngine.Debug.LogWarningFormat("Country {0}-{1} is more than once in {2}\n", new object[]
 						{
-							@string,
-							text2,
-							text
+							CountryCode,
+							NamesText,
+							NamesFile
 						});
-						num = num3;
+						LinePos = BlockEnd;
 					}
 					else
 					{
-						int num4 = CToo.CountChar(text2, '\n', num, num3);
-						CWorldTour.SName[] array = new CWorldTour.SName[num4];
-						ccountry.m_Name[(int)this.m_Wind][(int)ename] = array;
-						int num5 = 0;
-						for (int j = 0; j < num4; j++)
+						int NbName = CToo.CountChar(NamesText, '\n', LinePos, BlockEnd);
+						CWorldTour.SName[] NameList = new CWorldTour.SName[NbName];
+						ccountry.m_Name[(int)this.m_Wind][(int)ename] = NameList;
+						int TotalIncidence = 0;
+						for (int j = 0; j < NbName; j++)
 						{
-							num2 = num;
-							num = CToo.GoToNextLine(text2, num);
-							char c = text2[num2];
+							ReadPos = LinePos;
+							LinePos = CToo.GoToNextLine(NamesText, LinePos);
+							char c = NamesText[ReadPos];
 							if (c >= '0' && c <= '9')
 							{
-								array[j].Incidence = (short)CToo.ParseInt(text2, num2);
-								num2 = text2.IndexOf('>', num2) + 1;
+								NameList[j].Incidence = (short)CToo.ParseInt(NamesText, ReadPos);
+								ReadPos = NamesText.IndexOf('>', ReadPos) + 1;
 							}
 							else
 							{
-								array[j].Incidence = 1;
+								NameList[j].Incidence = 1;
 							}
-							array[j].Name = CToo.GetLine(text2, ref num2, true, '\uffff');
-							num5 += (int)array[j].Incidence;
+							NameList[j].Name = CToo.GetLine(NamesText, ref ReadPos, true, '\uffff');
+							TotalIncidence += (int)NameList[j].Incidence;
 						}
-						ccountry.m_NameIndicence[(int)this.m_Wind][(int)ename] = num5;
-						num = num3;
+						ccountry.m_NameIndicence[(int)this.m_Wind][(int)ename] = TotalIncidence;
+						LinePos = BlockEnd;
 					}
 				}
 				for (int k = 0; k < this.m_NbCountry; k++)
@@ -126,11 +126,11 @@ internal partial class CWorldTour
 		}
 		this.SortTournament(CWorldTour.ETournamentSort.e_TrnS_Week);
 		this.m_Davis[0].NbRound = 0;
-		int num6 = 1;
+		int SlamNum = 1;
 		for (int m = 0; m < this.m_NbTournament; m++)
 		{
 			int num7;
-			int num8;
+			int MaxNbRound;
 			CWorldTour.STournamentBnk tourBnk = this.GetTourBnk(m);
 			CWorldTour.SCategory scategory = this.m_Category[(int)tourBnk.Category];
 			tourBnk.AddAfter(scategory);
@@ -146,7 +146,7 @@ internal partial class CWorldTour
 			}
 			else if (scategory.Tour == 0 && scategory.TypeNum == CWorldTour.ECatType.e_Slam)
 			{
-				tourBnk.DavisRound = (sbyte)(num6++);
+				tourBnk.DavisRound = (sbyte)(SlamNum++);
 			}
 			for (int k = 0; k < 2; k++)
 			{
@@ -175,21 +175,21 @@ internal partial class CWorldTour
 				{
 					if (l == 1)
 					{
-						num8 = Mathf.Max((int)scategory.Qualif[0].NbRound, (int)scategory.Qualif[1].NbRound);
+						MaxNbRound = Mathf.Max((int)scategory.Qualif[0].NbRound, (int)scategory.Qualif[1].NbRound);
 					}
 					else
 					{
-						num8 = Mathf.Max((int)tourBnk.NbRound[0], (int)tourBnk.NbRound[1]);
+						MaxNbRound = Mathf.Max((int)tourBnk.NbRound[0], (int)tourBnk.NbRound[1]);
 					}
-					tourBnk.NbWeek[l] = (byte)((num8 + 6 - 1) / 6);
+					tourBnk.NbWeek[l] = (byte)((MaxNbRound + 6 - 1) / 6);
 				}
 			}
-			num8 = Mathf.Max((int)tourBnk.NbRound[0], (int)tourBnk.NbRound[1]);
+			MaxNbRound = Mathf.Max((int)tourBnk.NbRound[0], (int)tourBnk.NbRound[1]);
 			for (num7 = 0; num7 < 8; num7++)
 			{
 				if (tourBnk.GainQualif[num7] < 0)
 				{
-					tourBnk.GainQualif[num7] = (tourBnk.Gain[num8] >> num7 + 1);
+					tourBnk.GainQualif[num7] = (tourBnk.Gain[MaxNbRound] >> num7 + 1);
 				}
 			}
 		}
@@ -221,12 +221,12 @@ internal partial class CWorldTour
 		this.m_MaxActivePlayerAll[(int)this.m_Wind] = this.m_MaxActivePlayer;
 		this.m_NbPlayerBnkAll[(int)this.m_Wind] = this.m_NbPlayerBnk;
 		this.m_TourBnkAll[(int)this.m_Wind] = this.m_TourBnk;
-		int num9 = this.CountModdedBases();
-		if (num9 > 0)
+		int NbModded = this.CountModdedBases();
+		if (NbModded > 0)
 		{
 			UnityEngine.Debug.LogFormat("\t{0:D} Tour Base(s) Modded\n", new object[]
 			{
-				num9
+				NbModded
 			});
 		}
 		else
@@ -308,78 +308,78 @@ internal partial class CWorldTour
 				return (int)pBnkTrn.QualifDraw[c];
 			}
 		}
-		int num = (1 << NbRound) - 1;
+		int RoundMask = (1 << NbRound) - 1;
 		if (QualifDraw < 0)
 		{
 			CAssert.Check(pBnkTrn != null, string.Empty);
-			int num2 = (int)pBnkTrn.Draw[c];
-			return (num2 >> -QualifDraw - 1) + num & ~num;
+			int DrawSize = (int)pBnkTrn.Draw[c];
+			return (DrawSize >> -QualifDraw - 1) + RoundMask & ~RoundMask;
 		}
-		return QualifDraw + (1 << NbRound) - 1 & ~num;
+		return QualifDraw + (1 << NbRound) - 1 & ~RoundMask;
 	}
 
 	internal void InitTournamentDbHeader()
 	{
-		for (int num = 0; num < this.m_NbTournament; num++)
+		for (int BnkNum = 0; BnkNum < this.m_NbTournament; BnkNum++)
 		{
-			CWorldTour.STournamentBnk tourBnk = this.GetTourBnk(num);
+			CWorldTour.STournamentBnk tourBnk = this.GetTourBnk(BnkNum);
 			CWorldTour.SCategory scategory = this.m_Category[(int)tourBnk.Category];
 			for (int f = 0; f < 2; f++)
 			{
-				for (int num2 = 0; num2 < 2; num2++)
+				for (int Stage = 0; Stage < 2; Stage++)
 				{
-					CWorldTour.STournamentDbHeader stournamentDbHeader = tourBnk.DbHeader[f][num2];
+					CWorldTour.STournamentDbHeader stournamentDbHeader = tourBnk.DbHeader[f][Stage];
 					if (scategory.TypeNum == CWorldTour.ECatType.e_Davis)
 					{
-						if (num2 != 0 && this.m_Davis[0].NbRound - (int)tourBnk.DavisRound > (int)scategory.Qualif[0].NbRound)
+						if (Stage != 0 && this.m_Davis[0].NbRound - (int)tourBnk.DavisRound > (int)scategory.Qualif[0].NbRound)
 						{
 							continue;
 						}
 					}
-					else if ((num2 != 0 && scategory.Qualif[f].Draw == 0) || (num2 == 0 && tourBnk.NbRound[f] == 0))
+					else if ((Stage != 0 && scategory.Qualif[f].Draw == 0) || (Stage == 0 && tourBnk.NbRound[f] == 0))
 					{
 						continue;
 					}
-					stournamentDbHeader.NbSet[0] = (byte)((num2 == 0 || scategory.TypeNum == CWorldTour.ECatType.e_Davis) ? ((int)scategory.NbSetRound) : 2);
-					stournamentDbHeader.NbSet[1] = (byte)((num2 == 0 || scategory.TypeNum == CWorldTour.ECatType.e_Davis) ? ((int)scategory.NbSetFinal) : 2);
+					stournamentDbHeader.NbSet[0] = (byte)((Stage == 0 || scategory.TypeNum == CWorldTour.ECatType.e_Davis) ? ((int)scategory.NbSetRound) : 2);
+					stournamentDbHeader.NbSet[1] = (byte)((Stage == 0 || scategory.TypeNum == CWorldTour.ECatType.e_Davis) ? ((int)scategory.NbSetFinal) : 2);
 					if (scategory.TypeNum == CWorldTour.ECatType.e_Davis)
 					{
-						CWorldTour.SDavisCup sdavisCup = this.m_Davis[num2];
+						CWorldTour.SDavisCup sdavisCup = this.m_Davis[Stage];
 						stournamentDbHeader.NbRound = 1;
-						int num3 = sdavisCup.NbTeam >> 1;
-						num3 *= ((f == 0) ? 4 : 1);
-						if (num2 != 0 && (int)tourBnk.DavisRound < (int)this.m_Category[(int)tourBnk.Category].Qualif[0].NbRound)
+						int NbFirstRoundMatch = sdavisCup.NbTeam >> 1;
+						NbFirstRoundMatch *= ((f == 0) ? 4 : 1);
+						if (Stage != 0 && (int)tourBnk.DavisRound < (int)this.m_Category[(int)tourBnk.Category].Qualif[0].NbRound)
 						{
-							num3 >>= 1;
+							NbFirstRoundMatch >>= 1;
 						}
-						stournamentDbHeader.NbPlayer = (byte)(num3 * 2 >> (int)tourBnk.DavisRound - num2);
+						stournamentDbHeader.NbPlayer = (byte)(NbFirstRoundMatch * 2 >> (int)tourBnk.DavisRound - Stage);
 						stournamentDbHeader.NbMatch = (byte)((int)stournamentDbHeader.NbPlayer >> 1);
 						stournamentDbHeader.NbSubDraw = (byte)((int)stournamentDbHeader.NbMatch / ((f == 0) ? 4 : 1));
 						stournamentDbHeader.NbWinner = (byte)((int)stournamentDbHeader.NbPlayer >> (int)stournamentDbHeader.NbRound);
-						int num4 = 0;
-						int num5 = 0;
-						while (num4 <= (int)stournamentDbHeader.NbRound)
+						int Round = 0;
+						int MatchOffset = 0;
+						while (Round <= (int)stournamentDbHeader.NbRound)
 						{
-							stournamentDbHeader.RoundToMatch[num4] = (byte)num5;
-							num5 += (int)stournamentDbHeader.NbMatch >> num4;
-							num4++;
+							stournamentDbHeader.RoundToMatch[Round] = (byte)MatchOffset;
+							MatchOffset += (int)stournamentDbHeader.NbMatch >> Round;
+							Round++;
 						}
 					}
 					else
 					{
-						int num6 = 0;
+						int NbFirstRoundMatch = 0;
 						stournamentDbHeader.NbSubDraw = 1;
-						if (num2 != 0)
+						if (Stage != 0)
 						{
 							stournamentDbHeader.NbRound = (sbyte)scategory.Qualif[f].NbRound;
 							stournamentDbHeader.NbPlayer = (byte)this.GetQualifDraw(scategory.Qualif[f].Draw, (int)scategory.Qualif[f].NbRound, f, tourBnk);
-							num6 = (int)stournamentDbHeader.NbPlayer >> 1;
+							NbFirstRoundMatch = (int)stournamentDbHeader.NbPlayer >> 1;
 							stournamentDbHeader.NbMatch = 0;
-							int num7 = 0;
-							while (num7 < (int)stournamentDbHeader.NbRound)
+							int Round = 0;
+							while (Round < (int)stournamentDbHeader.NbRound)
 							{
-								stournamentDbHeader.NbMatch += (byte)(num6 >> num7);
-								num7++;
+								stournamentDbHeader.NbMatch += (byte)(NbFirstRoundMatch >> Round);
+								Round++;
 							}
 							stournamentDbHeader.NbWinner = (byte)((int)stournamentDbHeader.NbPlayer >> (int)stournamentDbHeader.NbRound);
 						}
@@ -391,21 +391,21 @@ internal partial class CWorldTour
 							{
 								stournamentDbHeader.NbPlayer = (byte)tourBnk.Draw[f];
 								stournamentDbHeader.NbMatch = (byte)((int)stournamentDbHeader.NbPlayer / 2 * ((int)stournamentDbHeader.NbPlayer / 2 - 1) + 3);
-								int num4 = 0;
-								int num5 = 0;
-								while (num4 < (int)tourBnk.Draw[f] / 2 - 1)
+								int Round = 0;
+								int MatchOffset = 0;
+								while (Round < (int)tourBnk.Draw[f] / 2 - 1)
 								{
-									stournamentDbHeader.RoundToMatch[num4] = (byte)num5;
-									num5 += (int)tourBnk.Draw[f] / 2;
-									num4++;
+									stournamentDbHeader.RoundToMatch[Round] = (byte)MatchOffset;
+									MatchOffset += (int)tourBnk.Draw[f] / 2;
+									Round++;
 								}
-								int num7 = num4;
-								num4 = 0;
-								while (num4 < (int)stournamentDbHeader.NbRound)
+								int NbShareRound = Round;
+								Round = 0;
+								while (Round < (int)stournamentDbHeader.NbRound)
 								{
-									stournamentDbHeader.RoundToMatch[num4 + num7] = (byte)num5;
-									num5 += 1 << (int)stournamentDbHeader.NbRound - num4 - 2;
-									num4++;
+									stournamentDbHeader.RoundToMatch[Round + NbShareRound] = (byte)MatchOffset;
+									MatchOffset += 1 << (int)stournamentDbHeader.NbRound - Round - 2;
+									Round++;
 								}
 								stournamentDbHeader.NbRound += (sbyte)((int)tourBnk.Draw[f] / 2 - 2);
 							}
@@ -413,81 +413,81 @@ internal partial class CWorldTour
 							{
 								stournamentDbHeader.NbPlayer = (byte)(1 << (int)stournamentDbHeader.NbRound);
 								stournamentDbHeader.NbMatch = (byte)((1 << (int)stournamentDbHeader.NbRound) - 1);
-								num6 = (int)((byte)(1 << (int)stournamentDbHeader.NbRound - 1));
+								NbFirstRoundMatch = (int)((byte)(1 << (int)stournamentDbHeader.NbRound - 1));
 							}
 						}
 						if (scategory.TypeNum != CWorldTour.ECatType.e_Masters)
 						{
-							int num4 = 0;
-							int num5 = 0;
-							while (num4 <= (int)stournamentDbHeader.NbRound)
+							int Round = 0;
+							int MatchOffset = 0;
+							while (Round <= (int)stournamentDbHeader.NbRound)
 							{
-								stournamentDbHeader.RoundToMatch[num4] = (byte)num5;
-								num5 += num6 >> num4;
-								if (scategory.TypeNum == CWorldTour.ECatType.e_Olympics && num2 == 0 && num4 == (int)stournamentDbHeader.NbRound - 1)
+								stournamentDbHeader.RoundToMatch[Round] = (byte)MatchOffset;
+								MatchOffset += NbFirstRoundMatch >> Round;
+								if (scategory.TypeNum == CWorldTour.ECatType.e_Olympics && Stage == 0 && Round == (int)stournamentDbHeader.NbRound - 1)
 								{
-									num5++;
+									MatchOffset++;
 								}
-								num4++;
+								Round++;
 							}
-							if (scategory.TypeNum == CWorldTour.ECatType.e_Olympics && num2 == 0)
+							if (scategory.TypeNum == CWorldTour.ECatType.e_Olympics && Stage == 0)
 							{
 								stournamentDbHeader.NbWinner += 1;
 								stournamentDbHeader.NbMatch += (byte)1;
 							}
 						}
 					}
-					for (int num4 = 0; num4 < 2; num4++)
+					for (int i = 0; i < 2; i++)
 					{
-						stournamentDbHeader.NbSet[num4] = (byte)(((int)stournamentDbHeader.NbSet[num4] << 1) - 1);
+						stournamentDbHeader.NbSet[i] = (byte)(((int)stournamentDbHeader.NbSet[i] << 1) - 1);
 					}
-					int num8 = 0;
+					int ByteOffset = 0;
 					stournamentDbHeader.SizeFinal = (stournamentDbHeader.SizeMatch = 0);
-					if (num2 == 0 && scategory.TypeNum != CWorldTour.ECatType.e_Davis)
+					if (Stage == 0 && scategory.TypeNum != CWorldTour.ECatType.e_Davis)
 					{
-						stournamentDbHeader.OffsetLastDirectAcceptance = (short)num8;
-						num8 += 2;
+						stournamentDbHeader.OffsetLastDirectAcceptance = (short)ByteOffset;
+						ByteOffset += 2;
 					}
 					else
 					{
 						stournamentDbHeader.OffsetLastDirectAcceptance = -1;
 					}
-					stournamentDbHeader.OffsetPlayer = (short)num8;
-					num8 += 2 * (int)stournamentDbHeader.NbPlayer;
-					stournamentDbHeader.OffsetSeed = (short)num8;
-					num8 += 2 * (int)stournamentDbHeader.NbPlayer;
+					stournamentDbHeader.OffsetPlayer = (short)ByteOffset;
+					ByteOffset += 2 * (int)stournamentDbHeader.NbPlayer;
+					stournamentDbHeader.OffsetSeed = (short)ByteOffset;
+					ByteOffset += 2 * (int)stournamentDbHeader.NbPlayer;
 					if (f == 1)
 					{
-						stournamentDbHeader.OffsetPartner = (short)num8;
-						num8 += 2 * (int)stournamentDbHeader.NbPlayer;
+						stournamentDbHeader.OffsetPartner = (short)ByteOffset;
+						ByteOffset += 2 * (int)stournamentDbHeader.NbPlayer;
 					}
 					if (scategory.TypeNum == CWorldTour.ECatType.e_Davis)
 					{
-						stournamentDbHeader.OffsetGround = (short)num8;
+						stournamentDbHeader.OffsetGround = (short)ByteOffset;
 						if (this.m_BankVersion[(int)this.m_Wind] == 1)
 						{
-							num8 += 128;
+							ByteOffset += 128;
 						}
 						else
 						{
-							num8 += 384;
+							ByteOffset += 384;
 						}
 					}
 					if (scategory.TypeNum == CWorldTour.ECatType.e_Masters)
 					{
-						stournamentDbHeader.OffsetPlayerMaster = (short)num8;
-						num8 += 2 * ((int)stournamentDbHeader.NbMatch * 2 - (int)stournamentDbHeader.NbPlayer);
-						stournamentDbHeader.OffsetMasterResult = (short)num8;
-						num8 += CWorldTour.SMasterResult.GetSize() * (int)stournamentDbHeader.NbPlayer;
+						stournamentDbHeader.OffsetPlayerMaster = (short)ByteOffset;
+						ByteOffset += 2 * ((int)stournamentDbHeader.NbMatch * 2 - (int)stournamentDbHeader.NbPlayer);
+						stournamentDbHeader.OffsetMasterResult = (short)ByteOffset;
+						ByteOffset += CWorldTour.SMasterResult.GetSize() * (int)stournamentDbHeader.NbPlayer;
 					}
-					stournamentDbHeader.OffsetWinner = (short)num8;
-					num8 += 2 * (int)stournamentDbHeader.NbWinner;
-					num8 += 4;
-					stournamentDbHeader.TrnDbSize = (short)num8;
+					stournamentDbHeader.OffsetWinner = (short)ByteOffset;
+					ByteOffset += 2 * (int)stournamentDbHeader.NbWinner;
+					ByteOffset += 4;
+					stournamentDbHeader.TrnDbSize = (short)ByteOffset;
 					stournamentDbHeader.SizeMatch += (short)CWorldTour.SMatch.GetSize();
 					stournamentDbHeader.SizeFinal = stournamentDbHeader.SizeMatch;
 					stournamentDbHeader.SizeMatch += (short)(3 * (int)stournamentDbHeader.NbSet[0]);
-					if (num2 != 0)
+					if (Stage != 0)
 					{
 						stournamentDbHeader.SizeFinal = stournamentDbHeader.SizeMatch;
 					}
@@ -495,9 +495,9 @@ internal partial class CWorldTour
 					{
 						stournamentDbHeader.SizeFinal += 30;
 					}
-					stournamentDbHeader.OffsetMatchDb = (short)num8;
-					num8 += (int)stournamentDbHeader.SizeMatch * ((int)stournamentDbHeader.NbMatch - (int)stournamentDbHeader.NbWinner) + (int)stournamentDbHeader.SizeFinal * (int)stournamentDbHeader.NbWinner;
-					stournamentDbHeader.SizePerYear = (uint)num8;
+					stournamentDbHeader.OffsetMatchDb = (short)ByteOffset;
+					ByteOffset += (int)stournamentDbHeader.SizeMatch * ((int)stournamentDbHeader.NbMatch - (int)stournamentDbHeader.NbWinner) + (int)stournamentDbHeader.SizeFinal * (int)stournamentDbHeader.NbWinner;
+					stournamentDbHeader.SizePerYear = (uint)ByteOffset;
 				}
 			}
 		}
@@ -524,9 +524,9 @@ internal partial class CWorldTour
 		NbYear = Mathf.Min(NbYear, CWorldTour.m_MaxYear - (RealYear - StartYear));
 		for (int i = 0; i < NbYear; i++)
 		{
-			int num = RealYear + i - StartYear;
-			int num2 = 0;
-			pCrc[num] = 0UL;
+			int YearIndex = RealYear + i - StartYear;
+			int ByteOffset = 0;
+			pCrc[YearIndex] = 0UL;
 			for (int j = 0; j < this.m_NbTournamentAll[Wta]; j++)
 			{
 				CWorldTour.STournamentBnk stournamentBnk = this.m_TourBnkAll[Wta][j];
@@ -538,7 +538,7 @@ internal partial class CWorldTour
 						{
 							for (int l = 0; l < 2; l++)
 							{
-								stournamentBnk.DbHeader[k][l].Offset[num] = -1;
+								stournamentBnk.DbHeader[k][l].Offset[YearIndex] = -1;
 							}
 						}
 					}
@@ -564,18 +564,18 @@ internal partial class CWorldTour
 							}
 							if (SaveOffset)
 							{
-								stournamentDbHeader.Offset[num] = num2;
+								stournamentDbHeader.Offset[YearIndex] = ByteOffset;
 							}
-							num2 += (int)stournamentDbHeader.SizePerYear;
+							ByteOffset += (int)stournamentDbHeader.SizePerYear;
 							CWorldTour.m_Crc[0] = stournamentDbHeader.SizePerYear;
 							CWorldTour.m_Crc[1] = (uint)stournamentDbHeader.SizeMatch;
 							CWorldTour.m_Crc[2] = stournamentDbHeader.NbMatch;
 							CWorldTour.m_Crc[3] = stournamentDbHeader.NbPlayer;
 							for (int m = 0; m < CWorldTour.m_Crc.Length; m++)
 							{
-								uint num3 = (uint)(pCrc[num] >> 63 & 1UL);
-								pCrc[num] = pCrc[num] << 1;
-								pCrc[num] += num3 + CWorldTour.m_Crc[m];
+								uint TopBit = (uint)(pCrc[YearIndex] >> 63 & 1UL);
+								pCrc[YearIndex] = pCrc[YearIndex] << 1;
+								pCrc[YearIndex] += TopBit + CWorldTour.m_Crc[m];
 							}
 						}
 					}
@@ -583,18 +583,18 @@ internal partial class CWorldTour
 			}
 			if (SaveOffset)
 			{
-				uint num4 = (uint)(pCrc[num] >> 32);
-				uint num3 = (uint)pCrc[num];
+				uint CrcHigh = (uint)(pCrc[YearIndex] >> 32);
+				uint CrcLow = (uint)pCrc[YearIndex];
 				UnityEngine.Debug.LogFormat("\tTournamentDb Size for Year {0:D} = {1:D} KB; CRC = 0x{2:X8}{3:X8}\n", new object[]
 				{
-					StartYear + num,
-					num2 / 1024,
-					num4,
-					num3
+					StartYear + YearIndex,
+					ByteOffset / 1024,
+					CrcHigh,
+					CrcLow
 				});
-				if (this.m_pTournamentResultDb[num] == null || num2 != this.m_pTournamentResultDb[num].m_Buffer.Length)
+				if (this.m_pTournamentResultDb[YearIndex] == null || ByteOffset != this.m_pTournamentResultDb[YearIndex].m_Buffer.Length)
 				{
-					this.m_pTournamentResultDb[num] = new CByteBuffer(num2, -1);
+					this.m_pTournamentResultDb[YearIndex] = new CByteBuffer(ByteOffset, -1);
 				}
 			}
 		}
@@ -651,13 +651,13 @@ internal partial class CWorldTour
 			this.m_H2hDetailCache[i].Player[1] = (this.m_H2hDetailCache[i].Player[0] = -1);
 		}
 		this.m_MenuCareerPlayerNum = -1;
-		bool flag = Version != -1 && Version != (int)this.m_BankVersion[CToo.Index(Wta)];
-		if (!flag && Wta == this.m_WTA && this.m_PlayerTour != null)
+		bool VersionChanged = Version != -1 && Version != (int)this.m_BankVersion[CToo.Index(Wta)];
+		if (!VersionChanged && Wta == this.m_WTA && this.m_PlayerTour != null)
 		{
 			return;
 		}
 		this.m_WTA = Wta;
-		if (flag || this.m_TourBnkAll[(int)this.m_Wind] == null)
+		if (VersionChanged || this.m_TourBnkAll[(int)this.m_Wind] == null)
 		{
 			bool wta = this.m_WTA;
 			int version = Version;
@@ -760,34 +760,34 @@ internal partial class CWorldTour
 		{
 			return;
 		}
-		int num = (int)((NeedPlayer > 0) ? ((float)NeedPlayer * 1.15f) : ((float)this.m_MaxPlayerTotal * 1.25f));
-		SPlayerTour[] array = new SPlayerTour[num];
-		CPlayerBnk[] array2 = new CPlayerBnk[num];
+		int NewMaxPlayer = (int)((NeedPlayer > 0) ? ((float)NeedPlayer * 1.15f) : ((float)this.m_MaxPlayerTotal * 1.25f));
+		SPlayerTour[] NewPlayerTour = new SPlayerTour[NewMaxPlayer];
+		CPlayerBnk[] NewPlayerBnk = new CPlayerBnk[NewMaxPlayer];
 		for (int i = 0; i < this.m_MaxPlayerTotal; i++)
 		{
-			array[i] = this.m_PlayerTour[i];
-			array2[i] = this.m_PlayerBnk[i];
+			NewPlayerTour[i] = this.m_PlayerTour[i];
+			NewPlayerBnk[i] = this.m_PlayerBnk[i];
 		}
-		for (int i = this.m_MaxPlayerTotal; i < num; i++)
+		for (int i = this.m_MaxPlayerTotal; i < NewMaxPlayer; i++)
 		{
-			array[i] = new SPlayerTour();
-			array2[i] = new CPlayerBnk();
+			NewPlayerTour[i] = new SPlayerTour();
+			NewPlayerBnk[i] = new CPlayerBnk();
 		}
-		this.m_PlayerTour = array;
-		this.m_PlayerBnk = array2;
+		this.m_PlayerTour = NewPlayerTour;
+		this.m_PlayerBnk = NewPlayerBnk;
 		for (int i = 0; i < 2; i++)
 		{
-			this.m_pNextIn[i] = new int[num];
+			this.m_pNextIn[i] = new int[NewMaxPlayer];
 		}
 		for (int i = 0; i < this.m_pHeadToHeadCache.Length; i++)
 		{
-			this.m_pHeadToHeadCache[i] = CArrayTe.NewSHeadToHead(num);
+			this.m_pHeadToHeadCache[i] = CArrayTe.NewSHeadToHead(NewMaxPlayer);
 		}
 		UnityEngine.Debug.LogFormat("Extended player bank from {0} to {1} players", new object[]
 		{
 			this.m_MaxPlayerTotal,
-			num
+			NewMaxPlayer
 		});
-		this.m_MaxPlayerTotal = num;
+		this.m_MaxPlayerTotal = NewMaxPlayer;
 	}
 }

@@ -325,15 +325,15 @@ internal partial class CWorldTour
                     SPlayerTour p0 = this.GetPlayerTour(PlayerQueue[i]);
                     SPlayerTour p = this.GetPlayerTour(PlayerQueue[j]);
                     int r0 = ((UnityEngine.Mathf.Sign((float)PlayerQueue[i]) < 0f) ? 999999 : p0.Compet[c].Rank[(int)cat.Tour][0].Pos);
-                    int p2 = ((UnityEngine.Mathf.Sign((float)PlayerQueue[j]) < 0f) ? 999999 : p.Compet[c].Rank[(int)cat.Tour][0].Pos);
+                    int r1 = ((UnityEngine.Mathf.Sign((float)PlayerQueue[j]) < 0f) ? 999999 : p.Compet[c].Rank[(int)cat.Tour][0].Pos);
                     if (c == 1 && UnityEngine.Mathf.Sign((float)PlayerQueue[i]) >= 0f && UnityEngine.Mathf.Sign((float)PlayerQueue[j]) >= 0f)
                     {
-                        SPlayerTour p3 = this.GetPlayerTour(p0.Partner[0]);
-                        SPlayerTour p4 = this.GetPlayerTour(p.Partner[0]);
-                        r0 += ((UnityEngine.Mathf.Sign((float)p0.Partner[0]) < 0f) ? 999999 : p3.Compet[c].Rank[(int)cat.Tour][0].Pos);
-                        p2 += ((UnityEngine.Mathf.Sign((float)p.Partner[0]) < 0f) ? 999999 : p4.Compet[c].Rank[(int)cat.Tour][0].Pos);
+                        SPlayerTour PartnerTour0 = this.GetPlayerTour(p0.Partner[0]);
+                        SPlayerTour PartnerTour1 = this.GetPlayerTour(p.Partner[0]);
+                        r0 += ((UnityEngine.Mathf.Sign((float)p0.Partner[0]) < 0f) ? 999999 : PartnerTour0.Compet[c].Rank[(int)cat.Tour][0].Pos);
+                        r1 += ((UnityEngine.Mathf.Sign((float)p.Partner[0]) < 0f) ? 999999 : PartnerTour1.Compet[c].Rank[(int)cat.Tour][0].Pos);
                     }
-                    if (r0 > p2)
+                    if (r0 > r1)
                     {
                         CToo.Swap(ref PlayerQueue[i], ref PlayerQueue[j]);
                     }
@@ -449,10 +449,10 @@ internal partial class CWorldTour
 
     internal void FlagPlayerInDraw(int TrnInWeek, int c, int SlotInDraw, int PlayerNum)
     {
-        int num = c;
-        for (int ii = 0; ii <= num; ii++)
+        int LastMember = c;
+        for (int ii = 0; ii <= LastMember; ii++)
         {
-            bool flag = true;
+            bool MarkInTournament = true;
             CWorldTour.STournamentWeek trn = this.m_TournamentOfWeek[TrnInWeek][c];
             CWorldTour.STournamentBnk bnk = this.GetTourBnk(trn.BnkNum);
             CWorldTour.SCategory cat = this.m_Category[(int)bnk.Category];
@@ -477,11 +477,11 @@ internal partial class CWorldTour
                     CWorldTour.STournamentWeek trn2 = this.m_TournamentOfWeek[(int)p.Compet[id].TrnInWeek][id];
                     if (trn.Qualif && !trn2.Qualif)
                     {
-                        flag = false;
+                        MarkInTournament = false;
                     }
                 }
             }
-            if (flag)
+            if (MarkInTournament)
             {
                 p.TournamentBnk = trn.BnkNum;
                 compet.TrnInWeek = (sbyte)TrnInWeek;

@@ -631,20 +631,20 @@ partial class CWorldTour
     CWorldTour.STournamentWeek stournamentWeek = this.m_TournamentOfWeek[TrnOfWeek][c];
     SPlayerTour playerTour = this.GetPlayerTour(PlayerNum);
     CAssert.Check((int) stournamentWeek.BnkNum != -1, string.Empty);
-    bool flag = c == 1 && (int) playerTour.Partner[0] != -1;
-    SPlayerTour partnerTour = flag ? this.GetPlayerTour((int) playerTour.Partner[0]) : null;
-    if (((int) playerTour.TournamentBnk == -1 || (int) playerTour.TournamentBnk == (int) stournamentWeek.BnkNum) && playerTour.Compet[c].Playing && (!flag || (int) partnerTour.TournamentBnk == -1 || (int) partnerTour.TournamentBnk == (int) stournamentWeek.BnkNum))
+    bool HasPartner = c == 1 && (int) playerTour.Partner[0] != -1;
+    SPlayerTour partnerTour = HasPartner ? this.GetPlayerTour((int) playerTour.Partner[0]) : null;
+    if (((int) playerTour.TournamentBnk == -1 || (int) playerTour.TournamentBnk == (int) stournamentWeek.BnkNum) && playerTour.Compet[c].Playing && (!HasPartner || (int) partnerTour.TournamentBnk == -1 || (int) partnerTour.TournamentBnk == (int) stournamentWeek.BnkNum))
     {
       if (this.m_CanInjury == CWorldTour.ECAnInjury.e_CI_Off)
       {
         if (playerTour.Incapacitated && !playerTour.Human)
           playerTour.Incapacitated = false;
-        if (flag && partnerTour.Incapacitated && !partnerTour.Human)
+        if (HasPartner && partnerTour.Incapacitated && !partnerTour.Human)
           partnerTour.Incapacitated = false;
       }
-      if ((int) this.GetNbRecoveringDay((int) playerTour.TourNum, true, true) >= ((int) playerTour.NbTrainingHour + 6 - 1) / 6 || flag && (int) this.GetNbRecoveringDay((int) partnerTour.TourNum, true, true) >= ((int) partnerTour.NbTrainingHour + 6 - 1) / 6)
+      if ((int) this.GetNbRecoveringDay((int) playerTour.TourNum, true, true) >= ((int) playerTour.NbTrainingHour + 6 - 1) / 6 || HasPartner && (int) this.GetNbRecoveringDay((int) partnerTour.TourNum, true, true) >= ((int) partnerTour.NbTrainingHour + 6 - 1) / 6)
       {
-        if (playerTour.Human && playerTour.Incapacitated || flag && partnerTour.Human && partnerTour.Incapacitated)
+        if (playerTour.Human && playerTour.Incapacitated || HasPartner && partnerTour.Human && partnerTour.Incapacitated)
           this.WaitForMenu(CWorldTour.EMenu.e_Menu_CantPlayCozInjury, TrnOfWeek, c, PlayerNum, 1f, 0.0f, false);
         return -7;
       }
@@ -658,14 +658,14 @@ partial class CWorldTour
       CWorldTour.SCategory sCategory = this.m_Category[(int) tourBnk.Category];
       CWorldTour.SCompetition sCompetition = playerTour.Compet[c];
       CWorldTour.EBusy playerBusy = this.IsBusyInAnotherTournament(PlayerNum, (int) stournamentWeek.BnkNum, c);
-      CWorldTour.EBusy partnerBusy = flag ? this.IsBusyInAnotherTournament((int) playerTour.Partner[0], (int) stournamentWeek.BnkNum, c) : CWorldTour.EBusy.e_Busy_Not;
+      CWorldTour.EBusy partnerBusy = HasPartner ? this.IsBusyInAnotherTournament((int) playerTour.Partner[0], (int) stournamentWeek.BnkNum, c) : CWorldTour.EBusy.e_Busy_Not;
       if (playerBusy != CWorldTour.EBusy.e_Busy_Not || partnerBusy != CWorldTour.EBusy.e_Busy_Not)
       {
-        int currentBnk = (int) playerTour.TournamentBnk != -1 || !flag ? (int) playerTour.TournamentBnk : (int) partnerTour.TournamentBnk;
+        int currentBnk = (int) playerTour.TournamentBnk != -1 || !HasPartner ? (int) playerTour.TournamentBnk : (int) partnerTour.TournamentBnk;
         CWorldTour.SCategory currentCategory = currentBnk != -1 ? this.m_Category[(int) this.m_TourBnk[currentBnk].Category] : sCategory;
         if (playerBusy != CWorldTour.EBusy.e_Busy_OtherCompet && partnerBusy != CWorldTour.EBusy.e_Busy_OtherCompet && currentBnk != -1 && ((int) sCategory.Tour == (int) currentCategory.Tour && (sbyte) sCategory.TypeRank >= (sbyte) ((sbyte) currentCategory.TypeRank - 1)))
         {
-          if (playerTour.Human || flag && partnerTour.Human)
+          if (playerTour.Human || HasPartner && partnerTour.Human)
             this.WaitForMenu(CWorldTour.EMenu.e_Menu_GotWildcard, TrnOfWeek, c, PlayerNum, 0f, 0f, false);
           this.InsertPlayerInTournament(PlayerNum, (int) stournamentWeek.BnkNum, false, true, c, true, false);
           if ((int) sCompetition.TrnInWeek == TrnOfWeek)
@@ -676,14 +676,14 @@ partial class CWorldTour
         }
         else
         {
-          float partnerFree = flag && partnerBusy != CWorldTour.EBusy.e_Busy_OtherCompet ? 1f : 0.0f;
-          if (playerTour.Human || flag && partnerTour.Human)
+          float partnerFree = HasPartner && partnerBusy != CWorldTour.EBusy.e_Busy_OtherCompet ? 1f : 0.0f;
+          if (playerTour.Human || HasPartner && partnerTour.Human)
             this.WaitForMenu(CWorldTour.EMenu.e_Menu_TooBusyToEnterQualif, TrnOfWeek, c, PlayerNum, partnerFree, 0.0f, false);
           if ((int) sCompetition.TrnInWeek == TrnOfWeek)
           {
             sCompetition.TrnInWeek = (sbyte) -1;
             sCompetition.Playing = false;
-            if (flag)
+            if (HasPartner)
             {
               partnerTour.Compet[c].TrnInWeek = (sbyte) -1;
               partnerTour.Compet[c].Playing = false;
@@ -708,7 +708,7 @@ partial class CWorldTour
             humanExtra.EndOfWeekQualifDouble = (sbyte) -1;
           }
         }
-        if (flag && this.IsHuman((int) playerTour.Partner[0]))
+        if (HasPartner && this.IsHuman((int) playerTour.Partner[0]))
         {
           CCoach.SHumanExtra humanExtra = this.GetHumanExtra(partnerTour);
           if (c == 1)
@@ -756,7 +756,7 @@ partial class CWorldTour
           sCompetition.Qualified = (int) stournamentWeek.Seed[SlotInDraw] == -3;
           sCompetition.Wildcard = (int) stournamentWeek.Seed[SlotInDraw] == -4;
         }
-        if (flag && ((int) partnerTour.TournamentBnk != -1 && (int) partnerTour.TournamentBnk != (int) stournamentWeek.BnkNum || !partnerTour.Compet[1].Playing))
+        if (HasPartner && ((int) partnerTour.TournamentBnk != -1 && (int) partnerTour.TournamentBnk != (int) stournamentWeek.BnkNum || !partnerTour.Compet[1].Playing))
         {
           CWorldTour.SCompetition partnerCompetition = partnerTour.Compet[c];
           bool archive = true;

@@ -6,8 +6,8 @@ internal partial class CWorldTour
     {
         CCoach coach = this.m_Coach[this.m_CurrentCoach];
         int i;
-        int num = 0;
-        int num2 = 0;
+        int SumPlaneClass = 0;
+        int MaxPlaneClass = 0;
         for (i = 0; i < coach.m_NbPlayer; i++)
         {
             CCoach.SHumanExtra player = coach.m_Player[i];
@@ -21,31 +21,31 @@ internal partial class CWorldTour
             this.Pay(player, EMoney.e_MA_Plane, player.PlaneBasePrice*player.PlaneClass);
             if (player.PayingForCoachTravel)
             {
-                if (num2 < (int)player.PlaneClass)
-                    num2 = (int)player.PlaneClass;
-                num += (int)player.PlaneClass;
+                if (MaxPlaneClass < (int)player.PlaneClass)
+                    MaxPlaneClass = (int)player.PlaneClass;
+                SumPlaneClass += (int)player.PlaneClass;
                 coach.m_Team[es_ATP_FallingAge].AtTournament = coach.m_AtTournament = player.AtTournament;
             }
-            float num3 = (float)(int)player.PlaneBasePrice / 100f;
-            float num4 = num3 - 3f;
-            if (num4 <= 0f)
+            float NbTravelHour = (float)(int)player.PlaneBasePrice / 100f;
+            float Tiredness = NbTravelHour - 3f;
+            if (Tiredness <= 0f)
             {
                 continue;
             }
-            num4 *= 4f * CWorldTour.PayPlaneTicket_ClassToRate[Mathf.Clamp((int)(player.PlaneClass - 1), 0, 3)];
+            Tiredness *= 4f * CWorldTour.PayPlaneTicket_ClassToRate[Mathf.Clamp((int)(player.PlaneClass - 1), 0, 3)];
             if ((double)playerBnk.Talent[10] != 0.0)
             {
-                num4 *= 1f - playerBnk.Talent[10] / 100f;
+                Tiredness *= 1f - playerBnk.Talent[10] / 100f;
             }
             if (playerBnk.IsJunior())
             {
-                num4 *= this.m_JuniorTravelTirednessScale;
+                Tiredness *= this.m_JuniorTravelTirednessScale;
             }
             player.PrevShortTermForm = playerBnk.Skill[24];
             player.PrevLongTermForm = playerBnk.Skill[25];
-            playerBnk.Skill[24] = Mathf.Max(playerBnk.Skill[24] - num4, 0.0f);
-            playerBnk.Skill[25] = Mathf.Max(playerBnk.Skill[25] - num4 * 2f * 0.2f, 0.0f);
-            if ((double)num3 >= 8.0)
+            playerBnk.Skill[24] = Mathf.Max(playerBnk.Skill[24] - Tiredness, 0.0f);
+            playerBnk.Skill[25] = Mathf.Max(playerBnk.Skill[25] - Tiredness * 2f * 0.2f, 0.0f);
+            if ((double)NbTravelHour >= 8.0)
             {
                 player.DontPayNextHotelNight = true;
                 this.Rest(playerBnk, 35f - es_RestBaseRate * CWorldTour.PayPlaneTicket_ClassToRate[Mathf.Clamp((int)(player.PlaneClass - 1), 0, 3)]);
@@ -55,7 +55,7 @@ internal partial class CWorldTour
                 this.RestAndSleep(playerBnk, true, false);
             }
             player.SleepBeforeNextDay = false;
-            this.UpdateMoralWhenTravel(playerTour, num3);
+            this.UpdateMoralWhenTravel(playerTour, NbTravelHour);
         }
         for (i = 0; i < es_ATP_FallingAge; i++)
         {
@@ -63,39 +63,39 @@ internal partial class CWorldTour
             if ((int)sTeam.Num == -1)
                 continue;
             STrainer sTrainer = this.m_Trainer[(int)sTeam.Num];
-            int num5;
-            for (num5 = 0; num5 < coach.m_NbPlayer; num5++)
+            int PlayerIdx;
+            for (PlayerIdx = 0; PlayerIdx < coach.m_NbPlayer; PlayerIdx++)
             {
-                CCoach.SHumanExtra traveller = coach.m_Player[num5];
-                if (((int)sTeam.TravelWith & 1 << num5) != 0 && traveller.InPlane)
+                CCoach.SHumanExtra traveller = coach.m_Player[PlayerIdx];
+                if (((int)sTeam.TravelWith & 1 << PlayerIdx) != 0 && traveller.InPlane)
                 {
                     if (sTeam.AtTournament != traveller.AtTournament)
                         sTeam.AtTournament = traveller.AtTournament;
                     break;
                 }
             }
-            if (num5 == coach.m_NbPlayer)
+            if (PlayerIdx == coach.m_NbPlayer)
                 continue;
-            int num6 = 0;
+            int NbPayingPlayer = 0;
             for (int j = 0; j < coach.m_NbPlayer; j++)
             {
                 if (((int)sTeam.PayFor & 1 << j) != 0 && sTeam.AtTournament == coach.m_Player[j].AtTournament)
-                    num6++;
+                    NbPayingPlayer++;
             }
-            CAssert.Check(num6 != 0, string.Empty);
+            CAssert.Check(NbPayingPlayer != 0, string.Empty);
             for (int k = 0; k < coach.m_NbPlayer; k++)
             {
                 if (((int)sTeam.PayFor & 1 << k) != 0 && sTeam.AtTournament == coach.m_Player[k].AtTournament)
-                    this.Pay(coach.m_Player[k], EMoney.e_MA_Team, ((int)coach.m_Player[k].PlaneBasePrice * (int)sTrainer.Plane + num6 - 1) / num6);
+                    this.Pay(coach.m_Player[k], EMoney.e_MA_Team, ((int)coach.m_Player[k].PlaneBasePrice * (int)sTrainer.Plane + NbPayingPlayer - 1) / NbPayingPlayer);
             }
         }
-        bool flag = false;
+        bool CoachWithPlayer = false;
         for (i = 0; i < coach.m_NbPlayer; i++)
         {
             CCoach.SHumanExtra sHumanExtra = coach.m_Player[i];
             if (coach.m_AtTournament == sHumanExtra.AtTournament)
             {
-                flag = true;
+                CoachWithPlayer = true;
             }
             if (!sHumanExtra.InPlane)
             {
@@ -103,11 +103,11 @@ internal partial class CWorldTour
             }
             if (sHumanExtra.PayingForCoachTravel)
             {
-                this.Pay(sHumanExtra, EMoney.e_MA_Plane, (int)sHumanExtra.PlaneBasePrice * num2 * (int)sHumanExtra.PlaneClass / num);
+                this.Pay(sHumanExtra, EMoney.e_MA_Plane, (int)sHumanExtra.PlaneBasePrice * MaxPlaneClass * (int)sHumanExtra.PlaneClass / SumPlaneClass);
             }
             sHumanExtra.InPlane = false;
         }
-        if (flag)
+        if (CoachWithPlayer)
         {
             for (i = 0; i < coach.m_NbPlayer; i++)
             {
@@ -129,9 +129,9 @@ internal partial class CWorldTour
     internal void PayHotel()
     {
         CCoach coach = this.m_Coach[this.m_CurrentCoach];
-        int num = 0;
-        int num2 = 0;
-        int b = (int)this.m_BaseHotelPrice;
+        int SumHotelStar = 0;
+        int MaxHotelStar = 0;
+        int CoachHotelPrice = (int)this.m_BaseHotelPrice;
         int i = 0;
         for (; i < coach.m_NbPlayer; i++)
         {
@@ -143,15 +143,15 @@ internal partial class CWorldTour
                 int price = (int)this.m_BaseHotelPrice;
                 if ((int)playerUI.Sponsor != -1 && playerUI.SponsorNbWeek != 0 && this.m_Sponsor[(int)playerUI.Sponsor].Advantage == SSponsor.EAdvantage.e_Advantage_HotelDiscount)
                 {
-                    price = b = ((int)this.m_BaseHotelPrice + 1 >> 1);
+                    price = CoachHotelPrice = ((int)this.m_BaseHotelPrice + 1 >> 1);
                 }
                 playerUI.m_BaseHotelPrice = price;
                 this.Pay(playerUI, EMoney.e_MA_Hotel, price * (int)playerUI.HotelStar);
                 if (playerUI.PayingForCoachTravel)
                 {
-                    if (num2 < (int)playerUI.HotelStar)
-                        num2 = (int)playerUI.HotelStar;
-                    num += (int)playerUI.HotelStar;
+                    if (MaxHotelStar < (int)playerUI.HotelStar)
+                        MaxHotelStar = (int)playerUI.HotelStar;
+                    SumHotelStar += (int)playerUI.HotelStar;
                     coach.m_Team[es_ATP_FallingAge].AtTournament = coach.m_AtTournament = playerUI.AtTournament;
                 }
                 this.UpdateMoralWhenHotel(playerTour);
@@ -163,24 +163,24 @@ internal partial class CWorldTour
             if ((int)sTeam.Num != -1 && sTeam.AtTournament != -1)
             {
                 STrainer sTrainer = this.m_Trainer[(int)sTeam.Num];
-                int num3 = 0;
+                int NbPayingPlayer = 0;
                 int j = 0;
                 for (; j < coach.m_NbPlayer; j++)
                 {
                     CCoach.SHumanExtra sHumanExtra = coach.m_Player[j];
                     if (((int)sTeam.PayFor & 1 << j) != 0 && sTeam.AtTournament == sHumanExtra.AtTournament && !sHumanExtra.DontPayNextHotelNight)
                     {
-                        num3++;
+                        NbPayingPlayer++;
                     }
                 }
-                if (num3 != 0)
+                if (NbPayingPlayer != 0)
                 {
                     for (j = 0; j < coach.m_NbPlayer; j++)
                     {
                         CCoach.SHumanExtra sHumanExtra2 = coach.m_Player[j];
                         if (((int)sTeam.PayFor & 1 << j) != 0 && sTeam.AtTournament == sHumanExtra2.AtTournament && !sHumanExtra2.DontPayNextHotelNight)
                         {
-                            this.Pay(coach.m_Player[j], EMoney.e_MA_Team, ((int)sHumanExtra2.m_BaseHotelPrice * (int)sTrainer.Hotel + num3 - 1) / num3);
+                            this.Pay(coach.m_Player[j], EMoney.e_MA_Team, ((int)sHumanExtra2.m_BaseHotelPrice * (int)sTrainer.Hotel + NbPayingPlayer - 1) / NbPayingPlayer);
                         }
                     }
                 }
@@ -196,7 +196,7 @@ internal partial class CWorldTour
             }
             else if (sHumanExtra3.PayingForCoachTravel)
             {
-                this.Pay(sHumanExtra3, EMoney.e_MA_Hotel, num2 * b * (int)sHumanExtra3.HotelStar / num);
+                this.Pay(sHumanExtra3, EMoney.e_MA_Hotel, MaxHotelStar * CoachHotelPrice * (int)sHumanExtra3.HotelStar / SumHotelStar);
             }
         }
     }
@@ -269,11 +269,11 @@ internal partial class CWorldTour
             CToo.m_Ini.SetValue("WT_Intern", "To", tourBnk.Name);
             if (sCategory.TypeNum == CWorldTour.ECatType.e_Davis)
             {
-                int num = (int)((p.Compet[0].TrnInWeek == -1) ? 1 : 0);
+                int CurrentC = (int)((p.Compet[0].TrnInWeek == -1) ? 1 : 0);
                 int country = (int)tourBnk.Country;
-                if (p.Compet[num].TrnInWeek != -1)
+                if (p.Compet[CurrentC].TrnInWeek != -1)
                 {
-                    CWorldTour.STournamentWeek sTournamentWeek = this.m_TournamentOfWeek[(int)p.Compet[num].TrnInWeek][num];
+                    CWorldTour.STournamentWeek sTournamentWeek = this.m_TournamentOfWeek[(int)p.Compet[CurrentC].TrnInWeek][CurrentC];
                     CWorldTour.SDavisCup sDavisCup = this.m_Davis[sTournamentWeek.Qualif ? 1 : 0];
                     CPlayerBnk playerBnk = this.GetPlayerBnk(p.TourNum);
                     for (int i = 0; i < sDavisCup.NbTeam; i++)
@@ -290,7 +290,7 @@ internal partial class CWorldTour
                             {
                                 for (int j = 0; j < (int)sTournamentWeek.NbMatch; j++)
                                 {
-                                    int num2 = sDavisCup.TrnToDavisMatch[num][j];
+                                    int num2 = sDavisCup.TrnToDavisMatch[CurrentC][j];
                                     CWorldTour.SMatch sMatch = sDavisCup.Match[num2];
                                     for (num2 = 0; num2 < 2; num2++)
                                     {
@@ -436,34 +436,34 @@ internal partial class CWorldTour
 
                 {
                     CWorldTour.SDavisCup sDavisCup = this.m_Davis[i];
-                    int num = (int)sDavisCup.RoundToMatch[(int)(sDavisCup.NbRound - sDavisCup.Round)];
+                    int FirstMatch = (int)sDavisCup.RoundToMatch[(int)(sDavisCup.NbRound - sDavisCup.Round)];
                     CAssert.Check(sDavisCup.Round > 0, string.Empty);
-                    int num2 = 1 << (int)(sDavisCup.Round - 1);
+                    int NbMatchInRound = 1 << (int)(sDavisCup.Round - 1);
                     if (i != 0)
 
                     {
-                        num2 = (int)(sDavisCup.NbTeam >> (int)(this.m_Davis[1].NbRound - sDavisCup.Round + 1));
+                        NbMatchInRound = (int)(sDavisCup.NbTeam >> (int)(this.m_Davis[1].NbRound - sDavisCup.Round + 1));
 
                     }
-                    for (int j = 0; j < num2; j++)
+                    for (int j = 0; j < NbMatchInRound; j++)
 
                     {
                         for (int k = 0; k < 2; k++)
 
                         {
-                            int num3 = (int)sDavisCup.Match[num + j].Player[k];
-                            if (num3 >= 0)
+                            int TeamNum = (int)sDavisCup.Match[FirstMatch + j].Player[k];
+                            if (TeamNum >= 0)
 
                             {
-                                CWorldTour.SDavisCup.STeam sTeam = sDavisCup.Team[num3];
+                                CWorldTour.SDavisCup.STeam sTeam = sDavisCup.Team[TeamNum];
                                 if (sTeam.Country == playerBnk.Country)
 
                                 {
-                                    int num4 = (int)sDavisCup.Match[num + j].Player[k ^ 1];
-                                    if (num4 >= 0)
+                                    int OppTeamNum = (int)sDavisCup.Match[FirstMatch + j].Player[k ^ 1];
+                                    if (OppTeamNum >= 0)
 
                                     {
-                                        CWorldTour.SDavisCup.STeam sTeam2 = sDavisCup.Team[num4];
+                                        CWorldTour.SDavisCup.STeam sTeam2 = sDavisCup.Team[OppTeamNum];
                                         humanExtra.AtTournament = (short)((int)sTeam2.Country + this.m_MaxTournament);
                                         return;
 
@@ -498,14 +498,14 @@ internal partial class CWorldTour
         SPlayerTour playerTour = this.GetPlayerTour(PlayerNum);
         CPlayerBnk playerBnk = this.GetPlayerBnk(PlayerNum);
         CCoach.SHumanExtra humanExtra = this.GetHumanExtra(playerTour);
-        bool flag = TemRandom() < 0.6f;
+        bool KeepSponsor = TemRandom() < 0.6f;
         float totalReputation = this.GetTotalReputation(playerTour);
         if ((int)humanExtra.Sponsor != -1 && humanExtra.SponsorNbWeek != 0)
         {
             this.PlayerEarntMoney(playerTour, humanExtra.SponsorWage, -1, true);
-            int num = (int)(humanExtra.SponsorNbWeek - 1);
-            humanExtra.SponsorNbWeek = (short)num;
-            if (num != 0)
+            int NbWeekLeft = (int)(humanExtra.SponsorNbWeek - 1);
+            humanExtra.SponsorNbWeek = (short)NbWeekLeft;
+            if (NbWeekLeft != 0)
             {
                 if ((int)(humanExtra.SponsorTotalWeek - humanExtra.SponsorNbWeek) % 52 == 0)
                 {
@@ -517,7 +517,7 @@ internal partial class CWorldTour
             this.WaitForMenu(CWorldTour.EMenu.e_Menu_SponsorEnded, -1, -1, PlayerNum, 0f, 0f, false);
             if (totalReputation >= sSponsor.ReputationMin && totalReputation <= sSponsor.ReputationMax && (totalReputation >= humanExtra.ReputationWhenSigned || TemRandom() < totalReputation / humanExtra.ReputationWhenSigned))
             {
-                flag = true;
+                KeepSponsor = true;
                 if (totalReputation != humanExtra.ReputationWhenSigned)
                 {
                     humanExtra.SponsorTotalWeek = (short)((int)(humanExtra.SponsorTotalWeek * totalReputation / humanExtra.ReputationWhenSigned));
@@ -541,9 +541,9 @@ internal partial class CWorldTour
                 humanExtra.Sponsor = -1;
             }
         }
-        if ((int)humanExtra.Sponsor == -1 || !flag)
+        if ((int)humanExtra.Sponsor == -1 || !KeepSponsor)
         {
-            int num4 = 0;
+            int SponsorWeight = 0;
             int j = 0;
             for (int i = 0; i < 2; i++)
             {
@@ -553,12 +553,12 @@ internal partial class CWorldTour
                     {
                         if (i == 0)
                         {
-                            num4 += (int)this.m_Sponsor[j].Weight;
+                            SponsorWeight += (int)this.m_Sponsor[j].Weight;
                         }
                         else
                         {
-                            num4 -= (int)this.m_Sponsor[j].Weight;
-                            if (num4 <= 0)
+                            SponsorWeight -= (int)this.m_Sponsor[j].Weight;
+                            if (SponsorWeight <= 0)
                             {
                                 break;
                             }
@@ -567,19 +567,19 @@ internal partial class CWorldTour
                 }
                 if (i == 0)
                 {
-                    if (num4 == 0)
+                    if (SponsorWeight == 0)
                     {
                         humanExtra.Sponsor = -1;
                         break;
                     }
-                    num4 = TemRandom(num4);
+                    SponsorWeight = TemRandom(SponsorWeight);
                 }
                 else
                 {
                     CWorldTour.SSponsor sSponsor2 = this.m_Sponsor[j];
                     humanExtra.Sponsor = (sbyte)j;
-                    int num5 = (int)(sSponsor2.NbWeekMax - sSponsor2.NbWeekMin + sSponsor2.WeekDelta - 1) / (int)sSponsor2.WeekDelta;
-                    humanExtra.SponsorTotalWeek = (short)Mathf.Min((int)sSponsor2.WeekDelta * (int)TemRandom(num5 + 1) + (int)sSponsor2.NbWeekMin, (int)sSponsor2.NbWeekMax);
+                    int NbWeekStep = (int)(sSponsor2.NbWeekMax - sSponsor2.NbWeekMin + sSponsor2.WeekDelta - 1) / (int)sSponsor2.WeekDelta;
+                    humanExtra.SponsorTotalWeek = (short)Mathf.Min((int)sSponsor2.WeekDelta * (int)TemRandom(NbWeekStep + 1) + (int)sSponsor2.NbWeekMin, (int)sSponsor2.NbWeekMax);
                 }
             }
         }
@@ -590,20 +590,20 @@ internal partial class CWorldTour
         {
             return;
         }
-        float num6 = totalReputation * this.m_Reputation[5] * this.m_Sponsor[(int)humanExtra.Sponsor].WageScale;
-        humanExtra.SponsorTaxes = (byte)Mathf.Clamp(BeautifulNumber((int)(num6 / this.m_Reputation[7]), 2, 5), 10, CWorldTour.es_ATP_FallingAge);
-        num6 *= (float)humanExtra.SponsorTotalWeek / 52f;
+        float Wage = totalReputation * this.m_Reputation[5] * this.m_Sponsor[(int)humanExtra.Sponsor].WageScale;
+        humanExtra.SponsorTaxes = (byte)Mathf.Clamp(BeautifulNumber((int)(Wage / this.m_Reputation[7]), 2, 5), 10, CWorldTour.es_ATP_FallingAge);
+        Wage *= (float)humanExtra.SponsorTotalWeek / 52f;
         if (humanExtra.SponsorTotalWeek > 52)
         {
-            num6 *= Mathf.Pow(this.m_Sponsor[(int)humanExtra.Sponsor].LenghtBonus, (float)(humanExtra.SponsorTotalWeek - 52) / 52f);
+            Wage *= Mathf.Pow(this.m_Sponsor[(int)humanExtra.Sponsor].LenghtBonus, (float)(humanExtra.SponsorTotalWeek - 52) / 52f);
         }
-        num6 *= 1f + (float)this.m_Coach[this.m_CurrentCoach].m_Business * es_Coach_MaxBusinessBonus;
+        Wage *= 1f + (float)this.m_Coach[this.m_CurrentCoach].m_Business * es_Coach_MaxBusinessBonus;
         if (playerBnk.Junior)
         {
-            num6 *= this.m_Reputation[6];
+            Wage *= this.m_Reputation[6];
         }
-        humanExtra.SponsorWage = BeautifulNumber((int)num6, 3, 25);
-        int num7 = 0;
+        humanExtra.SponsorWage = BeautifulNumber((int)Wage, 3, 25);
+        int ObjectiveWeight = 0;
         int l = 0;
         for (int k = 0; k < 2; k++)
         {
@@ -613,12 +613,12 @@ internal partial class CWorldTour
                 {
                     if (k == 0)
                     {
-                        num7 += (int)this.m_Objective[l].Weight;
+                        ObjectiveWeight += (int)this.m_Objective[l].Weight;
                     }
                     else
                     {
-                        num7 -= (int)this.m_Objective[l].Weight;
-                        if (num7 <= 0)
+                        ObjectiveWeight -= (int)this.m_Objective[l].Weight;
+                        if (ObjectiveWeight <= 0)
                         {
                             break;
                         }
@@ -627,12 +627,12 @@ internal partial class CWorldTour
             }
             if (k == 0)
             {
-                if (num7 == 0)
+                if (ObjectiveWeight == 0)
                 {
                     humanExtra.Objective = -1;
                     break;
                 }
-                num7 = TemRandom(num7);
+                ObjectiveWeight = TemRandom(ObjectiveWeight);
             }
             else
             {
@@ -657,25 +657,25 @@ internal partial class CWorldTour
         if ((int)Extra.Objective != -1)
         {
             CWorldTour.SObjective sObjective = this.m_Objective[(int)Extra.Objective];
-            float num = (float)Extra.ReputationWhenSigned * this.m_Reputation[5] * this.m_Sponsor[(int)Extra.Sponsor].ObjectivePercent * sObjective.MoneyScale;
+            float Wage = (float)Extra.ReputationWhenSigned * this.m_Reputation[5] * this.m_Sponsor[(int)Extra.Sponsor].ObjectivePercent * sObjective.MoneyScale;
             
-            float num2 = (sObjective.ReputationMax - (float)Extra.ReputationWhenSigned + 1f) / (sObjective.ReputationMax - sObjective.ReputationMin + 1f);
-            num2 = 1f + Mathf.Clamp(num2, 0f, 1f) / 10.0f;
-            num *= num2;
+            float ReputationScale = (sObjective.ReputationMax - (float)Extra.ReputationWhenSigned + 1f) / (sObjective.ReputationMax - sObjective.ReputationMin + 1f);
+            ReputationScale = 1f + Mathf.Clamp(ReputationScale, 0f, 1f) / 10.0f;
+            Wage *= ReputationScale;
             if (this.GetPlayerBnk(Extra.TourNum).Junior)
             {
-                num *= this.m_Reputation[6];
+                Wage *= this.m_Reputation[6];
             }
-            int num3 = (int)((Extra.SponsorNbWeek != 0) ? Extra.SponsorNbWeek : Extra.SponsorTotalWeek);
-            if (num3 >= 52)
+            int NbContractWeek = (int)((Extra.SponsorNbWeek != 0) ? Extra.SponsorNbWeek : Extra.SponsorTotalWeek);
+            if (NbContractWeek >= 52)
             {
-                Extra.ObjectiveWage = BeautifulNumber((int)num, 3, 25);
+                Extra.ObjectiveWage = BeautifulNumber((int)Wage, 3, 25);
                 Extra.NbObjective = (byte)sObjective.Num;
             }
             else
             {
-                Extra.ObjectiveWage = BeautifulNumber((int)(num * (float)num3 / 52f), 3, 25);
-                Extra.NbObjective = (byte)((sObjective.Num * num3 + 52 - 1) / 52);
+                Extra.ObjectiveWage = BeautifulNumber((int)(Wage * (float)NbContractWeek / 52f), 3, 25);
+                Extra.NbObjective = (byte)((sObjective.Num * NbContractWeek + 52 - 1) / 52);
             }
         }
     }
@@ -699,8 +699,8 @@ internal partial class CWorldTour
         {
             if ((float)humanExtra.NbPoorWeek > 5f)
             {
-                float num = Mathf.Min(1f, ((float)humanExtra.NbPoorWeek - 5f) / 15f);
-                this.ReduceMoral(PlayerNum, num * 5f, 20f, ESkill.e_Motivation);
+                float PoorRatio = Mathf.Min(1f, ((float)humanExtra.NbPoorWeek - 5f) / 15f);
+                this.ReduceMoral(PlayerNum, PoorRatio * 5f, 20f, ESkill.e_Motivation);
             }
             humanExtra.NbPoorWeek *= 0.95f;
         }
@@ -708,11 +708,11 @@ internal partial class CWorldTour
         {
             humanExtra.NbPoorWeek *= 0.5f;
         }
-        int num2 = this.m_Global.TotalWeekNum - (int)humanExtra.LastPlayWeek;
-        if (num2 > 5)
+        int NbWeekNotPlayed = this.m_Global.TotalWeekNum - (int)humanExtra.LastPlayWeek;
+        if (NbWeekNotPlayed > 5)
         {
-            float num3 = Mathf.Min(1f, (float)(num2 - 5) / 25f);
-            this.ReduceMoral(PlayerNum, num3 * 15f, es_RestBaseRate, ESkill.e_Motivation);
+            float IdleRatio = Mathf.Min(1f, (float)(NbWeekNotPlayed - 5) / 25f);
+            this.ReduceMoral(PlayerNum, IdleRatio * 15f, es_RestBaseRate, ESkill.e_Motivation);
         }
         if ((float)humanExtra.NbHolidayHourThisWeek >= 18f)
         {
@@ -723,37 +723,37 @@ internal partial class CWorldTour
             humanExtra.HolidayNeed += 1f;
             if (humanExtra.HolidayNeed > 5f)
             {
-                float num4 = Mathf.Min(1f, (humanExtra.HolidayNeed - 5f) / 25f);
-                this.ReduceMoral(PlayerNum, num4 * 15f, es_RestBaseRate, ESkill.e_Motivation);
+                float HolidayNeedRatio = Mathf.Min(1f, (humanExtra.HolidayNeed - 5f) / 25f);
+                this.ReduceMoral(PlayerNum, HolidayNeedRatio * 15f, es_RestBaseRate, ESkill.e_Motivation);
             }
         }
         else
         {
             float t = Mathf.Min(1f, humanExtra.HolidayNeed / es_RestBaseRate);
-            float num5 = Mathf.Min(2f, (float)humanExtra.NbHolidayHourThisWeek / 18f);
-            this.RaiseMoral(PlayerNum, 15f * num5, 25f*(1f-t)+80f*t, ESkill.e_Motivation);
-            humanExtra.HolidayNeed *= 1f - es_MinSat * num5;
+            float HolidayRatio = Mathf.Min(2f, (float)humanExtra.NbHolidayHourThisWeek / 18f);
+            this.RaiseMoral(PlayerNum, 15f * HolidayRatio, 25f*(1f-t)+80f*t, ESkill.e_Motivation);
+            humanExtra.HolidayNeed *= 1f - es_MinSat * HolidayRatio;
         }
         humanExtra.NbHolidayHourThisWeek = 0f;
     }
     internal void ReduceMoral(int PlayerNum, float Coeff, float Base, ESkill Skill = ESkill.e_Motivation)
     {
         CPlayerBnk playerBnk = this.GetPlayerBnk(PlayerNum);
-        float num = 0.5f;
-        float num2 = Mathf.Max(playerBnk.Skill[(int)Skill] - Base, 0.1f) / 100f;
-        float num3 = Mathf.Pow(num2, num) * Coeff;
-        CAssert.Check(num3 <= 100f && num3 >= 0f, string.Empty);
-        playerBnk.Skill[(int)Skill] = Mathf.Max(playerBnk.Skill[(int)Skill] - num3, Mathf.Max(0f, Mathf.Min(Base, playerBnk.Skill[(int)Skill])));
+        float Exponent = 0.5f;
+        float Distance = Mathf.Max(playerBnk.Skill[(int)Skill] - Base, 0.1f) / 100f;
+        float MoralDelta = Mathf.Pow(Distance, Exponent) * Coeff;
+        CAssert.Check(MoralDelta <= 100f && MoralDelta >= 0f, string.Empty);
+        playerBnk.Skill[(int)Skill] = Mathf.Max(playerBnk.Skill[(int)Skill] - MoralDelta, Mathf.Max(0f, Mathf.Min(Base, playerBnk.Skill[(int)Skill])));
     }
 
     internal void RaiseMoral(int PlayerNum, float Coeff, float Top = 100f, ESkill Skill = ESkill.e_Motivation)
     {
         CPlayerBnk playerBnk = this.GetPlayerBnk(PlayerNum);
-        float num = 0.5f;
-        float num2 = Mathf.Max(Top - playerBnk.Skill[(int)Skill], 0.1f) / 100f;
-        float num3 = Mathf.Pow(num2, num) * Coeff;
+        float Exponent = 0.5f;
+        float Distance = Mathf.Max(Top - playerBnk.Skill[(int)Skill], 0.1f) / 100f;
+        float MoralDelta = Mathf.Pow(Distance, Exponent) * Coeff;
         CAssert.Check(Top <= 100f && Top >= 0f, string.Empty);
-        playerBnk.Skill[(int)Skill] = Mathf.Min(playerBnk.Skill[(int)Skill] + num3, Mathf.Min(100f, Mathf.Max(Top, playerBnk.Skill[(int)Skill])));
+        playerBnk.Skill[(int)Skill] = Mathf.Min(playerBnk.Skill[(int)Skill] + MoralDelta, Mathf.Min(100f, Mathf.Max(Top, playerBnk.Skill[(int)Skill])));
     }
 
     internal float GetTournamentRankRatio(SPlayerTour p, int CurrentC = -1, float MaxCoeff = 1f)
@@ -767,69 +767,69 @@ internal partial class CWorldTour
         CWorldTour.STournamentWeek sTournamentWeek = this.m_TournamentOfWeek[(int)p.Compet[CurrentC].TrnInWeek][CurrentC];
         CWorldTour.STournamentBnk tourBnk = this.GetTourBnk((int)sTournamentWeek.BnkNum);
         CWorldTour.SCategory sCategory = this.m_Category[(int)tourBnk.Category];
-        bool flag = false;
-        int num;
-        int num2 = -1;
+        bool NotInMainCompet = false;
+        int RankRow;
+        int RankPos = -1;
         if (p.HumanNum != 0)
         {
             if (playerBnk.GlobalSingleDouble < 0f)
             {
                 if (p.Compet[0].TrnInWeek == -1)
                 {
-                    flag = true;
+                    NotInMainCompet = true;
                 }
                 else
                 {
-                    num2 = (int)p.Compet[0].Rank[(int)sCategory.Tour][0].Pos;
+                    RankPos = (int)p.Compet[0].Rank[(int)sCategory.Tour][0].Pos;
                 }
             }
             else if (playerBnk.GlobalSingleDouble > es_MinSat)
             {
                 if (p.Compet[1].TrnInWeek == -1)
                 {
-                    flag = true;
+                    NotInMainCompet = true;
                 }
                 else
                 {
-                    num2 = (int)p.Compet[1].Rank[(int)sCategory.Tour][0].Pos;
+                    RankPos = (int)p.Compet[1].Rank[(int)sCategory.Tour][0].Pos;
                 }
             }
         }
-        float num3 = CWorldTour.m_TrnRankToCoeff[(int)sCategory.TypeRank];
-        if (num2 == -1)
+        float Ratio = CWorldTour.m_TrnRankToCoeff[(int)sCategory.TypeRank];
+        if (RankPos == -1)
         {
-            num2 = (int)p.Compet[CurrentC].Rank[(int)sCategory.Tour][0].Pos;
+            RankPos = (int)p.Compet[CurrentC].Rank[(int)sCategory.Tour][0].Pos;
             if (p.Compet[CurrentC ^ 1].TrnInWeek != -1)
             {
-                num2 = Mathf.Min(num2, (int)p.Compet[CurrentC ^ 1].Rank[(int)sCategory.Tour][0].Pos);
+                RankPos = Mathf.Min(RankPos, (int)p.Compet[CurrentC ^ 1].Rank[(int)sCategory.Tour][0].Pos);
             }
         }
-        num = 0;
-        while (num2 > CWorldTour.m_RankToTrnRank[num, 0] && CWorldTour.m_RankToTrnRank[num + 1, 0] != -1)
+        RankRow = 0;
+        while (RankPos > CWorldTour.m_RankToTrnRank[RankRow, 0] && CWorldTour.m_RankToTrnRank[RankRow + 1, 0] != -1)
         {
-            num++;
+            RankRow++;
         }
-        num3 /= CWorldTour.m_TrnRankToCoeff[CWorldTour.m_RankToTrnRank[num, 1]];
+        Ratio /= CWorldTour.m_TrnRankToCoeff[CWorldTour.m_RankToTrnRank[RankRow, 1]];
         if (sTournamentWeek.Qualif)
         {
-            num3 *= 0.5f;
+            Ratio *= 0.5f;
         }
-        if (flag)
+        if (NotInMainCompet)
         {
-            num3 *= 0.5f;
+            Ratio *= 0.5f;
         }
-        return Mathf.Min(MaxCoeff, num3);
+        return Mathf.Min(MaxCoeff, Ratio);
     }
 
     internal void UpdateMoralWhenPlayTournament(SPlayerTour p)
     {
         CCoach.SHumanExtra humanExtra = this.GetHumanExtra(p);
-        int num = this.m_Global.TotalWeekNum - (int)humanExtra.LastPlayWeek;
-        if (num != 0)
+        int NbWeekNotPlayed = this.m_Global.TotalWeekNum - (int)humanExtra.LastPlayWeek;
+        if (NbWeekNotPlayed != 0)
         {
             float tournamentRankRatio = this.GetTournamentRankRatio(p, -1, 1f);
-            float num2 = Mathf.Min(1f, (float)num / 30f);
-            this.RaiseMoral(p.TourNum, num2 * 30f, 40f * (1f - tournamentRankRatio) + 80f * tournamentRankRatio, ESkill.e_Motivation);
+            float IdleRatio = Mathf.Min(1f, (float)NbWeekNotPlayed / 30f);
+            this.RaiseMoral(p.TourNum, IdleRatio * 30f, 40f * (1f - tournamentRankRatio) + 80f * tournamentRankRatio, ESkill.e_Motivation);
         }
         humanExtra.LastPlayWeek = (short)this.m_Global.TotalWeekNum;
     }

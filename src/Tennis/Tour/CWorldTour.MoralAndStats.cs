@@ -9,111 +9,111 @@ internal partial class CWorldTour
 		STournamentBnk tourBnk = GetTourBnk(sTournamentWeek.BnkNum);
 		SCategory sCategory = m_Category[tourBnk.Category];
 		CCoach.SHumanExtra humanExtra = GetHumanExtra(p);
-		int num = Match.Player[Opponent];
-		SPlayerTour playerTour = GetPlayerTour(num);
-		float num2 = p.Compet[c].Reputation;
-		float num3 = playerTour.Compet[c].Reputation;
-		int rank = playerTour.Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos;
-		int rank2 = p.Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos;
+		int OpponentNum = Match.Player[Opponent];
+		SPlayerTour playerTour = GetPlayerTour(OpponentNum);
+		float OwnReputation = p.Compet[c].Reputation;
+		float OppReputation = playerTour.Compet[c].Reputation;
+		int OppRank = playerTour.Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos;
+		int OwnRank = p.Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos;
 		if (c == 1)
 		{
 			if (p.Partner[0] != -1)
 			{
-				num2 = num2 * 0.75f + GetPlayerTour(p.Partner[0]).Compet[c].Reputation * 0.25f;
+				OwnReputation = OwnReputation * 0.75f + GetPlayerTour(p.Partner[0]).Compet[c].Reputation * 0.25f;
 			}
 			if (playerTour.Partner[0] != -1)
 			{
-				num3 = (num3 + GetPlayerTour(playerTour.Partner[0]).Compet[c].Reputation) * 0.5f;
-				rank = (rank + GetPlayerTour(playerTour.Partner[0]).Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos) >> 1;
+				OppReputation = (OppReputation + GetPlayerTour(playerTour.Partner[0]).Compet[c].Reputation) * 0.5f;
+				OppRank = (OppRank + GetPlayerTour(playerTour.Partner[0]).Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos) >> 1;
 			}
 			if (p.Partner[0] != -1)
 			{
-				rank2 = (rank2 + GetPlayerTour(p.Partner[0]).Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos) >> 1;
+				OwnRank = (OwnRank + GetPlayerTour(p.Partner[0]).Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos) >> 1;
 			}
 		}
 		CPlayerBnk playerBnk = GetPlayerBnk(p.TourNum);
-		float num4 = GetTournamentRankRatio(p, c, 2f) * 30f;
-		float num5 = ((playerBnk.FavoriteGroundSpeed != -2f) ? playerBnk.FavoriteGroundSpeed : m_StyleToFavGroundSpeed[(byte)playerBnk.Style]);
-		if (Mathf.Abs(num5 - GetSurfaceSpeed(tourBnk)) > 0.25f)
+		float TrnMoralBonus = GetTournamentRankRatio(p, c, 2f) * 30f;
+		float FavGroundSpeed = ((playerBnk.FavoriteGroundSpeed != -2f) ? playerBnk.FavoriteGroundSpeed : m_StyleToFavGroundSpeed[(byte)playerBnk.Style]);
+		if (Mathf.Abs(FavGroundSpeed - GetSurfaceSpeed(tourBnk)) > 0.25f)
 		{
-			num4 *= 0.75f;
+			TrnMoralBonus *= 0.75f;
 		}
 		if (Won)
 		{
-			int num6 = m_Global.TotalWeekNum - humanExtra.LastWinWeek;
-			if (num6 > 5)
+			int NbWeekNoWin = m_Global.TotalWeekNum - humanExtra.LastWinWeek;
+			if (NbWeekNoWin > 5)
 			{
-				float num7 = Mathf.Min(1f, num3 / num2);
-				float num8 = Mathf.Min(1f, num6 / 30f);
-				num7 = (num7 + GetTournamentRankRatio(p, c, 1f)) * 0.5f;
-				RaiseMoral(p.TourNum, num8 * 35f, 50f * (1f - num7) + 90f * num7, ESkill.e_Motivation);
+				float WinValue = Mathf.Min(1f, OppReputation / OwnReputation);
+				float NoWinRatio = Mathf.Min(1f, NbWeekNoWin / 30f);
+				WinValue = (WinValue + GetTournamentRankRatio(p, c, 1f)) * 0.5f;
+				RaiseMoral(p.TourNum, NoWinRatio * 35f, 50f * (1f - WinValue) + 90f * WinValue, ESkill.e_Motivation);
 			}
 			humanExtra.LastWinWeek = (short)m_Global.TotalWeekNum;
-			float num9 = Mathf.Pow(num3 / num2, 0.5f);
-			num9 = Mathf.Min(50f, num9 * 15f);
+			float MoralGain = Mathf.Pow(OppReputation / OwnReputation, 0.5f);
+			MoralGain = Mathf.Min(50f, MoralGain * 15f);
 			if (sCategory.Tour == ETour.e_Tour_Junior && !playerBnk.JuniorFinalYear)
 			{
-				num9 *= 2f;
+				MoralGain *= 2f;
 			}
-			RaiseMoral(p.TourNum, num9 * 0.1f, 100f, ESkill.e_Motivation);
+			RaiseMoral(p.TourNum, MoralGain * 0.1f, 100f, ESkill.e_Motivation);
 			if (sTournamentWeek.Round == 1)
 			{
-				RaiseMoral(p.TourNum, num4, 100f, ESkill.e_Motivation);
-				num9 *= 2f;
+				RaiseMoral(p.TourNum, TrnMoralBonus, 100f, ESkill.e_Motivation);
+				MoralGain *= 2f;
 			}
-			RaiseMoral(p.TourNum, num9, 100f, ESkill.e_SelfEsteem);
+			RaiseMoral(p.TourNum, MoralGain, 100f, ESkill.e_SelfEsteem);
 		}
 		else
 		{
-			float num10 = num2 / num3;
-			if (rank2 < (rank + 5) * 5)
+			float UpsetFactor = OwnReputation / OppReputation;
+			if (OwnRank < (OppRank + 5) * 5)
 			{
-				num10 = Mathf.Min(num10, (rank + 5f) / ((float)rank2 + 5f));
-				num10 = Mathf.Pow(num10, 0.75f) * 10f;
+				UpsetFactor = Mathf.Min(UpsetFactor, (OppRank + 5f) / ((float)OwnRank + 5f));
+				UpsetFactor = Mathf.Pow(UpsetFactor, 0.75f) * 10f;
 			}
 			else
 			{
-				num10 = 0f;
+				UpsetFactor = 0f;
 			}
-			float num11 = Mathf.Min(25f, num10);
-			if (sTournamentWeek.Round <= 2 && num4 >= 1f)
+			float MoralLoss = Mathf.Min(25f, UpsetFactor);
+			if (sTournamentWeek.Round <= 2 && TrnMoralBonus >= 1f)
 			{
-				RaiseMoral(p.TourNum, num4 / (float)(2 << sTournamentWeek.Round), 100f, ESkill.e_Motivation);
-				num11 = Mathf.Min(25f, num10 * (float)(1 << sTournamentWeek.Round));
+				RaiseMoral(p.TourNum, TrnMoralBonus / (float)(2 << sTournamentWeek.Round), 100f, ESkill.e_Motivation);
+				MoralLoss = Mathf.Min(25f, UpsetFactor * (float)(1 << sTournamentWeek.Round));
 			}
 			else
 			{
-				ReduceMoral(p.TourNum, num11 * 0.1f, 0f, ESkill.e_Motivation);
+				ReduceMoral(p.TourNum, MoralLoss * 0.1f, 0f, ESkill.e_Motivation);
 			}
-			ReduceMoral(p.TourNum, num11, 0f, ESkill.e_SelfEsteem);
+			ReduceMoral(p.TourNum, MoralLoss, 0f, ESkill.e_SelfEsteem);
 		}
 	}
 
 	internal void UpdateMoralWhenPractice(SPlayerTour p, CPlayerBnk ppb, int NbHour)
 	{
 		CPlayerBnk playerBnk = GetPlayerBnk(p.TourNum);
-		float num = 0f;
+		float PracticeCoeff = 0f;
 		if (p.InCoachCenter)
 		{
-			num = 0.5f;
+			PracticeCoeff = 0.5f;
 		}
 		else if (playerBnk.Country == ppb.Country)
 		{
-			num = 1f;
+			PracticeCoeff = 1f;
 		}
 		else if (GetPlayerTour(ppb.TourNum).Human)
 		{
-			num = 1f;
+			PracticeCoeff = 1f;
 		}
 		else
 		{
 			float totalReputation = GetTotalReputation(p);
-			float totalReputation2 = GetTotalReputation(GetPlayerTour(ppb.TourNum));
-			num = Mathf.Min(2f, totalReputation2 * 0.5f / totalReputation);
+			float PartnerReputation = GetTotalReputation(GetPlayerTour(ppb.TourNum));
+			PracticeCoeff = Mathf.Min(2f, PartnerReputation * 0.5f / totalReputation);
 		}
-		if (num > 0f)
+		if (PracticeCoeff > 0f)
 		{
-			RaiseMoral(p.TourNum, num * (float)NbHour * 1f, 60f, ESkill.e_Motivation);
+			RaiseMoral(p.TourNum, PracticeCoeff * (float)NbHour * 1f, 60f, ESkill.e_Motivation);
 		}
 	}
 
@@ -142,36 +142,36 @@ internal partial class CWorldTour
 			RaiseMoral(p.TourNum, 1f, 70f, ESkill.e_Motivation);
 		}
 		CCoach cCoach = m_Coach[p.CoachNum];
-		int num = 0;
+		int NbCompany = 0;
 		for (int i = 0; i < cCoach.m_NbPlayer; i++)
 		{
 			CCoach.SHumanExtra sHumanExtra = cCoach.m_Player[i];
 			if (sHumanExtra.TourNum != p.TourNum && sHumanExtra.AtTournament == humanExtra.AtTournament)
 			{
-				num++;
+				NbCompany++;
 			}
 		}
 		if (cCoach.m_AtTournament == humanExtra.AtTournament)
 		{
-			num++;
+			NbCompany++;
 		}
 		for (int j = 0; j < 30; j++)
 		{
 			CCoach.STeam sTeam = cCoach.m_Team[j];
 			if (sTeam.Num != -1 && sTeam.AtTournament == humanExtra.AtTournament)
 			{
-				num++;
+				NbCompany++;
 			}
 		}
-		if (num < 3)
+		if (NbCompany < 3)
 		{
-			float num2 = (float)(3 - num) / 3f;
-			ReduceMoral(p.TourNum, num2 * 1f, 20f, ESkill.e_Motivation);
+			float LonelyRatio = (float)(3 - NbCompany) / 3f;
+			ReduceMoral(p.TourNum, LonelyRatio * 1f, 20f, ESkill.e_Motivation);
 		}
-		else if (num > 3)
+		else if (NbCompany > 3)
 		{
-			float num3 = Mathf.Min(1f, (float)(num - 3) / 2f);
-			RaiseMoral(p.TourNum, num3 * 1f, 80f, ESkill.e_Motivation);
+			float CompanyRatio = Mathf.Min(1f, (float)(NbCompany - 3) / 2f);
+			RaiseMoral(p.TourNum, CompanyRatio * 1f, 80f, ESkill.e_Motivation);
 		}
 	}
 
@@ -200,36 +200,36 @@ internal partial class CWorldTour
 		STournamentBnk tourBnk = GetTourBnk(sTournamentWeek.BnkNum);
 		SCategory sCategory = m_Category[tourBnk.Category];
 		CCoach.SHumanExtra humanExtra = GetHumanExtra(p);
-		int num = Match.Player[Opponent];
-		SPlayerTour playerTour = GetPlayerTour(num);
-		int num2 = playerTour.Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos;
+		int OpponentNum = Match.Player[Opponent];
+		SPlayerTour playerTour = GetPlayerTour(OpponentNum);
+		int OppRank = playerTour.Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos;
 		if (sTournamentWeek.Qualif && sCategory.TypeNum != ECatType.e_Davis)
 		{
 			return;
 		}
 		if (c == 1 && playerTour.Partner[0] != -1)
 		{
-			num2 = (num2 + GetPlayerTour(playerTour.Partner[0]).Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos) >> 1;
+			OppRank = (OppRank + GetPlayerTour(playerTour.Partner[0]).Compet[c].Rank[(int)(sbyte)sCategory.Tour][0].Pos) >> 1;
 		}
-		if (Won && num2 < humanExtra.EventStat[(int)(sbyte)sCategory.Tour, c, 1, 4])
+		if (Won && OppRank < humanExtra.EventStat[(int)(sbyte)sCategory.Tour, c, 1, 4])
 		{
-			SetEventStat(p, sCategory.Tour, c, EEvent.e_Event_Week, num2, sTournamentWeek.BnkNum, sTournamentWeek.Round, num, playerTour.Partner[0]);
+			SetEventStat(p, sCategory.Tour, c, EEvent.e_Event_Week, OppRank, sTournamentWeek.BnkNum, sTournamentWeek.Round, OpponentNum, playerTour.Partner[0]);
 		}
 		if ((sbyte)sCategory.Tour == 0 && (sbyte)sCategory.TypeRank >= 7)
 		{
 			if (Won && sTournamentWeek.Round == 1 && humanExtra.EventStat[(int)(sbyte)sCategory.Tour, c, 2, 0] == 0)
 			{
-				SetEventStat(p, sCategory.Tour, c, EEvent.e_Event_Tournament, sTournamentWeek.BnkNum, sTournamentWeek.BnkNum, sTournamentWeek.Round, num, playerTour.Partner[0]);
+				SetEventStat(p, sCategory.Tour, c, EEvent.e_Event_Tournament, sTournamentWeek.BnkNum, sTournamentWeek.BnkNum, sTournamentWeek.Round, OpponentNum, playerTour.Partner[0]);
 			}
 		}
 		else
 		{
-			int num3 = m_GroundToSurfaceType[Mathf.Clamp(tourBnk.Ground, 0, 519)];
+			int SurfaceType = m_GroundToSurfaceType[Mathf.Clamp(tourBnk.Ground, 0, 519)];
 			if (Won)
 			{
 				AddStreak(p, EStreak.e_Streak_Win, sCategory.Tour, c);
-				AddStreak(p, (EStreak)(7 + num3), sCategory.Tour, c);
-				if (num2 < 10)
+				AddStreak(p, (EStreak)(7 + SurfaceType), sCategory.Tour, c);
+				if (OppRank < 10)
 				{
 					AddStreak(p, EStreak.e_Streak_WinTop10, sCategory.Tour, c);
 				}
@@ -248,29 +248,29 @@ internal partial class CWorldTour
 				if (sTournamentWeek.Round == 1)
 				{
 					AddStreak(p, EStreak.e_Streak_Title, sCategory.Tour, c);
-					AddStreak(p, (EStreak)(12 + num3), sCategory.Tour, c);
+					AddStreak(p, (EStreak)(12 + SurfaceType), sCategory.Tour, c);
 					if (humanExtra.EventStat[(int)(sbyte)sCategory.Tour, c, 3, 0] == 0)
 					{
-						SetEventStat(p, sCategory.Tour, c, EEvent.e_Event_Round, sTournamentWeek.BnkNum, sTournamentWeek.BnkNum, sTournamentWeek.Round, num, playerTour.Partner[0]);
+						SetEventStat(p, sCategory.Tour, c, EEvent.e_Event_Round, sTournamentWeek.BnkNum, sTournamentWeek.BnkNum, sTournamentWeek.Round, OpponentNum, playerTour.Partner[0]);
 					}
 					if ((sbyte)sCategory.TypeRank == 0)
 					{
 						if ((sbyte)sCategory.Tour == 0 && tourBnk.DavisRound >= 1 && tourBnk.DavisRound <= 4)
 						{
-							int num4 = CAchievements.GetStatInt(EAchievementStat.EAS_DavisWinLocation);
-							num4 |= 1 << tourBnk.DavisRound - 1;
-							CAchievements.SetStat(EAchievementStat.EAS_DavisWinLocation, num4 & 0xF, true);
+							int DavisWinLocation = CAchievements.GetStatInt(EAchievementStat.EAS_DavisWinLocation);
+							DavisWinLocation |= 1 << tourBnk.DavisRound - 1;
+							CAchievements.SetStat(EAchievementStat.EAS_DavisWinLocation, DavisWinLocation & 0xF, true);
 						}
 						AddStreak(p, EStreak.e_Streak_TitleSlam, sCategory.Tour, c);
-						int num5 = humanExtra.Stats[(int)(sbyte)sCategory.Tour, c, 0, 6];
-						if (num5 >= 4 && (sbyte)sCategory.Tour == 0)
+						int SlamTitleStreak = humanExtra.Stats[(int)(sbyte)sCategory.Tour, c, 0, 6];
+						if (SlamTitleStreak >= 4 && (sbyte)sCategory.Tour == 0)
 						{
 							if (tourBnk.DavisRound == 4)
 							{
 								CAchievements.UnlockAchievement(EAchievement.Achv_Davis_Cup);
 								WaitForMenu(EMenu.e_Menu_Performance, -1, c, p.TourNum, 8f, 0f, false);
 							}
-							else if (num5 % 4 == 0)
+							else if (SlamTitleStreak % 4 == 0)
 							{
 								CAchievements.UnlockAchievement(EAchievement.Achv_Grand_Slam);
 								WaitForMenu(EMenu.e_Menu_Performance, -1, c, p.TourNum, 7f, 0f, false);
@@ -289,21 +289,21 @@ internal partial class CWorldTour
 			}
 			else
 			{
-				bool flag = true;
+				bool EndTitleStreak = true;
 				if (sCategory.TypeRank == ETypeRank.e_Master)
 				{
 					if (sTournamentWeek.NbMatch * 2 >= tourBnk.Draw[c])
 					{
-						flag = false;
+						EndTitleStreak = false;
 					}
 				}
 				else if (sCategory.TypeNum == ECatType.e_Davis)
 				{
-					flag = false;
+					EndTitleStreak = false;
 				}
 				EndStreak(p, EStreak.e_Streak_Win, sCategory.Tour, c);
-				EndStreak(p, (EStreak)(7 + num3), sCategory.Tour, c);
-				if (num2 < 10)
+				EndStreak(p, (EStreak)(7 + SurfaceType), sCategory.Tour, c);
+				if (OppRank < 10)
 				{
 					EndStreak(p, EStreak.e_Streak_WinTop10, sCategory.Tour, c);
 				}
@@ -315,15 +315,15 @@ internal partial class CWorldTour
 				else if (sCategory.TypeRank == ETypeRank.e_MasterSeries || sCategory.TypeRank == ETypeRank.e_Master)
 				{
 					EndStreak(p, EStreak.e_Streak_WinMastersSeries, sCategory.Tour, c);
-					if (flag)
+					if (EndTitleStreak)
 					{
 						EndStreak(p, EStreak.e_Streak_TitleMastersSeries, sCategory.Tour, c);
 					}
 				}
-				if (flag)
+				if (EndTitleStreak)
 				{
 					EndStreak(p, EStreak.e_Streak_Title, sCategory.Tour, c);
-					EndStreak(p, (EStreak)(12 + num3), sCategory.Tour, c);
+					EndStreak(p, (EStreak)(12 + SurfaceType), sCategory.Tour, c);
 					if (sTournamentWeek.Round >= 2)
 					{
 						EndStreak(p, EStreak.e_Streak_Final, sCategory.Tour, c);
@@ -368,9 +368,9 @@ internal partial class CWorldTour
 			{
 				continue;
 			}
-			int[] array = humanExtra.YearlyStat[m_Global.YearIndex][i];
-			array[2] = humanExtra.Cash;
-			array[1] = 0;
+			int[] YearStat = humanExtra.YearlyStat[m_Global.YearIndex][i];
+			YearStat[2] = humanExtra.Cash;
+			YearStat[1] = 0;
 			for (int k = 0; k < 2; k++)
 			{
 				if (sCompetition.Rank[0][1].Pos == 0)
@@ -382,15 +382,15 @@ internal partial class CWorldTour
 					EndStreak(playerTour, EStreak.e_Streak_YearNum1, (ETour)(sbyte)k, i);
 				}
 				SReview sReview = sCompetition.Review[k][1];
-				array[(k == 0) ? 0 : 4] = sCompetition.Rank[k][0].Pos;
-				array[1] += sReview.Gain;
-				int num = (sbyte)GetMainTournamentTypeRankLimit((ETour)(sbyte)k);
-				int num2 = 0;
-				for (int l = 0; l < num; l++)
+				YearStat[(k == 0) ? 0 : 4] = sCompetition.Rank[k][0].Pos;
+				YearStat[1] += sReview.Gain;
+				int TypeRankLimit = (sbyte)GetMainTournamentTypeRankLimit((ETour)(sbyte)k);
+				int NbMainTitle = 0;
+				for (int l = 0; l < TypeRankLimit; l++)
 				{
-					num2 += sReview.NbTitle[l];
+					NbMainTitle += sReview.NbTitle[l];
 				}
-				array[(k == 0) ? 3 : 5] = num2;
+				YearStat[(k == 0) ? 3 : 5] = NbMainTitle;
 			}
 		}
 	}
@@ -410,30 +410,30 @@ internal partial class CWorldTour
 	internal void FillDavisCupDraw(STournamentWeek NextTrn)
 	{
 		SDavisCup sDavisCup = m_Davis[NextTrn.Qualif ? 1 : 0];
-		int num = (NextTrn.Qualif ? sDavisCup.NbRound : 1);
+		int SeedShift = (NextTrn.Qualif ? sDavisCup.NbRound : 1);
 		foreach (SMatch match in sDavisCup.Match)
 		{
 			match.Clear();
 		}
-		int num2 = sDavisCup.NbTeam >> 1;
+		int NbFreeSlot = sDavisCup.NbTeam >> 1;
 		PlaceSeed(sDavisCup.NbTeam, sDavisCup.NbTeam >> 1, NextTrn.Match, 0, 0, false, 0);
 		for (int j = 0; j < sDavisCup.NbTeam; j++)
 		{
 			int player = NextTrn.GetPlayer(j);
-			if (player > -1 && player < sDavisCup.NbTeam >> num)
+			if (player > -1 && player < sDavisCup.NbTeam >> SeedShift)
 			{
 				sDavisCup.Match[j >> 1].Player[j & 1] = (short)player;
 				sDavisCup.Team[player].Seed = (sbyte)(player + 1);
 				if (NextTrn.Qualif)
 				{
-					int num3 = (((j & 1) != 0) ? (-1) : 1);
-					int num4 = num3;
-					int num5 = (1 << num - 1) - 1;
-					for (int k = 0; k < num5; k++)
+					int ByeStep = (((j & 1) != 0) ? (-1) : 1);
+					int ByeOffset = ByeStep;
+					int NbBye = (1 << SeedShift - 1) - 1;
+					for (int k = 0; k < NbBye; k++)
 					{
-						NextTrn.PutPlayer(j + num4, -2);
-						sDavisCup.Match[j + num4 >> 1].Player[j + num4 & 1] = -2;
-						num4 += num3;
+						NextTrn.PutPlayer(j + ByeOffset, -2);
+						sDavisCup.Match[j + ByeOffset >> 1].Player[j + ByeOffset & 1] = -2;
+						ByeOffset += ByeStep;
 					}
 				}
 			}
@@ -442,101 +442,101 @@ internal partial class CWorldTour
 		for (int l = 0; l < sDavisCup.NbTeam; l++)
 		{
 			int player2 = NextTrn.GetPlayer(l);
-			if ((player2 <= -1 || player2 >= sDavisCup.NbTeam >> num) && player2 != -2)
+			if ((player2 <= -1 || player2 >= sDavisCup.NbTeam >> SeedShift) && player2 != -2)
 			{
-				int num3 = TemRandom(num2) + 1;
+				int SlotRoll = TemRandom(NbFreeSlot) + 1;
 				int m;
-				for (m = 0; m < sDavisCup.NbTeam && num3 > 0; m++)
+				for (m = 0; m < sDavisCup.NbTeam && SlotRoll > 0; m++)
 				{
-					if (sDavisCup.Match[m >> 1].Player[m & 1] == -1 && --num3 == 0)
+					if (sDavisCup.Match[m >> 1].Player[m & 1] == -1 && --SlotRoll == 0)
 					{
 						sDavisCup.Match[m >> 1].Player[m & 1] = (short)player2;
-						num2--;
+						NbFreeSlot--;
 						break;
 					}
 				}
 				CAssert.Check(m < sDavisCup.NbTeam, string.Empty);
 			}
 		}
-		CAssert.Check(num2 == 0, string.Empty);
+		CAssert.Check(NbFreeSlot == 0, string.Empty);
 		if (!NextTrn.Qualif)
 		{
 			return;
 		}
-		int num6 = sDavisCup.NbTeam >> sDavisCup.NbRound;
+		int MinTeamNum = sDavisCup.NbTeam >> sDavisCup.NbRound;
 		for (int n = 0; n < sDavisCup.NbTeam >> 1; n++)
 		{
-			int num7 = -1;
-			int num8 = -1;
-			for (int num9 = 0; num9 < sDavisCup.NbTeam; num9++)
+			int BestSlot = -1;
+			int BestTeamNum = -1;
+			for (int Slot = 0; Slot < sDavisCup.NbTeam; Slot++)
 			{
-				int num10 = sDavisCup.Match[num9 >> 1].Player[num9 & 1];
-				if (num10 < num6)
+				int TeamNum = sDavisCup.Match[Slot >> 1].Player[Slot & 1];
+				if (TeamNum < MinTeamNum)
 				{
 					continue;
 				}
-				if (num7 == -1 || num10 < num8)
+				if (BestSlot == -1 || TeamNum < BestTeamNum)
 				{
-					num7 = num9;
-					num8 = num10;
+					BestSlot = Slot;
+					BestTeamNum = TeamNum;
 				}
 			}
-			CAssert.Check(num7 != -1, string.Empty);
-			num6 = num8 + 1;
-			sDavisCup.Match[num7 >> 1].Player[num7 & 1] = (short)((sDavisCup.NbTeam >> sDavisCup.NbRound) + n);
+			CAssert.Check(BestSlot != -1, string.Empty);
+			MinTeamNum = BestTeamNum + 1;
+			sDavisCup.Match[BestSlot >> 1].Player[BestSlot & 1] = (short)((sDavisCup.NbTeam >> sDavisCup.NbRound) + n);
 		}
 	}
 
 	internal bool GetBestPlayerInCountry(ETour Tour, int c, int NbPlayer, int[] pBestPlayer, int[] pBestRankPerYear, int Country, bool NoHuman)
 	{
-		int num = 0;
+		int NbFound = 0;
 		CArray.Fill<int>(pBestPlayer, -1, -1);
 		for (int i = 0; i < m_NbPlayerActive; i++)
 		{
-			int num2 = m_pActivePlayer[i];
-			if (IsHuman(num2) && NoHuman)
+			int PlayerNum = m_pActivePlayer[i];
+			if (IsHuman(PlayerNum) && NoHuman)
 			{
 				continue;
 			}
-			CPlayerBnk playerBnk = GetPlayerBnk(num2);
+			CPlayerBnk playerBnk = GetPlayerBnk(PlayerNum);
 			if (playerBnk.GetCurrentTour() == ETour.e_Tour_Junior || (Country != -1 && playerBnk.Country != Country))
 			{
 				continue;
 			}
-			int num3 = (int)playerBnk.GetYearRanking(m_Global.YearIndex + m_Global.StartYear, false, true);
-			if (OffTime(num2, false, true))
+			int YearRank = (int)playerBnk.GetYearRanking(m_Global.YearIndex + m_Global.StartYear, false, true);
+			if (OffTime(PlayerNum, false, true))
 			{
-				num3 = 3000;
+				YearRank = 3000;
 			}
-			if (num3 < 0)
+			if (YearRank < 0)
 			{
-				num3 = 2000;
+				YearRank = 2000;
 			}
 			float singleDouble = playerBnk.GetSingleDouble(-2);
 			if (singleDouble > 0.25f ^ (c == 1))
 			{
-				num3 = ((c != 1) ? ((int)(num3 * 2 + 15 + Mathf.Max(0f, Mathf.Abs(singleDouble) - 0.25f) / 0.75f * 45f)) : ((int)(num3 * 2 + 20 + Mathf.Max(0f, Mathf.Abs(singleDouble) - 0.25f) / 0.75f * 15f)));
+				YearRank = ((c != 1) ? ((int)(YearRank * 2 + 15 + Mathf.Max(0f, Mathf.Abs(singleDouble) - 0.25f) / 0.75f * 45f)) : ((int)(YearRank * 2 + 20 + Mathf.Max(0f, Mathf.Abs(singleDouble) - 0.25f) / 0.75f * 15f)));
 			}
 			for (int j = 0; j < NbPlayer; j++)
 			{
 				if (pBestPlayer[j] == -1)
 				{
-					pBestPlayer[j] = num2;
-					pBestRankPerYear[j] = num3;
-					num++;
+					pBestPlayer[j] = PlayerNum;
+					pBestRankPerYear[j] = YearRank;
+					NbFound++;
 					break;
 				}
-				if (num3 < pBestRankPerYear[j])
+				if (YearRank < pBestRankPerYear[j])
 				{
 					Array.Copy(pBestPlayer, j, pBestPlayer, j + 1, NbPlayer - j - 1);
 					Array.Copy(pBestRankPerYear, j, pBestRankPerYear, j + 1, NbPlayer - j - 1);
-					pBestPlayer[j] = num2;
-					pBestRankPerYear[j] = num3;
+					pBestPlayer[j] = PlayerNum;
+					pBestRankPerYear[j] = YearRank;
 					break;
 				}
 			}
 		}
-		return num >= NbPlayer;
+		return NbFound >= NbPlayer;
 	}
 
 	internal void SetCountryPartner(int n, bool Loading)
@@ -553,7 +553,7 @@ internal partial class CWorldTour
 		}
 		if (humanExtra.DavisPartner == -1 && !Loading)
 		{
-			int num = -1;
+			int BestPartner = -1;
 			for (int i = 0; i < m_NbPlayerActive; i++)
 			{
 				n = m_pActivePlayer[i];
@@ -562,13 +562,13 @@ internal partial class CWorldTour
 					continue;
 				}
 				CPlayerBnk playerBnk = GetPlayerBnk(n);
-				CPlayerBnk playerBnk2 = GetPlayerBnk(num);
-				if (!m_Country[playerBnk.Country].InDavis && (num == -1 || (playerBnk.Date[4] + playerBnk.Date[5] >= playerBnk2.Date[4] + playerBnk2.Date[5] && (playerBnk.BestRank > playerBnk2.BestRank || playerBnk.BestRank > 250))))
+				CPlayerBnk BestPartnerBnk = GetPlayerBnk(BestPartner);
+				if (!m_Country[playerBnk.Country].InDavis && (BestPartner == -1 || (playerBnk.Date[4] + playerBnk.Date[5] >= BestPartnerBnk.Date[4] + BestPartnerBnk.Date[5] && (playerBnk.BestRank > BestPartnerBnk.BestRank || playerBnk.BestRank > 250))))
 				{
-					num = n;
+					BestPartner = n;
 				}
 			}
-			humanExtra.DavisPartner = (short)num;
+			humanExtra.DavisPartner = (short)BestPartner;
 		}
 		n = humanExtra.DavisPartner;
 		CAssert.Check(n != -1 || Loading, string.Empty);

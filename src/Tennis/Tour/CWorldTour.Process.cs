@@ -135,9 +135,9 @@ internal partial class CWorldTour {
 			}
 		}
 		CPlayerBnk playerBnk = this.GetPlayerBnk((int)p.TourNum);
-		SCareer career = playerBnk.Career[0][0];
-		SCareer career2 = playerBnk.Career[1][0];
-		if (CheckCareer && (this.GotQualified(career) || this.GotQualified(career2)))
+		SCareer SingleCareer = playerBnk.Career[0][0];
+		SCareer DoubleCareer = playerBnk.Career[1][0];
+		if (CheckCareer && (this.GotQualified(SingleCareer) || this.GotQualified(DoubleCareer)))
 		{
 			CAssert.Check(p.TournamentBnk != -1, string.Empty);
 			return (int)p.TournamentBnk;
@@ -149,21 +149,21 @@ internal partial class CWorldTour {
 				if (p.Compet[k].PendingQualifPoints[j][0] != -1)
 				{
 					CAssert.Check(p.TournamentBnk != -1, string.Empty);
-					bool flag = false;
+					bool Expired = false;
 					if (p.TournamentBnk != -1)
 					{
 						CWorldTour.STournamentBnk tourBnk = this.GetTourBnk((int)p.TournamentBnk);
-						int num = (int)tourBnk.Week + (int)tourBnk.NbWeek[0];
-						if (num <= this.m_Global.Week)
+						int EndWeek = (int)tourBnk.Week + (int)tourBnk.NbWeek[0];
+						if (EndWeek <= this.m_Global.Week)
 						{
-							flag = true;
+							Expired = true;
 						}
 					}
 					else
 					{
-						flag = true;
+						Expired = true;
 					}
-					if (flag)
+					if (Expired)
 					{
 						p.Compet[k].PendingQualifPoints[0][0] = (p.Compet[k].PendingQualifPoints[1][0] = -1);
 						p.Compet[k].TrnInWeek = -1;
@@ -178,13 +178,13 @@ internal partial class CWorldTour {
 			CCoach.SHumanExtra humanExtra = this.GetHumanExtra(p);
 			for (int l = 0; l < 52; l++)
 			{
-				int num2 = (this.m_Global.Week + l - 1) % 52 + 1;
-				if (!NotOnCurrentWeek || num2 != this.m_Global.Week)
+				int PlanWeek = (this.m_Global.Week + l - 1) % 52 + 1;
+				if (!NotOnCurrentWeek || PlanWeek != this.m_Global.Week)
 				{
-					CCoach.SHumanExtra.SPlanning sPlanning = humanExtra.Planning[num2];
+					CCoach.SHumanExtra.SPlanning sPlanning = humanExtra.Planning[PlanWeek];
 					if (sPlanning.Tournament != -1)
 					{
-						if ((sPlanning.Tournament != career.TournamentBnk && sPlanning.Single) || (sPlanning.Tournament != career2.TournamentBnk && sPlanning.Double) || !CheckCareer)
+						if ((sPlanning.Tournament != SingleCareer.TournamentBnk && sPlanning.Single) || (sPlanning.Tournament != DoubleCareer.TournamentBnk && sPlanning.Double) || !CheckCareer)
 						{
 							return (int)sPlanning.Tournament;
 						}
@@ -197,7 +197,7 @@ internal partial class CWorldTour {
 
 	internal CWorldTour.EPlayResult DoRound(bool FirstLoop = false)
 	{
-		bool flag = CToo.m_Ini.GetBool("CpuMatch", "View", false);
+		bool WatchCpuMatch = CToo.m_Ini.GetBool("CpuMatch", "View", false);
 		this.m_CanSave = true;
 		Debug.LogFormat("\tDoRound: week {0:D}, day {1:D}, year {2:D}\n", new object[]
 		{
@@ -207,7 +207,7 @@ internal partial class CWorldTour {
 		});
 		while (true)
 		{
-			bool flag2 = false;
+			bool StopRound = false;
 			if (this.m_DoRound.InLoop == 0)
 			{
 				if (this.m_Global.DayOfWeek < 9)
@@ -217,16 +217,16 @@ internal partial class CWorldTour {
 					{
 						for (int i = 0; i < this.m_NbPlayerHuman; i++)
 						{
-							int num = this.GetHuman(i, -1);
-							SPlayerTour playerTour = this.GetPlayerTour(num);
+							int PlayerNum = this.GetHuman(i, -1);
+							SPlayerTour playerTour = this.GetPlayerTour(PlayerNum);
 							CCoach.SHumanExtra humanExtra = this.GetHumanExtra(playerTour);
 							if (humanExtra.NeedToCheckEndOfWeekQualif)
 							{
-								int num2 = (playerTour.Compet[0].TrnInWeek != -1) ? 0 : 1;
-								CWorldTour.STournamentWeek sTournamentWeek = this.m_TournamentOfWeek[(int)playerTour.Compet[num2].TrnInWeek][num2];
+								int CurrentC = (playerTour.Compet[0].TrnInWeek != -1) ? 0 : 1;
+								CWorldTour.STournamentWeek sTournamentWeek = this.m_TournamentOfWeek[(int)playerTour.Compet[CurrentC].TrnInWeek][CurrentC];
 								CAssert.Check(sTournamentWeek.BnkNum == playerTour.TournamentBnk, string.Empty);
 								humanExtra.NeedToCheckEndOfWeekQualif = false;
-								this.CheckEndofWeekQualif(num, sTournamentWeek, num2, true, false);
+								this.CheckEndofWeekQualif(PlayerNum, sTournamentWeek, CurrentC, true, false);
 							}
 						}
 					}
@@ -239,9 +239,9 @@ internal partial class CWorldTour {
 						this.NewWeek();
 						this.m_CanSave = true;
 						this.m_DoRound.NewWeekDone = true;
-						bool @bool = CToo.m_Ini.GetBool("WT_Sav", "HumanPlayed", false);
+						bool HumanHasPlayed = CToo.m_Ini.GetBool("WT_Sav", "HumanPlayed", false);
 						int showWeeklyNews = CToo.m_Ini.GetInt("Game", "ShowWeeklyNews", 0, true);
-						if (showWeeklyNews == 1 || (showWeeklyNews == 2 && @bool) || (showWeeklyNews == 3 && !@bool))
+						if (showWeeklyNews == 1 || (showWeeklyNews == 2 && HumanHasPlayed) || (showWeeklyNews == 3 && !HumanHasPlayed))
 						{
 							this.WaitForMenu(CWorldTour.EMenu.e_Menu_WeeklyNews, -1, -1, -1, 0f, 0f, false);
 						}
@@ -254,13 +254,13 @@ internal partial class CWorldTour {
 						this.MakeTour(this.m_Global.Week);
 						this.m_CanSave = true;
 					}
-					if (flag)
+					if (WatchCpuMatch)
 					{
-						flag2 = true;
+						StopRound = true;
 					}
 					else
 					{
-						flag2 = CToo.m_Ini.GetBool("WT_Sav", "GameOver", false);
+						StopRound = CToo.m_Ini.GetBool("WT_Sav", "GameOver", false);
 					}
 				}
 				this.m_Global.DayOfYear = (this.m_Global.Week - 1) * 7 + this.m_Global.DayOfWeek;
@@ -271,7 +271,7 @@ internal partial class CWorldTour {
 			{
 				this.m_DoRound.InLoop = 1;
 			}
-			if (flag2 || (this.m_Travelled && CToo.m_Ini.GetBool("WT_Static", "BreakAfterPlane", false)))
+			if (StopRound || (this.m_Travelled && CToo.m_Ini.GetBool("WT_Static", "BreakAfterPlane", false)))
 			{
 				return CWorldTour.EPlayResult.e_None;
 			}
@@ -293,7 +293,7 @@ internal partial class CWorldTour {
 									this.m_DoRound.HumanPlayed = false;
 									return CWorldTour.EPlayResult.e_None;
 								}
-								bool flag3 = false;
+								bool IsDavis = false;
 								humanTour.Compet[0].EnteredTournament = true;
 								if (humanTour.Compet[0].TrnInWeek != -1 || !this.IsHuman((int)humanTour.Partner[0]) || humanTour.HumanNum < this.GetPlayerTour(humanTour.Partner[0]).HumanNum || this.GetPlayerTour(humanTour.Partner[0]).Compet[0].TrnInWeek != -1)
 								{
@@ -301,9 +301,9 @@ internal partial class CWorldTour {
 									{
 										CWorldTour.STournamentBnk tourBnk = this.GetTourBnk((int)humanTour.TournamentBnk);
 										CWorldTour.SCategory sCategory = this.m_Category[(int)tourBnk.Category];
-										flag3 = (sCategory.TypeNum == CWorldTour.ECatType.e_Davis);
+										IsDavis = (sCategory.TypeNum == CWorldTour.ECatType.e_Davis);
 									}
-									if (!flag3)
+									if (!IsDavis)
 									{
 										CMenu cMenu = SetMenu("BoardDraw", true);
 										if (cMenu != null)
@@ -369,9 +369,9 @@ internal partial class CWorldTour {
 		}
 		if (!FirstLoop && (CToo.m_Ini.GetBool("Game", "AutoWeeklySave", true) || this.m_DoubleTrialCheck == CWorldTour.EDoubleCheck.e_Failed))
 		{
-			int num3 = (this.m_Global.YearIndex * 52 + this.m_Global.Week) % 3;
-			string text = "Tour" + (22 + num3) + ".sav";
-			this.Save(text, CWorldTour.ESaveMatch.e_No);
+			int AutoSaveNum = (this.m_Global.YearIndex * 52 + this.m_Global.Week) % 3;
+			string SaveName = "Tour" + (22 + AutoSaveNum) + ".sav";
+			this.Save(SaveName, CWorldTour.ESaveMatch.e_No);
 		}
 		return CWorldTour.EPlayResult.e_None;
 	}
@@ -381,10 +381,10 @@ internal partial class CWorldTour {
 		this.PayPlaneTicket();
 		for (int i = 0; i < this.m_NbPlayerActive; i++)
 		{
-			int num = (int)this.m_pActivePlayer[i];
-			CAssert.Check(num != -1, string.Empty);
-			SPlayerTour playerTour = this.GetPlayerTour(num);
-			CPlayerBnk playerBnk = this.GetPlayerBnk(num);
+			int PlayerNum = (int)this.m_pActivePlayer[i];
+			CAssert.Check(PlayerNum != -1, string.Empty);
+			SPlayerTour playerTour = this.GetPlayerTour(PlayerNum);
+			CPlayerBnk playerBnk = this.GetPlayerBnk(PlayerNum);
 			if (!playerTour.Human)
 			{
 				if (playerTour.TournamentBnk == -1 && playerTour.PlayingSurface == -1)
@@ -427,15 +427,15 @@ internal partial class CWorldTour {
 	internal void GiveTrainingHourForTheDay(int Num, bool CanRest = true)
 	{
 		SPlayerTour playerTour = this.GetPlayerTour(Num);
-		float num = 6f - playerTour.NbPlayedHour;
+		float NbFreeHour = 6f - playerTour.NbPlayedHour;
 		playerTour.NbPlayedHour = 0f;
-		if (num < 0f)
+		if (NbFreeHour < 0f)
 		{
-			num += 1f;
+			NbFreeHour += 1f;
 		}
-		if (num < 0f)
+		if (NbFreeHour < 0f)
 		{
-			num = 0f;
+			NbFreeHour = 0f;
 		}
 		if (this.IsHuman(Num))
 		{
@@ -447,7 +447,7 @@ internal partial class CWorldTour {
 			}
 			humanExtra.SleepBeforeNextDay = true;
 		}
-		playerTour.NbTrainingHour += (sbyte)Mathf.FloorToInt(num + 0.1f);
+		playerTour.NbTrainingHour += (sbyte)Mathf.FloorToInt(NbFreeHour + 0.1f);
 	}
 
 	internal bool HandleEndOfRound(int TrnOfWeek, int c)
@@ -471,11 +471,11 @@ internal partial class CWorldTour {
 					}
 					for (int j = 0; j < 2; j++)
 					{
-						int num = (j != 0) ? ((int)(tourBnk.Draw[c] >> 1)) : 0;
-						int num2 = (j != 0) ? ((int)tourBnk.Draw[c]) : ((int)(tourBnk.Draw[c] >> 1));
-						for (int i = num; i < num2; i++)
+						int GroupStart = (j != 0) ? ((int)(tourBnk.Draw[c] >> 1)) : 0;
+						int GroupEnd = (j != 0) ? ((int)tourBnk.Draw[c]) : ((int)(tourBnk.Draw[c] >> 1));
+						for (int i = GroupStart; i < GroupEnd; i++)
 						{
-							for (int k = i + 1; k < num2; k++)
+							for (int k = i + 1; k < GroupEnd; k++)
 							{
 								int seed = this.GetPlayerTour((short)CWorldTour.m_PlayerInDraw[i]).Compet[c].Seed;
 								int seed2 = this.GetPlayerTour((short)CWorldTour.m_PlayerInDraw[k]).Compet[c].Seed;
@@ -487,11 +487,11 @@ internal partial class CWorldTour {
 								}
 							}
 						}
-						int num3 = (int)sTournamentWeek.RoundToMatch[(int)(sTournamentWeek.NbRound - sTournamentWeek.Round)] * 2;
-						CWorldTour.m_InP[0, 0] = num3 + j;
-						CWorldTour.m_InP[0, 1] = CWorldTour.m_PlayerInDraw[j + num];
-						CWorldTour.m_InP[1, 0] = num3 + 3 - j;
-						CWorldTour.m_InP[1, 1] = CWorldTour.m_PlayerInDraw[1 - j + num];
+						int FirstSlot = (int)sTournamentWeek.RoundToMatch[(int)(sTournamentWeek.NbRound - sTournamentWeek.Round)] * 2;
+						CWorldTour.m_InP[0, 0] = FirstSlot + j;
+						CWorldTour.m_InP[0, 1] = CWorldTour.m_PlayerInDraw[j + GroupStart];
+						CWorldTour.m_InP[1, 0] = FirstSlot + 3 - j;
+						CWorldTour.m_InP[1, 1] = CWorldTour.m_PlayerInDraw[1 - j + GroupStart];
 						for (int i = 0; i < 2; i++)
 						{
 							sTournamentWeek.PutPlayer((short)CWorldTour.m_InP[i, 0], (short)CWorldTour.m_InP[i, 1]);
@@ -506,16 +506,16 @@ internal partial class CWorldTour {
 							}
 							sTournamentWeek.Round -= 1;
 						}
-						for (int i = num + 2; i < num2; i++)
+						for (int i = GroupStart + 2; i < GroupEnd; i++)
 						{
 							this.SetLostRound((short)CWorldTour.m_PlayerInDraw[i], c, 10, false, false, false);
 							if (this.IsHuman(CWorldTour.m_PlayerInDraw[i]))
 							{
 								SPlayerTour playerTour = this.GetPlayerTour((short)CWorldTour.m_PlayerInDraw[i]);
-								int num4 = (int)tourBnk.GetSurfaceType();
+								int SurfaceType = (int)tourBnk.GetSurfaceType();
 								this.EndStreak(playerTour, EStreak.e_Streak_TitleMastersSeries, sCategory.Tour, c);
 								this.EndStreak(playerTour, EStreak.e_Streak_Title, sCategory.Tour, c);
-								this.EndStreak(playerTour, (EStreak)(12 + num4), sCategory.Tour, c);
+								this.EndStreak(playerTour, (EStreak)(12 + SurfaceType), sCategory.Tour, c);
 								this.EndStreak(playerTour, EStreak.e_Streak_Final, sCategory.Tour, c);
 							}
 						}
@@ -744,8 +744,8 @@ internal partial class CWorldTour {
 							CWorldTour.SCategory sCategory3 = this.m_Category[(int)tourBnk3.Category];
 							if (sCategory3.TypeNum != CWorldTour.ECatType.e_Masters || CWorldTour.m_TmpCareer.TournamentBnk == sTournamentWeek2.BnkNum)
 							{
-								int num = (int)playerBnk.Career[i][1 + (int)tourBnk3.NbWeek[0]].Pos[(int)((sbyte)sCategory3.Tour)][0];
-								if (sCategory3.ForcedRank && ((num < (int)tourBnk3.DirectDraw[i] && num != -1) || sCategory3.TypeNum == CWorldTour.ECatType.e_Masters))
+								int RankPos = (int)playerBnk.Career[i][1 + (int)tourBnk3.NbWeek[0]].Pos[(int)((sbyte)sCategory3.Tour)][0];
+								if (sCategory3.ForcedRank && ((RankPos < (int)tourBnk3.DirectDraw[i] && RankPos != -1) || sCategory3.TypeNum == CWorldTour.ECatType.e_Masters))
 								{
 									CWorldTour.m_TmpCareer.Set(sCategory3.GetForcedFlag());
 									if (CWorldTour.m_TmpCareer.TournamentBnk == -1)
@@ -804,40 +804,40 @@ internal partial class CWorldTour {
 	internal int GetPrizeForRound(CWorldTour.STournamentBnk BnkTrn, bool Qualif, int c, int Round)
 	{
 		CWorldTour.SCategory sCategory = this.m_Category[(int)BnkTrn.Category];
-		int num;
+		int Prize;
 		if (Qualif)
 		{
 			CAssert.Check(Round >= 0 && Round < BnkTrn.GainQualif.Length, "Wrong lost round (Q)");
-			num = ((Round >= 0) ? ((int)BnkTrn.GainQualif[Round]) : 0);
+			Prize = ((Round >= 0) ? ((int)BnkTrn.GainQualif[Round]) : 0);
 		}
 		else if (sCategory.TypeNum == CWorldTour.ECatType.e_Masters)
 		{
 			if (Round < (int)BnkTrn.NbRound[c])
 			{
-				num = (int)BnkTrn.Gain[Round];
+				Prize = (int)BnkTrn.Gain[Round];
 			}
 			else
 			{
-				num = (int)BnkTrn.Gain[(int)BnkTrn.NbRound[c]];
+				Prize = (int)BnkTrn.Gain[(int)BnkTrn.NbRound[c]];
 			}
 		}
 		else
 		{
 			CAssert.Check(Round >= 0, "No lost round");
-			num = ((Round >= 0) ? ((int)BnkTrn.Gain[Round]) : 0);
+			Prize = ((Round >= 0) ? ((int)BnkTrn.Gain[Round]) : 0);
 		}
 		if (BnkTrn.GainType == 8364)
 		{
-			num = (int)((float)num * 1.2f);
+			Prize = (int)((float)Prize * 1.2f);
 		}
 		else if (BnkTrn.GainType == 163)
 		{
-			num = (int)((float)num * 1.5f);
+			Prize = (int)((float)Prize * 1.5f);
 		}
 		if (c == 1)
 		{
-			num = (int)((float)num * 0.2f);
+			Prize = (int)((float)Prize * 0.2f);
 		}
-		return num;
+		return Prize;
 	}
 }

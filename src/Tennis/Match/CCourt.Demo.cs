@@ -5,7 +5,7 @@ internal partial class CCourt
 	internal void DemoRecording(bool Ended = false)
 	{
 		CTooFile pDemoFile = CGameSys.m_pDemoFile;
-		int num = 0;
+		int ScoreCode = 0;
 		EDemoSpecialEvent eDemoSpecialEvent = 0;
 		if (m_Resynched != -1)
 		{
@@ -51,35 +51,35 @@ internal partial class CCourt
 		}
 		if (eDemoSpecialEvent != 0)
 		{
-			num = 3;
+			ScoreCode = 3;
 		}
 		if (m_Scoring != 0)
 		{
-			if (num != 0)
+			if (ScoreCode != 0)
 			{
 				eDemoSpecialEvent |= ((m_Scoring == 2) ? EDemoSpecialEvent.Scoring1 : EDemoSpecialEvent.Scoring0);
 			}
 			else
 			{
-				num = m_Scoring;
+				ScoreCode = m_Scoring;
 			}
 		}
-		bool flag = true;
+		bool FirstInterface = true;
 		for (int i = 0; i < 4; i++)
 		{
 			CNetwork.SInterface sInterface = new CNetwork.SInterface();
 			CPlayer cPlayer = m_Player[i];
-			if (cPlayer.m_Info.Soul != ESoul.e_Human && (i != 3 || !flag))
+			if (cPlayer.m_Info.Soul != ESoul.e_Human && (i != 3 || !FirstInterface))
 			{
 				continue;
 			}
 			sInterface.Direction = cPlayer.m_InputDirectionBit;
 			sInterface.Amplitude = cPlayer.m_InputAmplitudeBit;
 			sInterface.Button = cPlayer.m_Fire;
-			if (flag)
+			if (FirstInterface)
 			{
-				sInterface.Score = num;
-				flag = false;
+				sInterface.Score = ScoreCode;
+				FirstInterface = false;
 			}
 			else
 			{
@@ -170,9 +170,9 @@ internal partial class CCourt
 		}
 		if ((eDemoSpecialEvent & EDemoSpecialEvent.Form) != 0)
 		{
-			for (int num2 = 0; num2 < 4; num2++)
+			for (int PlayerNum = 0; PlayerNum < 4; PlayerNum++)
 			{
-				CPlayer cPlayer = m_Player[num2];
+				CPlayer cPlayer = m_Player[PlayerNum];
 				if ((byte)cPlayer.m_Info.Soul == 0)
 				{
 					continue;
@@ -186,21 +186,21 @@ internal partial class CCourt
 		}
 		if ((eDemoSpecialEvent & EDemoSpecialEvent.LastStrike) != 0)
 		{
-			for (int num3 = 0; num3 < 4; num3++)
+			for (int PlayerNum = 0; PlayerNum < 4; PlayerNum++)
 			{
-				CPlayer cPlayer = m_Player[num3];
+				CPlayer cPlayer = m_Player[PlayerNum];
 				if ((byte)cPlayer.m_Info.Soul == 0)
 				{
 					continue;
 				}
-				for (int num4 = 0; num4 < 4; num4++)
+				for (int ServXIndex = 0; ServXIndex < 4; ServXIndex++)
 				{
-					pDemoFile.WriteInt(cPlayer.m_ServX[num4]);
+					pDemoFile.WriteInt(cPlayer.m_ServX[ServXIndex]);
 				}
-				for (int num5 = 0; num5 < 2; num5++)
+				for (int ServiceNum = 0; ServiceNum < 2; ServiceNum++)
 				{
-					pDemoFile.WriteInt(cPlayer.m_ReturnY[num5]);
-					pDemoFile.WriteInt(cPlayer.m_ReturnYasPartner[num5]);
+					pDemoFile.WriteInt(cPlayer.m_ReturnY[ServiceNum]);
+					pDemoFile.WriteInt(cPlayer.m_ReturnYasPartner[ServiceNum]);
 				}
 				if ((eDemoSpecialEvent & EDemoSpecialEvent.Speed) != 0)
 				{
@@ -218,13 +218,13 @@ internal partial class CCourt
 		}
 		if ((eDemoSpecialEvent & EDemoSpecialEvent.Resynched) == 0 && m_Scoring != 0)
 		{
-			for (int num6 = 0; num6 < 7; num6++)
+			for (int LastIndex = 0; LastIndex < 7; LastIndex++)
 			{
-				pDemoFile.WriteInt(m_Last[num6]);
+				pDemoFile.WriteInt(m_Last[LastIndex]);
 			}
-			for (int num7 = 0; num7 < 4; num7++)
+			for (int PlayerNum = 0; PlayerNum < 4; PlayerNum++)
 			{
-				CPlayer cPlayer = m_Player[num7];
+				CPlayer cPlayer = m_Player[PlayerNum];
 				if ((byte)cPlayer.m_Info.Soul != 0)
 				{
 					pDemoFile.WriteSByte((sbyte)cPlayer.m_LastStrike);
@@ -271,7 +271,7 @@ internal partial class CCourt
 	internal bool DemoPlaying()
 	{
 		CTooFile pDemoFile = CGameSys.m_pDemoFile;
-		int num = 0;
+		int ScoreCode = 0;
 		if (pDemoFile.GetPosition() >= pDemoFile.GetSize())
 		{
 			if (CGameSys.m_DemoStreaming == EDemoStreaming.e_Streaming)
@@ -285,12 +285,12 @@ internal partial class CCourt
 			return false;
 		}
 		CGameTe.m_pDmoWaitingForData.SetValue(0.0);
-		bool flag = true;
+		bool FirstInterface = true;
 		for (int i = 0; i < 4; i++)
 		{
 			CNetwork.SInterface sInterface = new CNetwork.SInterface();
 			CPlayer cPlayer = m_Player[i];
-			if (cPlayer.m_Info.Soul != ESoul.e_Human && (i != 3 || !flag))
+			if (cPlayer.m_Info.Soul != ESoul.e_Human && (i != 3 || !FirstInterface))
 			{
 				continue;
 			}
@@ -308,15 +308,15 @@ internal partial class CCourt
 					cSection.SetValue("JoyFire", (double)cPlayer.m_Fire, CToo.m_Ini);
 				}
 			}
-			if (flag)
+			if (FirstInterface)
 			{
-				num = sInterface.Score;
-				flag = false;
+				ScoreCode = sInterface.Score;
+				FirstInterface = false;
 			}
 		}
 		m_DemoScoringTeam = 0;
-		bool flag2 = false;
-		if (num == 3)
+		bool CoachingRead = false;
+		if (ScoreCode == 3)
 		{
 			m_DemoSpecialEvent = (EDemoSpecialEvent)(ushort)(pDemoFile.ReadSByte() & 0xFF);
 			if ((m_DemoSpecialEvent & EDemoSpecialEvent.HighFlagSet) != 0)
@@ -330,24 +330,24 @@ internal partial class CCourt
 			}
 			if ((m_DemoSpecialEvent & EDemoSpecialEvent.InjuryStatus) != 0)
 			{
-				int num2 = pDemoFile.ReadSByte();
-				m_Player[num2].m_PlayEfficiency = pDemoFile.ReadTF();
+				int InjuryPlayerNum = pDemoFile.ReadSByte();
+				m_Player[InjuryPlayerNum].m_PlayEfficiency = pDemoFile.ReadTF();
 			}
 			if ((m_DemoSpecialEvent & EDemoSpecialEvent.Coaching) != 0)
 			{
-				int num3 = pDemoFile.ReadSByte();
-				flag2 = true;
+				int ChangedPlayerMask = pDemoFile.ReadSByte();
+				CoachingRead = true;
 				for (int j = 0; j < 4; j++)
 				{
 					CPlayer cPlayer = m_Player[j];
-					if ((num3 & (1 << j)) != 0)
+					if ((ChangedPlayerMask & (1 << j)) != 0)
 					{
-						long num4 = pDemoFile.ReadLong();
+						long ChangedValueMask = pDemoFile.ReadLong();
 						for (int k = 0; k < 2; k++)
 						{
 							for (int l = 0; l < 18; l++)
 							{
-								if ((num4 & (1L << l)) != 0L)
+								if ((ChangedValueMask & (1L << l)) != 0L)
 								{
 									m_CoachingValue[k][l] = pDemoFile.ReadSByte();
 									if (l == 17)
@@ -404,10 +404,10 @@ internal partial class CCourt
 		}
 		else
 		{
-			m_DemoScoringTeam = num;
+			m_DemoScoringTeam = ScoreCode;
 			m_DemoSpecialEvent = 0;
 		}
-		if (!flag2)
+		if (!CoachingRead)
 		{
 			for (int n = 0; n < 4; n++)
 			{
@@ -429,9 +429,9 @@ internal partial class CCourt
 			}
 			if (m_NbFrameToRestoreForm > 0 && --m_NbFrameToRestoreForm == 0)
 			{
-				for (int num5 = 0; num5 < 4; num5++)
+				for (int PlayerNum = 0; PlayerNum < 4; PlayerNum++)
 				{
-					CPlayer cPlayer = m_Player[num5];
+					CPlayer cPlayer = m_Player[PlayerNum];
 					if ((byte)cPlayer.m_Info.Soul != 0)
 					{
 						cPlayer.m_Breath = cPlayer.m_RestoreBreath;
@@ -445,8 +445,8 @@ internal partial class CCourt
 
 	internal static CTooFloat NetworkliseForm(CTooFloat f)
 	{
-		int num = (int)(CMath.Clamp01(f) * 255 + CTF.m_Half);
-		return new CTooFloat(num) / 255;
+		int FormByte = (int)(CMath.Clamp01(f) * 255 + CTF.m_Half);
+		return new CTooFloat(FormByte) / 255;
 	}
 
 	internal void DemoCheckScore(bool MisMatch = false)
@@ -543,31 +543,31 @@ internal partial class CCourt
 		}
 		if (m_LastCheatCode != 0)
 		{
-			string empty = null;
+			string TrainerCode = null;
 			switch (m_LastCheatCode)
 			{
 			case ECheat.e_Cheat_WinAllPoint:
-				empty = "mtall";
+				TrainerCode = "mtall";
 				break;
 			case ECheat.e_Cheat_HiSpeed:
-				empty = "mtrun";
+				TrainerCode = "mtrun";
 				break;
 			case ECheat.e_Cheat_WinSet:
-				empty = "mtwin";
+				TrainerCode = "mtwin";
 				break;
 			case ECheat.e_Cheat_Bozo:
-				empty = "mtbozo";
+				TrainerCode = "mtbozo";
 				break;
 			case ECheat.e_Cheat_Kill:
-				empty = "mtkil";
+				TrainerCode = "mtkil";
 				break;
 			default:
 				CAssert.Check(false);
 				break;
 			}
-			if (empty != null)
+			if (TrainerCode != null)
 			{
-				m_Trainer = empty;
+				m_Trainer = TrainerCode;
 				CheckCheatCode(true);
 			}
 			m_LastCheatCode = ECheat.e_None;
@@ -578,27 +578,27 @@ internal partial class CCourt
 			{
 				m_Last[n] = pDemoFile.ReadInt();
 			}
-			for (int num = 0; num < 4; num++)
+			for (int PlayerNum = 0; PlayerNum < 4; PlayerNum++)
 			{
-				CPlayer cPlayer = m_Player[num];
+				CPlayer cPlayer = m_Player[PlayerNum];
 				if ((byte)cPlayer.m_Info.Soul != 0)
 				{
-					EAnimation eAnimation = (EAnimation)pDemoFile.ReadSByte();
-					CAssert.Check(CGameTe.m_DemoDifferentBuild || cPlayer.m_LastStrike == eAnimation);
-					cPlayer.m_LastStrike = (EAnimation)Mathf.Clamp((int)eAnimation, 0, 21);
+					EAnimation RecordedStrike = (EAnimation)pDemoFile.ReadSByte();
+					CAssert.Check(CGameTe.m_DemoDifferentBuild || cPlayer.m_LastStrike == RecordedStrike);
+					cPlayer.m_LastStrike = (EAnimation)Mathf.Clamp((int)RecordedStrike, 0, 21);
 				}
 			}
-			bool flag = false;
+			bool ScoringMismatch = false;
 			CAssert.Check(CGameTe.m_DemoDifferentBuild || m_DemoScoringTeam == m_Scoring || m_Scoring == -1);
 			if (m_DemoScoringTeam != m_Scoring)
 			{
-				flag = true;
+				ScoringMismatch = true;
 			}
 			CTooFloat currentTime = new CTooFloat(pDemoFile.ReadLong());
-			int num2 = pDemoFile.ReadInt();
-			CAssert.Check(flag || CGameTe.m_DemoDifferentBuild || (CGameTe.m_CurrentTime == currentTime && m_LastSetTime == num2));
+			int LastSetTime = pDemoFile.ReadInt();
+			CAssert.Check(ScoringMismatch || CGameTe.m_DemoDifferentBuild || (CGameTe.m_CurrentTime == currentTime && m_LastSetTime == LastSetTime));
 			CGameTe.m_CurrentTime = currentTime;
-			m_LastSetTime = num2;
+			m_LastSetTime = LastSetTime;
 			if (m_DemoScoringTeam != m_Scoring)
 			{
 				EndPoint(m_DemoScoringTeam - 1, true);
@@ -607,17 +607,17 @@ internal partial class CCourt
 			{
 				CNetwork.m_Scoring = 0;
 				m_NbFrameForNetworkScore = 0;
-				int num3 = pDemoFile.ReadInt();
-				CAssert.Check(CGameTe.m_DemoDifferentBuild || num3 == m_WaitTime);
-				m_WaitTime = num3;
+				int WaitTime = pDemoFile.ReadInt();
+				CAssert.Check(CGameTe.m_DemoDifferentBuild || WaitTime == m_WaitTime);
+				m_WaitTime = WaitTime;
 			}
-			uint num4 = (uint)pDemoFile.ReadInt();
-			uint num5 = (uint)pDemoFile.ReadInt();
-			uint num6 = (uint)pDemoFile.ReadInt();
-			CAssert.Check(flag || CGameTe.m_DemoDifferentBuild || (CGameSys.m_Random.m_s1 == num4 && CGameSys.m_Random.m_s2 == num5 && CGameSys.m_Random.m_s3 == num6));
-			CGameSys.m_Random.m_s1 = num4;
-			CGameSys.m_Random.m_s2 = num5;
-			CGameSys.m_Random.m_s3 = num6;
+			uint RandomS1 = (uint)pDemoFile.ReadInt();
+			uint RandomS2 = (uint)pDemoFile.ReadInt();
+			uint RandomS3 = (uint)pDemoFile.ReadInt();
+			CAssert.Check(ScoringMismatch || CGameTe.m_DemoDifferentBuild || (CGameSys.m_Random.m_s1 == RandomS1 && CGameSys.m_Random.m_s2 == RandomS2 && CGameSys.m_Random.m_s3 == RandomS3));
+			CGameSys.m_Random.m_s1 = RandomS1;
+			CGameSys.m_Random.m_s2 = RandomS2;
+			CGameSys.m_Random.m_s3 = RandomS3;
 		}
 		else if (m_DemoScoringTeam != m_Scoring && !MisMatch)
 		{
@@ -634,15 +634,15 @@ internal partial class CCourt
 		m_Scoring = 0;
 	}
 
-	internal void CheckAssign(long n1, ref CTooFloat n2, bool ForceAssign = false)
+	internal void CheckAssign(long Recorded, ref CTooFloat Current, bool ForceAssign = false)
 	{
 		if ((m_DemoAllowDebug & 2) != 0)
 		{
-			CAssert.Check(n1 == n2.m_f);
+			CAssert.Check(Recorded == Current.m_f);
 		}
 		if ((m_DemoAllowDebug & 1) != 0 || ForceAssign)
 		{
-			n2.m_f = n1;
+			Current.m_f = Recorded;
 		}
 	}
 
@@ -689,69 +689,69 @@ internal partial class CCourt
 			}
 			return CGameTe.m_Court.PlaySound(PlayerNum, Strike, n, Pan, Reset, Flag, SubNum, Volume);
 		}
-		SSoundByFrame sSoundByFrame = null;
+		SSoundByFrame ClaimedSlot = null;
 		if (CGameTe.m_pPredCourt.m_Prediction)
 		{
-			int num = (m_InPred ? CGameTe.m_pPredCourt.m_Frame : m_Frame);
-			SSoundByFrame[] array = ((PlayerNum != -1) ? m_Player[PlayerNum].m_SoundByFrame[num & 0x1F] : m_SoundByFrame[num & 0x1F]);
-			int num2 = 0;
-			while (num2 < 2)
+			int FrameNum = (m_InPred ? CGameTe.m_pPredCourt.m_Frame : m_Frame);
+			SSoundByFrame[] FrameSounds = ((PlayerNum != -1) ? m_Player[PlayerNum].m_SoundByFrame[FrameNum & 0x1F] : m_SoundByFrame[FrameNum & 0x1F]);
+			int SlotNum = 0;
+			while (SlotNum < 2)
 			{
-				SSoundByFrame sSoundByFrame2 = array[num2];
-				if (sSoundByFrame2.NumAsked == ESoundTe.es_None)
+				SSoundByFrame Slot = FrameSounds[SlotNum];
+				if (Slot.NumAsked == ESoundTe.es_None)
 				{
-					sSoundByFrame2.NumAsked = n;
-					sSoundByFrame = sSoundByFrame2;
+					Slot.NumAsked = n;
+					ClaimedSlot = Slot;
 					break;
 				}
-				if (sSoundByFrame2.NumAsked == n)
+				if (Slot.NumAsked == n)
 				{
 					if (!m_InPred)
 					{
-						CGameTe.m_Replay.AddSoundToSnapShot(sSoundByFrame2.NumPlayed, Pan, sSoundByFrame2.SubNum, Volume);
+						CGameTe.m_Replay.AddSoundToSnapShot(Slot.NumPlayed, Pan, Slot.SubNum, Volume);
 					}
 					return ESoundTe.es_None;
 				}
-				num2++;
+				SlotNum++;
 			}
-			CAssert.Check(num2 < 2);
+			CAssert.Check(SlotNum < 2);
 		}
 		n = CGameTe.PlaySound(n, Pan, Reset, Flag, SubNum, Volume);
-		if (sSoundByFrame != null)
+		if (ClaimedSlot != null)
 		{
-			sSoundByFrame.NumPlayed = n;
-			sSoundByFrame.SubNum = CGameTe.m_LastSoundSubNum;
+			ClaimedSlot.NumPlayed = n;
+			ClaimedSlot.SubNum = CGameTe.m_LastSoundSubNum;
 		}
 		return n;
 	}
 
 	internal ESoundTe PlayAnnounce(ESoundTe Num, int SubNum = -1)
 	{
-		float num = 1f;
+		float Volume = 1f;
 		if ((Num >= ESoundTe.es_Announce_SetX && Num <= ESoundTe.es_Announce_GameX) || (Num >= ESoundTe.es_Announce_Bavard && Num <= ESoundTe.es_Announce_Deuce))
 		{
-			num = m_CrowdVolume;
+			Volume = m_CrowdVolume;
 		}
 		if (m_pInGameAnnounce != null)
 		{
-			int num2 = -3;
-			m_pInGameAnnounce.m_ParamSet.SetValue(0, (double)((int)Num + num2));
+			int AnnounceOffset = -3;
+			m_pInGameAnnounce.m_ParamSet.SetValue(0, (double)((int)Num + AnnounceOffset));
 			m_pInGameAnnounce.m_ParamSet.SetValue(1, (double)SubNum);
 			m_pInternFxNum.SetValue(-2.0);
 			m_pInternFxSubNum.SetValue(-2.0);
 			m_pInGameAnnounce.OnEnter(false);
-			int num3 = (int)m_pInternFxNum.GetValue();
-			if (num3 >= 0)
+			int InternFxValue = (int)m_pInternFxNum.GetValue();
+			if (InternFxValue >= 0)
 			{
-				Num = (ESoundTe)(num3 - num2);
-				num3 = (int)m_pInternFxSubNum.GetValue();
-				if (num3 >= -1)
+				Num = (ESoundTe)(InternFxValue - AnnounceOffset);
+				InternFxValue = (int)m_pInternFxSubNum.GetValue();
+				if (InternFxValue >= -1)
 				{
-					SubNum = num3;
+					SubNum = InternFxValue;
 				}
 			}
 		}
-		return CGameTe.PlaySound(Num, 0, true, 0, SubNum, num);
+		return CGameTe.PlaySound(Num, 0, true, 0, SubNum, Volume);
 	}
 
 	internal void LastStrike(CPlayer pPlayer, int cp, EStrikeControl StrikeControl, int SweetSpot = -1, int Add = 1, int PreparationTime = 0, int y = 0, bool ShoulderHeightAcc = false)

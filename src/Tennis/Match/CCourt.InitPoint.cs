@@ -40,37 +40,37 @@ partial class CCourt
         m_ServicePhase = EServicePhase.e_SP_Finished;
         CGameSys.m_pCurrent.SetPause(false, 1);
         m_Frame = 0;
-        CTooFloat x = m_Points[0] + m_Points[1];
+        CTooFloat NbPointInGame = m_Points[0] + m_Points[1];
         m_BreathToForm = CTF.Pm(1250);
-        if (x > 4)
+        if (NbPointInGame > 4)
         {
-            m_BreathToForm *= (CMath.Sqrt(x) - CMath.Sqrt(x - 1)) * 4;
+            m_BreathToForm *= (CMath.Sqrt(NbPointInGame) - CMath.Sqrt(NbPointInGame - 1)) * 4;
         }
         CGameTe.PrintInfo(m_MatchInfo[m_Match], new object[0]);
         if (m_RestMode != ERestMode.e_RM_None)
         {
-            CTooFloat time_id = CTF.m_1;
+            CTooFloat RestTime = CTF.m_1;
             if (m_RestMode == ERestMode.e_RM_SwapSide)
             {
                 if (m_Score[m_SetNum][0] + m_Score[m_SetNum][1] == 0)
                 {
-                    time_id = CTF.Pc(125);
+                    RestTime = CTF.Pc(125);
                 }
             }
             else if (m_RestMode == ERestMode.e_RM_Resync)
             {
                 m_RestMode = ERestMode.e_RM_Point;
-                time_id = CTF.Pc(40);
+                RestTime = CTF.Pc(40);
             }
             else if (m_RestMode == ERestMode.e_RM_Point && m_Points[0] + m_Points[1] == 0 && m_ServiceNum == 0 && (m_Ball.m_Net == 0 || m_ServicePhase == EServicePhase.e_SP_Finished))
             {
-                time_id = CTF.Pc(200);
+                RestTime = CTF.Pc(200);
             }
             for (int j = 0; j < 4; j++)
             {
                 if (m_Player[j].m_Info.Soul != ESoul.e_None)
                 {
-                    m_Player[j].Rest(m_RestMode, time_id);
+                    m_Player[j].Rest(m_RestMode, RestTime);
                 }
             }
             m_RestMode = ERestMode.e_RM_None;
@@ -78,7 +78,7 @@ partial class CCourt
         m_Ball.Reset();
         if (Start)
         {
-            int num;
+            int StrikerNum;
             if (m_Match != 0)
             {
                 if (m_NbGamePerSet == 0 && m_Tie == 0)
@@ -108,18 +108,18 @@ partial class CCourt
                 }
                 if (m_Player[0].m_Info.Soul == ESoul.e_Human || m_Player[1].m_Info.Soul == ESoul.e_AI)
                 {
-                    num = 1;
+                    StrikerNum = 1;
                 }
                 else
                 {
-                    num = 0;
+                    StrikerNum = 0;
                 }
-                CPlayer player = m_Player[num];
+                CPlayer player = m_Player[StrikerNum];
                 CGameTe.m_Replay.Reset();
                 CTooFloat startY = (CTooFloat)(1300 * player.m_Side);
                 player.m_Good.y = startY;
                 player.y = startY;
-                CTooFloat startX = (CTooFloat)(m_DoubleTeam[num] ? 256 * player.m_Side : 0);
+                CTooFloat startX = (CTooFloat)(m_DoubleTeam[StrikerNum] ? 256 * player.m_Side : 0);
                 player.m_Good.x = startX;
                 player.x = startX;
                 m_Ball.SetNewOrigin(player.x + player.StrikeSweetSpot(EAnimation.e_Forehand).x * player.m_Side, (CTooFloat)(1250 * player.m_Side), 120);
@@ -133,7 +133,7 @@ partial class CCourt
                 m_Ball.m_GoSide.Set(-player.m_Side);
                 LastStrike(player, 0, EStrikeControl.e_Normal, -1);
                 player.m_HeadRotationX = (player.m_HeadRotationY = 0f);
-                int num2 = ((num & 1) ^ 1);
+                int OppTeam = ((StrikerNum & 1) ^ 1);
                 SStrikeContext strikeContext = CPlayer.m_Sc;
                 player.InitStrikeContext(strikeContext, EStrikeContext.e_Hitting);
                 strikeContext.AimX = (m_DoubleTeam[(1 - (int)player.m_Side) / 2] ? -player.x : CTF.m_0);
@@ -147,8 +147,8 @@ partial class CCourt
                 strikeContext.Speed = 90 + CGameTe.RandomF() * 10;
                 player.SendBallTo(strikeContext, strikeContext.Speed, es_Net_PoleWidth, CTF.m_0, EStrikeType.e_Strike_Normal);
                 m_Ball.PreRebound(true);
-                m_Player[num2].ClearKnowGoodPos();
-                m_Player[num2 + 2].ClearKnowGoodPos();
+                m_Player[OppTeam].ClearKnowGoodPos();
+                m_Player[OppTeam + 2].ClearKnowGoodPos();
                 CGameTe.PlaySound(ESoundTe.e_Snd_hit, (int)m_Ball.x / 16, true, 0, -1, 1f);
                 m_Ball.m_NbStrike = 1;
             }
@@ -200,7 +200,7 @@ partial class CCourt
 
     internal void CalculateStress(bool FirstService)
     {
-        bool flag = true;
+        bool AllOnTour = true;
         for (int i = 0; i < 4; i++)
         {
             CPlayer player = m_Player[i];
@@ -211,7 +211,7 @@ partial class CCourt
             player.CalculateRallyForceAndStress();
             if (player.m_InfoBnk.TourNum == -1)
             {
-                flag = false;
+                AllOnTour = false;
             }
             if (i >= 2)
             {
@@ -224,98 +224,98 @@ partial class CCourt
                 m_RallyForce[i] = player.m_RallyForce;
             }
         }
-        int num = ((flag && m_WorldTourMatch) ? (m_PlayerRank[0] - m_PlayerRank[1]) : 0);
-        if (Mathf.Abs(num) >= 10 && !m_DemoJustStarted)
+        int RankDiff = ((AllOnTour && m_WorldTourMatch) ? (m_PlayerRank[0] - m_PlayerRank[1]) : 0);
+        if (Mathf.Abs(RankDiff) >= 10 && !m_DemoJustStarted)
         {
-            int num2 = ((num < 0) ? 1 : 0);
-            for (int j = num2 ^ 1; j < 4; j += 2)
+            int UnderdogTeam = ((RankDiff < 0) ? 1 : 0);
+            for (int j = UnderdogTeam ^ 1; j < 4; j += 2)
             {
-                CPlayer player2 = m_Player[j];
-                if (player2.m_Info.Soul == ESoul.e_None)
+                CPlayer player = m_Player[j];
+                if (player.m_Info.Soul == ESoul.e_None)
                 {
                     continue;
                 }
-                if (m_Set[j & 1] >= m_Set[num2])
+                if (m_Set[j & 1] >= m_Set[UnderdogTeam])
                 {
-                    CTooFloat num3 = player2.m_RallyForce - m_RallyForce[num2];
-                    if (num3 >= m_StressMinDiff)
+                    CTooFloat ForceDiff = player.m_RallyForce - m_RallyForce[UnderdogTeam];
+                    if (ForceDiff >= m_StressMinDiff)
                     {
-                        CTooFloat num4 = player2.m_Skill[29] / 10;
-                        CTooFloat b = num3 * CPlayer.m_StressLowering;
-                        CTooFloat n = CGameTe.RandomF();
-                        n = CMath.Pow(n, num4) * CTF.Pc(75) + CTF.Pc(25);
-                        if ((bool)player2.m_RallyStressRate)
+                        CTooFloat ColdBloodExp = player.m_Skill[29] / 10;
+                        CTooFloat BaseStress = ForceDiff * CPlayer.m_StressLowering;
+                        CTooFloat RandomScale = CGameTe.RandomF();
+                        RandomScale = CMath.Pow(RandomScale, ColdBloodExp) * CTF.Pc(75) + CTF.Pc(25);
+                        if ((bool)player.m_RallyStressRate)
                         {
-                            CTooFloat b2 = n * b / player2.m_RallyForce;
-                            if (FirstService || b2 > player2.m_RallyStressRate)
+                            CTooFloat NewStressRate = RandomScale * BaseStress / player.m_RallyForce;
+                            if (FirstService || NewStressRate > player.m_RallyStressRate)
                             {
-                                player2.m_RallyStressRate = CMath.Lerp(player2.m_RallyStressRate, b2, CTF.Pc(25));
+                                player.m_RallyStressRate = CMath.Lerp(player.m_RallyStressRate, NewStressRate, CTF.Pc(25));
                             }
                         }
                         else
                         {
-                            player2.m_RallyStressRate = n * b / player2.m_RallyForce;
+                            player.m_RallyStressRate = RandomScale * BaseStress / player.m_RallyForce;
                         }
-                        player2.m_HudStress += player2.m_RallyStressRate.GetFloatChecked() * 50f;
+                        player.m_HudStress += player.m_RallyStressRate.GetFloatChecked() * 50f;
                     }
                     else
                     {
-                        player2.m_RallyStressRate = CTF.m_0;
+                        player.m_RallyStressRate = CTF.m_0;
                     }
                 }
             }
         }
-        int num5 = m_ServerTeam & 1;
-        int num6 = m_ReturnerTeam & 1;
+        int ServerTeam = m_ServerTeam & 1;
+        int ReturnerTeam = m_ReturnerTeam & 1;
         if (m_Tie != 0)
         {
-            int num7 = m_Tie + 4;
-            if (m_Points[num5] >= num7 - 1 && m_Points[num5] > m_Points[num6])
+            int NbPointInTie = m_Tie + 4;
+            if (m_Points[ServerTeam] >= NbPointInTie - 1 && m_Points[ServerTeam] > m_Points[ReturnerTeam])
             {
-                RaiseStress(num6, CTF.Pc(30));
+                RaiseStress(ReturnerTeam, CTF.Pc(30));
             }
-            else if (m_Points[num6] >= num7 - 1 && m_Points[num6] > m_Points[num5])
+            else if (m_Points[ReturnerTeam] >= NbPointInTie - 1 && m_Points[ReturnerTeam] > m_Points[ServerTeam])
             {
-                RaiseStress(num5, CTF.Pc(15));
+                RaiseStress(ServerTeam, CTF.Pc(15));
             }
-            else if (m_Points[num5] >= num7 + 2 && m_Points[num5] == m_Points[num6])
+            else if (m_Points[ServerTeam] >= NbPointInTie + 2 && m_Points[ServerTeam] == m_Points[ReturnerTeam])
             {
-                RaiseStress(num5, CTF.Pc(8));
+                RaiseStress(ServerTeam, CTF.Pc(8));
             }
             return;
         }
         if (m_SetNum == m_LastSet)
         {
-            if (m_Score[m_SetNum][num5] >= 6 && m_Score[m_SetNum][num5] > m_Score[m_SetNum][num6])
+            if (m_Score[m_SetNum][ServerTeam] >= 6 && m_Score[m_SetNum][ServerTeam] > m_Score[m_SetNum][ReturnerTeam])
             {
-                RaiseStress(num6, CTF.Pc(40));
+                RaiseStress(ReturnerTeam, CTF.Pc(40));
             }
-            else if (m_Score[m_SetNum][num6] >= 6 && m_Score[m_SetNum][num6] > m_Score[m_SetNum][num5])
+            else if (m_Score[m_SetNum][ReturnerTeam] >= 6 && m_Score[m_SetNum][ReturnerTeam] > m_Score[m_SetNum][ServerTeam])
             {
-                RaiseStress(num5, CTF.Pc(20));
+                RaiseStress(ServerTeam, CTF.Pc(20));
             }
         }
-        else if (m_Set[num5] < m_Set[num6])
+        else if (m_Set[ServerTeam] < m_Set[ReturnerTeam])
         {
-            RaiseStress(num5, CTF.Pc(10));
+            RaiseStress(ServerTeam, CTF.Pc(10));
         }
-        if (m_Score[m_SetNum][num5] >= m_Score[m_SetNum][num6] + 1 && m_Score[m_SetNum][num5] <= m_Score[m_SetNum][num6] + 2)
+        if (m_Score[m_SetNum][ServerTeam] >= m_Score[m_SetNum][ReturnerTeam] + 1 && m_Score[m_SetNum][ServerTeam] <= m_Score[m_SetNum][ReturnerTeam] + 2)
         {
-            CTooFloat num8 = CMath.Max(CTF.m_1, m_RallyForce[0]) / CMath.Max(CTF.m_1, m_RallyForce[1]);
-            num8 = ((num8 < 1) ? num8 : (1 / num8));
-            num8 = CMath.Squared(num8);
-            RaiseStress(num6, CTF.Pc(15) * num8);
+            CTooFloat ForceRatio = CMath.Max(CTF.m_1, m_RallyForce[0]) / CMath.Max(CTF.m_1, m_RallyForce[1]);
+            ForceRatio = ((ForceRatio < 1) ? ForceRatio : (1 / ForceRatio));
+            ForceRatio = CMath.Squared(ForceRatio);
+            RaiseStress(ReturnerTeam, CTF.Pc(15) * ForceRatio);
         }
-        else if (m_Score[m_SetNum][num5] <= m_Score[m_SetNum][num6] - 2 && m_Score[m_SetNum][num5] >= m_Score[m_SetNum][num6] - 3)
+        else if (m_Score[m_SetNum][ServerTeam] <= m_Score[m_SetNum][ReturnerTeam] - 2 && m_Score[m_SetNum][ServerTeam] >= m_Score[m_SetNum][ReturnerTeam] - 3)
         {
-            CTooFloat num8 = CMath.Max(CTF.m_1, m_RallyForce[0]) / CMath.Max(CTF.m_1, m_RallyForce[1]);
-            num8 = ((num8 < 1) ? num8 : (1 / num8));
-            num8 = CMath.Squared(num8);
-            RaiseStress(num5, CTF.Pc(10) * num8);
+            CTooFloat ForceRatio = CMath.Max(CTF.m_1, m_RallyForce[0]) / CMath.Max(CTF.m_1, m_RallyForce[1]);
+            ForceRatio = ((ForceRatio < 1) ? ForceRatio : (1 / ForceRatio));
+            ForceRatio = CMath.Squared(ForceRatio);
+            RaiseStress(ServerTeam, CTF.Pc(10) * ForceRatio);
         }
-        else if (m_Score[m_SetNum][num5] == m_Score[m_SetNum][num6] - 1 && m_Score[m_SetNum][num6] >= 5 && m_SetNum != m_LastSet)
+        else if (m_Score[m_SetNum][ServerTeam] == m_Score[m_SetNum][ReturnerTeam] - 1 && m_Score[m_SetNum][ReturnerTeam] >= 5 && m_SetNum != m_LastSet)
         {
-            RaiseStress(num5, CTF.Pc(5));
+            RaiseStress(ServerTeam, CTF.Pc(5));
         }
     }
 
@@ -328,9 +328,9 @@ partial class CCourt
             {
                 continue;
             }
-            CTooFloat b = CMath.Max(CTF.m_0, (Coeff - player.m_StressReduction) * player.m_StressCoeff);
-            player.m_StressRate = CMath.Min(CTF.Pc(75), player.m_StressRate + b);
-            player.m_HudStress += 100f * b.GetFloatChecked();
+            CTooFloat AddedStress = CMath.Max(CTF.m_0, (Coeff - player.m_StressReduction) * player.m_StressCoeff);
+            player.m_StressRate = CMath.Min(CTF.Pc(75), player.m_StressRate + AddedStress);
+            player.m_HudStress += 100f * AddedStress.GetFloatChecked();
         }
     }
 
@@ -341,11 +341,11 @@ partial class CCourt
         {
             return;
         }
-        CTooFloat x = ((AsPartner ? 150 : ((player.m_Info.Soul == ESoul.e_AI) ? 1289 : 840)));
-        CTooFloat num = CMath.Clamp(CMath.Abs(player.y), x, CTF.Fi(1689));
+        CTooFloat MinY = ((AsPartner ? 150 : ((player.m_Info.Soul == ESoul.e_AI) ? 1289 : 840)));
+        CTooFloat NewReturnY = CMath.Clamp(CMath.Abs(player.y), MinY, CTF.Fi(1689));
         if (!AsPartner)
         {
-            player.m_ReturnY[m_ServiceNum] = num.GetInt();
+            player.m_ReturnY[m_ServiceNum] = NewReturnY.GetInt();
             if (m_DoubleTeam[player.m_Num & 1])
             {
                 SetReturnerY(true);
@@ -353,7 +353,7 @@ partial class CCourt
         }
         else
         {
-            player.m_ReturnYasPartner[m_ServiceNum] = num.GetInt();
+            player.m_ReturnYasPartner[m_ServiceNum] = NewReturnY.GetInt();
         }
     }
 
@@ -382,11 +382,11 @@ partial class CCourt
             {
                 m_Returner = (m_ReturnerTeam + (1 - (int)m_Ball.m_ServiceSide) & 3 ^ m_DoubleSwapReturnSide[m_ReturnerTeam & 1]);
                 CPlayer player = m_Player[m_Returner];
-                CPlayer player2 = m_Player[m_Returner ^ 2];
+                CPlayer pReturnerPartner = m_Player[m_Returner ^ 2];
                 if (m_Score[m_SetNum][0] + m_Score[m_SetNum][1] <= 1 && m_Points[0] + m_Points[1] == 0 &&
-                    (player.m_Info.Soul == ESoul.e_Human || player2.m_Info.Soul == ESoul.e_Human))
+                    (player.m_Info.Soul == ESoul.e_Human || pReturnerPartner.m_Info.Soul == ESoul.e_Human))
                 {
-                    CToo.m_Ini.SetValue("Intern", "IGM_Param1", (((player.m_Info.Soul == ESoul.e_Human) ? player : player2)).m_InfoBnk.Name);
+                    CToo.m_Ini.SetValue("Intern", "IGM_Param1", (((player.m_Info.Soul == ESoul.e_Human) ? player : pReturnerPartner)).m_InfoBnk.Name);
                     m_WaitTime = (CGameTe.m_CurrentTime + 10000).GetInt();
                     m_ServicePhase = EServicePhase.e_SP_WaitDoubleSwapReturnSide;
                 }
@@ -403,8 +403,8 @@ partial class CCourt
             }
             m_OverallPointTime = 0f;
         }
-        CPlayer player3 = m_Player[m_Server];
-        CPlayer player4 = m_Player[m_Returner];
+        CPlayer pServer = m_Player[m_Server];
+        CPlayer pReturner = m_Player[m_Returner];
         m_CrowdAttitude = 0;
         m_MouseAim.Aiming = EMouseAim.e_MA_Off;
         m_Ball.Hide();
@@ -418,64 +418,64 @@ partial class CCourt
         CalculateStress(First);
         for (int j = 0; j < 4; j++)
         {
-            CPlayer player5 = m_Player[j];
-            if (player5.m_Info.Soul != ESoul.e_None)
+            CPlayer player = m_Player[j];
+            if (player.m_Info.Soul != ESoul.e_None)
             {
-                player5.LastReset();
+                player.LastReset();
             }
         }
         CGameTe.PrintInfo(m_ServiceInfo[m_ServiceNum], new object[0]);
-        if (player3.m_Info.Soul == ESoul.e_Human)
+        if (pServer.m_Info.Soul == ESoul.e_Human)
         {
-            player3.x = player3.m_ServX[(int)m_Ball.m_ServiceSide + 1 + m_ServiceNum] * player3.m_Side;
+            pServer.x = pServer.m_ServX[(int)m_Ball.m_ServiceSide + 1 + m_ServiceNum] * pServer.m_Side;
         }
         else
         {
-            player3.x = (m_DoubleTeam[m_Server & 1] ? -175 : -100) * player3.m_Side * m_Ball.m_ServiceSide;
+            pServer.x = (m_DoubleTeam[m_Server & 1] ? -175 : -100) * pServer.m_Side * m_Ball.m_ServiceSide;
         }
         CTooFloat x;
-        player3.m_Good.x = (m_Ball.m_Origin.x = x = player3.x);
-        m_Ball.m_Origin.y = (player3.m_Good.y = player3.y = x = es_GroundBaseLine * player3.m_Side);
+        pServer.m_Good.x = (m_Ball.m_Origin.x = x = pServer.x);
+        m_Ball.m_Origin.y = (pServer.m_Good.y = pServer.y = x = es_GroundBaseLine * pServer.m_Side);
         if (m_DoubleTeam[m_Server & 1])
         {
-            CPlayer player6 = m_Player[m_Server ^ 2];
-            player6.m_Good.x = (player6.x = x = 350 * player6.m_Side * m_Ball.m_ServiceSide);
-            player6.m_Good.y = (player6.y = x = 380 * player6.m_Side);
+            CPlayer pServerPartner = m_Player[m_Server ^ 2];
+            pServerPartner.m_Good.x = (pServerPartner.x = x = 350 * pServerPartner.m_Side * m_Ball.m_ServiceSide);
+            pServerPartner.m_Good.y = (pServerPartner.y = x = 380 * pServerPartner.m_Side);
         }
-        player4.y = player4.SetReturnY(player3);
-        player4.x = player4.SetReturnX(player3);
+        pReturner.y = pReturner.SetReturnY(pServer);
+        pReturner.x = pReturner.SetReturnX(pServer);
         if (m_DoubleTeam[m_Returner & 1])
         {
-            CPlayer player7 = m_Player[m_Returner ^ 2];
-            player7.m_Good.x = (player7.x = x = 200 * player7.m_Side * m_Ball.m_ServiceSide);
-            player7.m_Good.y = (player7.y = x = player7.m_ReturnYasPartner[m_ServiceNum] * player7.m_Side);
+            CPlayer pReturnerPartner = m_Player[m_Returner ^ 2];
+            pReturnerPartner.m_Good.x = (pReturnerPartner.x = x = 200 * pReturnerPartner.m_Side * m_Ball.m_ServiceSide);
+            pReturnerPartner.m_Good.y = (pReturnerPartner.y = x = pReturnerPartner.m_ReturnYasPartner[m_ServiceNum] * pReturnerPartner.m_Side);
         }
         m_PointTime = CTF.m_0;
-        player3.m_Striking = EStrikePhase.e_Before;
-        CSpriteState part_2 = player4.m_SpriteState;
-        int anim_2 = 24;
-        bool bool_2 = false;
+        pServer.m_Striking = EStrikePhase.e_Before;
+        CSpriteState ReturnerSprite = pReturner.m_SpriteState;
+        int ReturnerAnim = 24;
+        bool ReturnerBlend = false;
         x = CTF.m_0;
-        part_2.SetAnim3d((EAnimation)anim_2, bool_2, x, EAnimation.e_Forehand);
+        ReturnerSprite.SetAnim3d((EAnimation)ReturnerAnim, ReturnerBlend, x, EAnimation.e_Forehand);
         if (m_NetworkGame)
         {
-            player3.m_SpriteState.SetAnim3d(EAnimation.e_ServiceWaiting, false, -player3.m_Anim[23].m_InfoSup[1], EAnimation.e_Forehand);
+            pServer.m_SpriteState.SetAnim3d(EAnimation.e_ServiceWaiting, false, -pServer.m_Anim[23].m_InfoSup[1], EAnimation.e_Forehand);
         }
         else
         {
-            CSpriteState part_3 = player3.m_SpriteState;
-            int anim_3 = 23;
-            bool bool_3 = false;
+            CSpriteState ServerSprite = pServer.m_SpriteState;
+            int ServerAnim = 23;
+            bool ServerBlend = false;
             x = CTF.m_0;
-            part_3.SetAnim3d((EAnimation)anim_3, bool_3, x, EAnimation.e_Forehand);
+            ServerSprite.SetAnim3d((EAnimation)ServerAnim, ServerBlend, x, EAnimation.e_Forehand);
         }
         for (int j = 0; j < 4; j++)
         {
-            CPlayer player8 = m_Player[j];
-            if (player8.m_Info.Soul != ESoul.e_None)
+            CPlayer player = m_Player[j];
+            if (player.m_Info.Soul != ESoul.e_None)
             {
-                player8.SetPosAng(-1);
-                player8.SavePreviousAnimState(true);
+                player.SetPosAng(-1);
+                player.SavePreviousAnimState(true);
             }
         }
         if (m_Prediction)

@@ -6,7 +6,7 @@ internal partial class CPlayer : CSkinEntity
 	internal void MouseAiming(CTooInterface In, CTooFloat Mul, SMouseAim Ma)
 	{
 		EMouseAim rAiming = ((CGameSys.m_Menu != 0) ? EMouseAim.e_MA_None : ((m_Fire == 0 && In.GetState(CPlayer.es_BehindStrikeDist, false) == 0 && In.GetState(16, false) == 0) ? EMouseAim.e_MA_Run : EMouseAim.e_MA_Strike));
-		CTooFloat num;
+		CTooFloat Zero;
 		if (rAiming != Ma.Aiming)
 		{
 			if (rAiming == EMouseAim.e_MA_None)
@@ -25,9 +25,9 @@ internal partial class CPlayer : CSkinEntity
 				}
 				else
 				{
-					ref SPointTF rInt = ref Ma.Target;
-					Ma.Target.z = num = (CTooFloat)0;
-					rInt.x = num;
+					ref SPointTF Target = ref Ma.Target;
+					Ma.Target.z = Zero = (CTooFloat)0;
+					Target.x = Zero;
 					Ma.Target.y = (CTooFloat)((-1829 * m_Side) >> 1);
 					Ma.StrikeY = 0f;
 				}
@@ -43,16 +43,16 @@ internal partial class CPlayer : CSkinEntity
 		{
 			Ma.Serving = 0;
 		}
-		float num2 = CGameSys.m_MouseSens * 5f;
-		Ma.Target.x = CMath.Clamp(Ma.Target.x + CTooFloat.NewChecked((In.GetImpulse(3) - In.GetImpulse(2)) * num2) * Mul, (CTooFloat)(-900), (CTooFloat)900);
-		CTooFloat num3 = -CTooFloat.NewChecked((In.GetImpulse(0) - In.GetImpulse(1)) * num2);
+		float MouseSens = CGameSys.m_MouseSens * 5f;
+		Ma.Target.x = CMath.Clamp(Ma.Target.x + CTooFloat.NewChecked((In.GetImpulse(3) - In.GetImpulse(2)) * MouseSens) * Mul, (CTooFloat)(-900), (CTooFloat)900);
+		CTooFloat MouseMoveY = -CTooFloat.NewChecked((In.GetImpulse(0) - In.GetImpulse(1)) * MouseSens);
 		if (rAiming == EMouseAim.e_MA_Run)
 		{
 			CCamTe cam3D = CGameTe.m_Cam3D;
-			float num4;
-			float num5;
-			m_pCourt.Projection(cam3D, Ma.Target.x.GetFloatChecked(), Ma.Target.y.GetFloatChecked(), Ma.Target.z.GetFloatChecked(), out num4, out num5);
-			Ma.Target.y += num3 * 2 * Mul;
+			float ScreenX;
+			float ScreenY;
+			m_pCourt.Projection(cam3D, Ma.Target.x.GetFloatChecked(), Ma.Target.y.GetFloatChecked(), Ma.Target.z.GetFloatChecked(), out ScreenX, out ScreenY);
+			Ma.Target.y += MouseMoveY * 2 * Mul;
 			if (Ma.Target.y * m_Side < CPlayer.es_RacketSize)
 			{
 				Ma.Target.y = (CTooFloat)(CPlayer.es_RacketSize * m_Side);
@@ -61,18 +61,18 @@ internal partial class CPlayer : CSkinEntity
 			{
 				Ma.Target.y = (CTooFloat)(1800 * m_Side);
 			}
-			if (CGameTe.m_pCameraMode.GetValue() < 5.0 && CMath.Abs(num3) != 0)
+			if (CGameTe.m_pCameraMode.GetValue() < 5.0 && CMath.Abs(MouseMoveY) != 0)
 			{
-				float num7;
-				float num6 = m_pCourt.Projection(cam3D, Ma.Target.x.GetFloatChecked(), Ma.Target.y.GetFloatChecked(), Ma.Target.z.GetFloatChecked(), out num7, out num5);
-				Ma.Target.x = CMath.Clamp(Ma.Target.x + CTooFloat.NewChecked((num4 - num7) * num6 / (cam3D.m_Focal * cam3D.m_Zoom * 2.4f * cam3D.m_AspectRatio)), (CTooFloat)(-900), (CTooFloat)900);
+				float NewScreenX;
+				float Depth = m_pCourt.Projection(cam3D, Ma.Target.x.GetFloatChecked(), Ma.Target.y.GetFloatChecked(), Ma.Target.z.GetFloatChecked(), out NewScreenX, out ScreenY);
+				Ma.Target.x = CMath.Clamp(Ma.Target.x + CTooFloat.NewChecked((ScreenX - NewScreenX) * Depth / (cam3D.m_Focal * cam3D.m_Zoom * 2.4f * cam3D.m_AspectRatio)), (CTooFloat)(-900), (CTooFloat)900);
 			}
 			if (!AimRun(Ma.Target, true))
 			{
 				return;
 			}
-			m_Jx = num = (CTooFloat)0;
-			m_Jy = num;
+			m_Jx = Zero = (CTooFloat)0;
+			m_Jy = Zero;
 		}
 		else
 		{
@@ -135,8 +135,8 @@ internal partial class CPlayer : CSkinEntity
 					Ma.Smooth = -5;
 				}
 			}
-			num3 *= Mul;
-			Ma.StrikeY = UnityEngine.Mathf.Clamp(Ma.StrikeY + num3.GetFloatChecked() * 0.5f, -150f, 150f);
+			MouseMoveY *= Mul;
+			Ma.StrikeY = UnityEngine.Mathf.Clamp(Ma.StrikeY + MouseMoveY.GetFloatChecked() * 0.5f, -150f, 150f);
 			m_Jy = (CTooFloat)((Ma.StrikeY > 75f) ? (-1) : ((Ma.StrikeY < -75f) ? 1 : 0));
 		}
 	}
@@ -171,13 +171,13 @@ internal partial class CPlayer : CSkinEntity
 
 	internal void SaveInput(bool ForCurrentProcess = false)
 	{
-		SInput rInt = m_InputByFrame[m_pCourt.m_Frame + CToo.Index(ForCurrentProcess) & 31];
-		rInt.Fire = (sbyte)m_Fire;
-		rInt.Jx = m_Jx;
-		rInt.Jy = m_Jy;
-		rInt.Vjx = m_Vjx;
-		rInt.Wjx = m_Wjx;
-		rInt.Wjz = m_Wjz;
+		SInput FrameInput = m_InputByFrame[m_pCourt.m_Frame + CToo.Index(ForCurrentProcess) & 31];
+		FrameInput.Fire = (sbyte)m_Fire;
+		FrameInput.Jx = m_Jx;
+		FrameInput.Jy = m_Jy;
+		FrameInput.Vjx = m_Vjx;
+		FrameInput.Wjx = m_Wjx;
+		FrameInput.Wjz = m_Wjz;
 	}
 
 	internal void RestoreInput(bool ForCurrentProcess = false)
@@ -186,22 +186,22 @@ internal partial class CPlayer : CSkinEntity
 		{
 			return;
 		}
-		int num = m_pCourt.m_Frame;
+		int FrameNum = m_pCourt.m_Frame;
 		if (!ForCurrentProcess)
 		{
-			num -= m_NbFrameIgnoredForStrike;
+			FrameNum -= m_NbFrameIgnoredForStrike;
 		}
 		else
 		{
-			num++;
+			FrameNum++;
 		}
-		SInput rInt = m_InputByFrame[num & 31];
-		m_Fire = rInt.Fire;
-		m_Jx = rInt.Jx;
-		m_Jy = rInt.Jy;
-		m_Vjx = rInt.Vjx;
-		m_Wjx = rInt.Wjx;
-		m_Wjz = rInt.Wjz;
+		SInput FrameInput = m_InputByFrame[FrameNum & 31];
+		m_Fire = FrameInput.Fire;
+		m_Jx = FrameInput.Jx;
+		m_Jy = FrameInput.Jy;
+		m_Vjx = FrameInput.Vjx;
+		m_Wjx = FrameInput.Wjx;
+		m_Wjz = FrameInput.Wjz;
 	}
 
 	internal bool IsMainHuman()
@@ -283,20 +283,20 @@ internal partial class CPlayer : CSkinEntity
 	internal void SetBaseRallyDistance()
 	{
 		m_BaseRallyDist = (CTooFloat)m_StyleToBaseRallyDist[(int)m_InfoBnk.Style];
-		CPlayer rPlayer = m_pCourt.m_Player[m_Num & 1 ^ 1];
+		CPlayer pOpponent = m_pCourt.m_Player[m_Num & 1 ^ 1];
 		if (!m_pCourt.m_DoubleTeam[m_Num & 1 ^ 1])
 		{
-			CTooFloat num = rPlayer.m_Skill[18];
+			CTooFloat OppTopSpin = pOpponent.m_Skill[18];
 			if (m_BaseRallyDist < 225)
 			{
-				m_BaseRallyDist = CMath.Lerp(m_BaseRallyDist, (CTooFloat)300, CMath.Max(CTF.m_0, num - 35) / 55 * CTF.Pc(60));
+				m_BaseRallyDist = CMath.Lerp(m_BaseRallyDist, (CTooFloat)300, CMath.Max(CTF.m_0, OppTopSpin - 35) / 55 * CTF.Pc(60));
 			}
 			else
 			{
-				m_BaseRallyDist += CPlayer.es_BodyRotationSpeed * num / 90;
+				m_BaseRallyDist += CPlayer.es_BodyRotationSpeed * OppTopSpin / 90;
 			}
 		}
-		if (rPlayer.Feminize() && rPlayer.m_Info.Female)
+		if (pOpponent.Feminize() && pOpponent.m_Info.Female)
 		{
 			m_BaseRallyDist *= CTF.Pc(66);
 		}
@@ -311,19 +311,19 @@ internal partial class CPlayer : CSkinEntity
 
 	internal void ApplyEnergySpending()
 	{
-		float num = UnityEngine.Mathf.Sqrt(GetMaxEnergyLevel().GetFloatChecked()) * UnityEngine.Mathf.Lerp(CWorldTour.m_EnergySave[0, 1], 1f, 2f * (GetCoaching(ECoachingValue.e_EnergySpending) - CPlayer.es_BodyRotationSpeed) * 0.01f);
-		m_pInGameSection.SetValue("EnergySaving", (double)num, CToo.m_Ini);
+		float EnergySaving = UnityEngine.Mathf.Sqrt(GetMaxEnergyLevel().GetFloatChecked()) * UnityEngine.Mathf.Lerp(CWorldTour.m_EnergySave[0, 1], 1f, 2f * (GetCoaching(ECoachingValue.e_EnergySpending) - CPlayer.es_BodyRotationSpeed) * 0.01f);
+		m_pInGameSection.SetValue("EnergySaving", (double)EnergySaving, CToo.m_Ini);
 		if (GetCoaching(ECoachingValue.e_EnergySpending) == 100)
 		{
 			return;
 		}
-		CTooFloat num2 = 2 * (1 - GetCoaching(ECoachingValue.e_EnergySpending) * CTF.m_1percent);
+		CTooFloat LoweringScale = 2 * (1 - GetCoaching(ECoachingValue.e_EnergySpending) * CTF.m_1percent);
 		for (int i = 0; i < m_EnergySpendingSkill.Length; i++)
 		{
-			int num3 = (int)m_EnergySpendingSkill[i];
-			CTooFloat num4 = m_StartOfPointSkill[num3];
-			CTooFloat num5 = CMath.Min((CTooFloat)CPlayer.es_BodyRotationSpeed, num4);
-			m_Skill[num3] = num4 - num5 * num2 * m_EnergySpendingRate[i];
+			int SkillIndex = (int)m_EnergySpendingSkill[i];
+			CTooFloat StartSkill = m_StartOfPointSkill[SkillIndex];
+			CTooFloat CappedSkill = CMath.Min((CTooFloat)CPlayer.es_BodyRotationSpeed, StartSkill);
+			m_Skill[SkillIndex] = StartSkill - CappedSkill * LoweringScale * m_EnergySpendingRate[i];
 		}
 	}
 
@@ -342,7 +342,7 @@ internal partial class CPlayer : CSkinEntity
 			}
 		}
 		bool result = false;
-		CTooFloat num = m_CoachingMalus;
+		CTooFloat PrevMalus = m_CoachingMalus;
 		m_CoachingMalus = m_CoachingMalusStart;
 		for (int k = 0; k < 2; k++)
 		{
@@ -350,7 +350,7 @@ internal partial class CPlayer : CSkinEntity
 			{
 				if (pValue != null && pValue[k][l] != m_CoachingValue[k][l])
 				{
-					bool flag = true;
+					bool ValueChanged = true;
 					m_CoachingValue[k][l] = pValue[k][l];
 					switch ((ECoachingValue)l)
 					{
@@ -360,9 +360,9 @@ internal partial class CPlayer : CSkinEntity
 					case ECoachingValue.e_ReturnDistance:
 						if (m_pCourt.m_Match != 0 && m_pCourt.m_ServicePhase < EServicePhase.e_SP_Rebounded && m_Num == m_pCourt.m_Returner)
 						{
-							CPlayer rPlayer = m_pCourt.m_Player[m_pCourt.m_Server];
-							SetReturnY(rPlayer);
-							SetReturnX(rPlayer, true);
+							CPlayer pServer = m_pCourt.m_Player[m_pCourt.m_Server];
+							SetReturnY(pServer);
+							SetReturnX(pServer, true);
 						}
 						break;
 					case ECoachingValue.e_EnergySpending:
@@ -385,11 +385,11 @@ internal partial class CPlayer : CSkinEntity
 						}
 						else
 						{
-							flag = false;
+							ValueChanged = false;
 						}
 						break;
 					}
-					if (flag)
+					if (ValueChanged)
 					{
 						m_CoachingValueChanged |= 1L << l + k * 32;
 						if (m_CoachingGiveMalusForChange && l != (int)m_CoachingLastChangedValue)
@@ -413,7 +413,7 @@ internal partial class CPlayer : CSkinEntity
 			m_CoachingGiveMalusForChange = false;
 		}
 		m_CoachingMalus += m_CoachingTemporaryMalus;
-		if (m_CoachingMalus != num)
+		if (m_CoachingMalus != PrevMalus)
 		{
 			m_pCoachingMalus.SetValue((double)UnityEngine.Mathf.Min(m_CoachingMalus.GetFloatChecked(), CPlayer.es_CV_MaxMalus));
 			result = true;
@@ -429,16 +429,16 @@ internal partial class CPlayer : CSkinEntity
 	{
 		if (m_pCourt.m_Ball.OnReturnOfServe())
 		{
-			CTooFloat num = GetCoaching(ECoachingValue.e_ReturnAgressivity) * CTF.m_1percent;
-			return CMath.DoubleLerp((CTooFloat)m_StyleToAccelerationWill[(int)m_InfoBnk.Style], (CTooFloat)(-150), (CTooFloat)500, num);
+			CTooFloat ReturnAgressivity = GetCoaching(ECoachingValue.e_ReturnAgressivity) * CTF.m_1percent;
+			return CMath.DoubleLerp((CTooFloat)m_StyleToAccelerationWill[(int)m_InfoBnk.Style], (CTooFloat)(-150), (CTooFloat)500, ReturnAgressivity);
 		}
 		return CMath.DoubleLerp((CTooFloat)m_StyleToAccelerationWill[(int)m_InfoBnk.Style], (CTooFloat)(-200), (CTooFloat)350, GetCoaching(ECoachingValue.e_Attack) * CTF.m_1percent);
 	}
 
 	internal CTooFloat GetOpponentWingRatio(CPlayer Opp)
 	{
-		CTooFloat num = GetCoaching(ECoachingValue.e_AimFhBh) * CTF.m_1percent;
-		return CMath.DoubleLerp(Opp.m_WingSideRatio, Opp.m_Talent[(int)ETalent.e_Hand] * 5, -Opp.m_Talent[(int)ETalent.e_Hand] * 5, num * CMath.Abs(num));
+		CTooFloat AimFhBh = GetCoaching(ECoachingValue.e_AimFhBh) * CTF.m_1percent;
+		return CMath.DoubleLerp(Opp.m_WingSideRatio, Opp.m_Talent[(int)ETalent.e_Hand] * 5, -Opp.m_Talent[(int)ETalent.e_Hand] * 5, AimFhBh * CMath.Abs(AimFhBh));
 	}
 
 	internal bool CanAimWeakWing()
@@ -467,41 +467,41 @@ internal partial class CPlayer : CSkinEntity
 
 	internal CTooFloat GetInertiaPos(out SPointTF Last, bool Cool, CTooFloat MaxSecond)
 	{
-		CTooFloat rTooFloat;
-		CTooFloat rTooFloat2;
+		CTooFloat HiDecel;
+		CTooFloat StopSpeed;
 		if (!Cool)
 		{
-			CTooFloat num;
-			CTooFloat num2;
-			GetAcceleration(out num, out num2);
-			CTooFloat num3;
-			GetHiAcceleration(num2, out num3, out rTooFloat);
-			rTooFloat2 = 1 + num * CTF.Pc(50);
+			CTooFloat AccCoeff;
+			CTooFloat Acceleration;
+			GetAcceleration(out AccCoeff, out Acceleration);
+			CTooFloat HiAcc;
+			GetHiAcceleration(Acceleration, out HiAcc, out HiDecel);
+			StopSpeed = 1 + AccCoeff * CTF.Pc(50);
 		}
 		else
 		{
-			rTooFloat = (CTooFloat)7;
-			rTooFloat2 = (CTooFloat)1;
+			HiDecel = (CTooFloat)7;
+			StopSpeed = (CTooFloat)1;
 		}
 		Last = m_Pos;
-		rTooFloat *= CGameTe.m_SecondByFrame;
-		int num5 = (MaxSecond / CGameTe.m_SecondByFrame).GetInt();
-		SPointTF rAxis = m_Inertia;
-		CTooFloat rTooFloat3 = rAxis.Normalize();
-		int num6 = CMath.Ceil(CMath.Max(CTF.m_0, rTooFloat3 - rTooFloat2) / rTooFloat);
-		CTooFloat rTooFloat4 = num6 * CGameTe.m_SecondByFrame;
-		int num7 = ((MaxSecond > CPlayer.es_FTS_Unknown) ? UnityEngine.Mathf.Min(num6, num5) : num6);
-		int num8 = num7 * (num7 + 1) >> 1;
-		Last = Last + rAxis * CMath.Max(CTF.m_0, num7 * rTooFloat3 - rTooFloat * num8) * CGameTe.m_SecondByFrame * (CTooFloat)100;
-		if (rTooFloat3 > rTooFloat2)
+		HiDecel *= CGameTe.m_SecondByFrame;
+		int MaxFrame = (MaxSecond / CGameTe.m_SecondByFrame).GetInt();
+		SPointTF Dir = m_Inertia;
+		CTooFloat InertiaSpeed = Dir.Normalize();
+		int NbFrameToStop = CMath.Ceil(CMath.Max(CTF.m_0, InertiaSpeed - StopSpeed) / HiDecel);
+		CTooFloat StopTime = NbFrameToStop * CGameTe.m_SecondByFrame;
+		int NbFrame = ((MaxSecond > CPlayer.es_FTS_Unknown) ? UnityEngine.Mathf.Min(NbFrameToStop, MaxFrame) : NbFrameToStop);
+		int FrameSum = NbFrame * (NbFrame + 1) >> 1;
+		Last = Last + Dir * CMath.Max(CTF.m_0, NbFrame * InertiaSpeed - HiDecel * FrameSum) * CGameTe.m_SecondByFrame * (CTooFloat)100;
+		if (InertiaSpeed > StopSpeed)
 		{
-			rTooFloat4 += CGameTe.m_SecondByFrame;
-			if (!Cool && num7 >= num6)
+			StopTime += CGameTe.m_SecondByFrame;
+			if (!Cool && NbFrame >= NbFrameToStop)
 			{
-				Last = Last - rAxis * rTooFloat2 * CGameTe.m_SecondByFrame * (CTooFloat)100;
+				Last = Last - Dir * StopSpeed * CGameTe.m_SecondByFrame * (CTooFloat)100;
 			}
 		}
-		return rTooFloat4;
+		return StopTime;
 	}
 
 	// Where the player will be in Time seconds, carried by his inertia
@@ -512,91 +512,91 @@ internal partial class CPlayer : CSkinEntity
 
 	internal void SetAiThinkDelay(EAiThinkDelay AiThinkDelay)
 	{
-		CTooFloat num = (CTooFloat)0;
-		CTooFloat cTooFloat = (CTooFloat)1;
+		CTooFloat DelayCut = (CTooFloat)0;
+		CTooFloat DelayScale = (CTooFloat)1;
 		switch (AiThinkDelay)
 		{
 		case EAiThinkDelay.e_AITD_Rally:
 		default:
 			if (CMath.Abs(m_Good.y) < 500)
 			{
-				num = m_StyleToVolleyReflex[(int)m_InfoBnk.Style] * (m_Info.Level + m_LevelFraction) * CGameTe.m_SecondByFrame;
+				DelayCut = m_StyleToVolleyReflex[(int)m_InfoBnk.Style] * (m_Info.Level + m_LevelFraction) * CGameTe.m_SecondByFrame;
 			}
 			break;
 		case EAiThinkDelay.e_AITD_Net:
-			cTooFloat = CTF.Pc(50);
+			DelayScale = CTF.Pc(50);
 			break;
 		case EAiThinkDelay.e_AITD_Volley:
-			cTooFloat = CTF.Pc(75);
-			num = CTF.Pm(-25);
+			DelayScale = CTF.Pc(75);
+			DelayCut = CTF.Pm(-25);
 			break;
 		case EAiThinkDelay.e_AITD_DoublePartnerOnStrike:
-			cTooFloat = CTF.Pc(125);
+			DelayScale = CTF.Pc(125);
 			break;
 		case EAiThinkDelay.e_AITD_Returner:
 		{
-			cTooFloat = CTF.Pc(50);
-			CTooFloat num2 = GetGenderedSkillRate(ESkill.e_Return, false);
-			CTooFloat num3 = (num2 - CTF.Pc(50)) * 2;
-			num3 = ((!(num3 < 0)) ? (1 - num3 * CTF.Pc(75)) : (4 / (4 + num3 * CTF.Pc(250))));
-			num += CMath.Lerp(CTF.Pm(-60), CTF.m_0, CMath.Pow(CGameTe.RandomF(), num3)) - CTF.Pm(150) + num2 * CTF.Pm(30);
-			num += CPlayer.m_AiFasterReturner;
+			DelayScale = CTF.Pc(50);
+			CTooFloat ReturnSkill = GetGenderedSkillRate(ESkill.e_Return, false);
+			CTooFloat Exponent = (ReturnSkill - CTF.Pc(50)) * 2;
+			Exponent = ((!(Exponent < 0)) ? (1 - Exponent * CTF.Pc(75)) : (4 / (4 + Exponent * CTF.Pc(250))));
+			DelayCut += CMath.Lerp(CTF.Pm(-60), CTF.m_0, CMath.Pow(CGameTe.RandomF(), Exponent)) - CTF.Pm(150) + ReturnSkill * CTF.Pm(30);
+			DelayCut += CPlayer.m_AiFasterReturner;
 			break;
 		}
 		case EAiThinkDelay.e_AITD_Server:
-			cTooFloat = CTF.Pc(50);
+			DelayScale = CTF.Pc(50);
 			break;
 		}
-		m_NbSecondBeforeThink = GetAiLevel(m_LevelToReflexes) * cTooFloat;
-		m_NbSecondBeforeThink -= num;
-		m_NbSecondBeforeThink += ((1 - m_Skill[22] * CTF.m_1percent) * CTF.Pc(5) + CGameTe.m_SecondByFrame * CTF.Pc(50)) * cTooFloat;
+		m_NbSecondBeforeThink = GetAiLevel(m_LevelToReflexes) * DelayScale;
+		m_NbSecondBeforeThink -= DelayCut;
+		m_NbSecondBeforeThink += ((1 - m_Skill[22] * CTF.m_1percent) * CTF.Pc(5) + CGameTe.m_SecondByFrame * CTF.Pc(50)) * DelayScale;
 		m_RecheckSecond = CTF.m_0;
 	}
 
 	internal bool AimRun(SPointTF Good, bool MouseAiming = false)
 	{
-		SPointTF rAxis;
-		GetInertiaPos(out rAxis, !MouseAiming, (m_NbFrameToStrike != CPlayer.es_FTS_Unknown) ? ((CTooFloat)(m_NbFrameToStrike - 1) * CGameTe.m_SecondByFrame) : new CTooFloat(CPlayer.es_FTS_Unknown));
-		CTooFloat rTooFloat;
-		GetInertiaPos(out var rAxis2, false);
-		if (!MouseAiming && m_NbFrameToStrike != CPlayer.es_FTS_Unknown && TimeLeftToGoThere(ref Good, (m_NbFrameToStrike - 1) * CGameTe.m_SecondByFrame, ref rAxis2, out rTooFloat) <= 0)
+		SPointTF InertiaPos;
+		GetInertiaPos(out InertiaPos, !MouseAiming, (m_NbFrameToStrike != CPlayer.es_FTS_Unknown) ? ((CTooFloat)(m_NbFrameToStrike - 1) * CGameTe.m_SecondByFrame) : new CTooFloat(CPlayer.es_FTS_Unknown));
+		CTooFloat EndSpeed;
+		GetInertiaPos(out var FullInertiaPos, false);
+		if (!MouseAiming && m_NbFrameToStrike != CPlayer.es_FTS_Unknown && TimeLeftToGoThere(ref Good, (m_NbFrameToStrike - 1) * CGameTe.m_SecondByFrame, ref FullInertiaPos, out EndSpeed) <= 0)
 		{
 			CheckVolleyJump();
 		}
-		CTooFloat rTooFloat2 = m_Inertia.Norme();
-		CTooFloat rTooFloat3 = (Good - rAxis).Norme();
-		CTooFloat rTooFloat4 = (CTooFloat)CPlayer.es_AimRunGoodDist;
-		GetAcceleration(out var rAcc, out var rHiAcc);
-		if (rTooFloat2 <= GetLowSpeed(rAcc))
+		CTooFloat InertiaSpeed = m_Inertia.Norme();
+		CTooFloat DistToGood = (Good - InertiaPos).Norme();
+		CTooFloat GoodDist = (CTooFloat)CPlayer.es_AimRunGoodDist;
+		GetAcceleration(out var AccCoeff, out var Acceleration);
+		if (InertiaSpeed <= GetLowSpeed(AccCoeff))
 		{
-			rTooFloat4 *= 2;
+			GoodDist *= 2;
 		}
-		if (rTooFloat3 < rTooFloat4)
+		if (DistToGood < GoodDist)
 		{
 			m_RunPhase = ((CMath.Abs(m_Inertia.x) <= m_AutoMoveSpeedLateral[(int)m_Info.AutoPos] && CMath.Abs(m_Inertia.y) <= m_AutoMoveSpeedFrontal[(int)m_Info.AutoPos]) ? default(ERunPhase) : ERunPhase.e_RP_DecelerateCool);
 		}
-		else if (m_RunPhase != 0 || rTooFloat3 >= CPlayer.es_AimRunGoodDist * CTF.Pc(CPlayer.es_MinPassWidth))
+		else if (m_RunPhase != 0 || DistToGood >= CPlayer.es_AimRunGoodDist * CTF.Pc(CPlayer.es_MinPassWidth))
 		{
 			m_RunPhase = ERunPhase.e_RP_Accelerate;
-			if (m_NbFrameToStrike != CPlayer.es_FTS_Unknown && (rAxis - Good) * (m_Pos - Good) < 0)
+			if (m_NbFrameToStrike != CPlayer.es_FTS_Unknown && (InertiaPos - Good) * (m_Pos - Good) < 0)
 			{
 				m_RunPhase = ERunPhase.e_RP_DecelerateHard;
 			}
 		}
-		CTooFloat rTooFloat5 = CTF.Pc(30);
+		CTooFloat RunDelay = CTF.Pc(30);
 		if (m_SpriteState.m_Anim == EAnimation.e_Service)
 		{
-			rTooFloat5 = ((CMath.Abs(m_Good.y) < 1189) ? CTF.Pc(5) : CTF.Pc(20));
+			RunDelay = ((CMath.Abs(m_Good.y) < 1189) ? CTF.Pc(5) : CTF.Pc(20));
 		}
-		else if (CMath.Abs(Good.y - rAxis.y) > 350)
+		else if (CMath.Abs(Good.y - InertiaPos.y) > 350)
 		{
-			rTooFloat5 = ((m_SpriteState.m_Anim == EAnimation.e_Forehand_Slice || m_SpriteState.m_Anim == EAnimation.e_NpcAnim_NbJudge) ? CTF.Pc(7) : CTF.Pc(15));
+			RunDelay = ((m_SpriteState.m_Anim == EAnimation.e_Forehand_Slice || m_SpriteState.m_Anim == EAnimation.e_NpcAnim_NbJudge) ? CTF.Pc(7) : CTF.Pc(15));
 		}
 		else if (CMath.Abs(Good.y) < 600)
 		{
-			rTooFloat5 = CTF.Pc(25);
+			RunDelay = CTF.Pc(25);
 		}
-		if (m_RunPhase == 0 || m_RunPhase == ERunPhase.e_RP_DecelerateCool || !(MouseAiming || m_Striking != EStrikePhase.e_After || CGameTe.m_CurrentTime - m_LastStrikeTime > rTooFloat5 * 1000))
+		if (m_RunPhase == 0 || m_RunPhase == ERunPhase.e_RP_DecelerateCool || !(MouseAiming || m_Striking != EStrikePhase.e_After || CGameTe.m_CurrentTime - m_LastStrikeTime > RunDelay * 1000))
 		{
 			return true;
 		}
@@ -605,8 +605,8 @@ internal partial class CPlayer : CSkinEntity
 			m_RecheckSecond -= CGameTe.m_SecondByFrame;
 			if (m_RecheckSecond > 0)
 			{
-				bool flag = m_pCourt.m_Last[3] == 8 || m_pCourt.m_Last[3] == 5;
-				if (!(flag && (y - Good.y) * m_Side >= 200))
+				bool LastWasLob = m_pCourt.m_Last[3] == 8 || m_pCourt.m_Last[3] == 5;
+				if (!(LastWasLob && (y - Good.y) * m_Side >= 200))
 				{
 					Good.y = y;
 				}
@@ -616,13 +616,13 @@ internal partial class CPlayer : CSkinEntity
 				m_RecheckSecond = (ComputeGoodPos() ? CTF.m_0 : CTF.Pm(1));
 				if (m_Striking == EStrikePhase.e_Before && m_NbFrameToStrike != CPlayer.es_FTS_Unknown && m_SpriteState.m_Anim < EAnimation.e_Forehand_Push && m_FutureAnim != EAnimation.es_None)
 				{
-					CTooFloat rInt = m_Anim[(int)m_FutureAnim].m_InfoSup[0] - (m_NbFrameToStrike - 1) * CGameTe.m_SecondByFrame;
-					m_SpriteState.SetAnim3d(m_FutureAnim, true, -rInt);
+					CTooFloat AnimStart = m_Anim[(int)m_FutureAnim].m_InfoSup[0] - (m_NbFrameToStrike - 1) * CGameTe.m_SecondByFrame;
+					m_SpriteState.SetAnim3d(m_FutureAnim, true, -AnimStart);
 				}
 			}
 		}
-		m_Jx = Good.x - rAxis.x;
-		m_Jy = -(Good.y - rAxis.y);
+		m_Jx = Good.x - InertiaPos.x;
+		m_Jy = -(Good.y - InertiaPos.y);
 		if (!MouseAiming)
 		{
 			if (CMath.Abs(m_Jx) < 5)
@@ -636,9 +636,9 @@ internal partial class CPlayer : CSkinEntity
 		}
 		if ((bool)m_Jx || (bool)m_Jy)
 		{
-			CTooFloat num = CMath.Sqrt(CMath.Squared(m_Jx) + CMath.Squared(m_Jy)) >> 1;
-			m_Jx /= num;
-			m_Jy /= num;
+			CTooFloat JoyNorm = CMath.Sqrt(CMath.Squared(m_Jx) + CMath.Squared(m_Jy)) >> 1;
+			m_Jx /= JoyNorm;
+			m_Jy /= JoyNorm;
 		}
 		return false;
 	}

@@ -547,16 +547,16 @@ internal partial class CPlayer : CSkinEntity
 						if (FlagCharSameAsDependency >= 'a' && FlagCharSameAsDependency <= 'z' && pEntry.m_Value != null)
 						{
 							int SubIndex = 0;
-							string Range2 = CToo.GetString(pEntry.m_Value, ref SubIndex);
-							int Mod = Range2.IndexOf('-');
-							if (Mod >= 0)
+							string ModelRange = CToo.GetString(pEntry.m_Value, ref SubIndex);
+							int DashIndex = ModelRange.IndexOf('-');
+							if (DashIndex >= 0)
 							{
-								if (CToo.ParseInt(Range2) <= DependOfOutfit.Num && CToo.ParseInt(Range2, Mod + 1) >= DependOfOutfit.Num)
+								if (CToo.ParseInt(ModelRange) <= DependOfOutfit.Num && CToo.ParseInt(ModelRange, DashIndex + 1) >= DependOfOutfit.Num)
 								{
 									Flag = FlagCharSameAsDependency;
 								}
 							}
-							else if ((Range2.Length > 0 && Range2[0] == '*') || CToo.ParseInt(Range2) == DependOfOutfit.Num)
+							else if ((ModelRange.Length > 0 && ModelRange[0] == '*') || CToo.ParseInt(ModelRange) == DependOfOutfit.Num)
 							{
 								Flag = FlagCharSameAsDependency;
 							}
@@ -610,9 +610,9 @@ internal partial class CPlayer : CSkinEntity
 
 			while (true)
 				{
-					int SubIndex2 = SubIndex;
-					string Token2 = CToo.GetString(Range, ref SubIndex2); // <--- use the latest
-					if (Token2.Length == 0)
+					int NextSubIndex = SubIndex;
+					string NextToken = CToo.GetString(Range, ref NextSubIndex); // <--- use the latest
+					if (NextToken.Length == 0)
 					{
 						switch (Model)
 						{
@@ -634,8 +634,8 @@ internal partial class CPlayer : CSkinEntity
 						return Model == EBoneModel.e_BoneAlreadyFound;
 					}
 
-					char First = Token2[0];
-					if (Token2 == ";" || (First < '0' || First > '9') && First != '*')
+					char First = NextToken[0];
+					if (NextToken == ";" || (First < '0' || First > '9') && First != '*')
 					{
 						// When we found other language bone or range at end, or we don't found the range value
 						if (Model == EBoneModel.e_Blendshape)
@@ -648,10 +648,10 @@ internal partial class CPlayer : CSkinEntity
 						break;
 					}
 
-					SubIndex = SubIndex2; // If there is no bone, and InitIndex == obj.InitIndex, the default will be actived
+					SubIndex = NextSubIndex; // If there is no bone, and InitIndex == obj.InitIndex, the default will be actived
 
-					int Mod = Token2.IndexOf('-');
-					if (Mod >= 0 && CToo.ParseInt(Token2) <= Num && CToo.ParseInt(Token2, Mod + 1) >= Num)
+					int DashIndex = NextToken.IndexOf('-');
+					if (DashIndex >= 0 && CToo.ParseInt(NextToken) <= Num && CToo.ParseInt(NextToken, DashIndex + 1) >= Num)
 					{
 						// As one bone, in the range min to max
 						if (Model == EBoneModel.e_No)
@@ -668,7 +668,7 @@ internal partial class CPlayer : CSkinEntity
 						Model = EBoneModel.e_BoneAlreadyFound;
 						break;
 					}
-					if (First == '*' || CToo.ParseInt(Token2) == Num)
+					if (First == '*' || CToo.ParseInt(NextToken) == Num)
 					{
 						// The first is empty (e.g ;=0 ;=8) or === and === or *
 						if (Model == EBoneModel.e_No)

@@ -7,7 +7,7 @@ internal enum EGameState
     e_GS_WaitaBit,
     e_GS_MatchEnd,
     e_GS_MatchEnded,
-    e_GS_Pause = e_GS_WaitaBit,	// Court.cs.cs zooms while m_GameState < e_GS_Pause
+    e_GS_Pause = e_GS_WaitaBit,	// CCourt.ComputeZoomedScrolling zooms while m_GameState < e_GS_Pause
     e_GS_Serving = e_GS_Service,
     e_GS_Play = e_GS_Service,
     e_GS_Game = e_GS_Service,

@@ -21,7 +21,8 @@ public class ReplayTests
     // its end (speed 0) with no failed check, Return leaves it (back to the match, or to the pause menu, where Resume
     // goes on), and the match goes on to its end. A point being served has no replay yet: each is tried a few times
     // (R again while the replay runs does nothing; a try that fails lets the match run on, so R is tried a short while
-    // apart, lest a short match end before the pause menu is tried); a long point takes as many frames to replay.
+    // apart, lest a short match end before the pause menu is tried; the menu's tries are spaced unevenly, so that they
+    // do not all fall at the same moment of the points); a long point takes as many frames to replay.
     [Fact]
     public void ReplayOfThePointRunsAndTheMatchGoesOn()
     {
@@ -29,7 +30,8 @@ public class ReplayTests
         {
             Assert.Equal(0, Game.Play(100000, ComputerMatch.Concat(new[] { "wait 1000" })
                 .Concat(Times(3, "R", "wait 100")).Concat(new[] { "wait 1400", "Return", "wait 400" })
-                .Concat(Times(3, "Escape", "wait 5", "DownArrow", "Return", "wait 1500", "Return", "wait 5", "UpArrow", "Return", "wait 400"))
+                .Concat(new[] { 400, 170, 290, 230, 350 }.SelectMany(Wait => new[] { "Escape", "wait 5", "DownArrow", "Return", "wait 1500",
+                    "Return", "wait 5", "UpArrow", "Return", "wait " + Wait }))
                 .Concat(new[] { "await   Match log: ", "wait 5", "quit" }).ToArray()));
             int Pause = Game.Screens.IndexOf("\nPause\n");
             Assert.True(Pause > 0, "no pause menu");

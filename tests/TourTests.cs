@@ -185,6 +185,42 @@ public class TourTests : IDisposable
     }
 
     [Fact]
+    public void NumberOneAtTheHardestDifficultyUnlocksTheHardestNumberOneAchievement()
+    {
+        CWorldTour Tour = StartCareer();
+        CAchievements.Init(CGame.es_SteamStatsVersion, CGame.m_AchievementID, CGame.m_StatID, new CAchievements.EStatTypes[CGame.m_StatID.Length], null);   // CGame.Init
+        Tour.m_InProcess = CGame.m_ProcessTour = true;
+        Tour.m_Global.Difficulty = 5;
+        int Human = Tour.GetHuman(0, -1);
+        Tour.GetPlayerTour(Human).Compet[0].Rank[(int)ETour.e_Tour_Pro][(int)ERank.e_Rank52Weeks].Pos = 0;
+        TextWriter Err = Console.Error;
+        StringWriter Log = new StringWriter();
+        Console.SetError(Log);
+        try { Tour.FlagPerformance(Human); }
+        finally { Console.SetError(Err); }
+        Assert.Contains("Achievement unlocked: Rank1_4", Log.ToString());
+        Assert.DoesNotContain("Achievement unlocked: Rank10", Log.ToString());
+    }
+
+    // A computer player made for the career wears every piece of the outfit banks but the racket, each from its bank
+    [Fact]
+    public void CareerPlayersWearEveryOutfitPieceButTheRacket()
+    {
+        CWorldTour Tour = StartCareer();
+        foreach (int p in ActivePlayers(Tour))
+        {
+            if (Tour.IsHuman(p))
+                continue;
+            SOutfitCfg[] Outfit = Tour.GetPlayerBnk(p).Outfit;
+            for (int i = 0; i < CPlayerBnk.m_OutfitBnk.Length - 1; i++)
+            {
+                Assert.False(Outfit[i].Unassigned(), CPlayerBnk.m_OutfitBnk[i].Name);
+                Assert.Equal(CPlayerBnk.m_OutfitBnk[i].Name, Outfit[i].Name);
+            }
+        }
+    }
+
+    [Fact]
     public void RankingCountsTheBestResultsOfTheLast52Weeks()
     {
         CWorldTour Tour = StartCareer();

@@ -167,7 +167,7 @@ internal partial class CWorldTour
 		}
 		else if (CountryZone == (int)Zone.e_Zone_EUR || CountryZone == (int)Zone.e_Zone_SCD || CountryZone == (int)Zone.e_Zone_RUS)
 		{
-			IsTooLate = m_Global.Week < 10 || m_Global.Week > es_MaxTournamentPerWeek;
+			IsTooLate = m_Global.Week < 10 || m_Global.Week > 45;
 			IsTooEarly = m_Global.Week > 14 && m_Global.Week < 46;
 		}
 		for (int i = 0; i < m_NbTournament; i++)

@@ -76,7 +76,7 @@ partial class CWorldTour
 				{
 					case EPerformance.e_Perf_Rank1:
 						if (m_Global.Difficulty >= m_Global.StartDifficulty && m_Global.DifficultyChangeCounter <= 1)
-							CAchievements.UnlockAchievement((EAchievement)(es_AutoSaveSlot + Mathf.Clamp(m_Global.Difficulty, 0, 5)));
+							CAchievements.UnlockAchievement(EAchievement.e_Achievement_Top1_Difficulty0 + Mathf.Clamp(m_Global.Difficulty, 0, 4));
 						break;
 					case EPerformance.e_Perf_Rank10:
 						CAchievements.UnlockAchievement(EAchievement.e_Achievement_Top10);

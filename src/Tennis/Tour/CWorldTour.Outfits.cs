@@ -160,7 +160,7 @@ internal partial class CWorldTour
                     }
                 }
                 else if (outfit_id ==
-                        es_NbWeekLookingForCoach) // sly to make it random choice favoring default setting first
+                        (int)EOutfit.e_Shoe) // sly to make it random choice favoring default setting first
                 {
                     if (nr >=
                             .1f)
@@ -227,7 +227,7 @@ internal partial class CWorldTour
             else if (outfit_id ==
                     (int)EOutfit.e_WristBand)
             {
-                if (pb.Outfit[(int)EOutfit.e_ShoeColor].Num >=
+                if (pb.Outfit[(int)EOutfit.e_Racket].Num >=
                         (int)CPlayerBnk.ERacketNum.e_CarbonShaft)
                 {
                     Cfg.Num =
@@ -368,7 +368,7 @@ internal partial class CWorldTour
             }
         }
 
-        if (pb.Talent[es_MaxInjury] !=
+        if (pb.Talent[(int)ETalent.e_DoubleHandForehand] !=
                 0)
         {
             pb.CustomAnim[(int)EAnim.e_FHAnim] =

@@ -22,13 +22,12 @@ internal enum EAchievement
     e_AI_4Managed = 48,                         // ATeam
     e_AI_5Assist = 49,                          // FullyStaffed
     e_CC_Equip = 50,                            // WithTennisCourtView
-    e_Achievement_Top10 = 27,                   // Rank10
-    e_Achievement_Top1_Difficulty0 = 22,	// CTour unlocks 22 + difficulty (0..5) for the year-end number one
+    e_Achievement_Top1_Difficulty0 = 22,	// FlagPerformance unlocks Rank1_<difficulty> for the number one (Rank1_0..Rank1_4: 5 counts as 4)
     e_Achievement_Top1_Difficulty1,
     e_Achievement_Top1_Difficulty2,
     e_Achievement_Top1_Difficulty3,
     e_Achievement_Top1_Difficulty4,
-    e_Achievement_Top1_Difficulty5,
+    e_Achievement_Top10,                        // Rank10
     e_Achievement_Top20,
     e_Achievement_Top50,
     e_Achievement_Top100,

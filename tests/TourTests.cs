@@ -36,6 +36,7 @@ public class TourTests : IDisposable
     public void Dispose()
     {
         CGame.m_Tour = null;
+        CGame.m_ProcessTour = false;                                      // else the next game's tour thread plays on at once
         Environment.SetEnvironmentVariable("TEM2_DATA", m_OldData);
         Environment.SetEnvironmentVariable("TEM2_PROFILE", m_OldProfile);
         Directory.Delete(m_Temp, true);
